@@ -1,0 +1,11 @@
+using UnityEngine;
+namespace app
+{
+    public class AssetBundleDownLoadProgress
+    {
+
+        public string version = null;
+        
+        public AssetBundleDownloadProgressInfo[] params_;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace app
+{
+    public class AssetBundleVersion{
+                
+        public AssetBundleInfo[] params_;
+    }
+}

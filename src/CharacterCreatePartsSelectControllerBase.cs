@@ -1,0 +1,158 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace app
+{
+	/// <summary>
+	/// キャラクター作成パーツ選択切り替えのステートマシン.
+	/// </summary>
+	public class CharacterCreatePartsSelectControllerBase : MonoBehaviour {
+		/// <summary>
+		/// Fetched in Awake from a UIStateMachine on this GameObject. Without one it is null, and
+		/// Initialize and every request throw.
+		/// </summary>
+		UIStateMachine		state_machine_ 		= null;
+		
+		[SerializeField]
+		[Tooltip("起動時に自動で初期化する")]
+		bool				auto_initialize_	= false;
+
+		/// <summary>
+		/// Left at Max, Awake logs the unset error, so set a real state in the inspector.
+		/// </summary>
+		[SerializeField]
+		[Tooltip("初期の状態")]
+		EnumCharacterCreatePartsSelectController		setup_state_		= EnumCharacterCreatePartsSelectController.Max;
+
+
+		public UIStateMachine StateMachine
+		{
+			get { return this.state_machine_; }
+		}
+
+		/// <summary>
+		/// 初期化.
+		/// </summary>
+		void Awake()
+		{
+			this.state_machine_		   = this.GetComponent<UIStateMachine>();
+
+			//要素があるかチェック.
+			Array runEnums = Enum.GetValues (typeof(EnumCharacterCreatePartsSelectController));
+			
+			// Undefined values and Max log the same message. Neither stops Awake, and Initialize
+			// still sends the value.
+			if (Array.Exists(runEnums as int[], s => s == (int)this.setup_state_))
+			{
+				if(this.setup_state_ == EnumCharacterCreatePartsSelectController.Max)
+				{
+					Debug.LogError("状態遷移の初期値を設定して下さい。");			
+				}
+			}
+			else
+			{
+				Debug.LogError("状態遷移の初期値を設定して下さい。");			
+			}
+		}
+		
+		/// <summary>
+		/// 初期化.
+		/// </summary>
+		void Start()
+		{
+			if(this.auto_initialize_ == true)
+			{
+				this.Initialize();
+			}
+		}
+
+		/// <summary>
+		/// 初期化.
+		/// </summary>
+		public void Initialize()
+		{		
+			//ステートマシン初期化.
+			this.state_machine_.Initialize<EnumCharacterCreatePartsSelectController>((int)setup_state_);
+			
+			//ゲームシーンの初期状態へ
+			this.ChangeState(this.setup_state_, UIStateMachine.RequestType.OverWrite);
+		}
+		
+
+		//==========================================//
+		//				状態遷移リクエスト		    //
+		//==========================================//
+		/// <summary>
+		/// 状態遷移のリクエスト.
+		/// </summary>
+		public void ChangeState(EnumCharacterCreatePartsSelectController state, UIStateMachine.RequestType type)
+		{
+			this.state_machine_.ChangeRequest(type, (int)state);
+		}
+
+
+		/// <summary>
+		/// 状態遷移のリクエスト.
+		/// </summary>
+		public void ChangeState(int state)
+		{
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, (int)state);
+		}
+
+		
+		/// <summary>
+		/// 状態遷移のリクエスト.
+		/// </summary>
+		public void ChangeStateStack(int state)
+		{
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, (int)state);
+		}
+		
+		/// <summary>
+		/// POPのリクエスト.
+		/// </summary>
+		public void ChangeStatePop()
+		{
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, (int)0);
+		}
+		
+		/// <summary>
+		/// POPのリクエスト２.
+		/// </summary>
+		public void ChangeStatePop2()
+		{
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, (int)0);
+		}
+
+
+		//==========================================//
+		//				状態遷移					//
+		//==========================================//
+
+		//パーツ編集.
+		public void ChangeStatePartsControllerStack()
+		{
+			// These take no argument, unlike the toggle class, so every call requests the
+			// transition unconditionally.
+			ChangeState(EnumCharacterCreatePartsSelectController.PartsController, UIStateMachine.RequestType.Stack);
+		}
+		
+		public void ChangeStatePartsControllerOverWrite()
+		{
+			ChangeState(EnumCharacterCreatePartsSelectController.PartsController, UIStateMachine.RequestType.OverWrite);
+		}
+		
+		//デフォルト.
+		public void ChangeStateDefaultStack()
+		{
+			ChangeState(EnumCharacterCreatePartsSelectController.Default, UIStateMachine.RequestType.Stack);
+		}
+		
+		public void ChangeStateDefaultOverWrite()
+		{
+			ChangeState(EnumCharacterCreatePartsSelectController.Default, UIStateMachine.RequestType.OverWrite);
+		}
+	}
+}

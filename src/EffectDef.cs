@@ -1,0 +1,100 @@
+using UnityEngine;
+
+namespace app
+{
+	/// <summary>
+	/// Effect IDs; each name is also the prefab name loaded from Effects/ in lowercase.
+	/// </summary>
+	public class EffectDef
+	{
+		/// <summary>
+		/// Values are used as dictionary keys and the names as file names, so renaming a member
+		/// changes which prefab is loaded.
+		/// </summary>
+		public enum Type
+		{
+			ATTACK_EFC,
+			CHAIN_EFC,
+			CRITICAL_EFC,
+			DELETE_EFC,
+			PTC_DEATH_GIMMICK_BLOCKAA,
+			PTC_DEATH_GIMMICK_BLOCKBA,
+			PTC_DEATH_GIMMICK_BLOCKCA,
+			PTC_DEATH_GIMMICK_BOMB,
+			PTC_DEATH_GIMMICK_BUMPER,
+			PTC_DEATH_GIMMICK_COIN,
+			PTC_DEATH_GIMMICK_FEVERFRUITS,
+			PTC_DEATH_GIMMICK_FRUITSA,
+			PTC_DEATH_GIMMICK_FRUITSC,
+			PTC_DEATH_GIMMICK_LIFE,
+			PTC_DEATH_GIMMICK_MALLET,
+			PTC_DEATH_GIMMICK_PIGA,
+			PTC_DEATH_GIMMICK_SBOMB,
+			PTC_DEATH_GIMMICK_SHIELDA,
+			PTC_DEATH_GIMMICK_STEROID,
+			PTC_DEATH_GIMMICK_TILEA,
+			PTC_HIT_BIRDA_0,
+			PTC_HIT_BIRDA_1,
+			PTC_HIT_BIRDA_2,
+			PTC_HIT_BIRDB_0,
+			PTC_HIT_BIRDB_1,
+			PTC_HIT_BIRDB_2,
+			PTC_HIT_CAGEA_0,
+			PTC_HIT_MOLEA_0,
+			PTC_HIT_MOLEA_1,
+			PTC_HIT_MOLEA_2,
+			PTC_HIT_PIGA_0,
+			PTC_HIT_SHELLA_0,
+			PTC_HIT_SHELLA_1,
+			PTC_HIT_SHELLA_2,
+			PTC_ITEMS,
+			PTC_MOVE_MOLE,
+			PTC_MOVE_PUCK_PARROTA,
+			PTC_SMOKE,
+			PTC_SWEAT,
+			SHOCKWAVE_EFC,
+			SHOCKWAVE_EFC2,
+			TOUCH_EFC,
+			TO_FEVERGAGE_EFC,
+			WALL_HIT_EFC,
+			PTC_DEATH_GIMMICK_BLOCKDA,
+			PTC_DEATH_PUCK_000,
+			PTC_DEATH_PUCK_001,
+			PTC_DEATH_PUCK_002,
+			PTC_DEATH_PUCK_003,
+			PTC_DEATH_PUCK_004,
+			PTC_DEATH_PUCK_005,
+			PTC_DEATH_PUCK_006,
+			PTC_DEATH_PUCK_007,
+			PTC_DEATH_PUCK_008,
+			PTC_DEATH_PUCK_009,
+			PTC_DEATH_PUCK_010,
+			PTC_DEATH_PUCK_011,
+			PTC_EXTRA_PUCK_000,
+			PTC_EXTRA_PUCK_001,
+			PTC_EXTRA_PUCK_002,
+			PTC_EXTRA_PUCK_003,
+			PTC_EXTRA_PUCK_004,
+			PTC_EXTRA_PUCK_005,
+			PTC_EXTRA_PUCK_006,
+			PTC_EXTRA_PUCK_007,
+			PTC_EXTRA_PUCK_008,
+			PTC_EXTRA_PUCK_009,
+			PTC_EXTRA_PUCK_010,
+			PTC_EXTRA_PUCK_011,
+			PTC_FLICK,
+			PTC_SCENE_CRITICALSHOT,
+			PTC_FLICK_STAGEBB,
+			PTC_FLICK_STAGEBC,
+			PTC_FLICK_STAGECA,
+			PTC_FLICK_STAGECB,
+			PTC_FLICK_STAGECC,
+			PTC_BOOSTITEM_DROP,
+
+			/// <summary>
+			/// Count of effect types; it must stay last, with new members added above it.
+			/// </summary>
+			Max,
+		};
+	}
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace app
+{
+	/// <summary>
+	/// Keeps a particle effect moving while the game is paused with timeScale 0.
+	/// </summary>
+	[RequireComponent(typeof(ParticleSystem))]
+	public class EffectIgnoreTimeScale : MonoBehaviour
+	{
+		ParticleSystem particle_;
+
+		void Awake()
+		{
+			particle_ = GetComponent<ParticleSystem>();
+		}
+
+		void Update()
+		{
+			// Advances the system one second every frame while paused, so paused motion runs
+			// faster than real time.
+			if(Time.timeScale == 0)
+				particle_.Simulate(1);
+		}
+	}
+}

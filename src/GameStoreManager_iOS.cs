@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace app
+{
+	public class GameStoreManager_iOS
+	{
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace app
+{
+    public class StoreEventListener_iOS : MonoBehaviour
+    {
+    }
+}
