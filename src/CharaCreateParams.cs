@@ -59,6 +59,7 @@ namespace app
 		public enum NameLanguage : uint
 		{
 			Hiragana = 0, Katakana, Alphabet, Max,
+			Kanji = Hiragana, // an older name of the first script, where the name select shifts to
 		};
 
 		//.名前コード
@@ -581,7 +582,7 @@ namespace app
 				=> s.Equal( info ) );
 		}
 
-		public static void RemoveNewOpenParts( CharaCreatePartsRegion region, int parts_index,  int color_index )
+		public static void RemoveNewOpenParts( CharaCreatePartsRegion region, int parts_index,  int color_index = 0 )
 		{
 			CharaCreatePartsSharedInfo info = new CharaCreatePartsSharedInfo( region, parts_index, color_index );
 			NewOpenParts.RemoveAll( ( CharaCreatePartsSharedInfo s ) 
@@ -593,7 +594,7 @@ namespace app
 			return FindNewOpenParts( info.region, info.parts_index, info.color_index );
 		}
 
-		public static CharaCreatePartsSharedInfo FindNewOpenParts( CharaCreatePartsRegion region, int parts_index, int color_index )
+		public static CharaCreatePartsSharedInfo FindNewOpenParts( CharaCreatePartsRegion region, int parts_index, int color_index = 0 )
 		{
 			return NewOpenParts.Find( ( CharaCreatePartsSharedInfo s ) => s.Equal( region, parts_index, color_index ) );
 		}

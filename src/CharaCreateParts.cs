@@ -1,10 +1,19 @@
 using UnityEngine;
-using WelriRixPuck.RestApi.Model.Character;
+// using WelriRixPuck.RestApi.Model.Character;
 
 namespace app
 {
 	public class CharaCreateParts : MonoBehaviour
 	{
+		/// <summary>
+		/// Body types by their older names: NEKO (cat) is the cat body, which wears no separate
+		/// clothes part and takes its trail colour from the clothes.
+		/// </summary>
+		public static class Body
+		{
+			public const CharaCreatePartsParam.BodyType NEKO = CharaCreatePartsParam.BodyType.Cat;
+		}
+
 		public delegate void ChangeTransEvent( CharaCreateParts parts );
 		public event ChangeTransEvent		change_trans_event_;
 

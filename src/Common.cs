@@ -5,8 +5,8 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using app;
 using app.create;
-using WelriRixPuck.RestApi.Model;
-using WelriRixPuck.RestApi.Model.Character;
+// using WelriRixPuck.RestApi.Model;
+// using WelriRixPuck.RestApi.Model.Character;
 
 namespace app
 {
@@ -87,7 +87,7 @@ namespace app
 		/// ev_value is passed through as given; the category becomes its display label before
 		/// sending.
 		/// </summary>
-		public static void LogEvent(Categoly categoly , string ev_action , string ev_label , long ev_value) {
+		public static void LogEvent(Categoly categoly , string ev_action , string ev_label = "" , long ev_value = 0) {
 			if (instance_ == null || instance_.google_analytics_ == null) {
 				return;
 			}

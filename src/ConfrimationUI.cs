@@ -46,7 +46,7 @@ namespace app
 		/// sound.
 		/// </summary>
 		public void Open(DecidedEvent dec_ev, CanceledEvent cancel_ev
-		                                 , string message_label, string yes_label, string no_label, bool event_auto_release, bool hide_background = false)
+		                                 , string message_label, string yes_label = null, string no_label = null, bool event_auto_release = true, bool hide_background = false)
 		{
 			Setup(dec_ev, cancel_ev, message_label, yes_label, no_label, event_auto_release);
 			Open();

@@ -95,6 +95,7 @@ namespace app
 			/// Count of effect types; it must stay last, with new members added above it.
 			/// </summary>
 			Max,
+			WALK = PTC_MOVE_MOLE, BREAD = PTC_SMOKE, // the range MainGameScene preloads: the move effects (WALK up to BREAD)
 		};
 	}
 }

@@ -168,6 +168,10 @@ namespace app
 		/// ゲーム全体のキャンバス
 		/// </summary>
 		public static GameCanvas GameCanvas_{ get{ return instance_.game_canvas_; } }
+		/// <summary>
+		/// The UI state machine now in charge, set by a scene's state machine when it initialises.
+		/// </summary>
+		public static UIStateMachine ActiveStateMachine{ get; set; }
 			
 		//ランダムキャラの仕様
 		//・ランダムで選ばれるプレイヤー候補が１体しかいないときはそれにする

@@ -13,6 +13,7 @@ namespace app
 		/// </summary>
 		public enum PlayMode{
 			Battle,
+			Normal = Battle, // the name MainGameScene reads for Battle
 			LoginShot,
 			None,
 		}

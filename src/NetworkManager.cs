@@ -13,7 +13,7 @@ using LitJson;
 
 using Facebook.Unity;
 
-using Network;
+// using Network;
 
 namespace app
 {
@@ -1257,6 +1257,11 @@ namespace app
             string[] array = { friend_id };
             NetworkManager.AppRequest_GiveStageUnlock (array, unlock_lv, num, callback);
         }
+        // Answers an ask: gives its sender the unlock level and count asked for
+        public static void AppRequest_GiveStageUnlock (StageUnlockInfo ask, FacebookDelegate <IAppRequestResult> callback = null)
+        {
+            NetworkManager.AppRequest_GiveStageUnlock (ask.SenderId, ask.UnlockLv, ask.Num, callback);
+        }
         public static void AppRequest_GiveStageUnlock (string[] friend_ids, int unlock_lv, int num = 1, FacebookDelegate <IAppRequestResult> callback = null)
         {
             string title = TextManager.GetText ("MSG_UI_FB_REQUEST_TXT_STAGE_UNLOCK_GIVE");
@@ -1923,7 +1928,7 @@ namespace app
         /// counted, so two enables of the same state are undone by one disable. instance_ must
         /// exist, since it is used without a check.
         /// </summary>
-        public static void EnableConnectingUI (ConnectingState state, bool enable)
+        public static void EnableConnectingUI (ConnectingState state, bool enable = true)
         {
             if (enable)
             {

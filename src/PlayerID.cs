@@ -20,6 +20,7 @@ namespace app
     puck_012 = 12, // 0x0000000C
     puck_013 = 13, // 0x0000000D
     PlayableMax = 14, // 0x0000000E
+    num = PlayableMax, // the playable count, as GameManager names it
     /// <summary>
     /// shellA and puck_create lie outside the playable range.
     /// </summary>

@@ -13,6 +13,10 @@ internal class SaveDataManager {
 	// ステージ解放進行時間
 	private static readonly TimeSpan STAGE_UNLOCK_PROGRESS_TIME = new TimeSpan(1, 0, 0, 0);
 	private const int STAGE_UNLOCK_PROGRESS_MAX = 3;
+	// Tutorial flag numbers by meaning: PC_RESCUE is the rescue tutorial's flag, set once it was shown
+	public static class SAVE_TUTORIAL_FLAG {
+		public const int PC_RESCUE = (int)Tutorials.Rescue;
+	}
 
 	public static readonly string BASE_PATH = "/data/data/jp.co.torlatia.golondia/files/8f167df1e4a0a496";
 	public static readonly string OLD_BASE_PATH = "/data/data/jp.co.torlatia.golondia/files";

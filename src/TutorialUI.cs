@@ -7,6 +7,15 @@ namespace app
 	/// </summary>
 	public class TutorialUI : UiBehaviour
 	{
+		/// <summary>
+		/// Tutorials by the names BoostItem opens them with, after a boost item is first unlocked.
+		/// </summary>
+		public enum ID
+		{
+			BoostBarricade = (int)Tutorials.ItemBarricade,
+			BoostScore = (int)Tutorials.ItemCatch,
+		}
+
 		public Tutorials DispTutorialId
 		{ get; set; }
 

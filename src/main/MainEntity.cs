@@ -39,6 +39,11 @@ namespace app.main
 			BonusResult		= 0x8000000,	// ボーナスリザルト
 			Return			= 0x10000000,	// 復帰
 			Saved			= 0x20000000,	// 救出
+			ItemCatch		= 0x00800,		// caught by an item (the free bit between LMove and RMove)
+			KnockbackDesignate	= 0x40000000,	// knockback given a direction
+			WindMove		= 0x80000000,	// moved by the wind
+			HitStateMask	= Damage | Death | DeathAnim,	// hit states, which stop the movement
+			EndDeathMask	= Death | DeathAnim | EscapeStart | Escape | EscapeEnd,	// dead or escaping: the entity's end
 
 		}
 
@@ -147,7 +152,7 @@ namespace app.main
 		/// The event fires even when the flag already has the requested value, so handlers must
 		/// allow repeated calls.
 		/// </summary>
-		public void SetState( State state, bool enable ){
+		public void SetState( State state, bool enable = true ){
 			if( enable ){
 				state_ |= (uint)state;
 			}else{

@@ -132,7 +132,7 @@ private void OnDestroy()
 /// <summary>
 /// 速度制限の有効化
 /// </summary>
-public void SetActive(AcceleType type, bool is_active)
+public void SetActive(AcceleType type, bool is_active = true)
 {
     AcceleParam param = accele_params_[(int)type];
     // Entries with is_enable_ off cannot be activated or deactivated, and they never become the

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using ChartboostSDK;
-using Modules;
-using Modules.Sound;
+// using Modules;
+// using Modules.Sound;
 using app.main;
 
 namespace app.main {

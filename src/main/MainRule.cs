@@ -203,10 +203,10 @@ namespace app.main
             // Pig and coin spawning are decided once per stage: the unlock stage must have a rank
             // above zero and enough score flags must be saved. EndWave clears the flag after one
             // spawn, so each gimmick appears at most once per stage unless forced.
-            pig_spawn_flag_ = (SaveDataManager.PlayData.GetRank((uint)MainGameSettings.Rule.gimmick_pig_spawn_unlock_stage) > 0) &&
+            pig_spawn_flag_ = (SaveDataManager.PlayData.GetRank((int)MainGameSettings.Rule.gimmick_pig_spawn_unlock_stage) > 0) &&
                               SaveDataManager.PlayData.GetScorePigFlagCount() >= MainGameSettings.Rule.gimmick_pig_spawn_stage_count;
 
-            coin_spawn_flag_ = (SaveDataManager.PlayData.GetRank((uint)MainGameSettings.Rule.gimmick_coin_spawn_unlock_stage) > 0) &&
+            coin_spawn_flag_ = (SaveDataManager.PlayData.GetRank((int)MainGameSettings.Rule.gimmick_coin_spawn_unlock_stage) > 0) &&
                                SaveDataManager.PlayData.GetScoreCoinFlagCount() >= MainGameSettings.Rule.gimmick_coin_spawn_stage_count;
 
             fever_rate_ = 0.0f;
@@ -798,6 +798,7 @@ namespace app.main
             Time,
             DestroyAndTime,
             BonusStage,
+            Eliminate = EnemyDestroy, NORMAL = EnemyDestroy, Import = EnemyDestroy, // other versions' names for the destroy rule
         }
 
         [SerializeField, Tooltip("フィールド見た目")]

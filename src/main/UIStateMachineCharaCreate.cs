@@ -49,34 +49,34 @@ namespace app.main
 			
 			// Initialize runs before the change request so the machine knows this enum's states
 			// and starts at Setup.
-			state_machine_.Initialize<EnumCharacterCreateStateMachine> ((uint)EnumCharacterCreateStateMachine.Setup);
+			state_machine_.Initialize<EnumCharacterCreateStateMachine> ((int)EnumCharacterCreateStateMachine.Setup);
 			// OverWrite replaces the current state, so no earlier state remains on the stack.
 			ChangeState (EnumCharacterCreateStateMachine.Setup, UIStateMachine.RequestType.OverWrite);
 		}
 		
 		public void ChangeState (EnumCharacterCreateStateMachine state, UIStateMachine.RequestType type)
 		{
-			state_machine_.ChangeRequest (type, (uint)state);
+			state_machine_.ChangeRequest (type, (int)state);
 		}
 		
 		public void ChangeState (uint state)
 		{
-			state_machine_.ChangeRequest (UIStateMachine.RequestType.OverWrite, state);
+			state_machine_.ChangeRequest (UIStateMachine.RequestType.OverWrite, (int)state);
 		}
 		public void ChangeStateStack (uint state)
 		{
-			state_machine_.ChangeRequest (UIStateMachine.RequestType.Stack, state);
+			state_machine_.ChangeRequest (UIStateMachine.RequestType.Stack, (int)state);
 		}
 		
 		public void ChangeStatePop ()
 		{
 			// Pop ignores the state argument, so zero is only a placeholder.
-			state_machine_.ChangeRequest (UIStateMachine.RequestType.Pop, 0u);
+			state_machine_.ChangeRequest (UIStateMachine.RequestType.Pop, 0);
 		}
 		public void ChangeStatePop2 ()
 		{
 			// Pop2 also ignores the state argument.
-			state_machine_.ChangeRequest (UIStateMachine.RequestType.Pop2, 0u);
+			state_machine_.ChangeRequest (UIStateMachine.RequestType.Pop2, 0);
 		}
 	}
 }
