@@ -59,7 +59,7 @@ namespace app
 		public enum NameLanguage : uint
 		{
 			Hiragana = 0, Katakana, Alphabet, Max,
-			Kanji = Hiragana, // an older name of the first script, where the name select shifts to
+			Kanji = Hiragana, // an older name for the first script (the name select's shifts put Kanji in Hiragana's place)
 		};
 
 		//.名前コード

@@ -13,7 +13,7 @@ using LitJson;
 
 using Facebook.Unity;
 
-// using Network;
+using static app.Network;
 
 namespace app
 {

@@ -974,6 +974,7 @@ namespace app
 		/// </summary>
 		/// <param name="add_list">待機キューに追加したいキャラクリエイト情報の配列.</param>
 		/// <param name="list_clear">true で本来の待機キューを初期化後に add_list を追加.</param>
+		/// <param name="is_from_friend">Whether add_list holds friends' slots; the queue takes both alike (a slot's FriendId tells).</param>
 		static public void AddRescueCharaDataStandbyQueue(List<CharaCreateDataParam> add_list, bool list_clear = false, bool is_from_friend = false)
 		{
 			if(list_clear == true)	//キューの初期化.

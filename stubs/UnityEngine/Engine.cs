@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -73,9 +74,79 @@ namespace UnityEngine
 			destroys_.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
 		}
 
+		// The main thread's task scheduler: a script's task continuations (ContinueWith) are queued here and
+		// run in the frame loop, on the main thread, as the engine's synchronization context does.
+		sealed class MainThreadScheduler : TaskScheduler
+		{
+			readonly Queue<Task> queue_ = new Queue<Task>();
+
+			protected override void QueueTask(Task task)
+			{
+				lock(queue_)
+				{
+					queue_.Enqueue(task);
+				}
+			}
+
+			protected override bool TryExecuteTaskInline(Task task, bool task_was_previously_queued)
+			{
+				return !task_was_previously_queued && TryExecuteTask(task);
+			}
+
+			protected override IEnumerable<Task> GetScheduledTasks()
+			{
+				lock(queue_)
+				{
+					return queue_.ToArray();
+				}
+			}
+
+			public void Run(Action action)
+			{
+				var task = new Task(action);
+				task.RunSynchronously(this);
+				if(task.IsFaulted)
+				{
+					Debug.LogException(task.Exception.InnerException);
+				}
+				Drain();
+			}
+
+			public void Drain()
+			{
+				while(true)
+				{
+					Task next;
+					lock(queue_)
+					{
+						if(queue_.Count == 0)
+						{
+							return;
+						}
+						next = queue_.Dequeue();
+					}
+					TryExecuteTask(next);
+				}
+			}
+		}
+
+		static readonly MainThreadScheduler scheduler_ = new MainThreadScheduler();
+
 		// Runs one frame: pending scene loads, Start, FixedUpdate, Update, coroutines, Invoke, animators,
 		// LateUpdate, end-of-frame coroutines, deferred destroys. Time moves by 1/60 s times timeScale.
 		public static void RunFrame()
+		{
+			scheduler_.Run(FrameBody);
+		}
+
+		// Runs code from outside the frame loop (a test's call) as the main thread does, so the task
+		// continuations it starts run in the frame loop.
+		public static void Run(Action action)
+		{
+			scheduler_.Run(action);
+		}
+
+		static void FrameBody()
 		{
 			Time.Advance();
 			SceneManager.ProcessPending();

@@ -106,7 +106,11 @@ namespace UnityEngine
 	}
 }
 
-// The game imports this namespace and uses nothing of it.
+// The game imports this namespace and uses nothing of it; a namespace with no type does not reach
+// another assembly, so it holds this marker.
 namespace UnityEngine.Networking
 {
+	sealed class NamespaceMarker
+	{
+	}
 }
