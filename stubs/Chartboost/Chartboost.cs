@@ -15,8 +15,6 @@ namespace ChartboostSDK
 
 		static readonly Dictionary<Slot, int> fill_ = new Dictionary<Slot, int>();		// ads the network has, with their reward
 		static readonly HashSet<Slot> cached_ = new HashSet<Slot>();
-		static readonly List<Action> pending_ = new List<Action>();
-		static bool hooked_;
 		static bool visible_;
 
 		public static event Action<CBLocation, CBImpressionError> didFailToLoadInterstitial;
@@ -64,10 +62,6 @@ namespace ChartboostSDK
 			fill_.Clear();
 			cached_.Clear();
 			visible_ = false;
-			lock(pending_)
-			{
-				pending_.Clear();
-			}
 		}
 
 		// ---- SDK calls ----------------------------------------------------------------
@@ -194,36 +188,7 @@ namespace ChartboostSDK
 
 		static void Later(Action action)
 		{
-			lock(pending_)
-			{
-				pending_.Add(action);
-				if(!hooked_)
-				{
-					hooked_ = true;
-					Engine.FrameSteps += Pump;
-				}
-			}
-		}
-
-		static void Pump()
-		{
-			Action[] actions;
-			lock(pending_)
-			{
-				actions = pending_.ToArray();
-				pending_.Clear();
-			}
-			foreach(var action in actions)
-			{
-				try
-				{
-					action();
-				}
-				catch(Exception e)
-				{
-					Debug.LogException(e);
-				}
-			}
+			Engine.Later(action);
 		}
 	}
 }

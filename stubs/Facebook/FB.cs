@@ -11,9 +11,7 @@ namespace Facebook.Unity
 {
 	public static class FB
 	{
-		static readonly List<Action> pending_ = new List<Action>();
 		static readonly JsonSerializerOptions json_options_ = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
-		static bool hooked_;
 		static bool initialized_;
 
 		public static bool IsInitialized
@@ -156,10 +154,6 @@ namespace Facebook.Unity
 
 		internal static void Reset()
 		{
-			lock(pending_)
-			{
-				pending_.Clear();
-			}
 			initialized_ = false;
 			AccessToken.CurrentAccessToken = null;
 		}
@@ -332,36 +326,7 @@ namespace Facebook.Unity
 
 		static void Later(Action action)
 		{
-			lock(pending_)
-			{
-				pending_.Add(action);
-				if(!hooked_)
-				{
-					hooked_ = true;
-					Engine.FrameSteps += Pump;
-				}
-			}
-		}
-
-		static void Pump()
-		{
-			Action[] actions;
-			lock(pending_)
-			{
-				actions = pending_.ToArray();
-				pending_.Clear();
-			}
-			foreach(var action in actions)
-			{
-				try
-				{
-					action();
-				}
-				catch(Exception e)
-				{
-					Debug.LogException(e);
-				}
-			}
+			Engine.Later(action);
 		}
 	}
 }

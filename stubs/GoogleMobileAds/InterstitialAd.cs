@@ -8,8 +8,6 @@ namespace GoogleMobileAds.Api
 	public class InterstitialAd
 	{
 		static readonly HashSet<string> fill_ = new HashSet<string>();		// ad units the network has an ad for
-		static readonly List<Action> pending_ = new List<Action>();
-		static bool hooked_;
 
 		readonly string ad_unit_id_;
 		bool loaded_;
@@ -45,10 +43,6 @@ namespace GoogleMobileAds.Api
 		public static void StandInReset()
 		{
 			fill_.Clear();
-			lock(pending_)
-			{
-				pending_.Clear();
-			}
 		}
 
 		// ---- SDK calls ----------------------------------------------------------------
@@ -120,36 +114,7 @@ namespace GoogleMobileAds.Api
 
 		static void Later(Action action)
 		{
-			lock(pending_)
-			{
-				pending_.Add(action);
-				if(!hooked_)
-				{
-					hooked_ = true;
-					Engine.FrameSteps += Pump;
-				}
-			}
-		}
-
-		static void Pump()
-		{
-			Action[] actions;
-			lock(pending_)
-			{
-				actions = pending_.ToArray();
-				pending_.Clear();
-			}
-			foreach(var action in actions)
-			{
-				try
-				{
-					action();
-				}
-				catch(Exception e)
-				{
-					Debug.LogException(e);
-				}
-			}
+			Engine.Later(action);
 		}
 	}
 }

@@ -17,9 +17,7 @@ public static class GoogleIAB
 	static readonly Dictionary<string, GoogleSkuInfo> details_ = new Dictionary<string, GoogleSkuInfo>();
 	static readonly Dictionary<string, GooglePurchase> owned_ = new Dictionary<string, GooglePurchase>();		// bought, not yet consumed
 	static readonly HashSet<string> paid_ = new HashSet<string>();
-	static readonly List<Action> pending_ = new List<Action>();
 	static readonly System.Random random_ = new System.Random();
-	static bool hooked_;
 	static bool bound_;
 
 	// ---- stand-in calls (not in the SDK) ------------------------------------------
@@ -52,10 +50,6 @@ public static class GoogleIAB
 		owned_.Clear();
 		paid_.Clear();
 		bound_ = false;
-		lock(pending_)
-		{
-			pending_.Clear();
-		}
 	}
 
 	// ---- plug-in calls --------------------------------------------------------------
@@ -186,35 +180,6 @@ public static class GoogleIAB
 
 	static void Later(Action action)
 	{
-		lock(pending_)
-		{
-			pending_.Add(action);
-			if(!hooked_)
-			{
-				hooked_ = true;
-				Engine.FrameSteps += Pump;
-			}
-		}
-	}
-
-	static void Pump()
-	{
-		Action[] actions;
-		lock(pending_)
-		{
-			actions = pending_.ToArray();
-			pending_.Clear();
-		}
-		foreach(var action in actions)
-		{
-			try
-			{
-				action();
-			}
-			catch(Exception e)
-			{
-				Debug.LogException(e);
-			}
-		}
+		Engine.Later(action);
 	}
 }

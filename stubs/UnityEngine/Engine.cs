@@ -22,6 +22,7 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines_ = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes_ = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> destroys_ = new List<KeyValuePair<Object, float>>();
+		static readonly List<Action> later_ = new List<Action>();
 
 		// Frame steps that other parts of the stand-in add (the Animator's step).
 		public static event Action FrameSteps;
@@ -67,6 +68,36 @@ namespace UnityEngine
 		internal static bool IsInvoking(MonoBehaviour target, string method)
 		{
 			return invokes_.Any(e => e.target == (object)target && e.method == method);
+		}
+
+		// An answer that an outside service (a stand-in) gives on the next frame, as the SDKs call back later.
+		internal static void Later(Action action)
+		{
+			lock(later_)
+			{
+				later_.Add(action);
+			}
+		}
+
+		static void RunLater()
+		{
+			Action[] actions;
+			lock(later_)
+			{
+				actions = later_.ToArray();
+				later_.Clear();
+			}
+			foreach(var action in actions)
+			{
+				try
+				{
+					action();
+				}
+				catch(Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
 		}
 
 		internal static void QueueDestroy(Object obj, float t)
@@ -155,6 +186,7 @@ namespace UnityEngine
 			Send("Update");
 			RunCoroutines(false);
 			RunInvokes();
+			RunLater();
 			if(FrameSteps != null)
 			{
 				FrameSteps();
@@ -291,6 +323,7 @@ namespace UnityEngine
 			coroutines_.Clear();
 			invokes_.Clear();
 			destroys_.Clear();
+			later_.Clear();
 			SceneManager.Reset();
 			Time.Reset();
 			Input.Reset();
