@@ -5,7 +5,8 @@ using UnityEngine.SceneManagement;
 namespace host
 {
 	// The start: gives the scene table its scenes, creates the boot scene's object with app.DummyScene
-	// and runs the frame loop for a number of frames (the first argument, 600 by default).
+	// and runs the frame loop for a number of frames (the first argument, 600 by default), then quits as
+	// the engine does (OnApplicationQuit, then every object destroyed: the game saves in OnDestroy).
 	public static class Program
 	{
 		public static void Main(string[] args)
@@ -17,7 +18,13 @@ namespace host
 			{
 				Engine.RunFrame();
 			}
-			Console.WriteLine("[host] stopped after " + Time.frameCount + " frames; scene: " + SceneManager.GetActiveScene().name);
+			string game_scene = app.GameManager.instance_ != null ? app.GameManager.NowScene.ToString() : "none";
+			Console.WriteLine("[host] stopped after " + Time.frameCount + " frames; scene: " + SceneManager.GetActiveScene().name + "; game scene: " + game_scene);
+			Engine.Run(() =>
+			{
+				Engine.Broadcast("OnApplicationQuit");
+				Engine.Reset();
+			});
 		}
 	}
 }

@@ -196,9 +196,9 @@ namespace app{
 
                     Util.MargeFile(tmp_root, info.split_files, AssetBundleDef.TagToSha256(info.name_tag));
                 } else {
-                    // A single-file pack is written straight into work_dir, so the swap loop below
-                    // finds no temporary copy for it and leaves it in place.
-                    yield return StartCoroutine(DownloadCache(AssetBundleDef.TagToSha256(info.name_tag), work_dir, add_prog));
+                    // A single-file pack goes to tmp_root as well, so its old file in work_dir does not
+                    // count as done and the swap loop below replaces it.
+                    yield return StartCoroutine(DownloadCache(AssetBundleDef.TagToSha256(info.name_tag), tmp_root, add_prog));
                 }
                 
                 Util.Log("download comp:" + info.name_tag.ToString() + ", " + info.version);
@@ -449,6 +449,7 @@ namespace app{
         /// starts the whole download setup again.
         /// </summary>
         public void Connect() {
+            current_www_ = null;    // the failed transfer's error would show the window again
             network_error_window_.SetActive(false);
             timeout_window_.SetActive(false);
             StartCoroutine(DownloadSetup());

@@ -116,8 +116,8 @@ namespace app
 			}
 			if( select_region != -1 )
 			{
-				// Region is the position in the GetNames list, which matches the enum value only
-				// while the values are 0, 1, 2 and so on with no gaps.
+				// Region is the value of the matched name (its position in the GetNames list is not,
+				// as Head shares Body's value).
 				SharedInfo.region = (CharaCreatePartsRegion)select_region;
 			}else{
 				Util.LogError( "パーツの種類が取得できませんでした：" + gameObject.name );

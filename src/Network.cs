@@ -205,6 +205,7 @@ namespace app
                             Util.Log( "find_object：" + bundle_name );
 
                             var file = parse_object["applicantResumeFile"] as ParseFile;
+                            return_url = file.Url.AbsoluteUri;
                             break;
                         }
                     }

@@ -541,9 +541,7 @@ namespace app
 						{
 							long restTick = rescueTick - deltaTimeTick;
 							RescueInfo.RestRescueTick = restTick;
-							// The text is built from the value before this step's subtraction, so
-							// the display runs one step behind RestRescueTick.
-							rest_rescue_time_str_ = Util.ToHourMinuteSecondString(rescueTick, rest_rescue_time_sb_);
+							rest_rescue_time_str_ = Util.ToHourMinuteSecondString(restTick, rest_rescue_time_sb_);
 						}
 					}
 				}

@@ -353,6 +353,10 @@ internal class SaveDataManager {
 		//４　計算された乱数キーで複合化
 		decoded = Cryptography.Decrypt( encoded, Cryptography.GenerageKey(key_encrypt.ToString()), Cryptography.GenerageIV("genarate_0000") );
 		if( decoded == null ) {
+			// A file whose outer layer reads but whose inner layer does not is broken too: retried from the backup.
+			if( !is_backup_save ) {
+				return LoadPlayData(out out_data, true, check_unique, old_path);
+			}
 			Reset();
 			out_data = instance_.save_data_;
 			return false;
@@ -364,7 +368,7 @@ internal class SaveDataManager {
 			decoded, 
 			Cryptography.GenerageKey(EnemyID.moleA.ToString()),
 			Cryptography.GenerageIV("genarate_0000")
-		));
+		) ?? new byte[0]);	// an unreadable innermost layer reads as no data (the backup is tried below)
 
 		// Json形式 -> クラスへ
 		if( json != string.Empty ) {

@@ -203,6 +203,7 @@ namespace app.create
 			// The state machine is initialised before the body loads, and Start runs after every
 			// Awake in the scene.
 			state_machine_.Initialize();
+			state_machine_.StateMachine.open_event_ += KeepParamOnComplete;
 			LoadBody(param_);
 
 			// チュートリアル表示
@@ -216,6 +217,19 @@ namespace app.create
 			}
 			
 			SoundManager.PlayBGM(BGMDef.Tag.M01_TITLE);
+		}
+
+		/// <summary>
+		/// 作成完了のステートで、編集したキャラを編集中のスロットへ書き戻して保存する
+		/// </summary>
+		void KeepParamOnComplete(GameObject target, int key)
+		{
+			int index = GameManager.GameParam.EditCharaCreateIndex;
+			if(key == (int)EnumCharacterCreateStateMachine.Complete && index != -1 && CharaCreateDataManager.GetMyData(index) != null)
+			{
+				CharaCreateDataManager.GetMyData(index).Param = param_.Clone();
+				CharaCreateDataManager.Save();
+			}
 		}
 
 		void TutorialEnd(TutorialManager.TutorialParam target_tutorial)

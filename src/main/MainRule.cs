@@ -420,9 +420,9 @@ namespace app.main
 
         public void Update()
         {
-            // Nothing advances while the game is stopped, and nothing in this method advances
-            // during fever, so a stage cannot end mid-fever.
-            if (MainGameScene.IsStopGame())
+            // Nothing advances while the game is stopped or paused (the end timer too), and nothing
+            // in this method advances during fever, so a stage cannot end mid-fever.
+            if (MainGameScene.IsStopGame() || MainGameScene.IsPause())
             {
                 return;
             }

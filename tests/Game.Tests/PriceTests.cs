@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using app;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Prices (J12): the shipped price table, its lookups, and the price UIs.
+	public class PriceTests : IDisposable
+	{
+		public PriceTests()
+		{
+			Sdm.Clean();
+		}
+
+		public void Dispose()
+		{
+			Sdm.Clean();
+		}
+
+		// J12: the set-up loads the shipped table (every label the code names); a price, a stage's reward and
+		// a character's diamond price are found by label or stage; a stage or label without one finds none.
+		[Fact]
+		public void PriceTableIsLoadedAndLookedUp()
+		{
+			Sdm.Boot();
+			foreach(var field in typeof(PriceLabelDef).GetFields().Where(f => f.IsLiteral))
+			{
+				var label = (uint)field.GetValue(null);
+				Assert.True(PriceManager.GetPriceInfo(label) != null, field.Name);
+				Assert.Equal(PriceManager.GetPriceInfo(label).Value, PriceManager.GetPriceInfoFromFile(label).Value);
+			}
+			var life = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARGE_LIFE);
+			Assert.True(life.IsDiamond && life.Calc != 1 && life.Value > 0);
+			Assert.Equal(PriceLabelDef.PRICE_CHARGE_LIFE, life.GetLabel());
+			Assert.Null(PriceManager.GetPriceInfo(12345u));
+
+			var reward = PriceManager.GetStageReward(99);
+			Assert.Equal(PriceLabelDef.PRICE_STAGE_REWARD_NO100, reward.GetLabel());
+			Assert.Equal(100, reward.RewardStageNo);
+			Assert.Null(PriceManager.GetStageReward(100));
+
+			PlayerID player;
+			var chara = PriceManager.GetCharaBuyDiamond(19, out player);
+			Assert.Equal(PriceLabelDef.PRICE_CHARA_DIA_001, chara.GetLabel());
+			Assert.Equal((PlayerID)1, player);
+			Assert.Null(PriceManager.GetCharaBuyDiamond(20, out player));
+			Assert.Equal(PlayerID.None, player);
+		}
+
+		// J12: the game canvas's price dialog (its PricedUI) shows a price and charges it; a diamond price the player can't
+		// pay is refused and charges nothing. SelectPricedUI (labels as its prefab holds them) greys the
+		// coin choice the player can't afford and reports which choice can be paid, charging nothing.
+		[Fact]
+		public void PricedUIChargesAPriceAndRefusesOneThePlayerCantPay()
+		{
+			Sdm.Boot();
+			var priced = GameManager.GameCanvas_.ConfirmPriceUI.GetComponent<PricedUI>();
+			Sprite diamond = new Sprite(), coin = new Sprite();
+			Set(priced, "icon_diamond_", diamond);
+			Set(priced, "icon_coin_", coin);
+			var icon = (Image)Get(priced, "price_icon_image_");
+
+			priced.Apply(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_BOOST_SPEED_UP));
+			Assert.Equal(3, ((NumberText)Get(priced, "price_number_")).Value);
+			Assert.Same(diamond, icon.sprite);
+			Assert.True(priced.ComputePrice());
+			Assert.Equal(2u, Sdm.PlayData.Diamond);
+			Assert.False(priced.ComputePrice());
+			Assert.Equal(2u, Sdm.PlayData.Diamond);
+
+			priced.Apply(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM));
+			Assert.Same(coin, icon.sprite);
+			Sdm.Call("AddCoin", 1000);
+			Assert.True(priced.ComputePrice());
+			Assert.Equal(800u, Sdm.PlayData.Coin);
+
+			var select = NewPrefab<SelectPricedUI>("BuyColorConfirmUI");
+			var coin_button = NewPrefab<Button>("Coin");
+			coin_button.gameObject.AddComponent<Image>();
+			Set(select, "price_button_coin_", coin_button);
+			Set(select, "price_number_coin_", NewPrefab<NumberText>("CoinPrice"));
+			Set(select, "price_number_diamond_", NewPrefab<NumberText>("DiamondPrice"));
+			Set(select, "price_label_coin_", PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM.ToString());
+			Set(select, "price_label_diamond_", PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM_DIA.ToString());
+			string answer = null;
+			select.coin_success_event_ += () => answer = "coin";
+			select.coin_failure_event_ += () => answer = "no coin";
+			select.diamond_success_event_ += () => answer = "diamond";
+			select.diamond_failure_event_ += () => answer = "no diamond";
+			select.gameObject.SetActive(true);
+
+			Assert.True(coin_button.interactable);
+			select.ComputePriceCoin();
+			Assert.Equal("coin", answer);
+			select.ComputePriceDiamond();
+			Assert.Equal("no diamond", answer);
+			Sdm.Call("AddCoin", -600);
+			select.gameObject.SetActive(false);
+			select.gameObject.SetActive(true);
+			Assert.False(coin_button.interactable);
+			select.ComputePriceCoin();
+			Assert.Equal("no coin", answer);
+			Assert.Equal(200u, Sdm.PlayData.Coin);
+			Assert.Equal(2u, Sdm.PlayData.Diamond);
+		}
+
+		// A prefab's object, inactive until its fields are set (as the prefab file holds them).
+		static T NewPrefab<T>(string name) where T : Component
+		{
+			var go = new GameObject(name);
+			go.SetActive(false);
+			return go.AddComponent<T>();
+		}
+
+		static void Set(object target, string name, object value)
+		{
+			host.Scenes.SetField(target, name, value);
+		}
+
+		static object Get(object target, string name)
+		{
+			return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+		}
+	}
+}
