@@ -118,7 +118,7 @@ namespace app
 			{
 				// Region is the value of the matched name (its position in the GetNames list is not,
 				// as Head shares Body's value).
-				SharedInfo.region = (CharaCreatePartsRegion)select_region;
+				SharedInfo.region = (CharaCreatePartsRegion)System.Enum.Parse( typeof( CharaCreatePartsRegion ), ( details as string[] )[select_region] );
 			}else{
 				Util.LogError( "パーツの種類が取得できませんでした：" + gameObject.name );
 			}

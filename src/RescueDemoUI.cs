@@ -191,7 +191,7 @@ namespace app
 			}
 
 			// The friend labels start hidden and are shown only when the rescued character's
-			// ParseId is found in AppFriends.
+			// owner (FriendId) is found in AppFriends.
 			RescueCharaFriendName.gameObject.SetActive(false);
 			RescueCharaFriendNameDescription.gameObject.SetActive(false);
 
@@ -202,9 +202,9 @@ namespace app
 
 				// RescueCharaFriendName is used on the line above without a check, yet here it is
 				// checked, so the two lines do not agree on whether it may be missing.
-				if(!string.IsNullOrEmpty( RescueManager.RescueCharaData.ParseId ) && NetworkManager.AppFriends.ContainsKey( RescueManager.RescueCharaData.ParseId ) && RescueCharaFriendName)
+				if(!string.IsNullOrEmpty( RescueManager.RescueCharaData.FriendId ) && NetworkManager.AppFriends.ContainsKey( RescueManager.RescueCharaData.FriendId ) && RescueCharaFriendName)
 				{
-					RescueCharaFriendName.text = NetworkManager.AppFriends[ RescueManager.RescueCharaData.ParseId ].Name;
+					RescueCharaFriendName.text = NetworkManager.AppFriends[ RescueManager.RescueCharaData.FriendId ].Name;
 					RescueCharaFriendName.gameObject.SetActive(true);
 
 					if(RescueCharaFriendNameDescription)

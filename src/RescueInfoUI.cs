@@ -18,13 +18,13 @@ namespace app
             // Each check guards the next: the dictionary indexer would throw if the id were
             // missing, so ContainsKey runs first.
             NetworkManager.UserInfo user = null;
-            if(RescueManager.RescueCharaData != null && !string.IsNullOrEmpty(RescueManager.RescueCharaData.ParseId) && NetworkManager.AppFriends.ContainsKey( RescueManager.RescueCharaData.ParseId) )
+            if(RescueManager.RescueCharaData != null && !string.IsNullOrEmpty(RescueManager.RescueCharaData.FriendId) && NetworkManager.AppFriends.ContainsKey( RescueManager.RescueCharaData.FriendId) )
             {
-                user=NetworkManager.AppFriends[RescueManager.RescueCharaData.ParseId];
+                user=NetworkManager.AppFriends[RescueManager.RescueCharaData.FriendId];
             }
 
 
-            // The owner caption and name show only when the rescued character's ParseId belongs to
+            // The owner caption and name show only when the rescued character's owner (FriendId) is
             // a known friend.
             if(user != null )
             {

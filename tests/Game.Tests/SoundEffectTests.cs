@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using app;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Sound (J39) and effects (J40) over the game's set-up ("Setup" of host/): SoundManager and EffectManager
+	// live beside GameManager, which drives SoundManager.Update once a frame.
+	public class SoundEffectTests : IDisposable
+	{
+		readonly List<string> log_ = new List<string>();
+
+		public SoundEffectTests()
+		{
+			Clean();
+			Application.logMessageReceived += OnLog;
+		}
+
+		public void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			Clean();
+		}
+
+		void OnLog(string text, string stack, LogType type)
+		{
+			log_.Add(type + ": " + text);
+		}
+
+		// J39: the story plays its BGM by tag and the title its own, each at the table's volume; a requested
+		// BGM fades the current one out over the frames asked and then starts; pause and resume; an SE from an
+		// animation event plays at its volume until the clip ends.
+		[Fact]
+		public void BgmAndSePlayByTagAtTableVolumeWithFadeAndPause()
+		{
+			Table("M01_TITLE,BGM,0.5", "M05_FEVER,BGM,0.8", "SE_UI_TAP,SE,0.6");
+			var demo = Clip("Sounds/BGM/M06_DEMO", 100);
+			var title = Clip("Sounds/BGM/M01_TITLE", 100);
+			var fever = Clip("Sounds/BGM/M05_FEVER", 100);
+			var tap = Clip("Sounds/SE/SE_UI_TAP", 0.5f);
+			host.Scenes.LoadSetup();
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.Story, 30));
+			Assert.Same(demo, Bgm.clip);
+			Assert.True(Bgm.isPlaying);
+			Assert.Equal(1.0f, Bgm.volume);
+
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.Title));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title, 120));
+			Assert.Same(title, Bgm.clip);
+			Assert.True(Bgm.isPlaying);
+			Assert.Equal(0.5f, Bgm.volume);
+
+			SoundManager.RequestBGM(BGMDef.Tag.M05_FEVER, 10);
+			Engine.RunFrames(5);
+			Assert.Same(title, Bgm.clip);
+			Assert.Equal(0.25f, Bgm.volume, 3);
+			Engine.RunFrames(5);
+			Assert.Same(fever, Bgm.clip);
+			Assert.True(Bgm.isPlaying);
+			Assert.Equal(0.8f, Bgm.volume);
+
+			SoundManager.PauseBGM();
+			Engine.RunFrames(2);
+			Assert.False(Bgm.isPlaying);
+			Assert.Equal(0f, Bgm.volume);
+			SoundManager.UnPauseBGM();
+			Assert.True(Bgm.isPlaying);
+			Assert.Equal(0.8f, Bgm.volume);
+
+			var spawner = new GameObject("Chara").AddComponent<efc_effectSpawner_cs>();
+			spawner.PlaySE(SEDef.Tag.SE_UI_TAP);
+			var se = Sources().Single(s => s.isPlaying);
+			Assert.Equal(0.6f, se.volume);
+			Assert.True(SoundManager.IsPlayingSE(SEDef.Tag.SE_UI_TAP));
+			Engine.RunFrames(31);
+			Assert.False(se.isPlaying);
+			Assert.False(SoundManager.IsPlayingSE(SEDef.Tag.SE_UI_TAP));
+		}
+
+		// J39 mute: the saved mute flags apply at start; the save mute and the pause mute are separate bits,
+		// so either one keeps the sound silent; a fade or a new BGM under mute stays silent; unmuting gives the
+		// table's volume back; the SE pool follows the SE mute, and the pause mute only silences looping SEs.
+		[Fact]
+		public void MuteFlagsFromSaveAndPauseKeepSoundSilentUntilBothClear()
+		{
+			Table("M01_TITLE,BGM,0.5", "M06_DEMO,BGM,0.7", "SE_UI_TAP,SE,0.6", "SE_PIGBANK_LP,SE,0.9");
+			Clip("Sounds/BGM/M06_DEMO", 100);
+			Clip("Sounds/BGM/M01_TITLE", 100);
+			Clip("Sounds/SE/SE_UI_TAP", 1);
+			Clip("Sounds/SE/SE_PIGBANK_LP", 1);
+			Boot();
+			SaveDataManager.PlayData.AddFlag(PlayDataParam.Flags.MUTE_BGM | PlayDataParam.Flags.MUTE_SE);
+			Assert.True(SaveDataManager.Save());
+			Engine.Reset();
+			Boot();
+			Assert.True(SoundManager.isSaveMuteBgm && SoundManager.isSaveMuteSE);
+			Assert.Equal(0f, Bgm.volume);
+			Assert.True(Bgm.isPlaying);
+			Assert.Equal(0f, SoundManager.PlaySE(SEDef.Tag.SE_UI_TAP).audio_source_.volume);
+
+			SoundManager.PauseBGM();
+			SoundManager.SetMuteBgm(SoundManager.MuteFlags.SaveMute, false);
+			Assert.True(SoundManager.isMuteBgm);
+			Assert.Equal(0f, Bgm.volume);
+			SoundManager.SetMuteBgm(SoundManager.MuteFlags.SaveMute, true);
+			SoundManager.UnPauseBGM();
+			Assert.True(Bgm.isPlaying);
+			Assert.Equal(0f, Bgm.volume);
+
+			SoundManager.RequestBGM(BGMDef.Tag.M01_TITLE, 4);
+			Engine.RunFrames(2);
+			Assert.Equal(0f, Bgm.volume);
+			Engine.RunFrames(3);
+			Assert.Equal("M01_TITLE", Bgm.clip.name);
+			Assert.Equal(0f, Bgm.volume);
+			SoundManager.SetMuteBgm(SoundManager.MuteFlags.SaveMute, false);
+			Assert.Equal(0.5f, Bgm.volume);
+
+			SoundManager.SetMuteSE(SoundManager.MuteFlags.SaveMute, false);
+			var loop = SoundManager.PlaySE(SEDef.Tag.SE_PIGBANK_LP, true);
+			var once = SoundManager.PlaySE(SEDef.Tag.SE_UI_TAP);
+			Assert.Equal(0.9f, loop.audio_source_.volume);
+			Assert.Equal(0.6f, once.audio_source_.volume);
+			SoundManager.PauseEnable(true);
+			Assert.Equal(0f, loop.audio_source_.volume);
+			Assert.Equal(0.6f, once.audio_source_.volume);
+			SoundManager.PauseEnable(false);
+			Assert.Equal(0.9f, loop.audio_source_.volume);
+			SoundManager.SetMuteSE(SoundManager.MuteFlags.SaveMute, true);
+			Assert.Equal(0f, loop.audio_source_.volume);
+			Assert.Equal(0f, once.audio_source_.volume);
+		}
+
+		// J39 SE pool: the same SE twice in one frame plays once; at most SE_MAX sounds at once (a looping one
+		// holds its slot until stopped); in a group the higher priority (lower number) stops the lower, and a
+		// lower one is refused while a higher one plays; a slot frees when its clip ends.
+		[Fact]
+		public void SePoolRefusesDuplicatesAndOverflowAndKeepsGroupPriority()
+		{
+			Table("SE_BOMB,SE,1.0,1.0,10,3,x,x", "SE_SMASH,SE,1.0,1.0,5,3,x,x", "SE_POW,SE,1.0,1.0,20,3,x,x");
+			var tags = new[] { SEDef.Tag.SE_UI_TAP, SEDef.Tag.SE_JUMP, SEDef.Tag.SE_LOST, SEDef.Tag.SE_FLICK1,
+				SEDef.Tag.SE_CLAW1, SEDef.Tag.SE_CLAW2, SEDef.Tag.SE_POWERUP, SEDef.Tag.SE_PIGBANK_LP, SEDef.Tag.SE_RESTART };
+			foreach(var tag in tags.Concat(new[] { SEDef.Tag.SE_BOMB, SEDef.Tag.SE_SMASH, SEDef.Tag.SE_POW }))
+			{
+				Clip("Sounds/SE/" + tag, 1);
+			}
+			Boot();
+
+			Assert.NotNull(SoundManager.PlaySE(SEDef.Tag.SE_UI_TAP));
+			Assert.Null(SoundManager.PlaySE(SEDef.Tag.SE_UI_TAP));
+			Engine.RunFrame();
+			Assert.NotNull(SoundManager.PlaySE(SEDef.Tag.SE_UI_TAP));
+			Engine.RunFrames(61);
+			Assert.False(SoundManager.IsPlayingSE(SEDef.Tag.SE_UI_TAP));
+
+			var loop = SoundManager.PlaySE(SEDef.Tag.SE_PIGBANK_LP, true);
+			for(int i = 0; i < SoundManager.SE_MAX - 1; ++i)
+			{
+				Assert.NotNull(SoundManager.PlaySE(tags[i]));
+			}
+			Assert.Null(SoundManager.PlaySE(SEDef.Tag.SE_RESTART));
+			Engine.RunFrames(61);
+			Assert.True(SoundManager.IsPlayingSE(SEDef.Tag.SE_PIGBANK_LP));
+			Assert.False(SoundManager.IsPlayingSE(SEDef.Tag.SE_UI_TAP));
+			SoundManager.StopSE(loop);
+			Assert.False(SoundManager.IsPlayingSE(SEDef.Tag.SE_PIGBANK_LP));
+
+			var bomb = SoundManager.PlaySE(SEDef.Tag.SE_BOMB);
+			Engine.RunFrame();
+			Assert.Null(SoundManager.PlaySE(SEDef.Tag.SE_POW));
+			var smash = SoundManager.PlaySE(SEDef.Tag.SE_SMASH);
+			Assert.Same(bomb, smash);
+			Assert.False(SoundManager.IsPlayingSE(SEDef.Tag.SE_BOMB));
+			Assert.True(SoundManager.IsPlayingSE(SEDef.Tag.SE_SMASH));
+		}
+
+		// ---- set-up ---------------------------------------------------------------------------------
+
+		// The game's set-up up to its first scene (Story with no save, else Title).
+		static void Boot()
+		{
+			host.Scenes.LoadSetup();
+			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 30));
+		}
+
+		// The BGM source (on the SoundManager object beside GameManager) and the pooled SE sources.
+		static AudioSource Bgm
+		{
+			get { return GameManager.instance_.transform.Find("SoundManager").GetComponent<AudioSource>(); }
+		}
+
+		static IEnumerable<AudioSource> Sources()
+		{
+			var root = GameManager.instance_.transform.Find("SoundManager");
+			return Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).GetComponent<AudioSource>());
+		}
+
+		// A sound file as the game's assets hold it, `seconds` long.
+		static AudioClip Clip(string path, float seconds)
+		{
+			var clip = AudioClip.Create(Path.GetFileName(path), (int)(seconds * 1000), 1, 1000, false);
+			Resources.Register(path, clip);
+			return clip;
+		}
+
+		// The shipped sound table with some rows changed ("name,type,volume" keeps the rest of the row).
+		static void Table(params string[] rows)
+		{
+			var lines = Resources.Load<TextAsset>("Params/Sound/SoundParam").text.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).ToList();
+			foreach(string row in rows)
+			{
+				var cells = row.Split(',');
+				int i = lines.FindIndex(l => l.StartsWith(cells[0] + ","));
+				var old = lines[i].Split(',');
+				Array.Copy(cells, old, cells.Length);
+				lines[i] = string.Join(",", old);
+			}
+			Resources.Register("Params/Sound/SoundParam", new TextAsset(string.Join("\n", lines)));
+		}
+
+		// Nothing running (the game saves as it ends), nothing registered, no save files.
+		static void Clean()
+		{
+			Engine.Reset();
+			Resources.ClearRegistered();
+			foreach(string dir in new[] { SaveDataManager.BASE_PATH, SaveDataManager.OLD_BASE_PATH })
+			{
+				if(Directory.Exists(dir))
+				{
+					foreach(string file in Directory.GetFiles(dir, "*.bin"))
+					{
+						File.Delete(file);
+					}
+				}
+			}
+		}
+	}
+}
