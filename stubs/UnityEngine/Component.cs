@@ -10,7 +10,23 @@ namespace UnityEngine
 		internal virtual void Attach(GameObject go)
 		{
 			game_object_ = go;
-			name = go.name;
+		}
+
+		// A component's name is its GameObject's.
+		public override string name
+		{
+			get { return game_object_ == null ? base.name : game_object_.name; }
+			set
+			{
+				if(game_object_ == null)
+				{
+					base.name = value;
+				}
+				else
+				{
+					game_object_.name = value;
+				}
+			}
 		}
 
 		public GameObject gameObject

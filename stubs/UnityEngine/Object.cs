@@ -13,7 +13,7 @@ namespace UnityEngine
 		static int next_id_ = 1;
 		readonly int instance_id_ = next_id_++;
 
-		public string name { get; set; }
+		public virtual string name { get; set; }
 
 		public int GetInstanceID()
 		{

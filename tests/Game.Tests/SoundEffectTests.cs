@@ -178,7 +178,121 @@ namespace Game.Tests
 			Assert.True(SoundManager.IsPlayingSE(SEDef.Tag.SE_SMASH));
 		}
 
+		// J40: an effect is emitted from its prefab under the effect manager at the position asked; a second one
+		// while the first plays is a new instance; a stopped one is emitted again from the pool; a deleted one is
+		// destroyed and leaves the pool.
+		[Fact]
+		public void EffectEmittedFromPoolStoppedAndDeleted()
+		{
+			Boot();
+			var prefab = Effect("PTC_SMOKE", 1, true);
+			var a = EffectManager.Emit(EffectDef.Type.PTC_SMOKE, new Vector3(1, 2, 3));
+			Assert.Same(EffectManager.EffectObj.transform, a.base_trans.parent);
+			Assert.Equal(new Vector3(1, 2, 3), a.base_trans.position);
+			Assert.NotSame(prefab, a.particle_parent.gameObject);
+			Assert.Equal(2, a.particles.Length);
+			Assert.True(a.particles.All(p => p.isPlaying));
+
+			var b = EffectManager.Emit(EffectDef.Type.PTC_SMOKE, Vector3.zero);
+			Assert.NotSame(a, b);
+			EffectManager.Stop(EffectDef.Type.PTC_SMOKE, a);
+			Assert.True(a.IsPlayEnd());
+			Assert.Same(a, EffectManager.Emit(EffectDef.Type.PTC_SMOKE, new Vector3(4, 5, 6)));
+			Assert.Equal(new Vector3(4, 5, 6), a.base_trans.position);
+			Assert.True(a.particles.All(p => p.isPlaying));
+
+			EffectManager.Delete(EffectDef.Type.PTC_SMOKE, b);
+			Engine.RunFrame();
+			Assert.True(b.base_obj == null);
+			Assert.False(b.particle_parent.isPlaying);
+			var c = EffectManager.Emit(EffectDef.Type.PTC_SMOKE, Vector3.zero);
+			Assert.NotSame(b, c);
+			Assert.NotSame(a, c);
+			Assert.Equal(2, EffectManager.EffectObj.transform.childCount);
+		}
+
+		// J40 rules: a one-shot effect is free again once its duration has passed (a partly destroyed one
+		// counts by its living systems); with a parent it sits at a local position and Stop takes it back under
+		// the manager, so it outlives that parent; DeleteAll destroys the pooled instances; animation events of
+		// efc_effectSpawner_cs emit at the object's place; a touch shows the touch effect on the game canvas at
+		// the touch; a missing prefab is logged and loaded once it is there.
+		[Fact]
+		public void EffectsEndByDurationFollowParentsAndComeFromAnimationEventsAndTouches()
+		{
+			Boot();
+			Effect("PTC_SWEAT", 0.5f, false);
+			Effect("PTC_HIT_MOLEA_0", 0.5f, false);
+			Effect("TOUCH_EFC", 0.5f, false);
+			var chara = new GameObject("Chara");
+			chara.transform.position = new Vector3(7, 0, 1);
+			var spawner = chara.AddComponent<efc_effectSpawner_cs>();
+
+			spawner.EfcEmitSweat();
+			var sweat = EffectManager.LoadResource(EffectDef.Type.PTC_SWEAT).active_particles.Single();
+			Assert.Equal(new Vector3(7, 0, 1), sweat.base_trans.position);
+			Engine.RunFrames(29);
+			Assert.False(sweat.IsPlayEnd());
+			Engine.RunFrames(2);
+			Assert.True(sweat.IsPlayEnd());
+			spawner.EfcEmitSweat();
+			Assert.Same(sweat, EffectManager.LoadResource(EffectDef.Type.PTC_SWEAT).active_particles.Single());
+			UnityEngine.Object.Destroy(sweat.particle_parent.gameObject.transform.GetChild(0).gameObject);
+			Engine.RunFrame();
+			Assert.False(sweat.IsPlayEnd());
+			sweat.particle_parent.Stop();
+			Assert.True(sweat.IsPlayEnd());
+
+			var hit = EffectManager.Emit(EffectDef.Type.PTC_HIT_MOLEA_0, new Vector3(0, 1, 0), chara.transform);
+			Assert.Same(chara.transform, hit.base_trans.parent);
+			Assert.Equal(new Vector3(7, 1, 1), hit.base_trans.position);
+			EffectManager.Stop(EffectDef.Type.PTC_HIT_MOLEA_0, hit);
+			UnityEngine.Object.Destroy(chara);
+			Engine.RunFrame();
+			Assert.True(hit.base_obj != null);
+			Assert.Same(EffectManager.EffectObj.transform, hit.base_trans.parent);
+
+			EffectManager.DeleteAll();
+			Engine.RunFrame();
+			Assert.True(hit.base_obj == null && sweat.base_obj == null);
+			Assert.Equal(0, EffectManager.EffectObj.transform.childCount);
+			Assert.NotSame(hit, EffectManager.Emit(EffectDef.Type.PTC_HIT_MOLEA_0, Vector3.zero));
+
+			var canvas = GameManager.GameCanvas_.transform;
+			Input.SetMouse(new Vector3(Screen.width * 0.5f + 10, Screen.height * 0.5f + 20, 0), true);
+			Engine.RunFrame();
+			Input.SetMouse(Vector3.zero, false);
+			var touch = EffectManager.LoadResource(EffectDef.Type.TOUCH_EFC).active_particles.Single();
+			Assert.Same(canvas, touch.base_trans.parent);
+			Assert.Equal(new Vector3(10, 20, 0), touch.base_trans.localPosition);
+			Assert.False(touch.IsPlayEnd());
+			GameManager.GameCanvas_.StopTouchEffect();
+			Assert.True(touch.IsPlayEnd());
+
+			Assert.Null(EffectManager.LoadResource(EffectDef.Type.PTC_SMOKE).resource);
+			Assert.Contains(log_, l => l.StartsWith("Error: ") && l.EndsWith("effects/ptc_smoke"));
+			Effect("PTC_SMOKE", 1, true);
+			spawner = new GameObject("Chara2").AddComponent<efc_effectSpawner_cs>();
+			spawner.EfcEmitSmoke();
+			Assert.True(EffectManager.LoadResource(EffectDef.Type.PTC_SMOKE).active_particles.Single().particle_parent.isPlaying);
+		}
+
 		// ---- set-up ---------------------------------------------------------------------------------
+
+		// An effect prefab as the game's assets hold it at the path EffectManager loads: a particle system
+		// with one child system, `seconds` long, looping or not (made after the set-up, which clears the engine).
+		static GameObject Effect(string type, float seconds, bool loop)
+		{
+			var obj = new GameObject(type);
+			var child = new GameObject("Sub");
+			child.transform.SetParent(obj.transform, false);
+			foreach(var system in new[] { obj.AddComponent<ParticleSystem>(), child.AddComponent<ParticleSystem>() })
+			{
+				system.duration = seconds;
+				system.loop = loop;
+			}
+			Resources.Register("effects/" + type.ToLower(), obj);
+			return obj;
+		}
 
 		// The game's set-up up to its first scene (Story with no save, else Title).
 		static void Boot()
