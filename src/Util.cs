@@ -237,8 +237,9 @@ namespace app
 		}
 
 		/// <summary>
-		/// Cuts a file into parts of at most `size` bytes, written beside it as "name.000", "name.001",
-		/// ...; returns the part file names. A file that fits in one part is not cut (empty list).
+		/// Cuts a file into parts of at most `size` bytes, written beside it as "name_000", "name_001",
+		/// ... (no extension: the upload tool names each file on the server without its extension);
+		/// returns the part file names. A file that fits in one part is not cut (empty list).
 		/// </summary>
 		public static string[] SplitFile(string path, long size)
 		{
@@ -256,7 +257,7 @@ namespace app
 			{
 				for (int i = 0; i < count; i++)
 				{
-					parts[i] = name + "." + i.ToString("D3");
+					parts[i] = name + "_" + i.ToString("D3");
 					using (FileStream dst = File.Create(Path.Combine(dir, parts[i])))
 					{
 						long rest = Math.Min(size, length - (long)i * size);

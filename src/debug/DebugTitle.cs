@@ -36,7 +36,7 @@ namespace app.debug
 		public void ChangeCanvasEnable(bool enable)
 		{
 			// Changes the title canvas only when the requested state differs from the current one.
-			if(canvas_disable_ == !enable)
+			if(TitleScene.instance_.UICanvas.activeSelf != enable)
 			{
 				TitleScene.instance_.UICanvas.SetActive(enable);
 			}

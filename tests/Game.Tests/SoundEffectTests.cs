@@ -295,10 +295,10 @@ namespace Game.Tests
 		}
 
 		// The game's set-up up to its first scene (Story with no save, else Title).
-		static void Boot()
+		void Boot()
 		{
 			host.Scenes.LoadSetup();
-			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 30));
+			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 30), string.Join("\n", log_));
 		}
 
 		// The BGM source (on the SoundManager object beside GameManager) and the pooled SE sources.
@@ -345,7 +345,8 @@ namespace Game.Tests
 			{
 				if(Directory.Exists(dir))
 				{
-					foreach(string file in Directory.GetFiles(dir, "*.bin"))
+					// (not the storage check's probe file, which a running game writes and deletes at once)
+					foreach(string file in Directory.GetFiles(dir, "*.bin").Where(f => !f.EndsWith("78a9d71dc0be35da.bin")))
 					{
 						File.Delete(file);
 					}

@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using app;
+using app.debug;
+using Parse;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using PS = app.PlayDataParam.PartsSaveFlags;
+
+namespace Game.Tests
+{
+	// J41: the debug menu (its scene file holds a panel a scene tag) over the game's set-up, and the asset
+	// upload tool over the server stand-in.
+	public class DebugTests : IDisposable
+	{
+		readonly List<string> log_ = new List<string>();
+		readonly string root_ = Path.Combine(Path.GetTempPath(), "debug-upload-" + Guid.NewGuid().ToString("N"));
+
+		public DebugTests()
+		{
+			Clean();
+			Application.logMessageReceived += OnLog;
+		}
+
+		public void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			NetWorld.End();
+			Clean();
+			if(Directory.Exists(root_))
+			{
+				Directory.Delete(root_, true);
+			}
+		}
+
+		void OnLog(string text, string stack, LogType type)
+		{
+			log_.Add(type + ": " + text);
+		}
+
+		// J41: three fingers open the debug menu on the current scene's panel and close it again; while open, a
+		// scene change shows the new scene's panel. The title panel shows the build number and hides the
+		// title's UI and itself until the next tap.
+		[Fact]
+		public void DebugMenuShowsTheScenesPanelAndTitlePanelHidesTitleUi()
+		{
+			Assert.True(host.Scenes.BootTo(SceneTags.Title, 120));
+			Resources.Register("svn_version", new TextAsset("1234"));
+			var panels = DebugMenu();
+			var title = panels[(int)SceneTags.Title].GetComponent<DebugTitle>();
+			Engine.RunFrame();
+			Assert.All(panels, p => Assert.False(p.activeSelf));
+
+			Fingers(3);
+			Assert.True(title.gameObject.activeSelf);
+			Assert.Equal(1, panels.Count(p => p.activeSelf));
+			Engine.RunFrame();
+			Assert.Equal("Build_No. #1234", title.GetComponentInChildren<Text>(true).text);
+
+			var ui_base = title.transform.Find("UIBase").gameObject;
+			Engine.Run(() => title.ChangeCanvasEnable(false));
+			Assert.False(TitleScene.instance_.UICanvas.activeSelf);
+			Assert.False(ui_base.activeSelf);
+			Engine.RunFrame();
+			Assert.False(TitleScene.instance_.UICanvas.activeSelf);
+			Tap();
+			Assert.True(TitleScene.instance_.UICanvas.activeSelf);
+			Assert.True(ui_base.activeSelf);
+
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect, 120));
+			Assert.True(panels[(int)SceneTags.StageSelect].activeSelf);
+			Assert.False(title.gameObject.activeSelf);
+
+			Fingers(3);
+			Assert.All(panels, p => Assert.False(p.activeSelf));
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.Title));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title, 120));
+			Assert.All(panels, p => Assert.False(p.activeSelf));
+			Fingers(2);
+			Assert.All(panels, p => Assert.False(p.activeSelf));
+		}
+
+		// J41 character create: the panel's buttons open, buy or close one part or all parts, add what opens to
+		// the new-part list (close adds nothing), save, and reload the scene; "open for 30 seconds" sets the
+		// part's open timer; with nothing left to change a one-part button does nothing. The all-part buttons
+		// change flags only inside the character-create scene; closing all leaves the parts owned at start.
+		[Fact]
+		public void CharaCreatePanelChangesPartFlagsSavesAndReloadsTheScene()
+		{
+			Assert.True(host.Scenes.BootTo(SceneTags.Title, 120));
+			var panel = DebugMenu()[(int)SceneTags.CharacterCreate].GetComponent<DebugCharaCreate>();
+			int closed = Count(PS.Close, 0), bought = Count(PS.Buy, -1);
+			Assert.True(closed > 2);
+			Press(panel.OpenCharaCreatePartsAll);
+			Assert.Equal(closed, Count(PS.Close, 0));
+			Assert.Empty(CharaCreateParams.NewOpenParts);
+
+			var scene = app.create.CharaCreateScene.instance_;
+			Press(panel.OpenPartsRandom);
+			Assert.True(app.create.CharaCreateScene.instance_ != scene);
+			Assert.Equal(closed - 1, Count(PS.Close, 0));
+			Assert.Single(CharaCreateParams.NewOpenParts);
+			Engine.Run(panel.OpenPartsRandomLeft30Seconds);
+			int timer = SaveDataManager.PlayData.FindPartsOpenTimerIndex(CharaCreateParams.NewOpenParts[1], false);
+			Assert.Equal(TimeSpan.FromSeconds(30).Ticks, SaveDataManager.PlayData.PartsOpenTimer[timer]);
+			Press(null);
+			Assert.Equal(closed - 2, Count(PS.Close, 0));
+			Press(panel.BuyPartsRandom);
+			Assert.Equal(bought + 1, Count(PS.Buy, -1));
+			Assert.Equal(closed - 3, Count(PS.Close, 0));
+			Press(panel.ClosePartsRandom);
+			Assert.Equal(bought, Count(PS.Buy, -1));
+			Assert.Equal(3, CharaCreateParams.NewOpenParts.Count);
+			var saved = SaveDataManager.PlayData.OpenPartsBytes.SelectMany(b => b).ToArray();
+			Restart();
+			Assert.Equal(saved, SaveDataManager.PlayData.OpenPartsBytes.SelectMany(b => b).ToArray());
+
+			panel = DebugMenu()[(int)SceneTags.CharacterCreate].GetComponent<DebugCharaCreate>();
+			CharaCreateParams.NewOpenParts.Clear();
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.CharacterCreate));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.CharacterCreate, 120));
+			int still_closed = Count(PS.Close, 0);
+			Press(panel.OpenCharaCreatePartsAll);
+			Assert.Equal(0, Count(PS.Close, 0));
+			Assert.Equal(still_closed, CharaCreateParams.NewOpenParts.Count);
+			Press(panel.BuyCharaCreatePartsAll);
+			Assert.Equal(0, Count(PS.NotBuy, -1));
+			Engine.Run(panel.OpenPartsRandom);
+			Assert.Equal(SceneTags.None, GameManager.NextScene);
+			Restart();
+			Assert.Equal(0, Count(PS.NotBuy, -1));
+
+			panel = DebugMenu()[(int)SceneTags.CharacterCreate].GetComponent<DebugCharaCreate>();
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.CharacterCreate));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.CharacterCreate, 120));
+			Press(panel.CloseCharaCreatePartsAll);
+			Assert.Equal(new PlayDataParam().OpenPartsBytes, SaveDataManager.PlayData.OpenPartsBytes);
+		}
+
+		// J41 download panel: on the download scene (started with the game and no download on the server), the
+		// skip button does the set-up that follows a download and goes to the title.
+		[Fact]
+		public void DownloadPanelSkipsToTitleAfterTheSetUp()
+		{
+			AssetDownloadScene scene = null;
+			NetWorld.Start(false, SceneTags.AssetDownload, go =>
+			{
+				go.SetActive(false);
+				go.AddComponent<app.Scene>().tag_ = SceneTags.AssetDownload;
+				scene = NetWorld.MakeUi<AssetDownloadScene>(null, go);
+			});
+			Engine.RunFrames(5);
+			Assert.Equal(SceneTags.AssetDownload, GameManager.NowScene);
+			Assert.Null(SoundManager.instance_);
+			var panel = new GameObject("DownloadPanel").AddComponent<DebugAssetDownload>();
+			Engine.Run(panel.ChangeSceneTitle);
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title, 120));
+			Assert.NotNull(SoundManager.instance_);
+			Assert.Equal("Stage_0001", GameManager.instance_.stage_list_.GetStageName(0));
+			Assert.True(scene == null);
+		}
+
+		// ---- set-up ---------------------------------------------------------------------------------
+
+		// The debug menu as its scene file holds it: a panel a scene tag (closed), the title's with the build
+		// number and the UI base it hides, the download's and character create's with their scripts.
+		static GameObject[] DebugMenu()
+		{
+			var root = new GameObject("DebugMenu");
+			root.SetActive(false);
+			var menu = root.AddComponent<DebugMenuScene>();
+			var panels = new GameObject[(int)SceneTags.Max];
+			for(int i = 0; i < panels.Length; ++i)
+			{
+				panels[i] = new GameObject(((SceneTags)i).ToString());
+				panels[i].transform.SetParent(root.transform, false);
+				panels[i].SetActive(false);
+			}
+			var title = panels[(int)SceneTags.Title].AddComponent<DebugTitle>();
+			var ui_base = new GameObject("UIBase");
+			ui_base.transform.SetParent(title.transform, false);
+			var build_no = new GameObject("BuildNo");
+			build_no.transform.SetParent(ui_base.transform, false);
+			host.Scenes.SetField(title, "ui_base_", ui_base);
+			host.Scenes.SetField(title, "build_no_text_", build_no.AddComponent<Text>());
+			panels[(int)SceneTags.AssetDownload].AddComponent<DebugAssetDownload>();
+			panels[(int)SceneTags.CharacterCreate].AddComponent<DebugCharaCreate>();
+			host.Scenes.SetField(menu, "scene_base_objs_", panels);
+			root.SetActive(true);
+			return panels;
+		}
+
+		// n fingers down for a frame, then lifted.
+		static void Fingers(int n)
+		{
+			Input.SetTouches(Enumerable.Range(0, n).Select(i => new Touch { fingerId = i, position = new Vector2(100 * i, 100), phase = TouchPhase.Began }).ToArray());
+			Engine.RunFrame();
+			Input.SetTouches();
+			Engine.RunFrame();
+		}
+
+		static void Tap()
+		{
+			Input.SetMouse(new Vector3(10, 10, 0), true);
+			Engine.RunFrame();
+			Input.SetMouse(new Vector3(10, 10, 0), false);
+			Engine.RunFrame();
+		}
+
+		// A panel button (null: one pressed already) that saves and reloads the character-create scene, run until
+		// the reload is over.
+		void Press(Action button)
+		{
+			if(button != null)
+			{
+				Engine.Run(button);
+			}
+			Assert.Equal(SceneTags.CharacterCreate, GameManager.NextScene);
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.CharacterCreate, 120), string.Join("\n", log_.Where(l => !l.Contains("Billing"))) + GameManager.NowScene + GameManager.NextScene + (LoadingScene.instance_ == null) + (LoadingScene.instance_ != null && LoadingScene.instance_.gameObject.activeSelf));
+		}
+
+		static int Count(PS flag, int color)
+		{
+			return SaveDataManager.PlayData.GetPartsSaveFlagCount(flag, color);
+		}
+
+		// The game ends (it saves) and starts again from its files.
+		static void Restart()
+		{
+			Engine.Reset();
+			host.Scenes.LoadSetup();
+			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 30));
+		}
+
+		// Nothing running (the game saves as it ends), nothing registered, no save files, no new-part list.
+		static void Clean()
+		{
+			Engine.Reset();
+			Resources.ClearRegistered();
+			ParseServer.Reset();
+			CharaCreateParams.NewOpenParts.Clear();
+			foreach(string dir in new[] { SaveDataManager.BASE_PATH, SaveDataManager.OLD_BASE_PATH })
+			{
+				if(Directory.Exists(dir))
+				{
+					// (not the storage check's probe file, which a running game writes and deletes at once)
+					foreach(string file in Directory.GetFiles(dir, "*.bin").Where(f => !f.EndsWith("78a9d71dc0be35da.bin")))
+					{
+						File.Delete(file);
+					}
+				}
+			}
+		}
+	}
+}
