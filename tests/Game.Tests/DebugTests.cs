@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using app;
 using app.debug;
+using app.main;
 using Parse;
 using UnityEngine;
 using UnityEngine.UI;
@@ -116,14 +117,9 @@ namespace Game.Tests
 			Press(panel.ClosePartsRandom);
 			Assert.Equal(bought, Count(PS.Buy, -1));
 			Assert.Equal(3, CharaCreateParams.NewOpenParts.Count);
-			var saved = SaveDataManager.PlayData.OpenPartsBytes.SelectMany(b => b).ToArray();
-			Restart();
-			Assert.Equal(saved, SaveDataManager.PlayData.OpenPartsBytes.SelectMany(b => b).ToArray());
+			Assert.Equal(SaveDataManager.PlayData.OpenPartsBytes, SavedFile().OpenPartsBytes);
 
-			panel = DebugMenu()[(int)SceneTags.CharacterCreate].GetComponent<DebugCharaCreate>();
 			CharaCreateParams.NewOpenParts.Clear();
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.CharacterCreate));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.CharacterCreate, 120));
 			int still_closed = Count(PS.Close, 0);
 			Press(panel.OpenCharaCreatePartsAll);
 			Assert.Equal(0, Count(PS.Close, 0));
@@ -132,12 +128,7 @@ namespace Game.Tests
 			Assert.Equal(0, Count(PS.NotBuy, -1));
 			Engine.Run(panel.OpenPartsRandom);
 			Assert.Equal(SceneTags.None, GameManager.NextScene);
-			Restart();
-			Assert.Equal(0, Count(PS.NotBuy, -1));
-
-			panel = DebugMenu()[(int)SceneTags.CharacterCreate].GetComponent<DebugCharaCreate>();
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.CharacterCreate));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.CharacterCreate, 120));
+			Assert.Equal(0, SavedFile().GetPartsSaveFlagCount(PS.NotBuy, -1));
 			Press(panel.CloseCharaCreatePartsAll);
 			Assert.Equal(new PlayDataParam().OpenPartsBytes, SaveDataManager.PlayData.OpenPartsBytes);
 		}
@@ -163,6 +154,71 @@ namespace Game.Tests
 			Assert.NotNull(SoundManager.instance_);
 			Assert.Equal("Stage_0001", GameManager.instance_.stage_list_.GetStageName(0));
 			Assert.True(scene == null);
+		}
+
+		// J41 main game: on a running stage the panel's fever cheat starts fever mode and its clear cheat
+		// destroys every enemy, so the stage ends won; the result cheat ends a stage at once, enemies and all.
+		[Fact]
+		public void MainGamePanelStartsFeverClearsAndShowsResult()
+		{
+			var m = MainStage.CreateWithWave();
+			m.Load();
+			var game = MainGamePanel();
+			MainStage.Play();
+			Engine.Run(game.StartFever);
+			Assert.True(MainGameScene.Fever.is_fever);
+			Engine.Run(game.Clear);
+			Assert.True(Engine.RunUntil(() => MainGameScene.NowState != MainGameScene.GameState.Play, 1200));
+			Assert.False(MainGameScene.Fever.is_fever);
+			Assert.Empty(MainGameScene.CharaMng.ActiveEnemyList);
+			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
+
+			m = MainStage.CreateWithWave();
+			m.Load();
+			game = MainGamePanel();
+			MainStage.Play();
+			Engine.Run(game.Result);
+			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
+			Assert.Equal(2, MainGameScene.CharaMng.ActiveEnemyList.Count);
+			Assert.False(MainGameScene.IsFailure());
+		}
+
+		// J41 main game: the info shows the stage's star scores, the wave's rank and the flicks left to keep it,
+		// and the fever rate after a wave; the toggles force coins at a wave's end (or keep them off), and the
+		// time slider restarts the stage's end timer at its seconds.
+		[Fact]
+		public void MainGamePanelInfoTogglesAndTimeLimit()
+		{
+			var m = MainStage.Create();
+			m.Wave(2, 1);
+			m.Wave(0, 1);
+			m.Load();
+			var game = MainGamePanel();
+			MainStage.Play();
+			string info = game.transform.Find("Info").GetComponent<Text>().text;
+			Assert.Contains("目標スコア☆1：300 ", info);
+			Assert.Contains("目標スコア☆3：1000 ", info);
+			Assert.Contains("現在のWave評価：Excellent ", info);
+			Assert.Contains("次の評価まで：" + MainGameScene.Rule.GetPlayWave().ExcellentFlicCount + " ", info);
+
+			var coin = game.GetComponentsInChildren<DebugMainGameToggleGroup>().Single(t => t.name == "Coin");
+			coin.GetComponentsInChildren<Toggle>()[0].isOn = true;
+			Engine.Run(coin.GroupToggleChanged);
+			Assert.True(MainGameScene.Rule.coin_spawn_force_);
+			Assert.False(MainGameScene.Rule.coin_spawn_disable_force_);
+			MainStage.Hit(MainGameScene.CharaMng.ActiveEnemyList.Single().gameObject);
+			Engine.RunFrames(3);
+			Assert.Single(MainGameScene.Rule.EndWaveParams);
+			Assert.InRange(MainGameScene.CharaMng.GimmickList.Count(g => g.gameObject.activeInHierarchy), 3, 4);
+			info = game.transform.Find("Info").GetComponent<Text>().text;
+			Assert.Contains("フィーバー出現率：40 ", info);
+
+			var slider = game.GetComponentInChildren<DebugMainGameTimeLimitSlider>();
+			slider.GetComponentInChildren<Slider>().value = 30;
+			Engine.Run(slider.ChangeValue);
+			Assert.Equal("30", slider.GetComponentInChildren<Text>().text);
+			Engine.Run(slider.PressButton);
+			Assert.Equal(30 * 60, MainGameScene.Rule.EndTimerFrame.time_count);
 		}
 
 		// ---- set-up ---------------------------------------------------------------------------------
@@ -195,6 +251,42 @@ namespace Game.Tests
 			return panels;
 		}
 
+		// The debug menu's main-game panel as the menu shows it on a running stage: the info window's script
+		// (with its text) and the cheat buttons' script, the time slider and a toggle pair per gimmick type.
+		static DebugMainGame MainGamePanel()
+		{
+			var panel = new GameObject("MainGame");
+			panel.SetActive(false);
+			UnityEngine.Object.DontDestroyOnLoad(panel);
+			panel.AddComponent<Image>();
+			var info = panel.AddComponent<DebugMainGameInfo>();
+			host.Scenes.SetField(info, "draw_text_", Child(panel, "Info").AddComponent<Text>());
+			var game = panel.AddComponent<DebugMainGame>();
+			host.Scenes.SetField(game, "info_", info);
+			host.Scenes.SetField(game, "input_menu_", Child(panel, "InputMenu"));
+			var time = Child(panel, "TimeLimit").AddComponent<DebugMainGameTimeLimitSlider>();
+			var slider = Child(time.gameObject, "Slider").AddComponent<Slider>();
+			slider.maxValue = 300;
+			host.Scenes.SetField(time, "slider_", slider);
+			host.Scenes.SetField(time, "num_text_", Child(time.gameObject, "Num").AddComponent<Text>());
+			foreach(var type in new[] { DebugMainGameToggleGroup.Type.Pig, DebugMainGameToggleGroup.Type.Coin, DebugMainGameToggleGroup.Type.FeverFruits })
+			{
+				var group = Child(panel, type.ToString()).AddComponent<DebugMainGameToggleGroup>();
+				host.Scenes.SetField(group, "toggle_force_", Child(group.gameObject, "Force").AddComponent<Toggle>());
+				host.Scenes.SetField(group, "toggle_not_force_", Child(group.gameObject, "NotForce").AddComponent<Toggle>());
+				host.Scenes.SetField(group, "type", type);
+			}
+			panel.SetActive(true);
+			return game;
+		}
+
+		static GameObject Child(GameObject parent, string name)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
 		// n fingers down for a frame, then lifted.
 		static void Fingers(int n)
 		{
@@ -214,7 +306,7 @@ namespace Game.Tests
 
 		// A panel button (null: one pressed already) that saves and reloads the character-create scene, run until
 		// the reload is over.
-		void Press(Action button)
+		void Press(System.Action button)
 		{
 			if(button != null)
 			{
@@ -229,12 +321,12 @@ namespace Game.Tests
 			return SaveDataManager.PlayData.GetPartsSaveFlagCount(flag, color);
 		}
 
-		// The game ends (it saves) and starts again from its files.
-		static void Restart()
+		// The play data as the save file holds it now.
+		static PlayDataParam SavedFile()
 		{
-			Engine.Reset();
-			host.Scenes.LoadSetup();
-			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 30));
+			PlayDataParam file;
+			Assert.True(SaveDataManager.LoadPlayData(out file));
+			return file;
 		}
 
 		// Nothing running (the game saves as it ends), nothing registered, no save files, no new-part list.

@@ -231,23 +231,15 @@ namespace Game.Tests
 			return F<T>(StageSelectScene.instance_, field);
 		}
 
-		// The help entries and the help window prefab that the Setup scene's TutorialManager holds:
-		// every Tutorials type, in order, with two pages each.
+		// The help entries' titles and pages (two each) that the Setup scene's TutorialManager holds.
 		static void FillTutorials()
 		{
-			var manager = TutorialManager.instance_;
-			var holder = new GameObject("TutorialPrefabs");
-			holder.SetActive(false);
-			holder.transform.SetParent(manager.transform, false);
-			var window = Go("TutorialWindow", holder.transform, typeof(Tutorial));
-			Fill(window.GetComponent<Tutorial>(), holder.transform);
-			Set(manager, "base_tutorial_prefab_", window);
-			for(int i = 0; i < manager.tutorials_.Length; ++i)
+			foreach(var param in TutorialManager.instance_.tutorials_)
 			{
-				var param = new TutorialManager.TutorialParam { menu_index = i, type = (Tutorials)i, title_tag = "TITLE_" + i, sub_title_tag = "SUB_" + i };
+				int i = (int)param.type;
+				param.title_tag = "TITLE_" + i;
 				param.target_params.Add(new TutorialManager.TutorialParam.TargetParam { text_tag = "PAGE_" + i + "_1" });
 				param.target_params.Add(new TutorialManager.TutorialParam.TargetParam { text_tag = "PAGE_" + i + "_2" });
-				manager.tutorials_[i] = param;
 			}
 		}
 
