@@ -57,14 +57,14 @@ public class GeneralAds
 			if(!int.TryParse(list[name]["priority"].ToString(),out param.priority)){//priorityがちゃんとintに変換できなければ
 				Util.LogError("ads_parse_error.priority:"+ads_json);//エラー
 			}
-			var enable_currency_list = list[name]["enable_currency"];
+			var enable_currency_list = list[name].HasKey("enable_currency") ? list[name]["enable_currency"] : null;
 			if(enable_currency_list != null){
 				param.enable_currency = new string[enable_currency_list.Count];
 				for(int i = 0 ; i < enable_currency_list.Count ; i++){
 					param.enable_currency[i] = ((string)enable_currency_list[i]).ToLower();
 				}
 			}
-			var disable_currency_list = list[name]["disable_currency"];
+			var disable_currency_list = list[name].HasKey("disable_currency") ? list[name]["disable_currency"] : null;
 			if(disable_currency_list != null){
 				param.disable_currency = new string[disable_currency_list.Count];
 				for(int i = 0 ; i < disable_currency_list.Count ; i++){

@@ -352,10 +352,10 @@ namespace app
 
                                     var jbase = LitJsonMapper.ToObject<JsonData>(ext_param);
 
-                                    var jdata = jbase["Ads"];
+                                    var jdata = jbase.HasKey("Ads") ? jbase["Ads"] : null;
                                     if(jdata != null){
                                         float rate = 0;
-                                        if( jdata["show_rate"] != null &&
+                                        if( jdata.HasKey("show_rate") &&
                                             float.TryParse(jdata["show_rate"].ToString(),out rate)){
                                                 if(GameManager.GameParam != null){
                                                     GameManager.GameParam.SetExtAdRate(rate);
@@ -365,7 +365,7 @@ namespace app
                                         }
                                     }
 
-                                    var jwebv = jbase["URLs"];
+                                    var jwebv = jbase.HasKey("URLs") ? jbase["URLs"] : null;
                                     if(jwebv != null){
 
                                         if(GameManager.GameParam != null){

@@ -20,9 +20,13 @@ namespace Game.Tests
 	{
 		readonly List<string> log_ = new List<string>();
 		readonly string root_ = Path.Combine(Path.GetTempPath(), "debug-upload-" + Guid.NewGuid().ToString("N"));
+		// the download cache, where the upload tool keeps the server's version file for a moment
+		readonly string cache_ = Network.GetAssetBundlePlatformLocalPath();
+		readonly bool had_cache_;
 
 		public DebugTests()
 		{
+			had_cache_ = Directory.Exists(cache_);
 			Clean();
 			Application.logMessageReceived += OnLog;
 		}
@@ -35,6 +39,10 @@ namespace Game.Tests
 			if(Directory.Exists(root_))
 			{
 				Directory.Delete(root_, true);
+			}
+			if(!had_cache_ && Directory.Exists(cache_))
+			{
+				Directory.Delete(cache_, true);
 			}
 		}
 
@@ -184,8 +192,8 @@ namespace Game.Tests
 		}
 
 		// J41 main game: the info shows the stage's star scores, the wave's rank and the flicks left to keep it,
-		// and the fever rate after a wave; the toggles force coins at a wave's end (or keep them off), and the
-		// time slider restarts the stage's end timer at its seconds.
+		// and the fever rate after a wave; the toggles force coins at a wave's end, or keep the pig off even when
+		// forced; the time slider restarts the stage's end timer at its seconds.
 		[Fact]
 		public void MainGamePanelInfoTogglesAndTimeLimit()
 		{
@@ -206,10 +214,16 @@ namespace Game.Tests
 			Engine.Run(coin.GroupToggleChanged);
 			Assert.True(MainGameScene.Rule.coin_spawn_force_);
 			Assert.False(MainGameScene.Rule.coin_spawn_disable_force_);
+			var pig = game.GetComponentsInChildren<DebugMainGameToggleGroup>().Single(t => t.name == "Pig");
+			Array.ForEach(pig.GetComponentsInChildren<Toggle>(), t => t.isOn = true);
+			Engine.Run(pig.GroupToggleChanged);
+			Assert.True(MainGameScene.Rule.pig_spawn_force_ && MainGameScene.Rule.pig_spawn_disable_force_);
 			MainStage.Hit(MainGameScene.CharaMng.ActiveEnemyList.Single().gameObject);
 			Engine.RunFrames(3);
 			Assert.Single(MainGameScene.Rule.EndWaveParams);
-			Assert.InRange(MainGameScene.CharaMng.GimmickList.Count(g => g.gameObject.activeInHierarchy), 3, 4);
+			var spawned = MainGameScene.CharaMng.GimmickList.Where(g => g.gameObject.activeInHierarchy).ToList();
+			Assert.InRange(spawned.Count, 3, 4);
+			Assert.All(spawned, g => Assert.NotNull(g.GetComponent<GimmickCoin>()));
 			info = game.transform.Find("Info").GetComponent<Text>().text;
 			Assert.Contains("フィーバー出現率：40 ", info);
 
@@ -219,6 +233,54 @@ namespace Game.Tests
 			Assert.Equal("30", slider.GetComponentInChildren<Text>().text);
 			Engine.Run(slider.PressButton);
 			Assert.Equal(30 * 60, MainGameScene.Rule.EndTimerFrame.time_count);
+		}
+
+		// J41 upload tool: for each platform folder it writes the version file (each pack's crc, a pack over the
+		// split size cut in parts), then stores every pack (a cut one by its parts) and the version file as
+		// server files in the platform's class, each under its file name.
+		[Fact]
+		public void UploadToolStoresPacksAndVersionFileOnTheServer()
+		{
+			string dir = Platform();
+			string a = Pack(dir, AssetBundleDef.Tags.DLC001, 100, 'a');
+			string b = Pack(dir, AssetBundleDef.Tags.DLC002, AssetBundleDef.SPLIT_SIZE + 100, 'b');
+			Upload();
+
+			var rows = NetWorld.Rows(Network.GetAssetBundleClassName());
+			var files = rows.ToDictionary(r => r.Get<string>("applicantName"), r => File.ReadAllBytes(r.Get<ParseFile>("applicantResumeFile").Url.LocalPath));
+			string version = AssetBundleDef.TagToSha256(AssetBundleDef.Tags.version);
+			Assert.Equal(new[] { a, b + "_000", b + "_001", version }.OrderBy(n => n), files.Keys.OrderBy(n => n));
+			foreach(var pair in files)
+			{
+				Assert.Equal(File.ReadAllBytes(Path.Combine(dir, pair.Key)), pair.Value);
+			}
+			Assert.Equal(File.ReadAllBytes(Path.Combine(dir, b)), files[b + "_000"].Concat(files[b + "_001"]).ToArray());
+			Assert.All(rows, r => Assert.True(r.ACL.PublicReadAccess && !r.ACL.PublicWriteAccess));
+
+			var infos = Version(Path.Combine(dir, version));
+			Assert.Equal(files[version], File.ReadAllBytes(Path.Combine(dir, version)));
+			var info_a = infos.Single(i => i.name_tag == AssetBundleDef.Tags.DLC001);
+			Assert.Equal(int.Parse(Cryptography.CalcSha256(new string('a', 100)).Substring(0, 8), System.Globalization.NumberStyles.HexNumber), info_a.crc);
+			Assert.Empty(info_a.split_files);
+			Assert.Equal(new[] { b + "_000", b + "_001" }, infos.Single(i => i.name_tag == AssetBundleDef.Tags.DLC002).split_files);
+			Assert.All(infos, i => Assert.Equal(0, i.version));
+		}
+
+		// J41 upload tool: the next upload reads the version file on the server and raises the version of a
+		// pack whose content changed; an unchanged pack keeps its version.
+		[Fact]
+		public void UploadToolRaisesTheVersionOfChangedPacksOnly()
+		{
+			string dir = Platform();
+			Pack(dir, AssetBundleDef.Tags.DLC001, 100, 'a');
+			Pack(dir, AssetBundleDef.Tags.DLC002, 100, 'b');
+			Upload();
+			Pack(dir, AssetBundleDef.Tags.DLC001, 100, 'c');
+			Upload();
+
+			var infos = Version(Path.Combine(dir, AssetBundleDef.TagToSha256(AssetBundleDef.Tags.version)));
+			Assert.Equal(1, infos.Single(i => i.name_tag == AssetBundleDef.Tags.DLC001).version);
+			Assert.Equal(0, infos.Single(i => i.name_tag == AssetBundleDef.Tags.DLC002).version);
 		}
 
 		// ---- set-up ---------------------------------------------------------------------------------
@@ -285,6 +347,48 @@ namespace Game.Tests
 			var go = new GameObject(name);
 			go.transform.SetParent(parent.transform, false);
 			return go;
+		}
+
+		// The build's output folder for the Android packs (named as the tool expects: AssetBundles/<platform
+		// hash>/<pack hash> with its .manifest).
+		string Platform()
+		{
+			string dir = Path.Combine(root_, "AssetBundles", AssetBundleDef.TagToSha256(Network.GetAssetBundlePlatformTag()));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+
+		// A built pack of `size` bytes of `fill`, and its manifest; its file name.
+		static string Pack(string dir, AssetBundleDef.Tags tag, long size, char fill)
+		{
+			string name = AssetBundleDef.TagToSha256(tag);
+			File.WriteAllText(Path.Combine(dir, name), new string(fill, (int)size));
+			File.WriteAllText(Path.Combine(dir, name + ".manifest"), "ManifestFileVersion: 0");
+			return name;
+		}
+
+		// The tool run in the build's folder (the editor's working folder) until it reports the upload done.
+		void Upload()
+		{
+			string cwd = Directory.GetCurrentDirectory();
+			Directory.SetCurrentDirectory(root_);
+			try
+			{
+				log_.Clear();
+				var tool = new GameObject("EditorAssetUpload").AddComponent<EditorAssetUpload>();
+				Assert.True(Engine.RunUntil(() => log_.Contains("Log: Upload Complete!"), 60));
+				UnityEngine.Object.Destroy(tool.gameObject);
+				Engine.RunFrame();
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(cwd);
+			}
+		}
+
+		static AssetBundleInfo[] Version(string path)
+		{
+			return LitJsonMapper.ToObject<AssetBundleVersion>(Cryptography.Load(path, Util.GetStrRand())).params_;
 		}
 
 		// n fingers down for a frame, then lifted.

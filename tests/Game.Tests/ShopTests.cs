@@ -5,6 +5,7 @@ using System.Reflection;
 using app;
 using app.main;
 using ChartboostSDK;
+using GoogleMobileAds.Api;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -31,8 +32,7 @@ namespace Game.Tests
 		// J32: without the billing key the billing service is never set up: the inventory query fails and is
 		// retried up to 10 times, so no pack and no store currency arrive. Though the server opens the shop for
 		// every currency, the currency check keeps it closed (its closed message, no pack listed); nothing is
-		// bought and no receipt is kept. The ad network (J33), chosen from the server's settings and the store
-		// currency, stays unchosen.
+		// bought and no receipt is kept.
 		[Fact]
 		public void DiamondShopStaysClosedWithoutBillingKey()
 		{
@@ -48,7 +48,6 @@ namespace Game.Tests
 				Assert.Null(GameStoreManager.MarketItemList);
 				Assert.Equal(new[] { "*" }, Network.VersionInfo.OpenDiamondCurrency);
 				Assert.False(Network.VersionInfo.CheckOpenCurrency());
-				Assert.False(GeneralAds.CheckInitialize());
 
 				var shop = Field<DiamondShopUI>(scene, "diamond_shop_ui_");
 				scene.OpenDiamondShop();
@@ -69,6 +68,33 @@ namespace Game.Tests
 		}
 
 		// ---- J33 ads ----
+
+		// J33: the title's version check reads the server's ad settings (one network with no disabled list, the
+		// continue offer's rate with no URL list) to its end. The network is chosen from them and the store
+		// currency, which only the billing inventory gives (absent here): with none chosen, five counted plays
+		// show no interstitial on the map, though both networks have one loaded.
+		[Fact]
+		public void NoAdNetworkWithoutStoreCurrency()
+		{
+			InterstitialAd.StandInSetFill("ca-app-pub-0000000000000000/0000000000", true);
+			Chartboost.StandInSetFill(CBLocation.MainMenu, false, true);
+			ServerVersion();
+			Boot(p => p.Flag |= (uint)PlayDataParam.Flags.OPEN_DIAMOND_SHOP);
+			Assert.False(PlayData.IsFlag(PlayDataParam.Flags.OPEN_DIAMOND_SHOP));
+			Assert.Equal(1f, GameManager.GameParam.GetExtAdRate());
+			Assert.True(GoogleAdsManager.IsInterstatialLoaded(AdsDefine.Location.MainMenu));
+
+			for(int i = 0; i < AdsDefine.AD_GAMEPLAY_NUM; ++i)
+			{
+				GeneralAds.AddAdGamePlayCount(1);
+			}
+			Assert.False(GeneralAds.CheckInitialize());
+			Assert.False(GeneralAds.ShowAdGamePlay(AdsDefine.Location.MainMenu));
+			Engine.RunFrames(3);
+			Assert.True(GoogleAdsManager.IsInterstatialLoaded(AdsDefine.Location.MainMenu));
+			Assert.False(ChartboostManager.ActiveInterstitial);
+			Assert.False(Chartboost.isAnyViewVisible());
+		}
 
 		// J33: rewarded videos in the stage select. With an ad loaded (the network had one when the title and
 		// the stage map cached it), the coin video, once agreed to, blocks input while it plays, pays the coin
@@ -207,7 +233,7 @@ namespace Game.Tests
 		}
 
 		// The server's version record (read by the title's version check): this version, the diamond shop open
-		// for every currency, and the ad networks' settings.
+		// for every currency, the ad networks' settings and the continue offer's ad rate.
 		static void ServerVersion()
 		{
 			var version = new Parse.ParseObject(Network.VERSION_CLASS_NAME);
@@ -217,7 +243,7 @@ namespace Game.Tests
 			version["OpenDiamondShop"] = true;
 			version["OpenDiamondCurrency"] = "*";
 			version["CloseDiamondCurrency"] = "";
-			version["Ads"] = "{\"GoogleAds\":{\"priority\":1,\"enable_currency\":[\"*\"],\"disable_currency\":[]},"
+			version["Ads"] = "{\"GoogleAds\":{\"priority\":1,\"enable_currency\":[\"*\"]},"
 				+ "\"ChartBoost\":{\"priority\":2,\"enable_currency\":[\"jpy\"],\"disable_currency\":[]}}";
 			version["ExtParam"] = "{\"Ads\":{\"show_rate\":1}}";
 			Assert.True(version.SaveAsync().Wait(1000));
@@ -254,10 +280,11 @@ namespace Game.Tests
 			{
 				f.SetValue(null, null);
 			}
-			GoogleMobileAds.Api.InterstitialAd.StandInReset();
+			InterstitialAd.StandInReset();
 			Parse.ParseServer.Reset();
 			VersionChecker.SetEnable(true);
 			typeof(GameStoreManager_Android).GetProperty("queryInventoryCount").SetValue(null, 0);
+			((System.Collections.IDictionary)typeof(GeneralAds).GetField("params_", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			var dir = SaveDataManager_BasePath;
 			if(Directory.Exists(dir))
 			{

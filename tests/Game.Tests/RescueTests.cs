@@ -1,0 +1,831 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using app;
+using app.main;
+using Parse;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Rescue (J28-J29): the rescue's timers and standby queue in stage select, and the demo after a
+	// rescue stage. RescueManager, SaveDataManager and CharaCreateDataManager are internal: reached by name.
+	public class RescueTests : IDisposable
+	{
+		const BindingFlags ALL = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+		static readonly Assembly game_ = typeof(GameManager).Assembly;
+		static readonly string[] SAVE_FILES = { "94be7e5ba801cc42.bin", "10f42ac3d038a8a3.bin", "a0bd545a02b8f274.bin",
+			"7b538dd5a4500f1f.bin", Util.StringToUInt32("RescueDatas") + ".bin", Util.StringToUInt32("CharaCreateDatas") + ".bin" };
+		static GameObject prefabs_;		// the prefabs the tests register (inactive, kept across scene loads)
+
+		public RescueTests()
+		{
+			DeleteSaves();
+		}
+
+		public void Dispose()
+		{
+			if(NetworkManager.LoggedIn)
+			{
+				Engine.Run(() => NetworkManager.Logout());
+			}
+			Facebook.Unity.FacebookStandIn.Reset();
+			Engine.Reset();
+			DeleteSaves();
+		}
+
+		// ---- J28 ---------------------------------------------------------------------------------
+
+		// J28: with the rescue open, stage select fills the standby queue from the server, offers the
+		// rescue on the player's stage and it appears; two hours with the game closed count down its
+		// 24 hours (menu bar panel, map icon), 23 more end it, and the finish dialog starts the wait.
+		[Fact]
+		public void RescueAppearsCountsDownAndFinishes()
+		{
+			StartGame();
+			OpenRescue(8);
+			var other = ServerChara("o1", 3).ParseId;
+			var stage = BuildStageSelect();
+			Assert.Contains(other, FillQueue(stage).ConvertAll(c => c.ParseId));
+			Engine.Run(stage.PollingRescue);
+			var dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
+			Assert.Equal(string.Format(TextManager.GetText("MSG_UI_RESCUE_START"), 9), dialog.message_text_.GetComponent<Text>().text);
+			dialog.OnDecide();
+			Assert.Equal(8, (int)Rescue("RescueStageIdx"));
+			Assert.NotNull(Rescue("RescueCharaSprite"));
+			var chara = (CharaCreateDataParam)Rescue("RescueCharaData");
+			stage.OpenRescueInfo();
+			Assert.Equal(CharaCreateUtil.GetCharaNameForIndex(chara.Param.name_index), Field<Text>(stage.rescue_info_ui_, "chara_name_").text);
+
+			PassOffline(TimeSpan.FromHours(2));
+			stage = BuildStageSelect();
+			var panel = OpenMenuBarRescue(stage);
+			Assert.True(Field<GameObject>(panel, "rescueing_menu_").activeSelf);
+			Assert.StartsWith("21:59:", Field<Text>(panel, "rescueing_menu_time_").text);
+			Assert.Equal(chara.ParseId, ((CharaCreateDataParam)Rescue("RescueCharaData")).ParseId);
+			var icon = RescueIcon();
+			Assert.Equal(21, Field<NumberText>(icon, "number_hour").Value);
+			Assert.Equal(59, Field<NumberText>(icon, "number_min").Value);
+			Assert.Same(Rescue("RescueCharaSprite"), icon.CachedImage.sprite);
+
+			PassOffline(TimeSpan.FromHours(23));
+			stage = BuildStageSelect();
+			Engine.Run(stage.PollingRescue);
+			dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
+			Assert.Equal(TextManager.GetText("MSG_UI_RESCUE_FINISH"), dialog.message_text_.GetComponent<Text>().text);
+			dialog.OnDecide();
+			Assert.False((bool)Rescue("HasRescue"));
+			Assert.Equal(-1, (int)Rescue("RescueStageIdx"));
+			Engine.RunFrames(2);
+			panel = OpenMenuBarRescue(stage);
+			Assert.True(Field<GameObject>(panel, "rescue_wait_menu_").activeSelf);
+			Assert.True(Field<Image>(panel, "rescue_wait_time_chk_off_").gameObject.activeSelf);
+			Assert.False(Field<Image>(panel, "rescue_wait_time_chk_on_").gameObject.activeSelf);
+			var force = Field<Button>(panel, "rescue_wait_force_apper_btn_");
+			Assert.False(force.interactable);
+			Assert.Equal(Color.gray, force.GetComponent<Image>().color);
+		}
+
+		// A rescue is offered only once the rescue tutorial is seen, while stage select takes input,
+		// with no rescue present, and after the appear wait, which a request (the tutorial's) skips.
+		[Fact]
+		public void RescueIsOfferedOnlyWhenOpenIdleAndAfterTheWait()
+		{
+			StartGame();
+			((PlayDataParam)Get("app.SaveDataManager", "PlayData")).CurrentStageIdx = 8;
+			var stage = BuildStageSelect();
+			var dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
+			Engine.Run(stage.PollingRescue);
+			Engine.RunFrames(5);
+			Assert.False(dialog.Enable);
+			Assert.True((bool)Rescue("IsEmptyRescueCharaDataStandbyQueue"));
+
+			OpenRescue(8);
+			foreach(var guard in new[] { Field<RectTransform>(stage, "unselectable_").gameObject, Field<GameObject>(stage, "login_bonus_guard_") })
+			{
+				guard.SetActive(true);
+				Engine.Run(stage.PollingRescue);
+				Engine.RunFrames(5);
+				Assert.True((bool)Rescue("IsEmptyRescueCharaDataStandbyQueue"));
+				guard.SetActive(false);
+			}
+			AppearRescue(stage);
+			Engine.Run(stage.PollingRescue);
+			Assert.False(dialog.Enable);
+
+			Rescue("FailureRescue");
+			Assert.True((bool)Rescue("HasRestAppareTime"));
+			Engine.Run(stage.PollingRescue);
+			Assert.False(dialog.Enable);
+			Rescue("RequestAppearRescue");
+			AppearRescue(stage);
+			Assert.False((bool)Rescue("HasRescueRequest"));
+		}
+
+		// Up to stage index 9 the rescue waits on the player's stage; past it, on one of the next two
+		// normal stages within the unlocked block of 50, else on a normal stage already played.
+		[Theory]
+		[InlineData(5, 5, 5)]
+		[InlineData(40, 41, 42)]
+		[InlineData(49, 1, 47)]
+		public void RescueStageFollowsThePlayersStage(int current, int min, int max)
+		{
+			StartGame();
+			OpenRescue(current);
+			AppearRescue(BuildStageSelect());
+			int idx = (int)Rescue("RescueStageIdx");
+			Assert.InRange(idx, min, max);
+			Assert.Equal(MainStageParam.RuleType.NORMAL, GameManager.instance_.GetStageParamRule((uint)idx));
+		}
+
+		// The standby queue takes friends' characters first, up to 8; then others' while there is
+		// room, and presets for the rest; never the player's own or an empty one. The rescue info
+		// names a friend's character's owner.
+		[Fact]
+		public void StandbyQueueTakesFriendsOthersAndPresets()
+		{
+			StartGame();
+			OpenRescue(8);
+			LogIn();
+			var friends = new List<string>();
+			for(int i = 0; i < 9; ++i)
+			{
+				friends.Add(ServerChara("f1", (uint)i).ParseId);
+			}
+			ServerChara("o1", 20);
+			var stage = BuildStageSelect();
+			var queue = FillQueue(stage);
+			Assert.Equal(8, queue.Count);
+			Assert.All(queue, c => Assert.Contains(c.ParseId, friends));
+			AppearRescue(stage);
+			stage.OpenRescueInfo();
+			Assert.True(Field<Text>(stage.rescue_info_ui_, "player_name_").gameObject.activeSelf);
+			Assert.Equal("Friend One", Field<Text>(stage.rescue_info_ui_, "player_name_").text);
+
+			StartGame();
+			OpenRescue(8);
+			LogIn();
+			var manager = game_.GetType("app.CharaCreateDataManager");
+			var mine = (CharaCreateDataParam)Call(manager, "GetMyData", 0);
+			mine.Param.parts[0].parts_index = 1;
+			Engine.Run(() => Call(manager, "SaveMyDatasForServer"));
+			Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(mine.ParseId), 60));
+			var empty = ServerChara("o2", 3, -1).ParseId;
+			var ids = FillQueue(BuildStageSelect(), ServerChara("f1", 1).ParseId, ServerChara("o1", 2).ParseId).ConvertAll(c => c.ParseId);
+			Assert.DoesNotContain(mine.ParseId, ids);
+			Assert.DoesNotContain(empty, ids);
+			Assert.Contains(null, ids);
+		}
+
+		// The rescue's stage sends its character into the main game; a game killed while that stage
+		// was played counts as a failure on the next start (its queue kept); clearing it ends it.
+		[Fact]
+		public void RescueFailsWhenTheGameIsKilledAndEndsOnClear()
+		{
+			StartGame();
+			OpenRescue(8);
+			var stage = BuildStageSelect();
+			AppearRescue(stage);
+			var chara = (CharaCreateDataParam)Rescue("RescueCharaData");
+			var queued = Queue().Count;
+			GameManager.GameParam.SetPlayStage(7);
+			stage.ChangeSceneBattle();
+			Assert.Null(GameManager.GameParam.RescueCharaData);
+			GameManager.GameParam.SetPlayStage(8);
+			stage.ChangeSceneBattle();
+			Assert.Same(chara, GameManager.GameParam.RescueCharaData);
+			Call(Get("app.SaveDataManager", "instance_"), "StageStart", 8, GameParameter.PlayMode.Battle);
+
+			StartGame(false);
+			Assert.False((bool)Rescue("HasRescue"));
+			Assert.True((bool)Rescue("HasRestAppareTime"));
+			Assert.Equal(queued, Queue().Count);
+
+			Rescue("RequestAppearRescue");
+			AppearRescue(BuildStageSelect());
+			chara = (CharaCreateDataParam)Rescue("RescueCharaData");
+			var save = Get("app.SaveDataManager", "instance_");
+			GameManager.GameParam.SetRescueCharaData(chara);
+			Call(save, "StageStart", 8, GameParameter.PlayMode.Battle);
+			Call(save, "StageClear", 8, 100, 1, 0, 0u, PlayerID.None, GameParameter.PlayMode.Battle, chara);
+			Assert.False((bool)Rescue("HasRescue"));
+			StartGame(false);
+			Assert.False((bool)Rescue("HasRescue"));
+			Assert.False((bool)Get(Rescue("RescueInfo"), "MainGamePlaying"));
+		}
+
+		// ---- J29 ---------------------------------------------------------------------------------
+
+		// J29: after the rescue stage the demo plays (its start-up commands show both characters),
+		// then the photo screen: the photo calls the device's screen capture, the frame shows the
+		// date and the names, finish gives the reward (a closed part the rescued character wears)
+		// and the demo hands over to the result.
+		[Fact]
+		public void RescueDemoTakesPhotoShowsFrameGivesRewardAndFinishes()
+		{
+			StartGame();
+			OpenRescue(8);
+			for(int i = 0; i < 8; ++i)
+			{
+				ServerChara("o1", 7, 1, CharaCreatePartsRegion.Hair, 5);
+			}
+			AppearRescue(BuildStageSelect());
+			var demo = BuildMainGame();
+			var ui = Field<RescueDemoUI>(demo, "rescue_demo_ui_");
+			demo.gameObject.SetActive(true);
+			demo.Initialize();
+			var player = demo.GetChild("PlayerChara").gameObject;
+			var rescued = demo.GetChild("RescueChara").gameObject;
+			Assert.False(player.activeSelf || rescued.activeSelf);
+			Assert.True(Engine.RunUntil(() => player.activeSelf && rescued.activeSelf, 60));
+			Assert.Equal(new Vector3(0, 1, -6), demo.GetChild("Camera").localPosition);
+			Assert.True(Engine.RunUntil(() => ui.gameObject.activeSelf, 200));
+			Engine.RunFrame();
+			Assert.Equal((int)EnumMainGameStateMachine.Rescue, MainGameScene.UIStateMachine_.StateMachine.ActiveTargetKey);
+
+			var before = AIRPlugins.LastCapturePath;
+			Click(ui, "PhotoButton");
+			Assert.True(Engine.RunUntil(() => AIRPlugins.LastCapturePath != before, 20));
+			Assert.True(File.Exists(AIRPlugins.LastCapturePath));
+			Assert.True(Engine.RunUntil(() => Field<Button>(ui, "PhotoButton").gameObject.activeSelf, 600));
+			Assert.Equal(1.0f, Time.timeScale);
+
+			Click(ui, "FrameButton");
+			Assert.True(Field<GameObject>(ui, "PhotoFrame").activeSelf);
+			Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), Field<Text>(ui, "RescueDate").text);
+			Assert.Equal(CharaCreateUtil.GetCharaNameForIndex(7), Field<Text>(ui, "RescueCharaName").text);
+			Assert.False(Field<Text>(ui, "RescueCharaFriendName").gameObject.activeSelf);
+
+			var play = (PlayDataParam)Get("app.SaveDataManager", "PlayData");
+			Assert.False(play.IsPartsOpenFlag(CharaCreatePartsRegion.Hair, 5, 0));
+			Click(ui, "FinishButton");
+			Engine.RunFrames(3);
+			var reward = ui.GetComponentInChildren<ConfrimationUI>();
+			Assert.True(reward.Enable);
+			Assert.Equal(TextManager.GetText("MSG_UI_RESCUE_REWARD_PARTS"), reward.message_text_.GetComponent<Text>().text);
+			Assert.NotNull(reward.image_.sprite);
+			reward.GetComponentInChildren<Button>().onClick.Invoke();
+			Assert.True(Engine.RunUntil(() => MainGameScene.EndRescueScene, 30));
+			Assert.True(play.IsPartsOpenFlag(CharaCreatePartsRegion.Hair, 5, 0));
+			Assert.False(ui.gameObject.activeSelf || demo.gameObject.activeSelf);
+		}
+
+		// With every part open there is no part to give: the reward is coins (the reward price). The
+		// frame names a friend's character's owner.
+		[Fact]
+		public void RescueRewardFallsBackToCoinsAndTheFrameNamesTheFriend()
+		{
+			StartGame();
+			OpenRescue(8);
+			LogIn();
+			for(int i = 0; i < 8; ++i)
+			{
+				ServerChara("f1", 7);
+			}
+			AppearRescue(BuildStageSelect());
+			var ui = StartDemo(BuildMainGame());
+			Click(ui, "FrameButton");
+			Assert.True(Field<Text>(ui, "RescueCharaFriendName").gameObject.activeSelf);
+			Assert.Equal("Friend One", Field<Text>(ui, "RescueCharaFriendName").text);
+
+			var play = (PlayDataParam)Get("app.SaveDataManager", "PlayData");
+			for(int region = 0; region < (int)CharaCreatePartsRegion.Max; ++region)
+			{
+				for(int i = 0; i < CharaCreateParams.GetPartsAdvanceParam((CharaCreatePartsRegion)region).param.Length; ++i)
+				{
+					play.SetPartsFlag(PlayDataParam.PartsSaveFlags.Open, (CharaCreatePartsRegion)region, i, 0);
+				}
+			}
+			uint coins = play.Coin;
+			Click(ui, "FinishButton");
+			Assert.True(Engine.RunUntil(() => MainGameScene.EndRescueScene, 30));
+			Assert.Equal(coins + (uint)PriceManager.GetPriceInfo(PriceLabelDef.PRICE_RESCUE_REWARD_COIN).Value, play.Coin);
+			Assert.False(ui.GetComponentInChildren<ConfrimationUI>(true).Enable);
+		}
+
+		// The demo's commands: a bad argument or an unknown command changes nothing; only "true"
+		// shows; the camera's transform names are matched in any case. The turntable turns with a
+		// drag only while the photo screen lets it, not while a photo is taken.
+		[Fact]
+		public void DemoCommandsAndTurntableFollowTheirRules()
+		{
+			StartGame();
+			OpenRescue(8);
+			AppearRescue(BuildStageSelect());
+			var demo = BuildMainGame();
+			var ui = StartDemo(demo);
+			var camera = demo.GetChild("Camera");
+			var player = demo.GetChild("PlayerChara").gameObject;
+			foreach(var bad in new[] { "SetActive:PlayerChara", "SetActive:Nobody:true", "Jump:PlayerChara", "UserCommand:Nothing", "SetCamera:Zoom:1,1,1", "StopSE:SE_OIWAI1" })
+			{
+				demo.StateCommand(bad);
+			}
+			Assert.True(player.activeSelf);
+			demo.StateCommand("SetActive:PlayerChara:yes");
+			Assert.False(player.activeSelf);
+			demo.StateCommand("SetCamera:rotation:0,90,0");
+			demo.StateCommand("SetCamera:SCALE:2,2,2");
+			demo.StateCommand("SetCamera:Position:1,2");
+			Assert.Equal(90f, camera.localEulerAngles.y, 3);
+			Assert.Equal(new Vector3(2, 2, 2), camera.localScale);
+			Assert.Equal(Vector3.zero, camera.localPosition);
+
+			var turntable = demo.GetChild("Rotate");
+			Assert.True(Math.Abs(Drag(turntable)) > 1f);
+			Click(ui, "PhotoButton");
+			Engine.RunFrame();
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(0f, Drag(turntable), 2);
+			Assert.True(Engine.RunUntil(() => Time.timeScale == 1.0f, 600));
+			Assert.True(Math.Abs(Drag(turntable)) > 1f);
+		}
+
+		// ---- the game's set-up, the flows the tests start from, and what scenes and prefabs hold ----
+
+		static void DeleteSaves()
+		{
+			var dir = (string)Get("app.SaveDataManager", "BASE_PATH");
+			foreach(var name in SAVE_FILES)
+			{
+				if(Directory.Exists(dir))
+				{
+					File.Delete(Path.Combine(dir, name));
+				}
+			}
+			if(Directory.Exists(CharaCreateUtil.DOWNLOAD_CHARA_ICON_CACHE_PATH))
+			{
+				Directory.Delete(CharaCreateUtil.DOWNLOAD_CHARA_ICON_CACHE_PATH, true);
+			}
+		}
+
+		// Starts the game (the host's set-up), afresh or from the saves the last run left.
+		static void StartGame(bool fresh = true)
+		{
+			Engine.Reset();
+			SceneManager.ClearScenes();
+			Resources.ClearRegistered();
+			if(fresh)
+			{
+				DeleteSaves();
+				ParseServer.Reset();
+			}
+			// a new process starts with no queue refresh under way
+			Set(game_.GetType("app.RescueManager"), "RefreshingRescueCharaDataStandbyQueue", false);
+			RegisterCharaModels();
+			host.Scenes.Register();
+			SceneManager.LoadScene("Setup");
+			Engine.RunFrames(3);
+		}
+
+		// The save reaches the stage and has seen the rescue tutorial, which opens the rescue.
+		static void OpenRescue(int stage_idx)
+		{
+			((PlayDataParam)Get("app.SaveDataManager", "PlayData")).CurrentStageIdx = (ushort)stage_idx;
+			Call(Get("app.SaveDataManager", "instance_"), "SetTutorialFlag", (int)Tutorials.Rescue);
+		}
+
+		// Time passes with the game closed: the rescue's clocks last ran that long ago (saved so);
+		// then the game starts again from its saves.
+		static void PassOffline(TimeSpan span)
+		{
+			var info = Rescue("RescueInfo");
+			foreach(var clock in new[] { "TimerProcessedTick", "TimerProcessedForceTick" })
+			{
+				Set(info, clock, (long)Get(info, clock) - span.Ticks);
+			}
+			Rescue("Save");
+			StartGame(false);
+		}
+
+		// A player's created character (a pig body, one part if given), as the server holds it.
+		static CharaCreateDataParam ServerChara(string friend_id, uint name_index, int body = 1, CharaCreatePartsRegion region = CharaCreatePartsRegion.Hair, int part = -1)
+		{
+			var chara = new CharaCreateDataParam();
+			chara.FriendId = friend_id;
+			chara.Param.parts[0].parts_index = (short)body;
+			chara.Param.parts[(int)region].parts_index = (short)part;
+			chara.Param.name_index = name_index;
+			var obj = chara.ToParseObject();
+			Engine.Run(() => obj.SaveAsync().Wait());
+			chara.ParseId = obj.ObjectId;
+			return chara;
+		}
+
+		// Stage select fills the queue (it asks when the queue is empty); the queue, which must hold `ids`.
+		static List<CharaCreateDataParam> FillQueue(StageSelectScene stage, params string[] ids)
+		{
+			Engine.Run(stage.PollingRescue);
+			Assert.True(Engine.RunUntil(() => !(bool)Rescue("RefreshingRescueCharaDataStandbyQueue"), 600));
+			var queue = Queue();
+			Assert.All(ids, id => Assert.Contains(id, queue.ConvertAll(c => c.ParseId)));
+			return queue;
+		}
+
+		static List<CharaCreateDataParam> Queue()
+		{
+			return new List<CharaCreateDataParam>((List<CharaCreateDataParam>)Rescue("RescueCharaDataStandbyQueue"));
+		}
+
+		// Stage select offers the rescue (filling the queue first when empty) and the player accepts.
+		static void AppearRescue(StageSelectScene stage)
+		{
+			if((bool)Rescue("IsEmptyRescueCharaDataStandbyQueue"))
+			{
+				FillQueue(stage);
+			}
+			Engine.Run(stage.PollingRescue);
+			var dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
+			Assert.True(dialog.Enable);
+			dialog.OnDecide();
+			Assert.True((bool)Rescue("HasRescue"));
+			Engine.RunFrame();
+		}
+
+		// Facebook login with one friend, through the game's login.
+		static void LogIn()
+		{
+			Facebook.Unity.FacebookStandIn.Reset();
+			Facebook.Unity.FacebookStandIn.AddFriend("f1", "Friend One");
+			Engine.Run(() => NetworkManager.Login());
+			Assert.True(Engine.RunUntil(() => NetworkManager.LoggedIn, 600));
+		}
+
+		// The main game hands over to the demo, which plays until its photo screen shows.
+		static RescueDemoUI StartDemo(MainRescue demo)
+		{
+			var ui = Field<RescueDemoUI>(demo, "rescue_demo_ui_");
+			demo.gameObject.SetActive(true);
+			demo.Initialize();
+			Assert.True(Engine.RunUntil(() => ui.gameObject.activeSelf, 200));
+			Engine.RunFrame();
+			return ui;
+		}
+
+		// A mouse drag to the right; how far (degrees about the up axis) it turned the turntable once
+		// its swing has died down.
+		static float Drag(Transform turntable)
+		{
+			Engine.RunFrames(30);
+			var before = turntable.eulerAngles.y;
+			Input.SetMouse(new Vector3(100, 100, 0), true);
+			Engine.RunFrame();
+			Input.SetMouse(new Vector3(140, 100, 0), true);
+			Engine.RunFrames(2);
+			Input.SetMouse(new Vector3(140, 100, 0), false);
+			Engine.RunFrames(30);
+			return Mathf.Repeat(turntable.eulerAngles.y - before + 180f, 360f) - 180f;
+		}
+
+		static void Click(object ui, string button)
+		{
+			Field<Button>(ui, button).onClick.Invoke();
+		}
+
+		// Loads stage select as its scene file holds it (each panel a child carrying its script); the
+		// stage map sits under an inactive object: its part here is the PollingRescue call the test makes.
+		static StageSelectScene BuildStageSelect()
+		{
+			StageSelectScene scene = null;
+			SceneManager.AddScene("StageSelect", () =>
+			{
+				var root = new GameObject("StageSelect");
+				root.AddComponent<app.Scene>().tag_ = SceneTags.StageSelect;
+				scene = root.AddComponent<StageSelectScene>();
+				Fill(scene, 1);
+				Fill(Field<Component>(scene, "confrimation_nobtn_ui_"), 1);
+				Fill(Field<Component>(scene, "rescue_info_ui_"), 1);
+				Fill(Field<Component>(scene, "menubar_ui_"), 2);
+				var panel = Field<RescueConditionsUI>(Field<MenuBarUI>(scene, "menubar_ui_"), "rescue_ui_");
+				Field<Button>(panel, "rescue_wait_force_apper_btn_").gameObject.AddComponent<Image>();
+				SetField(scene.stage_select_ui_, "chara_select_pic_", Prefab(root, "CharaSelectPic").AddComponent<Image>());
+				foreach(var name in new[] { "login_bonus_guard_", "chara_select_guard_", "chara_create_guard_", "miss_touch_guard_" })
+				{
+					Field<GameObject>(scene, name).SetActive(false);
+				}
+				foreach(var name in new[] { "unselectable_", "background_", "pause_background_" })
+				{
+					Field<RectTransform>(scene, name).gameObject.SetActive(false);
+				}
+				Field<RectTransform>(scene, "pause_background_").gameObject.AddComponent<Image>();
+				// counters that draw with number sprites (not part of this fixture) stay still
+				foreach(var name in new[] { "ad_reward_price_", "life_ui_", "coin_ui_", "diamond_ui_" })
+				{
+					Field<MonoBehaviour>(scene, name).enabled = false;
+				}
+				var map_off = Prefab(root, "StageMap");
+				map_off.SetActive(false);
+				scene.stage_select_ui_.transform.SetParent(map_off.transform, false);
+			});
+			SceneManager.LoadScene("StageSelect", LoadSceneMode.Additive);
+			Engine.RunFrames(2);
+			return scene;
+		}
+
+		// The stage map's rescue icon prefab (its number counters draw with sprites that are not part
+		// of this fixture: only their values are read).
+		static RescueIcon RescueIcon()
+		{
+			var go = new GameObject("RescueIcon");
+			go.SetActive(false);
+			var icon = go.AddComponent<RescueIcon>();
+			Fill(icon, 1);
+			foreach(var number in icon.GetComponentsInChildren<NumberText>(true))
+			{
+				number.enabled = false;
+			}
+			go.SetActive(true);
+			Engine.RunFrame();
+			return icon;
+		}
+
+		static RescueConditionsUI OpenMenuBarRescue(StageSelectScene scene)
+		{
+			scene.OpenMenubar();
+			Engine.RunFrame();
+			return Field<RescueConditionsUI>(Field<MenuBarUI>(scene, "menubar_ui_"), "rescue_ui_");
+		}
+
+		// The main game's scene at the end of a rescue stage, with what the demo uses of its scene
+		// file: the scene script (stopped: playing the stage is the main game's job), its UI state
+		// machine, effect, character and field managers, and the rescue demo prefab (MainRescue with
+		// camera, turntable and user commands; the photo screen; the player's puck; the demo motions).
+		static MainRescue BuildMainGame()
+		{
+			var puck = Prefab(prefabs_, "puck_001");
+			puck.AddComponent<Animator>();
+			puck.AddComponent<Rigidbody>();
+			Resources.Register("char/puck/puck_001/puck_001", puck);
+			Resources.Register("Rescue/puck/puck_001/puck_001", new AnimatorControllerStandIn("puck_001").AddState("anim", null).AddState("joy", "JoyTrigger"));
+			var clip = new AnimationClip { length = 0.5f };
+			var controller = new AnimatorControllerStandIn("demo")
+				.AddState("anim com", null, Behaviour<RescueDemoState>()).AddState("anim demo", null, Behaviour<RescueDemoState>())
+				.AddState("demo end", null, Behaviour<RescueDemoState>()).AddState("to result", "Exit Trigger", Behaviour<RescueDemoState>())
+				.SetClip("anim com", clip, "anim demo").SetClip("anim demo", clip, "demo end");
+			foreach(var name in new[] { "rescue_demo_001", "rescue_demo_002", "rescue_demo_003" })
+			{
+				Resources.Register("Rescue/demo/" + name + "/" + name, controller);
+			}
+			MainRescue demo = null;
+			SceneManager.AddScene("MainGame", () =>
+			{
+				var root = new GameObject("MainGame");
+				root.AddComponent<app.Scene>().tag_ = SceneTags.MainGame;
+				var scene = root.AddComponent<MainGameScene>();
+				scene.enabled = false;
+				var ui = StateMachine<EnumMainGameStateMachine>(Prefab(root, "UI"), state => null);
+				SetField(scene, "ui_state_machine_", ui.AddComponent<UIStateMachineMainScene>());
+				var chara_mng = Prefab(root, "CharaManager").AddComponent<CharaManager>();
+				chara_mng.enabled = false;
+				SetField(chara_mng, "player_root_", Prefab(chara_mng.gameObject, "PlayerRoot"));
+				SetField(scene, "chara_mng", chara_mng);
+				var field_mng = Prefab(root, "FieldManager").AddComponent<FieldManager>();
+				field_mng.enabled = false;
+				SetField(field_mng, "field_ins_", Prefab(field_mng.gameObject, "Field").AddComponent<MainFieldParam>());
+				SetField(scene, "field_mng", field_mng);
+
+				var rescue = Prefab(root, "Rescue");
+				rescue.SetActive(false);
+				rescue.AddComponent<Animator>();
+				demo = rescue.AddComponent<MainRescue>();
+				SetField(demo, "camera_", Prefab(rescue, "Camera").AddComponent<Camera>());
+				SetField(demo, "rotate_", Prefab(rescue, "Rotate").AddComponent<RescueCameraController>().transform);
+				var commands = ScriptableObject.CreateInstance<MainRescueUserCommands>();
+				commands.DefineUserCommands = new[]
+				{
+					new MainRescueUserCommands.UserCommandInfo { name = "StartupDemo", commands = new[] { "SetActive:Camera:true", "SetCamera:Position:0,1,-6", "UserCommand:ShowCharas", "ChangeMotion:PlayerChara:JoyTrigger" } },
+					new MainRescueUserCommands.UserCommandInfo { name = "ShowCharas", commands = new[] { "SetActive:PlayerChara:true", "SetActive:RescueChara:true" } },
+				};
+				SetField(demo, "UserCommandData", commands);
+
+				// the photo screen: its reward states open the reward dialog, whose button closes it
+				// and moves on to Finish
+				var photo = Prefab(root, "RescueDemoUI");
+				photo.SetActive(false);
+				var dialog = Prefab(photo, "RewardDialog").AddComponent<ConfrimationUI>();
+				dialog.gameObject.SetActive(false);
+				Fill(dialog, 1);
+				StateMachine<EnumRescueStateMachine>(photo, state => state == EnumRescueStateMachine.RewardParts || state == EnumRescueStateMachine.RewardCoin ? dialog.gameObject : null);
+				var state_machine = photo.AddComponent<RescueStateMachineBase>();
+				SetField(state_machine, "auto_initialize_", true);
+				SetField(state_machine, "setup_state_", EnumRescueStateMachine.Photo);
+				var ok = Prefab(dialog.gameObject, "OK").AddComponent<Button>();
+				ok.onClick.AddListener(dialog.OnDecide);
+				ok.onClick.AddListener(state_machine.ChangeStateFinishOverWrite);
+				var demo_ui = photo.AddComponent<RescueDemoUI>();
+				Fill(demo_ui, 1);
+				Prefab(Field<Button>(demo_ui, "FrameButton").gameObject, "Label").AddComponent<Text>();
+				Field<Button>(demo_ui, "PhotoButton").onClick.AddListener(demo_ui.OnPhotoButton);
+				Field<Button>(demo_ui, "FrameButton").onClick.AddListener(demo_ui.OnFrameButton);
+				Field<Button>(demo_ui, "FinishButton").onClick.AddListener(demo_ui.OnFinishButton);
+				SetField(demo, "rescue_demo_ui_", demo_ui);
+
+				var effect = Prefab(root, "Effect");
+				effect.AddComponent<Animator>();
+				var main_effect = effect.AddComponent<MainEffect>();
+				SetField(main_effect, "rescue_", demo);
+				Fill(main_effect, 1);
+				var lights = new MeshRenderer[3];
+				var commend = new GameObject[3];
+				for(int i = 0; i < 3; ++i)
+				{
+					lights[i] = Prefab(effect, "SpotLight" + i).AddComponent<MeshRenderer>();
+					commend[i] = Prefab(prefabs_, "Commend" + i);
+				}
+				SetField(main_effect, "spot_lights_", lights);
+				SetField(main_effect, "commend_prefabs_", commend);
+				Field<MeshRenderer>(main_effect, "border_renderer_").sharedMaterial = new Material();
+				SetField(scene, "effect_", main_effect);
+			});
+			SceneManager.LoadScene("MainGame", LoadSceneMode.Additive);
+			Engine.RunFrame();
+			// the main game's part up to the demo: the stage start, and the cage's report of the rescue
+			MainGameScene.UsePlayer = PlayerID.puck_001;
+			MainGameScene.EndRescueScene = false;
+			MainGameScene.RescueSuccess = true;
+			MainGameScene.UIStateMachine_.Initialize();
+			Engine.RunFrames(2);
+			return demo;
+		}
+
+		// A UI state machine over the states of T (its animator controller: a state and trigger each)
+		// and what each state opens.
+		static GameObject StateMachine<T>(GameObject go, Func<T, GameObject> target) where T : Enum
+		{
+			var controller = new AnimatorControllerStandIn(typeof(T).Name).AddState("Entry", null);
+			var pairs = new List<UIStateMachine.ValuePair>();
+			foreach(T state in Enum.GetValues(typeof(T)))
+			{
+				if(state.ToString() != "Max")
+				{
+					controller.AddState(state.ToString(), state + "Trigger", Behaviour<UIState>());
+					pairs.Add(new UIStateMachine.ValuePair(Convert.ToInt32(state), target(state)));
+				}
+			}
+			go.AddComponent<Animator>().runtimeAnimatorController = controller;
+			go.AddComponent<UIStateMachine>().fake_dictionary_ = pairs;
+			return go;
+		}
+
+		static StateMachineBehaviour Behaviour<T>() where T : StateMachineBehaviour
+		{
+			return ScriptableObject.CreateInstance<T>();
+		}
+
+		// The created characters' models as their prefabs hold them: the base, each body (human, pig,
+		// cat, bird), head and part, the capture preset and dummy heads that take their pictures, and
+		// what the rescue demo adds (shade, trail, the bodies' demo motions).
+		static void RegisterCharaModels()
+		{
+			var holder = prefabs_ = new GameObject("Prefabs");
+			holder.SetActive(false);
+			UnityEngine.Object.DontDestroyOnLoad(holder);
+			Resources.Register("char/create/common/body_base", Prefab(holder, "body_base").AddComponent<Animator>().gameObject);
+			for(int region = 0; region < (int)CharaCreatePartsRegion.Max; ++region)
+			{
+				for(int i = 0; i < (region == 0 ? (int)CharaCreatePartsParam.BodyType.Max : 30); ++i)
+				{
+					var name = (CharaCreatePartsRegion)region + "_" + i.ToString("D4");
+					var part = Prefab(holder, name);
+					Prefab(part, "model");
+					part.AddComponent<MeshRenderer>().material = new Material { mainTexture = new Texture2D(1, 1) };
+					var property = Field<CharaCreatePartsProperty>(part.AddComponent<CharaCreateParts>(), "property_");
+					property.color_variation_ = new CharaCreatePartsProperty.CozenmeNextions[8];
+					for(int c = 0; c < 8; ++c)
+					{
+						property.color_variation_[c] = new CharaCreatePartsProperty.CozenmeNextions { colors = new[] { Color.white } };
+					}
+					var path = "char/create/" + (CharaCreatePartsRegion)region + "/" + name;
+					if(region == 0)
+					{
+						var origin = Prefab(part, "origin");
+						Prefab(Prefab(origin, "body"), "parts_body");
+						Prefab(Prefab(origin, "head"), "parts_head");
+						var body = part.AddComponent<CharaCreatePartsBody>();
+						SetField(body, "origin_node_", origin);
+						SetField(body, "body_type_", (CharaCreatePartsParam.BodyType)i);
+						path += "/" + name;
+						var lower = name.ToLower();
+						Resources.Register("char/create/body/" + lower + "/shade", Prefab(holder, "shade"));
+						Resources.Register("Rescue/puck/puck_create/" + lower + "/" + lower, new AnimatorControllerStandIn(lower).AddState("anim", null));
+						var head = Prefab(holder, "head_" + i.ToString("D4"));
+						Prefab(head, "model").AddComponent<MeshRenderer>();
+						head.AddComponent<CharaCreatePartsHead>();
+						Resources.Register("char/create/common/head/" + head.name, head);
+					}
+					Resources.Register(path, part);
+				}
+			}
+			foreach(var name in new[] { "char_create_head", "char_create_head_hair_parts" })
+			{
+				Resources.Register("char/create/common/" + name, Prefab(holder, name));
+			}
+			var trail = Prefab(holder, "Trail");
+			trail.AddComponent<TrailRenderer>().material = new Material();
+			Resources.Register("char/puck/puck_create/Trail", trail);
+			var capture = Prefab(holder, "ModelCapturePreset").AddComponent<ModelCaptureProoperty>();
+			capture.capture_camera_ = Prefab(capture.gameObject, "camera").AddComponent<Camera>();
+			capture.model_parent_ = Prefab(capture.gameObject, "model").transform;
+			capture.bill_board_background_ = Prefab(capture.gameObject, "background").AddComponent<CameraBillboard>();
+			capture.bill_board_background_.Camera = capture.capture_camera_;
+			Resources.Register("Enviroment/ModelCapturePreset", capture.gameObject);
+		}
+
+		static GameObject Prefab(GameObject parent, string name)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		// Gives each empty object field that a scene file sets (public or [SerializeField]) a child
+		// carrying that type, down to `depth` levels.
+		static void Fill(Component target, int depth)
+		{
+			for(var type = target.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+			{
+				foreach(var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					var ft = field.FieldType;
+					if(!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) as UnityEngine.Object != null)
+					{
+						continue;
+					}
+					if(ft == typeof(GameObject))
+					{
+						field.SetValue(target, Prefab(target.gameObject, field.Name));
+					}
+					else if(typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0)
+					{
+						var child = Prefab(target.gameObject, field.Name);
+						var c = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+						field.SetValue(target, c);
+						if(c is MonoBehaviour)
+						{
+							Fill(c, depth - 1);
+						}
+					}
+				}
+			}
+		}
+
+		// ---- members by name: the game's internal managers, and the fields a scene file sets -------
+
+		static object Rescue(string member)
+		{
+			return Get(game_.GetType("app.RescueManager"), member);
+		}
+
+		// A property, field or argument-less method of an object; of a type (or type name): a static one.
+		static object Get(object target, string member)
+		{
+			var type = target as Type ?? (target is string ? game_.GetType((string)target) : target.GetType());
+			target = target is Type || target is string ? null : target;
+			var method = type.GetMethod(member, ALL, null, Type.EmptyTypes, null);
+			var property = type.GetProperty(member, ALL);
+			return method != null ? method.Invoke(target, null) : property != null ? property.GetValue(target) : type.GetField(member, ALL).GetValue(target);
+		}
+
+		static void Set(object target, string member, object value)
+		{
+			var type = target as Type ?? target.GetType();
+			target = target is Type ? null : target;
+			var property = type.GetProperty(member, ALL);
+			if(property != null)
+			{
+				property.SetValue(target, value);
+			}
+			else
+			{
+				type.GetField(member, ALL).SetValue(target, value);
+			}
+		}
+
+		static object Call(object target, string method, params object[] args)
+		{
+			var type = target as Type ?? target.GetType();
+			return type.GetMethod(method, ALL).Invoke(target is Type ? null : target, args);
+		}
+
+		static T Field<T>(object target, string name)
+		{
+			for(var type = target.GetType(); type != null; type = type.BaseType)
+			{
+				var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if(field != null)
+				{
+					return (T)field.GetValue(target);
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, name);
+		}
+
+		static void SetField(object target, string name, object value)
+		{
+			host.Scenes.SetField(target, name, value);
+		}
+	}
+}
