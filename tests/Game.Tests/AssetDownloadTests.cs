@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.NetWorld;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -101,7 +102,7 @@ namespace Game.Tests
 
 		GameObject Window(string name)
 		{
-			return Get<GameObject>(scene_, name);
+			return Field<GameObject>(scene_, name);
 		}
 
 		// The download is over and the game moves on to the story (the first scene of a new player).
@@ -130,7 +131,7 @@ namespace Game.Tests
 			Assert.Equal(Pack("B1"), File.ReadAllBytes(Path.Combine(CACHE, PACK_B)));
 			Assert.True(File.Exists(scene_.GetLocalVersionCachePath()));
 			Assert.False(Directory.Exists(Path.Combine(CACHE, "tmp")));
-			Assert.Equal("100%", Get<Text>(scene_, "percent_text_").text);
+			Assert.Equal("100%", Field<Text>(scene_, "percent_text_").text);
 			Assert.False(Window("network_error_window_").activeSelf);
 		}
 

@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 using NL = app.CharaCreateParams.NameLanguage;
 using St = app.EnumCharacterCreateStateMachine;
 using R = app.CharaCreatePartsRegion;
@@ -207,14 +208,14 @@ namespace Game.Tests
 			for(var tab = Tab.Hair; tab < Tab.Max; ++tab)
 			{
 				var region = CharaCreatePartsParam.GetTabsToRegion(tab);
-				int index = Enumerable.Range(0, 32).First(i => PlayData().IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, region, i));
+				int index = Enumerable.Range(0, 32).First(i => PlayData.IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, region, i));
 				CCS.ChangeParts(tab, index, -1);
 				var part = CCS.BaseBody.FindParts(tab);
 				Assert.Equal(region, part.SharedInfo.region);
 				Assert.Equal(index, part.SharedInfo.parts_index);
 				var node = region == R.Clothes ? CharaCreatePartsParentNodes.Body : CharaCreatePartsParentNodes.Head;
 				Assert.Same(CCS.BaseBody.GetPartsParentNode(node), part.transform.parent.gameObject);
-				Assert.True(PlayData().IsPartsFlag(PS.Buy, region, index, CCS.Param.parts[(int)tab].color_index));
+				Assert.True(PlayData.IsPartsFlag(PS.Buy, region, index, CCS.Param.parts[(int)tab].color_index));
 			}
 		}
 
@@ -294,7 +295,7 @@ namespace Game.Tests
 		public void PartIsBoughtInTheShop()
 		{
 			Boot();
-			PlayData().SetPartsFlag(PS.OpenNotBuy, R.Eye, 4, 1);
+			PlayData.SetPartsFlag(PS.OpenNotBuy, R.Eye, 4, 1);
 			var play = SetMoney(1000, 0);
 			OpenScene(false);
 			CCS.StateMachine.ChangeStatePartsShopStack();
@@ -357,12 +358,10 @@ namespace Game.Tests
 			return m.Invoke(m.IsStatic ? null : type.GetProperty("instance_").GetValue(null), args);
 		}
 
-		static PlayDataParam PlayData() => (PlayDataParam)GAME.GetType("app.SaveDataManager").GetProperty("PlayData").GetValue(null);
-
 		// The player's coins and free diamonds, saved (the game re-reads diamonds from the save).
 		static PlayDataParam SetMoney(uint coin, uint diamond)
 		{
-			var play = PlayData();
+			var play = PlayData;
 			play.Coin = coin;
 			play.DiamondFree = diamond;
 			play.DiamondPay = 0;
@@ -371,8 +370,6 @@ namespace Game.Tests
 		}
 
 		static int Active => CCS.StateMachine.StateMachine.ActiveTargetKey;
-
-		static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, ANY).GetValue(target);
 
 		// A press on a button the player can press.
 		static void Click(Component c)
@@ -388,15 +385,7 @@ namespace Game.Tests
 		// the rescue data and the part icon cache.
 		static void Clean()
 		{
-			var paths = GAME.GetType("app.SaveDataManager").GetFields(ANY)
-				.Where(f => f.FieldType == typeof(string) && f.Name.EndsWith("_PATH") && !f.Name.EndsWith("BASE_PATH"))
-				.Select(f => (string)f.GetValue(null)).ToList();
-			paths.AddRange(new[] { "CharaCreateDatas", "RescueDatas", "NetwrokRequestedTime" }
-				.Select(n => Sdm("BASE_PATH") + "/" + Util.StringToUInt32(n) + ".bin"));
-			foreach(var path in paths.Where(File.Exists))
-			{
-				File.Delete(path);
-			}
+			DeleteSaves();
 			if(Directory.Exists(CharaCreateUtil.ICON_CACHE_PATH))
 			{
 				Directory.Delete(CharaCreateUtil.ICON_CACHE_PATH, true);
@@ -442,7 +431,7 @@ namespace Game.Tests
 			head_panel_.gameObject.SetActive(false);
 			hair_panel_.gameObject.SetActive(true);
 			Engine.RunFrame();
-			int owned = Enumerable.Range(0, hair + 1).Count(i => PlayData().IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, R.Hair, i));
+			int owned = Enumerable.Range(0, hair + 1).Count(i => PlayData.IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, R.Hair, i));
 			Click(Icons(hair_panel_).GetChild(owned - 1));
 			Assert.Equal(hair, CCS.Param.parts[(int)HAIR].parts_index);
 			Assert.Equal(HAIR, CCS.SelectedTab);
@@ -459,15 +448,6 @@ namespace Game.Tests
 		static T Add<T>(string name, Transform parent, params Type[] types) where T : Component
 		{
 			return Go(name, parent, types.Concat(new[] { typeof(RectTransform), typeof(T) }).ToArray()).GetComponent<T>();
-		}
-
-		static T Set<T>(T target, params object[] fields) where T : Component
-		{
-			for(int i = 0; i < fields.Length; i += 2)
-			{
-				host.Scenes.SetField(target, (string)fields[i], fields[i + 1]);
-			}
-			return target;
 		}
 
 		GameObject Prefab(string path, string name, params Type[] types)
@@ -526,15 +506,8 @@ namespace Game.Tests
 			capture.bill_board_background_ = Go("bg", capture.transform, typeof(CameraBillboard)).GetComponent<CameraBillboard>();
 			capture.bill_board_background_.Camera = capture.capture_camera_;
 
-			Resources.Register(NumberSprites.IMAGE_PREFAB_PATH, Add<Image>("NumberTextImage", prefabs_).transform);
+			RegisterNumberArt();
 			var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
-			foreach(NumberTextDef.Type type in Enum.GetValues(typeof(NumberTextDef.Type)))
-			{
-				for(int i = 0; i < 10; ++i)
-				{
-					Resources.Register(NumberSprites.SPRITE_ROOT + type + "/" + i, sprite);
-				}
-			}
 			ui_ = ScriptableObject.CreateInstance<CharaCreateUIPrefabs>();
 			ui_.PartsSelectIconBase = Add<Button>("Icon", prefabs_, typeof(Image)).gameObject;
 			ui_.PartsSelectIconClose = Add<Image>("Close", prefabs_).gameObject;

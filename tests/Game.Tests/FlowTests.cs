@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using app;
 using Parse;
@@ -8,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -137,7 +137,7 @@ namespace Game.Tests
 			Click("Default/StartButton");
 			Engine.RunFrames(2);
 			Click("PolicyDialog/AcceptButton");
-			Assert.True(SaveDataManagerPlayData().IsFlag(PlayDataParam.Flags.POLICY));
+			Assert.True(PlayData.IsFlag(PlayDataParam.Flags.POLICY));
 			Assert.Equal(SceneTags.StageSelect, GameManager.NextScene);
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect, 120));
 			Assert.True(TitleScene.instance_ == null);
@@ -183,7 +183,7 @@ namespace Game.Tests
 		public void StoryEndGoesToTitleFirstThenStageSelect()
 		{
 			Assert.True(host.Scenes.BootTo(SceneTags.Story, 30));
-			Assert.True(SaveDataManagerPlayData().IsFlag(PlayDataParam.Flags.STORY));
+			Assert.True(PlayData.IsFlag(PlayDataParam.Flags.STORY));
 			Engine.Run(() => StoryScene.instance_.close_button_.onClick.Invoke());
 			Assert.Equal(SceneTags.Title, GameManager.NextScene);
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title, 120));
@@ -219,30 +219,13 @@ namespace Game.Tests
 			Engine.RunFrames(2);
 		}
 
-		static readonly Type save_data_manager_ = typeof(GameManager).Assembly.GetType("app.SaveDataManager");
-
-		static PlayDataParam SaveDataManagerPlayData()
-		{
-			return (PlayDataParam)save_data_manager_.GetProperty("PlayData").GetValue(null);
-		}
-
 		// Nothing running (the game saves as it ends), no save files, an empty server, an unmodified device.
 		static void Clean()
 		{
 			Engine.Reset();
 			AIRPlugins.StandInSetModified(false);
 			ParseServer.Reset();
-			foreach(string name in new[] { "BASE_PATH", "OLD_BASE_PATH" })
-			{
-				var dir = (string)save_data_manager_.GetField(name).GetValue(null);
-				if(Directory.Exists(dir))
-				{
-					foreach(string file in Directory.GetFiles(dir, "*.bin"))
-					{
-						File.Delete(file);
-					}
-				}
-			}
+			DeleteSaves();
 		}
 	}
 }

@@ -5,6 +5,7 @@ using app;
 using app.main;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -17,7 +18,7 @@ namespace Game.Tests
 		{
 			Engine.Reset();
 			Resources.ClearRegistered();
-			MainStage.DeleteSaves();
+			DeleteSaves();
 		}
 
 		static Gimmick Spawned(uint local_id)
@@ -161,11 +162,11 @@ namespace Game.Tests
 			var hostage = m.RegisterPuck(PlayerID.puck_005);
 			var cage = m.EnemyPrefab(1);
 			cage.gameObject.AddComponent<EnemyCage>();
-			MainStage.Set(cage.GetComponent<EnemyCage>(), "item_joint_", MainStage.Go("Joint", cage.gameObject));
+			Set(cage.GetComponent<EnemyCage>(), "item_joint_", MainStage.Go("Joint", cage.gameObject));
 			var wave = m.Wave(0, cage);
 			var action = wave.transform.GetChild(0).gameObject.AddComponent<ActionCage>();
-			MainStage.Set(action, "hostage_res_", hostage.gameObject);
-			MainStage.Set(action, "items_", MainStage.Random(m.coin_));
+			Set(action, "hostage_res_", hostage.gameObject);
+			Set(action, "items_", MainStage.Random(m.coin_));
 			m.Load();
 			MainStage.Play();
 			var freed = MainGameScene.CharaMng.PlayerList.Single(p => p.entity_.IsState(MainEntity.State.Hostage));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using app;
 using app.main;
@@ -8,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -18,16 +18,6 @@ namespace Game.Tests
 		public static MainStage current_;
 		public GameObject store_, stage_, node_;
 		public GameObject coin_, diamond_, life_, fever_fruit_, bomb_, bumper_, pig_, steroid_, sbomb_, block_;
-
-		// Sets serialized fields (name, value pairs) as the scene or prefab file does.
-		public static T Set<T>(T target, params object[] fields)
-		{
-			for(int i = 0; i < fields.Length; i += 2)
-			{
-				host.Scenes.SetField(target, (string)fields[i], fields[i + 1]);
-			}
-			return target;
-		}
 
 		public static GameObject Go(string name, GameObject parent, params Type[] components)
 		{
@@ -79,11 +69,6 @@ namespace Game.Tests
 		// SaveDataManager is internal to the game: its data and files through reflection.
 		static readonly Type save_ = typeof(GameManager).Assembly.GetType("app.SaveDataManager");
 
-		public static PlayDataParam PlayData
-		{
-			get { return (PlayDataParam)save_.GetProperty("PlayData").GetValue(null); }
-		}
-
 		// The play data as the save file holds it.
 		public static PlayDataParam LoadSave()
 		{
@@ -100,21 +85,6 @@ namespace Game.Tests
 			Assert.True((bool)save_.GetMethod("Save").Invoke(null, new object[] { false, true }));
 		}
 
-		public static void DeleteSaves()
-		{
-			var dir = (string)save_.GetField("BASE_PATH").GetValue(null);
-			foreach(var file in Directory.Exists(dir) ? Directory.GetFiles(dir) : new string[0])
-			{
-				try
-				{
-					File.Delete(file);
-				}
-				catch(IOException)
-				{
-				}
-			}
-		}
-
 		// ---- prefabs ----
 
 		public MainStage()
@@ -127,14 +97,7 @@ namespace Game.Tests
 			Resources.Register("Field/CollisionPlane", Go("CollisionPlane", store_));
 			Resources.Register("Stage/Parts/Item/ItemBarricade", Go("ItemBarricade", store_));
 			// NumberText's digit and sprites, an effect for each EffectDef.Type, the score popup
-			Resources.Register(NumberSprites.IMAGE_PREFAB_PATH, Go("Digit", store_, typeof(RectTransform), typeof(Image)).transform);
-			for(var type = (NumberTextDef.Type)0; type < NumberTextDef.Type.Max; ++type)
-			{
-				for(int i = 0; i < 10; ++i)
-				{
-					Resources.Register(NumberSprites.SPRITE_ROOT + type + "/" + i, Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), Vector2.zero));
-				}
-			}
+			RegisterNumberArt();
 			var effect = Go("Effect", store_, typeof(ParticleSystem));
 			for(var type = (EffectDef.Type)0; type < EffectDef.Type.Max; ++type)
 			{
@@ -521,7 +484,7 @@ namespace Game.Tests
 		{
 			Engine.Reset();
 			Resources.ClearRegistered();
-			MainStage.DeleteSaves();
+			DeleteSaves();
 		}
 
 		// J20: MainGameScene.Initialize loads the stage prefab, sets the rule and its mission, spawns the
@@ -530,10 +493,10 @@ namespace Game.Tests
 		public void J20_StageStartsWithRuleMissionPuckLivesAndBoosts()
 		{
 			var m = MainStage.CreateWithWave(MainStageParam.RuleType.EnemyDestroy, BoostItemID.LifeUp, BoostItemID.ScorePlus);
-			int lives = MainStage.PlayData.Life;
+			int lives = PlayData.Life;
 			m.Load();
 
-			Assert.Equal(lives - 1, MainStage.PlayData.Life);
+			Assert.Equal(lives - 1, PlayData.Life);
 			Assert.Equal(MainStageParam.RuleType.EnemyDestroy, MainGameScene.StageParam.Rule);
 			Assert.Equal(1, MainGameScene.Rule.MissionCount);
 			Assert.Equal(2, MainGameScene.Rule.GetMission(0).complete_target_);
@@ -759,7 +722,7 @@ namespace Game.Tests
 			var m = MainStage.CreateWithWave();
 			m.Load();
 			MainStage.Play();
-			uint diamonds = MainStage.PlayData.Diamond;
+			uint diamonds = PlayData.Diamond;
 			MainStage.KillAll();
 			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
 
@@ -770,14 +733,14 @@ namespace Game.Tests
 			Assert.True(saved.IsRank3BonusFlag(1));
 			uint bonus = (uint)PriceManager.GetPriceInfo(2449470891u).Value;
 			Assert.True(bonus > 0);
-			Assert.Equal(diamonds + bonus, MainStage.PlayData.Diamond);
+			Assert.Equal(diamonds + bonus, PlayData.Diamond);
 			Assert.True(MainGameScene.UIMng.ResultWin.transform.Find("DiamondPlus").gameObject.activeSelf);
 
 			MainGameScene.instance.Restart();
 			MainStage.Play();
 			MainStage.KillAll();
 			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
-			Assert.Equal(diamonds + bonus, MainStage.PlayData.Diamond);
+			Assert.Equal(diamonds + bonus, PlayData.Diamond);
 			Assert.False(MainGameScene.UIMng.ResultWin.transform.Find("DiamondPlus").gameObject.activeSelf);
 		}
 
@@ -806,7 +769,7 @@ namespace Game.Tests
 			Assert.Equal((int)EnumMainGameStateMachine.DiamondConfrim, machine.ActiveTargetKey);
 			MainGameScene.UIMng.PriceConfrim.OnDecide();
 			Engine.RunFrames(2);
-			Assert.Equal(50u - (uint)PriceManager.GetPriceInfo(2193663259u).Value, MainStage.PlayData.Diamond);
+			Assert.Equal(50u - (uint)PriceManager.GetPriceInfo(2193663259u).Value, PlayData.Diamond);
 			Assert.Equal(MainGameScene.GameState.Play, MainGameScene.NowState);
 			Assert.Equal(1, MainGameScene.Life);
 			Assert.Equal(1, MainGameScene.ContinueCount);
@@ -826,15 +789,15 @@ namespace Game.Tests
 			Engine.RunUntil(() => MainGameScene.NowState != MainGameScene.GameState.Play, 200);
 			Assert.Equal(EnumMainGameStateMachine.ResultLose, MainStage.Outcome());
 
-			MainStage.PlayData.Life = 0;
+			PlayData.Life = 0;
 			MainGameScene.instance.RestartStageInfo();
 			Engine.RunFrames(2);
 			Assert.Equal((int)EnumMainGameStateMachine.LifeShop, MainGameScene.UIStateMachine_.StateMachine.ActiveTargetKey);
 
-			MainStage.PlayData.Life = 2;
+			PlayData.Life = 2;
 			MainGameScene.instance.RestartStageInfo();
 			Engine.RunFrames(2);
-			Assert.Equal(1, MainStage.PlayData.Life);
+			Assert.Equal(1, PlayData.Life);
 			Assert.Equal(MainGameScene.GameState.Startup1, MainGameScene.NowState);
 			Assert.Equal(0, MainGameScene.Score.score);
 		}
@@ -913,10 +876,10 @@ namespace Game.Tests
 			{
 				m.Stage("Stage/ID/Stage_LoginStage_" + i.ToString("D4"), MainStageParam.RuleType.BonusStage);
 			}
-			int lives = MainStage.PlayData.Life;
-			uint coins = MainStage.PlayData.Coin, diamonds = MainStage.PlayData.Diamond;
+			int lives = PlayData.Life;
+			uint coins = PlayData.Coin, diamonds = PlayData.Diamond;
 			m.Load();
-			Assert.Equal(lives, MainStage.PlayData.Life);
+			Assert.Equal(lives, PlayData.Life);
 			MainStage.EndMotion(MainEffect.Triggers.LoginShot);
 			Engine.RunFrame();
 			Assert.True(MainGameScene.Fever.is_login_bonus_fever_);
@@ -944,8 +907,8 @@ namespace Game.Tests
 			uint paid = (uint)PriceManager.GetPriceInfo(MainGameScene.price_table[hit_diamonds]).Value;
 			MainGameScene.instance.ChangeSceneStageSelect();
 			Assert.True(Engine.RunUntil(() => !MainGameScene.instance, 300));
-			Assert.Equal(coins + (uint)hit_coins, MainStage.PlayData.Coin);
-			Assert.Equal(diamonds + paid, MainStage.PlayData.Diamond);
+			Assert.Equal(coins + (uint)hit_coins, PlayData.Coin);
+			Assert.Equal(diamonds + paid, PlayData.Diamond);
 		}
 	}
 }

@@ -12,6 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.NetWorld;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -21,26 +22,12 @@ namespace Game.Tests
 		const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 		static readonly Type save_type_ = typeof(GameManager).Assembly.GetType("app.SaveDataManager");
 
-		// SaveDataManager is internal to the game: its data through reflection.
-		public static PlayDataParam PlayData
-		{
-			get { return (PlayDataParam)save_type_.GetProperty("PlayData").GetValue(null); }
-		}
-
 		public static string[] SaveFiles()
 		{
 			var base_path = (string)save_type_.GetField("BASE_PATH").GetValue(null);
 			return new[] { "SAVE_PATH", "SAVE_BACKUP_PATH", "TIMESTAMP_SAVE_PATH", "DIAMOND_LOG_PATH" }
 				.Select(n => (string)save_type_.GetField(n, ANY).GetValue(null))
 				.Concat(new[] { base_path + "/" + Util.StringToUInt32("NetwrokRequestedTime") + ".bin" }).ToArray();
-		}
-
-		static void DeleteSaves()
-		{
-			foreach(var file in SaveFiles().Where(File.Exists))
-			{
-				File.Delete(file);
-			}
 		}
 
 		// A fresh start of the game (server, Facebook and save files emptied, the server holding this
@@ -198,16 +185,6 @@ namespace Game.Tests
 			}
 			go.SetActive(true);
 			return ui;
-		}
-
-		public static void Set(object target, string field, object value)
-		{
-			host.Scenes.SetField(target, field, value);
-		}
-
-		public static T Get<T>(object target, string field)
-		{
-			return (T)target.GetType().GetField(field, ANY).GetValue(target);
 		}
 
 		// A list row prefab (a toggle and an icon with picture and name); without a toggle, a friend icon prefab.
@@ -402,8 +379,8 @@ namespace Game.Tests
 			PlayData.Life = 3;
 
 			var inbox = Inbox();
-			Assert.True(Get<RectTransform>(inbox, "life_receive_").gameObject.activeSelf);
-			Assert.Equal(1, Get<RectTransform>(inbox, "life_send_").childCount);
+			Assert.True(Field<RectTransform>(inbox, "life_receive_").gameObject.activeSelf);
+			Assert.Equal(1, Field<RectTransform>(inbox, "life_send_").childCount);
 			Engine.Run(inbox.ReceiveHeartAll);
 			Assert.True(Engine.RunUntil(() => !inbox.Enable, 60));
 			Assert.Equal(4, PlayData.Life);
@@ -652,7 +629,7 @@ namespace Game.Tests
 
 			var frame = MakeUi<HiScoreFrame>(ui => Set(ui, "node_prefab_", HighScorePrefab()));
 			Engine.Run(() => frame.Setup(0));
-			var nodes = Get<Dictionary<string, HighScoreUI>>(frame, "HighScoreNodes_");
+			var nodes = Field<Dictionary<string, HighScoreUI>>(frame, "HighScoreNodes_");
 			Assert.Equal(new[] { 3, 2, 1 }, new[] { me, ANN, BOB }.Select(id => nodes[id].rank_.Value));
 			Assert.Equal(new[] { 100, 200, 900 }, new[] { me, ANN, BOB }.Select(id => nodes[id].score_.Value));
 			Assert.True(nodes[BOB].gameObject.activeSelf);

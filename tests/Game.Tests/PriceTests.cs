@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using app;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -62,21 +62,21 @@ namespace Game.Tests
 			Sprite diamond = new Sprite(), coin = new Sprite();
 			Set(priced, "icon_diamond_", diamond);
 			Set(priced, "icon_coin_", coin);
-			var icon = (Image)Get(priced, "price_icon_image_");
+			var icon = Field<Image>(priced, "price_icon_image_");
 
 			priced.Apply(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_BOOST_SPEED_UP));
-			Assert.Equal(3, ((NumberText)Get(priced, "price_number_")).Value);
+			Assert.Equal(3, Field<NumberText>(priced, "price_number_").Value);
 			Assert.Same(diamond, icon.sprite);
 			Assert.True(priced.ComputePrice());
-			Assert.Equal(2u, Sdm.PlayData.Diamond);
+			Assert.Equal(2u, PlayData.Diamond);
 			Assert.False(priced.ComputePrice());
-			Assert.Equal(2u, Sdm.PlayData.Diamond);
+			Assert.Equal(2u, PlayData.Diamond);
 
 			priced.Apply(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM));
 			Assert.Same(coin, icon.sprite);
 			Sdm.Call("AddCoin", 1000);
 			Assert.True(priced.ComputePrice());
-			Assert.Equal(800u, Sdm.PlayData.Coin);
+			Assert.Equal(800u, PlayData.Coin);
 
 			var select = NewPrefab<SelectPricedUI>("BuyColorConfirmUI");
 			var coin_button = NewPrefab<Button>("Coin");
@@ -104,8 +104,8 @@ namespace Game.Tests
 			Assert.False(coin_button.interactable);
 			select.ComputePriceCoin();
 			Assert.Equal("no coin", answer);
-			Assert.Equal(200u, Sdm.PlayData.Coin);
-			Assert.Equal(2u, Sdm.PlayData.Diamond);
+			Assert.Equal(200u, PlayData.Coin);
+			Assert.Equal(2u, PlayData.Diamond);
 		}
 
 		// A prefab's object, inactive until its fields are set (as the prefab file holds them).
@@ -114,16 +114,6 @@ namespace Game.Tests
 			var go = new GameObject(name);
 			go.SetActive(false);
 			return go.AddComponent<T>();
-		}
-
-		static void Set(object target, string name, object value)
-		{
-			host.Scenes.SetField(target, name, value);
-		}
-
-		static object Get(object target, string name)
-		{
-			return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 		}
 	}
 }

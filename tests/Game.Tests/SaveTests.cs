@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -30,8 +31,8 @@ namespace Game.Tests
 		public void SaveAndLoadRoundTripThroughTheEncryptedFile()
 		{
 			Sdm.Boot();
-			Sdm.PlayData.Coin = 1234;
-			Sdm.PlayData.CurrentStageIdx = 42;
+			PlayData.Coin = 1234;
+			PlayData.CurrentStageIdx = 42;
 			Sdm.Call("SetStoryFlag", true);
 			Assert.True(Sdm.Save());
 
@@ -42,8 +43,8 @@ namespace Game.Tests
 			Assert.NotNull(Cryptography.LoadBytes(Sdm.PathOf("SAVE_PATH"), Util.GetStrRand()));
 
 			Sdm.Restart();
-			Assert.Equal(1234u, Sdm.PlayData.Coin);
-			Assert.Equal(42, Sdm.PlayData.CurrentStageIdx);
+			Assert.Equal(1234u, PlayData.Coin);
+			Assert.Equal(42, PlayData.CurrentStageIdx);
 			Assert.True((bool)Sdm.Call("GetStoryFlag"));
 		}
 
@@ -53,7 +54,7 @@ namespace Game.Tests
 		public void BrokenMainFileFallsBackToTheBackup()
 		{
 			Sdm.Boot();
-			Sdm.PlayData.Coin = 777;
+			PlayData.Coin = 777;
 			Assert.True(Sdm.Save());
 			string main = Sdm.PathOf("SAVE_PATH"), backup = Sdm.PathOf("SAVE_BACKUP_PATH");
 
@@ -61,7 +62,7 @@ namespace Game.Tests
 			byte[] good = File.ReadAllBytes(main);
 			File.WriteAllBytes(main, good.Take(good.Length - 10).ToArray());
 			Sdm.Boot();
-			Assert.Equal(777u, Sdm.PlayData.Coin);
+			Assert.Equal(777u, PlayData.Coin);
 
 			// A bit flipped 32 bytes from the end reaches the 4 key bytes of the middle layer; one 80 bytes
 			// from the end passes the outer and middle layers and breaks the innermost one's last block.
@@ -72,14 +73,14 @@ namespace Game.Tests
 				flipped[flipped.Length - from_end] ^= 0x01;
 				File.WriteAllBytes(main, flipped);
 				Sdm.Boot();
-				Assert.Equal(777u, Sdm.PlayData.Coin);
+				Assert.Equal(777u, PlayData.Coin);
 			}
 
 			Engine.Reset();
 			File.WriteAllBytes(main, new byte[0]);
 			File.WriteAllBytes(backup, new byte[0]);
 			Sdm.Boot();
-			Assert.Equal(new PlayDataParam().Coin, Sdm.PlayData.Coin);
+			Assert.Equal(new PlayDataParam().Coin, PlayData.Coin);
 		}
 
 		// J9: free and paid diamonds are read again from the file before a save, so raising them in memory
@@ -89,16 +90,16 @@ namespace Game.Tests
 		{
 			Sdm.Boot();
 			Assert.True(Sdm.Save());
-			Sdm.PlayData.DiamondFree = 500;
-			Sdm.PlayData.DiamondPay = 300;
-			Sdm.PlayData.Coin = 555;
+			PlayData.DiamondFree = 500;
+			PlayData.DiamondPay = 300;
+			PlayData.Coin = 555;
 			Assert.True(Sdm.Save());
-			Assert.Equal(5u, Sdm.PlayData.DiamondFree);
-			Assert.Equal(0u, Sdm.PlayData.DiamondPay);
+			Assert.Equal(5u, PlayData.DiamondFree);
+			Assert.Equal(0u, PlayData.DiamondPay);
 
 			Sdm.Restart();
-			Assert.Equal(5u, Sdm.PlayData.Diamond);
-			Assert.Equal(555u, Sdm.PlayData.Coin);
+			Assert.Equal(5u, PlayData.Diamond);
+			Assert.Equal(555u, PlayData.Coin);
 
 			byte[] broken = { 1, 2, 3 };
 			File.WriteAllBytes(Sdm.PathOf("SAVE_PATH"), broken);
@@ -114,12 +115,12 @@ namespace Game.Tests
 		{
 			Sdm.Boot();
 			var dialog = GameManager.GameCanvas_.ConfirmErrorUI;
-			Sdm.PlayData.UniqueId = AIRPlugins.GetOldUniqueID();
+			PlayData.UniqueId = AIRPlugins.GetOldUniqueID();
 			Assert.True(Sdm.Save());
 			Assert.True(Sdm.Save());
 			Assert.False(dialog.Enable);
 
-			Sdm.PlayData.UniqueId = "another-device";
+			PlayData.UniqueId = "another-device";
 			Assert.True(Sdm.Save());
 			Assert.False(Sdm.Save());
 			Assert.True(dialog.Enable);
@@ -135,24 +136,24 @@ namespace Game.Tests
 		public void OldPathSaveIsMigrated()
 		{
 			Sdm.Boot();
-			Sdm.PlayData.Coin = 4321;
+			PlayData.Coin = 4321;
 			Assert.True(Sdm.Save());
 			Engine.Reset();
 			File.Move(Sdm.PathOf("SAVE_PATH"), Sdm.PathOf("OLD_SAVE_PATH"));
 			File.Move(Sdm.PathOf("SAVE_BACKUP_PATH"), Sdm.PathOf("OLD_SAVE_BACKUP_PATH"));
 			Sdm.Boot();
-			Assert.Equal(4321u, Sdm.PlayData.Coin);
+			Assert.Equal(4321u, PlayData.Coin);
 			Assert.True(File.Exists(Sdm.PathOf("SAVE_PATH")) && File.Exists(Sdm.PathOf("SAVE_BACKUP_PATH")));
 			Assert.False(File.Exists(Sdm.PathOf("OLD_SAVE_PATH")) || File.Exists(Sdm.PathOf("OLD_SAVE_BACKUP_PATH")));
 
-			Sdm.PlayData.UniqueId = "another-device";
+			PlayData.UniqueId = "another-device";
 			Assert.True(Sdm.Save());
 			Engine.Reset();
 			File.Move(Sdm.PathOf("SAVE_PATH"), Sdm.PathOf("OLD_SAVE_PATH"), true);
 			File.Delete(Sdm.PathOf("SAVE_BACKUP_PATH"));
 			Sdm.Boot();
-			Assert.Equal(new PlayDataParam().Coin, Sdm.PlayData.Coin);
-			Assert.Equal(AIRPlugins.GetUniqueID(), Sdm.PlayData.UniqueId);
+			Assert.Equal(new PlayDataParam().Coin, PlayData.Coin);
+			Assert.Equal(AIRPlugins.GetUniqueID(), PlayData.UniqueId);
 			Assert.True(File.Exists(Sdm.PathOf("OLD_SAVE_PATH")));
 		}
 
@@ -167,19 +168,19 @@ namespace Game.Tests
 			{
 				Sdm.Call("StageStart", 1, GameParameter.PlayMode.Battle);
 			}
-			Assert.Equal(2, Sdm.PlayData.Life);
+			Assert.Equal(2, PlayData.Life);
 
 			Pass(TimeSpan.FromSeconds(2));
 			AssertLifeRest(TimeSpan.FromMinutes(30));
 			Pass(TimeSpan.FromMinutes(29));
-			Assert.Equal(2, Sdm.PlayData.Life);
+			Assert.Equal(2, PlayData.Life);
 			AssertLifeRest(TimeSpan.FromMinutes(1));
 			Pass(TimeSpan.FromMinutes(31) + TimeSpan.FromSeconds(5));
-			Assert.Equal(4, Sdm.PlayData.Life);
+			Assert.Equal(4, PlayData.Life);
 			AssertLifeRest(TimeSpan.FromMinutes(30) - TimeSpan.FromSeconds(5));
 			Pass(TimeSpan.FromHours(10));
-			Assert.Equal(5, Sdm.PlayData.Life);
-			Assert.Equal(0, Sdm.PlayData.LifeRestTick);
+			Assert.Equal(5, PlayData.Life);
+			Assert.Equal(0, PlayData.LifeRestTick);
 		}
 
 		// J10: a clock moved back (a check time in the future) gives no life and keeps the charge; a
@@ -191,16 +192,16 @@ namespace Game.Tests
 			Sdm.Call("StageStart", 1, GameParameter.PlayMode.Battle);
 			Pass(TimeSpan.FromSeconds(2));
 			Pass(TimeSpan.FromMinutes(-120));
-			Assert.Equal(4, Sdm.PlayData.Life);
+			Assert.Equal(4, PlayData.Life);
 			AssertLifeRest(TimeSpan.FromMinutes(30));
 
 			Sdm.Call("StageStart", 0, GameParameter.PlayMode.LoginShot);
-			Assert.Equal(4, Sdm.PlayData.Life);
+			Assert.Equal(4, PlayData.Life);
 			for(int i = 0; i < 6; ++i)
 			{
 				Sdm.Call("StageStart", 1, GameParameter.PlayMode.Battle);
 			}
-			Assert.Equal(0, Sdm.PlayData.Life);
+			Assert.Equal(0, PlayData.Life);
 		}
 
 		// J10: with no life left, play opens the life shop; its charge with too few diamonds opens the diamond
@@ -220,7 +221,7 @@ namespace Game.Tests
 
 			life_shop.OnChargeLife();
 			Assert.True(Field<DiamondShopUI>(scene, "diamond_shop_ui_").Enable);
-			Assert.Equal(0, Sdm.PlayData.Life);
+			Assert.Equal(0, PlayData.Life);
 
 			Sdm.Call("AddDiamond", PriceLabelDef.PRICE_SHOP_DIAMOND_55, true, "order-1", "");
 			Field<DiamondShopUI>(scene, "diamond_shop_ui_").Close();
@@ -232,101 +233,32 @@ namespace Game.Tests
 			Assert.Equal(10, dialog.GetComponent<PricedUI>().PriceInfo.Value);
 			dialog.OnDecide();
 			Engine.RunFrames(3);
-			Assert.Equal(5, Sdm.PlayData.Life);
-			Assert.Equal(50u, Sdm.PlayData.Diamond);
-			Assert.Equal(5, Sdm.LoadFile().Life);
+			Assert.Equal(5, PlayData.Life);
+			Assert.Equal(50u, PlayData.Diamond);
+			Assert.Equal(5, Saved().Life);
 		}
 
-		// The StageSelect scene as its file holds it for the life shop: StageSelectScene's objects, each
-		// with the objects it refers to; the panels this job doesn't use wait under an inactive holder.
+		// From the set-up to the StageSelect scene (built as its scene file holds it).
 		static StageSelectScene OpenStageSelect()
 		{
-			SceneManager.AddScene(SceneTags.StageSelect.ToString(), () =>
-			{
-				var root = new GameObject(SceneTags.StageSelect.ToString());
-				root.AddComponent<app.Scene>().tag_ = SceneTags.StageSelect;
-				var scene = root.AddComponent<StageSelectScene>();
-				var holder = new GameObject("Unused");
-				holder.transform.SetParent(root.transform);
-				holder.SetActive(false);
-				var live = new[] { "life_shop_ui_", "diamond_shop_ui_", "confrimation_chara_diamond_buy_ui_", "diamond_ui_", "coin_ui_", "life_ui_" };
-				Fill(scene, holder.transform, live, 0);
-				foreach(var name in new[] { "login_bonus_guard_", "chara_select_guard_", "chara_create_guard_" })
-				{
-					Field<GameObject>(scene, name).SetActive(false);
-				}
-				Field<RectTransform>(scene, "unselectable_").gameObject.SetActive(false);
-				Field<RectTransform>(scene, "pause_background_").gameObject.AddComponent<Image>();
-				Field<ConfrimationUI>(scene, "confrimation_chara_diamond_buy_ui_").gameObject.AddComponent<PricedUI>();
-				Fill(Field<ConfrimationUI>(scene, "confrimation_chara_diamond_buy_ui_").GetComponent<PricedUI>(), null, null, 1);
-				host.Scenes.SetField(Field<LifeShopUI>(scene, "life_shop_ui_"), "diamond_ui_", scene.diamond_ui_);
-			});
+			SceneManager.AddScene(SceneTags.StageSelect.ToString(), BuildStageSelect);
 			Assert.True(Engine.RunUntil(() => GameManager.NowScene != SceneTags.None, 60));
 			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 			return StageSelectScene.instance_;
 		}
 
-		// Gives each empty serialized reference of the component a new object of its type (under `under`
-		// unless its name is in `live`), and fills those of the game's own types one level further.
-		static void Fill(Component c, Transform under, string[] live, int depth)
-		{
-			for(var t = c.GetType(); t != null && t.Namespace == "app"; t = t.BaseType)
-			{
-				foreach(var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					var type = f.FieldType;
-					if(!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || type.IsAbstract
-						|| !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) || (UnityEngine.Object)f.GetValue(c) != null)
-					{
-						continue;
-					}
-					var go = new GameObject(f.Name);
-					go.AddComponent<RectTransform>();
-					go.transform.SetParent(under == null || (live != null && live.Contains(f.Name)) ? c.transform : under);
-					object value = go;
-					if(type != typeof(GameObject))
-					{
-						var comp = type == typeof(Transform) || type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
-						if(typeof(Selectable).IsAssignableFrom(type))
-						{
-							go.AddComponent<Animator>();
-						}
-						if(type.Namespace == "app" && depth < 1)
-						{
-							Fill(comp, null, null, depth + 1);
-						}
-						value = comp;
-					}
-					f.SetValue(c, value);
-				}
-			}
-		}
-
-		static T Field<T>(object target, string name)
-		{
-			for(var type = target.GetType(); type != null; type = type.BaseType)
-			{
-				var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if(field != null)
-				{
-					return (T)field.GetValue(target);
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
-
 		// Moves the stored check time back by the span, then runs a frame (GameManager.Update ->
 		// SaveDataManager.Update).
 		static void Pass(TimeSpan span)
 		{
-			Sdm.PlayData.TimerProcessedTick = DateTime.Now.Ticks - span.Ticks;
+			PlayData.TimerProcessedTick = DateTime.Now.Ticks - span.Ticks;
 			Engine.RunFrame();
 		}
 
 		static void AssertLifeRest(TimeSpan expected)
 		{
-			var rest = TimeSpan.FromTicks(Sdm.PlayData.LifeRestTick);
+			var rest = TimeSpan.FromTicks(PlayData.LifeRestTick);
 			Assert.InRange(rest, expected - TimeSpan.FromSeconds(2), expected + TimeSpan.FromSeconds(2));
 		}
 
@@ -343,8 +275,8 @@ namespace Game.Tests
 
 			Assert.False((bool)Sdm.Call("IsConsumedReceipt", "order-1"));
 			Assert.True((bool)Sdm.Call("AddDiamond", PriceLabelDef.PRICE_SHOP_DIAMOND_750, true, "order-1", "receipt-1"));
-			Assert.Equal(5u, Sdm.PlayData.DiamondFree);
-			Assert.Equal(750u, Sdm.PlayData.DiamondPay);
+			Assert.Equal(5u, PlayData.DiamondFree);
+			Assert.Equal(750u, PlayData.DiamondPay);
 			Assert.Contains("order-1", Cryptography.Load(Sdm.PathOf("DIAMOND_LOG_PATH"), Util.GetStrRand()));
 
 			Sdm.Restart();
@@ -361,19 +293,19 @@ namespace Game.Tests
 			Sdm.Boot();
 			Assert.False((bool)Sdm.Call("AddDiamondCheck", PriceLabelDef.PRICE_KEY, false));
 			Assert.False((bool)Sdm.Call("AddDiamond", PriceLabelDef.PRICE_KEY, false, "", ""));
-			Assert.Equal(5u, Sdm.PlayData.Diamond);
+			Assert.Equal(5u, PlayData.Diamond);
 
 			Assert.True((bool)Sdm.Call("AddDiamond", PriceLabelDef.PRICE_SHOP_DIAMOND_750, true, "order-1", ""));
 			Assert.False((bool)Sdm.Call("AddDiamond", PriceLabelDef.PRICE_SHOP_DIAMOND_750, true, "order-2", ""));
-			Assert.Equal(755u, Sdm.PlayData.Diamond);
+			Assert.Equal(755u, PlayData.Diamond);
 			Assert.False((bool)Sdm.Call("IsConsumedReceipt", "order-2"));
 
 			Assert.True((bool)Sdm.Call("AddDiamond", PriceLabelDef.PRICE_CONTINUE, false, "", ""));
-			Assert.Equal(0u, Sdm.PlayData.DiamondFree);
-			Assert.Equal(745u, Sdm.PlayData.DiamondPay);
+			Assert.Equal(0u, PlayData.DiamondFree);
+			Assert.Equal(745u, PlayData.DiamondPay);
 
 			Assert.False((bool)Sdm.Call("AddDiamond", PriceLabelDef.PRICE_REWARD_AD_MOVIE, false, "", ""));
-			Assert.Equal(745u, Sdm.PlayData.Diamond);
+			Assert.Equal(745u, PlayData.Diamond);
 			Assert.True((bool)Sdm.Call("IsConsumedReceipt", ""));
 		}
 	}
@@ -390,7 +322,7 @@ namespace Game.Tests
 		{
 			Engine.Reset();
 			AIRPlugins.StandInSetModified(false);
-			DeleteFiles();
+			DeleteSaves();
 		}
 
 		// The game's set-up: GameManager.Awake creates the save data (and loads the file), Start the prices.
@@ -408,14 +340,6 @@ namespace Game.Tests
 			Boot();
 		}
 
-		// The play data as the save file holds it now.
-		public static PlayDataParam LoadFile()
-		{
-			var args = new object[] { null, false, true, false };
-			Call("LoadPlayData", args);
-			return (PlayDataParam)args[0];
-		}
-
 		public static bool Save()
 		{
 			return (bool)Call("Save", false, false);
@@ -424,11 +348,6 @@ namespace Game.Tests
 		public static object Instance
 		{
 			get { return type_.GetProperty("instance_").GetValue(null); }
-		}
-
-		public static PlayDataParam PlayData
-		{
-			get { return (PlayDataParam)type_.GetProperty("PlayData").GetValue(null); }
 		}
 
 		public static string PathOf(string field)
@@ -466,19 +385,6 @@ namespace Game.Tests
 				}
 			}
 			return true;
-		}
-
-		// The files SaveDataManager writes (and the request times its Reset writes beside them).
-		public static void DeleteFiles()
-		{
-			var names = new[] { "SAVE_PATH", "SAVE_BACKUP_PATH", "OLD_SAVE_PATH", "OLD_SAVE_BACKUP_PATH", "TIMESTAMP_SAVE_PATH", "DIAMOND_LOG_PATH", "DUMMY_PATH" };
-			foreach(var path in names.Select(PathOf).Append(PathOf("BASE_PATH") + "/" + Util.StringToUInt32("NetwrokRequestedTime") + ".bin"))
-			{
-				if(File.Exists(path))
-				{
-					File.Delete(path);
-				}
-			}
 		}
 	}
 }

@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -183,7 +184,7 @@ namespace Game.Tests
 			Assert.False(MainGameScene.UIMng.InputBlockPanel.activeSelf);
 			Assert.Equal(1, MainGameScene.Life);
 			Assert.Equal(0, MainGameScene.ContinueCount);
-			Assert.Equal(10u, MainStage.PlayData.Diamond);
+			Assert.Equal(10u, PlayData.Diamond);
 			Assert.True(MainGameScene.CharaMng.GetPlayerPuck().entity_.IsState(MainEntity.State.Return));
 		}
 
@@ -214,22 +215,9 @@ namespace Game.Tests
 
 		// ---- the game's set-up and the stage select ----
 
-		const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-		static readonly Type SAVE = typeof(GameManager).Assembly.GetType("app.SaveDataManager");
-
 		static string ReceiptBackupPath
 		{
-			get { return SaveDataManager_BasePath + "/" + Util.StringToUInt32("BackupReceipt") + ".bin"; }
-		}
-
-		static string SaveDataManager_BasePath
-		{
-			get { return (string)SAVE.GetField("BASE_PATH").GetValue(null); }
-		}
-
-		static PlayDataParam PlayData
-		{
-			get { return (PlayDataParam)SAVE.GetProperty("PlayData").GetValue(null); }
+			get { return SaveDataManager.BASE_PATH + "/" + Util.StringToUInt32("BackupReceipt") + ".bin"; }
 		}
 
 		// The server's version record (read by the title's version check): this version, the diamond shop open
@@ -249,22 +237,9 @@ namespace Game.Tests
 			Assert.True(version.SaveAsync().Wait(1000));
 		}
 
-		// The play data as the save file holds it.
-		static PlayDataParam Saved()
-		{
-			var args = new object[] { null, false, true, false };
-			SAVE.GetMethod("LoadPlayData").Invoke(null, args);
-			return (PlayDataParam)args[0];
-		}
-
 		static string Label(ConfrimationUI ui)
 		{
 			return Field<string>(ui.message_text_, "label_");
-		}
-
-		static void SaveGame()
-		{
-			SAVE.GetMethod("Save").Invoke(null, new object[] { false, true });
 		}
 
 		// Nothing running, no ad, no purchase, no server data, no save files (at the start and end of a test); the
@@ -285,14 +260,7 @@ namespace Game.Tests
 			VersionChecker.SetEnable(true);
 			typeof(GameStoreManager_Android).GetProperty("queryInventoryCount").SetValue(null, 0);
 			((System.Collections.IDictionary)typeof(GeneralAds).GetField("params_", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-			var dir = SaveDataManager_BasePath;
-			if(Directory.Exists(dir))
-			{
-				foreach(var file in Directory.GetFiles(dir))
-				{
-					File.Delete(file);
-				}
-			}
+			DeleteSaves();
 		}
 
 		// The set-up, the title (story seen), the player's data prepared, then the stage select.
@@ -315,130 +283,6 @@ namespace Game.Tests
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 			Engine.RunFrames(5);
 			return StageSelectScene.instance_;
-		}
-
-		static T Field<T>(object o, string name)
-		{
-			for(var t = o.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(name, ALL | BindingFlags.DeclaredOnly);
-				if(f != null)
-				{
-					return (T)f.GetValue(o);
-				}
-			}
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-
-		static void Set(object o, string name, object v)
-		{
-			host.Scenes.SetField(o, name, v);
-		}
-
-		static GameObject Go(string name, Transform parent, params Type[] types)
-		{
-			var go = new GameObject(name);
-			go.AddComponent<RectTransform>();
-			go.transform.SetParent(parent, false);
-			foreach(var t in types)
-			{
-				go.AddComponent(t);
-			}
-			return go;
-		}
-
-		// Each serialized reference of a script that is still empty: a child with that component (its own
-		// references filled alike), or for a prefab one under the inactive prefab holder.
-		static void Fill(Component c, Transform prefabs, int depth = 0)
-		{
-			for(var t = c.GetType(); t != null && t.Namespace == "app"; t = t.BaseType)
-			{
-				foreach(var f in t.GetFields(ALL | BindingFlags.DeclaredOnly))
-				{
-					var ft = f.FieldType;
-					if(!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
-						|| ft.IsAbstract || ft.Name.EndsWith("Scene") || (UnityEngine.Object)f.GetValue(c) != null)
-					{
-						continue;
-					}
-					var go = Go(f.Name, f.Name.ToLower().Contains("prefab") ? prefabs : c.transform);
-					object v = go;
-					if(ft != typeof(GameObject))
-					{
-						var comp = ft == typeof(Transform) || ft == typeof(RectTransform) ? go.transform : go.AddComponent(ft);
-						if(typeof(Selectable).IsAssignableFrom(ft))
-						{
-							go.AddComponent<Animator>();
-						}
-						if(ft.Namespace == "app" && depth < 4)
-						{
-							Fill(comp, prefabs, depth + 1);
-						}
-						v = comp;
-					}
-					f.SetValue(c, v);
-				}
-			}
-		}
-
-		// The StageSelect scene's objects: the panels this file runs through built as the scene file holds them
-		// (the stage map with its page and icon prefabs, the diamond shop with its pack node prefab, the shared
-		// coin and diamond counters, the price dialog), every other reference a plain child.
-		static void BuildStageSelect()
-		{
-			var root = new GameObject(SceneTags.StageSelect.ToString());
-			root.AddComponent<app.Scene>().tag_ = SceneTags.StageSelect;
-			var prefabs = Go("Prefabs", root.transform).transform;
-			prefabs.gameObject.SetActive(false);
-			var scene = root.AddComponent<StageSelectScene>();
-
-			var coin = Go("Coin", root.transform, typeof(CoinUI)).GetComponent<CoinUI>();
-			Go("Num", coin.transform, typeof(NumberText));
-			var diamond = Go("Diamond", root.transform, typeof(DiamondUI)).GetComponent<DiamondUI>();
-			Go("Num", diamond.transform, typeof(NumberText));
-			Set(scene, "coin_ui_", coin);
-			Set(scene, "diamond_ui_", diamond);
-			foreach(var g in new[] { "login_bonus_guard_", "chara_select_guard_", "chara_create_guard_" })
-			{
-				var guard = Go(g, root.transform);
-				guard.SetActive(false);
-				Set(scene, g, guard);
-			}
-
-			Set(scene, "pause_background_", Go("PauseBG", root.transform, typeof(Image)).transform);
-
-			var ui = Go("StageSelectUI", root.transform, typeof(StageSelectUI), typeof(Animator)).GetComponent<StageSelectUI>();
-			var page = Go("IconPage", prefabs, typeof(StageIconPage));
-			var icon = Go("Icon", prefabs, typeof(StageIcon), typeof(Button), typeof(Animator));
-			Set(icon.GetComponent<StageIcon>(), "button_", icon.GetComponent<Button>());
-			Set(page.GetComponent<StageIconPage>(), "IconPrefab", icon);
-			Set(page.GetComponent<StageIconPage>(), "IconCenterNode", Go("Center", page.transform).transform);
-			Set(ui, "icon_page_prefab_", page.transform);
-			var user = Go("UserIcon", prefabs, typeof(FacebookIcon), typeof(Image), typeof(Animator));
-			Go("Name", user.transform, typeof(Text));
-			Set(ui, "user_icon_prefab_", user.GetComponent<FacebookIcon>());
-			Set(ui, "arearanking_", Go("AreaRanking", ui.transform, typeof(UiBehaviour), typeof(Animator), typeof(FacebookIcon)).GetComponent<UiBehaviour>());
-			Set(ui, "login_bonus_guard_", Field<GameObject>(scene, "login_bonus_guard_"));
-			Set(ui, "chara_select_guard_", Field<GameObject>(scene, "chara_select_guard_"));
-			Set(scene, "stage_select_ui_", ui);
-
-			var shop = Go("DiamondShopUI", root.transform, typeof(DiamondShopUI)).GetComponent<DiamondShopUI>();
-			var node = Go("ShopItemNode", prefabs, typeof(ShopItemNode));
-			Fill(node.GetComponent<ShopItemNode>(), prefabs);
-			Set(shop, "shop_list_node_prefab_", node.transform);
-			Set(scene, "diamond_shop_ui_", shop);
-
-			var life = Go("LifeShopUI", root.transform, typeof(LifeShopUI)).GetComponent<LifeShopUI>();
-			Set(life, "diamond_ui_", diamond);
-			Set(scene, "life_shop_ui_", life);
-			var price_dialog = Go("PriceDialog", root.transform, typeof(ConfrimationUI), typeof(PricedUI));
-			Set(scene, "confrimation_chara_diamond_buy_ui_", price_dialog.GetComponent<ConfrimationUI>());
-
-			foreach(var c in root.GetComponentsInChildren<MonoBehaviour>(true))
-			{
-				Fill(c, prefabs);
-			}
-			Field<RectTransform>(scene, "unselectable_").gameObject.SetActive(false);
 		}
 	}
 }

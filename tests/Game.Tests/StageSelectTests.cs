@@ -1,11 +1,10 @@
 using System;
-using System.IO;
-using System.Reflection;
 using app;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -24,211 +23,11 @@ namespace Game.Tests
 			Facebook.Unity.FacebookStandIn.Reset();
 		}
 
-		// ---- the StageSelect scene's objects, as its scene file and prefabs hold them ----
-
-		const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-		static T F<T>(object o, string name)
-		{
-			for(var t = o.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(name, ALL | BindingFlags.DeclaredOnly);
-				if(f != null)
-				{
-					return (T)f.GetValue(o);
-				}
-			}
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-
-		static void Set(object o, string name, object v)
-		{
-			host.Scenes.SetField(o, name, v);
-		}
-
-		static GameObject Go(string name, Transform parent, params Type[] types)
-		{
-			var go = new GameObject(name);
-			go.AddComponent<RectTransform>();
-			go.transform.SetParent(parent, false);
-			foreach(var t in types)
-			{
-				go.AddComponent(t);
-			}
-			return go;
-		}
-
-		static T Add<T>(string name, Transform parent, params Type[] more) where T : Component
-		{
-			var go = Go(name, parent, more);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
-		}
-
-		// What every script's reference of that field name or type points at: the header's coin and diamond
-		// counters and the scene's guards.
-		static readonly System.Collections.Generic.Dictionary<string, object> shared_ = new System.Collections.Generic.Dictionary<string, object>();
-
-		// Every serialized reference a script's object holds and the test has not set: a shared object, a
-		// child object with that component (its own references filled the same way; a button with its image
-		// and animator), or a prefab under the inactive holder.
-		static void Fill(Component c, Transform prefabs, int depth = 0)
-		{
-			for(var t = c.GetType(); t != null && t.Namespace == "app"; t = t.BaseType)
-			{
-				foreach(var f in t.GetFields(ALL | BindingFlags.DeclaredOnly))
-				{
-					var ft = f.FieldType;
-					if(!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsInitOnly || !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) ||
-						ft.IsAbstract || ft.Name.EndsWith("Scene") || (UnityEngine.Object)f.GetValue(c) != null)
-					{
-						continue;
-					}
-					object v;
-					if(shared_.TryGetValue(f.Name, out v) || shared_.TryGetValue(ft.Name, out v))
-					{
-						f.SetValue(c, v);
-						continue;
-					}
-					var go = Go(f.Name, f.Name.ToLower().Contains("prefab") ? prefabs : c.transform);
-					v = go;
-					if(ft != typeof(GameObject))
-					{
-						var comp = ft == typeof(Transform) || ft == typeof(RectTransform) ? go.transform : go.AddComponent(ft);
-						if(typeof(Selectable).IsAssignableFrom(ft))
-						{
-							go.AddComponent<Image>();
-							go.AddComponent<Animator>();
-						}
-						if(ft.Namespace == "app" && depth < 4)
-						{
-							Fill(comp, prefabs, depth + 1);
-						}
-						v = comp;
-					}
-					f.SetValue(c, v);
-				}
-			}
-		}
-
-		static void BuildStageSelect()
-		{
-			var root = new GameObject(SceneTags.StageSelect.ToString());
-			root.AddComponent<app.Scene>().tag_ = SceneTags.StageSelect;
-			var prefabs = Go("Prefabs", root.transform).transform;
-			prefabs.gameObject.SetActive(false);
-			var scene = root.AddComponent<StageSelectScene>();
-			shared_.Clear();
-			foreach(var counter in new[] { typeof(CoinUI), typeof(DiamondUI) })
-			{
-				shared_[counter.Name] = Go(counter.Name, root.transform, counter).GetComponent(counter);
-				Go("Number", ((Component)shared_[counter.Name]).transform, typeof(NumberText));
-			}
-			foreach(var name in new[] { "login_bonus_guard_", "chara_select_guard_", "chara_create_guard_" })
-			{
-				shared_[name] = Go(name, root.transform);
-				((GameObject)shared_[name]).SetActive(false);
-			}
-			Set(scene, "pause_background_", Go("PauseBG", root.transform, typeof(Image)).transform);
-
-			// Stage map: the page prefab with its icon prefab (a button), the player's icon, the area leader.
-			var ui = Add<StageSelectUI>("StageSelectUI", root.transform, typeof(Animator));
-			var page = Add<StageIconPage>("IconPage", prefabs);
-			var icon = Add<StageIcon>("Icon", prefabs, typeof(Button), typeof(Animator));
-			Set(icon, "button_", icon.GetComponent<Button>());
-			Set(page, "IconPrefab", icon.gameObject);
-			Set(page, "IconCenterNode", Go("Center", page.transform).transform);
-			Set(ui, "icon_page_prefab_", page.transform);
-			var user = Add<FacebookIcon>("UserIcon", prefabs, typeof(Image), typeof(Animator));
-			Go("Name", user.transform, typeof(Text));
-			Set(ui, "user_icon_prefab_", user);
-			Set(ui, "arearanking_", Add<UiBehaviour>("AreaRanking", ui.transform, typeof(Animator), typeof(FacebookIcon)));
-			Set(scene, "stage_select_ui_", ui);
-
-			// Stage info: boost items (node: toggle > background > checkmark, price icon, price), high scores.
-			var info = Add<StageInfo>("StageInfo", root.transform);
-			var boost = Add<BoostItem>("BoostItem", info.transform);
-			var node = Go("BoostNode", prefabs, typeof(Animator));
-			Go("Checkmark", Go("Background", Go("Toggle", node.transform, typeof(Toggle)).transform, typeof(Image)).transform, typeof(Image));
-			Go("PriceIcon", node.transform, typeof(Image));
-			Go("Price", node.transform, typeof(NumberText));
-			Set(boost, "BoostItemNodePrefab", node.transform);
-			Set(info, "boost_item_", boost);
-			var scores = Add<HiScoreFrame>("HiScoreFrame", info.transform);
-			Set(scores, "node_prefab_", Add<HighScoreUI>("HighScoreNode", prefabs, typeof(FacebookIcon)));
-			Set(info, "hi_score_frame_", scores);
-			Set(scene, "stage_info_ui_", info);
-
-			// Character select's icon prefab (picture, background), the price dialog, the help menu's button
-			// prefab, the language panel's caption.
-			var chara = Add<CharaSelectUI>("CharaSelectUI", root.transform);
-			var chara_icon = Add<CharaSelectIcon>("CharaIcon", prefabs, typeof(Image), typeof(Animator));
-			Go("BG", chara_icon.transform, typeof(Image));
-			Set(chara, "chara_icon_prefab_", chara_icon.transform);
-			Set(chara, "random_icon_", Go("Random", chara.transform, typeof(CharaSelectIcon), typeof(Image), typeof(Animator)).transform);
-			Set(scene, "chara_select_ui_", chara);
-			Set(scene, "confrimation_chara_diamond_buy_ui_", Add<ConfrimationUI>("PriceDialog", root.transform, typeof(PricedUI)));
-			var help = Add<TutorialMenuUI>("TutorialMenuUI", root.transform);
-			Set(help, "tutorial_button_prefab_", Go("HelpButton", prefabs, typeof(Button)));
-			Go("Label", F<GameObject>(help, "tutorial_button_prefab_").transform, typeof(LabeledText));
-			Set(scene, "tutorial_menu_ui_", help);
-			var language = Add<LanguageUI>("LanguageUI", root.transform);
-			Set(language, "caption_text_", Add<LabeledText>("Caption", language.transform));
-			Set(F<LabeledText>(language, "caption_text_"), "label_", "MSG_UI_BOOSTITEM_00");
-			Set(scene, "language_ui_", language);
-			foreach(var c in root.GetComponentsInChildren<MonoBehaviour>(true))
-			{
-				Fill(c, prefabs);
-			}
-
-			// Input on; the unlock's friend button label; each character price and lock number on its button; the
-			// slider's and the menu bar toggles' listeners.
-			F<RectTransform>(scene, "unselectable_").gameObject.SetActive(false);
-			Go("Label", F<Button>(F<StageUnlockUI>(scene, "stage_unlock_ui_"), "unlock_friend_btn_").transform, typeof(LabeledText));
-			foreach(var pair in new[] { "coin_lock_number_>coin_lock_button_", "coin_lock_image_>coin_lock_button_", "coin_price_>coin_buy_button_",
-				"price_icon_coin_>coin_buy_button_", "diamond_price_>diamond_buy_button_", "price_icon_diamond_>diamond_buy_button_",
-				"diamond_price_create_>chara_create_buy_button_", "price_icon_diamond_create_>chara_create_buy_button_" })
-			{
-				var names = pair.Split('>');
-				F<Component>(chara, names[0]).transform.SetParent(F<Component>(chara, names[1]).transform, false);
-			}
-			F<Slider>(ui, "slider_").onValueChanged.AddListener(v => ui.OnChangeValueScrollBar());
-			var menubar = F<MenuBarUI>(scene, "menubar_ui_");
-			F<Toggle>(menubar, "toggle_bgm_").onValueChanged.AddListener(menubar.ToggleBGM);
-			F<Toggle>(menubar, "toggle_se_").onValueChanged.AddListener(menubar.ToggleSE);
-		}
-
 		// ---- the game's set-up, then the stage select from the title ----
-
-		// SaveDataManager is internal to the game: its save data and files through reflection.
-		static readonly Type SAVE = typeof(GameManager).Assembly.GetType("app.SaveDataManager");
-
-		static PlayDataParam Play
-		{
-			get { return (PlayDataParam)SAVE.GetProperty("PlayData").GetValue(null); }
-		}
-
-		static void DeleteSaves()
-		{
-			var dir = (string)SAVE.GetField("BASE_PATH").GetValue(null);
-			if(Directory.Exists(dir))
-			{
-				foreach(var file in Directory.GetFiles(dir))
-				{
-					File.Delete(file);
-				}
-			}
-		}
-
-		static PlayDataParam Saved()
-		{
-			var args = new object[] { null, false, true, false };
-			SAVE.GetMethod("LoadPlayData").Invoke(null, args);
-			return (PlayDataParam)args[0];
-		}
 
 		static T P<T>(string field)
 		{
-			return F<T>(StageSelectScene.instance_, field);
+			return Field<T>(StageSelectScene.instance_, field);
 		}
 
 		// The help entries' titles and pages (two each) that the Setup scene's TutorialManager holds.
@@ -243,22 +42,6 @@ namespace Game.Tests
 			}
 		}
 
-		// The digit image prefab and digit sprites that NumberText loads from Resources.
-		static void RegisterNumberArt()
-		{
-			var holder = new GameObject("NumberArt");
-			holder.SetActive(false);
-			UnityEngine.Object.DontDestroyOnLoad(holder);
-			Resources.Register(NumberSprites.IMAGE_PREFAB_PATH, Go("NumberTextImage", holder.transform, typeof(Image)).transform);
-			foreach(NumberTextDef.Type type in Enum.GetValues(typeof(NumberTextDef.Type)))
-			{
-				for(int i = 0; i < 10; ++i)
-				{
-					Resources.Register(NumberSprites.SPRITE_ROOT + type + "/" + i, Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), Vector2.zero));
-				}
-			}
-		}
-
 		// From the set-up to the title (or story), the player's save prepared there, then the stage select.
 		static StageSelectScene Open(Action<PlayDataParam> prepare = null)
 		{
@@ -269,7 +52,7 @@ namespace Game.Tests
 			SceneManager.AddScene(SceneTags.StageSelect.ToString(), BuildStageSelect);
 			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60));
 			FillTutorials();
-			var play = Play;
+			var play = PlayData;
 			play.Life = 5;
 			play.Flag = 0;
 			// The character-create and rescue introductions are seen, and the next rescue is not due.
@@ -280,7 +63,7 @@ namespace Game.Tests
 			{
 				prepare(play);
 			}
-			SAVE.GetMethod("Save").Invoke(null, new object[] { false, true });
+			SaveGame();
 			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 			Engine.RunFrames(5);
@@ -299,7 +82,7 @@ namespace Game.Tests
 
 		static StageIcon Icon(int i)
 		{
-			return F<StageIconPage>(StageSelectScene.instance_.stage_select_ui_, "icon_page_").StageIcons[i];
+			return Field<StageIconPage>(StageSelectScene.instance_.stage_select_ui_, "icon_page_").StageIcons[i];
 		}
 
 		// ---- J13 stage map ----
@@ -310,14 +93,14 @@ namespace Game.Tests
 		public void StageMapMovesBetweenPages()
 		{
 			var ui = Open(p => p.CurrentStageIdx = 5).stage_select_ui_;
-			Func<int> page = () => F<int>(ui, "page_");
+			Func<int> page = () => Field<int>(ui, "page_");
 			Assert.Equal(0, page());
 			ui.MoveNextPage();
 			Engine.RunFrames(40);
 			ui.MoveNextPage();
 			Engine.RunFrames(40);
 			Assert.Equal(2, page());
-			Assert.Equal(21, F<NumberText>(ui, "slider_stage_no_").Value);
+			Assert.Equal(21, Field<NumberText>(ui, "slider_stage_no_").Value);
 			ui.MovePrevPage();
 			Engine.RunFrames(40);
 			ui.MovePlayerPage();
@@ -337,12 +120,12 @@ namespace Game.Tests
 		public void StageIconsShowStarsAndLockUnreachedStages()
 		{
 			Open(p => { p.CurrentStageIdx = 5; p.SetRank(1, 2); p.SetRank(2, 3); p.SetRank3BonusFlag(2, true); });
-			Func<int, string, bool> on = (i, image) => F<Image>(Icon(i), image).gameObject.activeSelf;
+			Func<int, string, bool> on = (i, image) => Field<Image>(Icon(i), image).gameObject.activeSelf;
 			Assert.True(on(1, "rank2_on_") && !on(1, "rank3_on_") && on(1, "rank3_off_") && !on(1, "diamond_on_"));
 			Assert.True(on(2, "rank3_on_") && on(2, "diamond_on_"));
 			Assert.True(on(5, "rank1_off_") && !on(5, "rank1_on_"));
-			Assert.True(F<Button>(Icon(5), "button_").interactable);
-			Assert.False(F<Button>(Icon(6), "button_").interactable);
+			Assert.True(Field<Button>(Icon(5), "button_").interactable);
+			Assert.False(Field<Button>(Icon(6), "button_").interactable);
 			Assert.Equal(7, Icon(6).stage_no_);
 		}
 
@@ -377,7 +160,7 @@ namespace Game.Tests
 			Assert.NotSame(scene, StageSelectScene.instance_);
 			Assert.False(P<ConfrimationUI>("confrimation_ui_").Enable);
 			Assert.True(StageSelectScene.instance_.IsSelectable);
-			Assert.Equal(100 + reward, (int)Play.Coin);
+			Assert.Equal(100 + reward, (int)PlayData.Coin);
 		}
 
 		// ---- J14 stage info and boost items ----
@@ -421,7 +204,7 @@ namespace Game.Tests
 			Engine.Run(info.OnButtonUpGameStart);
 			Assert.Equal(SceneTags.MainGame, GameManager.NextScene);
 			Assert.Equal(2, GameManager.GameParam.play_stage_);
-			Assert.Equal(500, (int)Play.Coin);
+			Assert.Equal(500, (int)PlayData.Coin);
 			Assert.Equal(7, (int)Saved().Diamond);
 			Assert.True(GameManager.GameParam.IsEnableBoostItem(BoostItemID.LifeUp));
 			Assert.True(GameManager.GameParam.IsEnableBoostItem(BoostItemID.SpeedDown));
@@ -455,8 +238,8 @@ namespace Game.Tests
 			Engine.RunFrames(2);
 			Assert.Same(P<UiBehaviour>("life_shop_ui_"), P<UiBehaviour>("active_ui_"));
 			Assert.NotEqual(SceneTags.MainGame, GameManager.NextScene);
-			Assert.Equal(1000, (int)Play.Coin);
-			Assert.Equal(10, (int)Play.Diamond);
+			Assert.Equal(1000, (int)PlayData.Coin);
+			Assert.Equal(10, (int)PlayData.Diamond);
 
 			P<UiBehaviour>("life_shop_ui_").Close();
 			Engine.RunFrames(2);
@@ -530,13 +313,13 @@ namespace Game.Tests
 			scene.OpenCharaSelect();
 			Engine.RunFrames(2);
 			var chara = scene.chara_select_ui_;
-			Func<string, bool> shown = field => F<Component>(chara, field).gameObject.activeSelf;
+			Func<string, bool> shown = field => Field<Component>(chara, field).gameObject.activeSelf;
 			chara.OnSelectChara(PuckIcon(PlayerID.puck_002));
 			Assert.True(shown("coin_lock_button_") && !shown("coin_buy_button_") && !shown("play_button_"));
-			Assert.Equal(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_002).CharaCoinStageNo, F<NumberText>(chara, "coin_lock_number_").Value);
+			Assert.Equal(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_002).CharaCoinStageNo, Field<NumberText>(chara, "coin_lock_number_").Value);
 			chara.OnSelectChara(PuckIcon(PlayerID.puck_003));
 			Assert.True(shown("coin_buy_button_"));
-			Assert.False(F<Button>(chara, "coin_buy_button_").interactable);
+			Assert.False(Field<Button>(chara, "coin_buy_button_").interactable);
 
 			chara.OnSelectChara(PuckIcon(PlayerID.puck_001));
 			Assert.True(shown("diamond_buy_button_") && !shown("diamond_lock_button_"));
@@ -547,7 +330,7 @@ namespace Game.Tests
 			Assert.True(shown("play_button_"));
 			chara.OnSelectChara(1);
 			Assert.True(shown("chara_create_buy_button_") && !shown("chara_create_edit_button_"));
-			Assert.False(F<Button>(chara, "chara_create_buy_button_").interactable);
+			Assert.False(Field<Button>(chara, "chara_create_buy_button_").interactable);
 		}
 
 		// ---- J16 stage unlock ----
@@ -587,7 +370,7 @@ namespace Game.Tests
 			Assert.True(NetworkManager.LoggedIn);
 			Assert.Equal(1, Saved().UnlockStageLv);
 			Assert.Equal(40, (int)Saved().Diamond);
-			Assert.Equal("Friend12", F<FacebookIcon>(complete, "coop_friend_2").UserInfo.Name);
+			Assert.Equal("Friend12", Field<FacebookIcon>(complete, "coop_friend_2").UserInfo.Name);
 			Assert.Empty(NetworkManager.GiveStageUnlocks);
 		}
 
@@ -602,7 +385,7 @@ namespace Game.Tests
 			unlock.OnBuyKey();
 			Engine.RunFrames(2);
 			Assert.Same(P<UiBehaviour>("diamond_shop_ui_"), P<UiBehaviour>("active_ui_"));
-			Assert.Equal(0, Play.UnlockStageLv);
+			Assert.Equal(0, PlayData.UnlockStageLv);
 			P<UiBehaviour>("diamond_shop_ui_").Close();
 			Assert.True(Engine.RunUntil(() => unlock.Enable, 10));
 
@@ -610,7 +393,7 @@ namespace Game.Tests
 			Engine.RunFrames(2);
 			Assert.Equal(1, Saved().UnlockStageProgress);
 			Assert.True(Saved().UnlockStageRestTick > 0);
-			Assert.False(F<Button>(unlock, "unlock_create_btn_").interactable);
+			Assert.False(Field<Button>(unlock, "unlock_create_btn_").interactable);
 			Assert.Equal(0, Saved().UnlockStageLv);
 		}
 
@@ -624,7 +407,7 @@ namespace Game.Tests
 			scene.OpenLanguageSelect();
 			Engine.RunFrames(2);
 			var lang = P<LanguageUI>("language_ui_");
-			var caption = F<LabeledText>(lang, "caption_text_");
+			var caption = Field<LabeledText>(lang, "caption_text_");
 			var japanese = caption.GetTextObjString();
 			lang.OnSelectLanguage("English");
 			Assert.Equal(SystemLanguage.English, TextManager.GetLanguage());
@@ -646,12 +429,12 @@ namespace Game.Tests
 			scene.OpenMenubar();
 			Engine.RunFrames(2);
 			var bar = P<MenuBarUI>("menubar_ui_");
-			F<Toggle>(bar, "toggle_bgm_").isOn = true;
-			F<Toggle>(bar, "toggle_se_").isOn = true;
+			Field<Toggle>(bar, "toggle_bgm_").isOn = true;
+			Field<Toggle>(bar, "toggle_se_").isOn = true;
 			Assert.True(Saved().IsFlag(PlayDataParam.Flags.MUTE_BGM));
 			Assert.True(Saved().IsFlag(PlayDataParam.Flags.MUTE_SE));
 			Assert.True(SoundManager.isSaveMuteBgm && SoundManager.isSaveMuteSE);
-			F<Toggle>(bar, "toggle_bgm_").isOn = false;
+			Field<Toggle>(bar, "toggle_bgm_").isOn = false;
 			Assert.False(Saved().IsFlag(PlayDataParam.Flags.MUTE_BGM));
 			Assert.True(Saved().IsFlag(PlayDataParam.Flags.MUTE_SE));
 			Assert.False(SoundManager.isSaveMuteBgm);
@@ -667,7 +450,7 @@ namespace Game.Tests
 			var scene = Open(p => { p.CurrentStageIdx = 3; p.AddFlag(PlayDataParam.Flags.NEXT_STAGE); p.OpendPlayerPuck |= 1u << (int)PlayerID.puck_001; });
 			Assert.True(Engine.RunUntil(() => scene.tutorial_ui_.Enable, 600));
 			var window = scene.tutorial_ui_.GetComponentInChildren<Tutorial>();
-			var body = F<Text>(window, "ui_body_text_");
+			var body = Field<Text>(window, "ui_body_text_");
 			Assert.Equal("PAGE_8_1", body.text);
 			Engine.RunFrames(60);
 			window.NextTutorial();
@@ -679,22 +462,22 @@ namespace Game.Tests
 			window.NextTutorial();
 			Engine.RunFrames(20);
 			window.NextTutorial();
-			Assert.True(Engine.RunUntil(() => !Play.IsFlag(PlayDataParam.Flags.NEXT_STAGE), 300));
+			Assert.True(Engine.RunUntil(() => !PlayData.IsFlag(PlayDataParam.Flags.NEXT_STAGE), 300));
 			Assert.False(scene.tutorial_ui_.Enable);
 			Assert.NotEqual(0u, Saved().TutorialFlag & (1u << (int)Tutorials.ChangeCharacter));
 
 			Engine.RunFrames(5);
 			scene.OpenTutorialMenu();
 			Engine.RunFrames(2);
-			var buttons = F<Button[]>(P<TutorialMenuUI>("tutorial_menu_ui_"), "buttons_");
+			var buttons = Field<Button[]>(P<TutorialMenuUI>("tutorial_menu_ui_"), "buttons_");
 			Assert.True(buttons[(int)Tutorials.ChangeCharacter].gameObject.activeSelf);
 			Assert.False(buttons[(int)Tutorials.Fever].gameObject.activeSelf);
 			buttons[(int)Tutorials.ChangeCharacter].onClick.Invoke();
 			Engine.RunFrames(2);
 			Assert.True(scene.tutorial_ui_.Enable);
 			window = scene.tutorial_ui_.GetComponentInChildren<Tutorial>();
-			Assert.Equal("PAGE_8_1", F<Text>(window, "ui_body_text_").text);
-			Assert.True(F<Text>(window, "ui_title_text_").gameObject.activeSelf);
+			Assert.Equal("PAGE_8_1", Field<Text>(window, "ui_body_text_").text);
+			Assert.True(Field<Text>(window, "ui_title_text_").gameObject.activeSelf);
 		}
 	}
 }
