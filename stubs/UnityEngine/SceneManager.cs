@@ -147,7 +147,7 @@ namespace UnityEngine.SceneManagement
 
 		public static Scene GetSceneByName(string name)
 		{
-			return new Scene(loaded_.LastOrDefault(s => s.name == name));
+			return new Scene(loaded_.FirstOrDefault(s => s.name == name));
 		}
 
 		// Loads on the next frame, as the engine does.
@@ -185,7 +185,7 @@ namespace UnityEngine.SceneManagement
 
 		public static bool UnloadScene(string name)
 		{
-			var data = loaded_.LastOrDefault(s => s.name == name);
+			var data = loaded_.FirstOrDefault(s => s.name == name);
 			if(data == null)
 			{
 				return false;

@@ -128,7 +128,7 @@ namespace Game.Tests
 			Press(panel.ClosePartsRandom);
 			Assert.Equal(bought, Count(PS.Buy, -1));
 			Assert.Equal(3, CharaCreateParams.NewOpenParts.Count);
-			Assert.Equal(SaveDataManager.PlayData.OpenPartsBytes, SavedFile().OpenPartsBytes);
+			Assert.Equal(SaveDataManager.PlayData.OpenPartsBytes, TestScenes.Saved().OpenPartsBytes);
 
 			CharaCreateParams.NewOpenParts.Clear();
 			int still_closed = Count(PS.Close, 0);
@@ -139,7 +139,7 @@ namespace Game.Tests
 			Assert.Equal(0, Count(PS.NotBuy, -1));
 			Engine.Run(panel.OpenPartsRandom);
 			Assert.Equal(SceneTags.None, GameManager.NextScene);
-			Assert.Equal(0, SavedFile().GetPartsSaveFlagCount(PS.NotBuy, -1));
+			Assert.Equal(0, TestScenes.Saved().GetPartsSaveFlagCount(PS.NotBuy, -1));
 			Press(panel.CloseCharaCreatePartsAll);
 			Assert.Equal(new PlayDataParam().OpenPartsBytes, SaveDataManager.PlayData.OpenPartsBytes);
 		}
@@ -307,20 +307,15 @@ namespace Game.Tests
 			var panels = new GameObject[(int)SceneTags.Max];
 			for(int i = 0; i < panels.Length; ++i)
 			{
-				panels[i] = new GameObject(((SceneTags)i).ToString());
-				panels[i].transform.SetParent(root.transform, false);
+				panels[i] = TestScenes.Go(((SceneTags)i).ToString(), root.transform);
 				panels[i].SetActive(false);
 			}
 			var title = panels[(int)SceneTags.Title].AddComponent<DebugTitle>();
-			var ui_base = new GameObject("UIBase");
-			ui_base.transform.SetParent(title.transform, false);
-			var build_no = new GameObject("BuildNo");
-			build_no.transform.SetParent(ui_base.transform, false);
-			host.Scenes.SetField(title, "ui_base_", ui_base);
-			host.Scenes.SetField(title, "build_no_text_", build_no.AddComponent<Text>());
+			var ui_base = TestScenes.Go("UIBase", title.transform);
+			TestScenes.Set(title, "ui_base_", ui_base, "build_no_text_", TestScenes.Add<Text>("BuildNo", ui_base.transform));
 			panels[(int)SceneTags.AssetDownload].AddComponent<DebugAssetDownload>();
 			panels[(int)SceneTags.CharacterCreate].AddComponent<DebugCharaCreate>();
-			host.Scenes.SetField(menu, "scene_base_objs_", panels);
+			TestScenes.Set(menu, "scene_base_objs_", panels);
 			root.SetActive(true);
 			return panels;
 		}
@@ -333,32 +328,20 @@ namespace Game.Tests
 			panel.SetActive(false);
 			UnityEngine.Object.DontDestroyOnLoad(panel);
 			panel.AddComponent<Image>();
-			var info = panel.AddComponent<DebugMainGameInfo>();
-			host.Scenes.SetField(info, "draw_text_", Child(panel, "Info").AddComponent<Text>());
-			var game = panel.AddComponent<DebugMainGame>();
-			host.Scenes.SetField(game, "info_", info);
-			host.Scenes.SetField(game, "input_menu_", Child(panel, "InputMenu"));
-			var time = Child(panel, "TimeLimit").AddComponent<DebugMainGameTimeLimitSlider>();
-			var slider = Child(time.gameObject, "Slider").AddComponent<Slider>();
+			var info = TestScenes.Set(panel.AddComponent<DebugMainGameInfo>(), "draw_text_", TestScenes.Add<Text>("Info", panel.transform));
+			var game = TestScenes.Set(panel.AddComponent<DebugMainGame>(), "info_", info, "input_menu_", TestScenes.Go("InputMenu", panel.transform));
+			var time = TestScenes.Add<DebugMainGameTimeLimitSlider>("TimeLimit", panel.transform);
+			var slider = TestScenes.Add<Slider>("Slider", time.transform);
 			slider.maxValue = 300;
-			host.Scenes.SetField(time, "slider_", slider);
-			host.Scenes.SetField(time, "num_text_", Child(time.gameObject, "Num").AddComponent<Text>());
+			TestScenes.Set(time, "slider_", slider, "num_text_", TestScenes.Add<Text>("Num", time.transform));
 			foreach(var type in new[] { DebugMainGameToggleGroup.Type.Pig, DebugMainGameToggleGroup.Type.Coin, DebugMainGameToggleGroup.Type.FeverFruits })
 			{
-				var group = Child(panel, type.ToString()).AddComponent<DebugMainGameToggleGroup>();
-				host.Scenes.SetField(group, "toggle_force_", Child(group.gameObject, "Force").AddComponent<Toggle>());
-				host.Scenes.SetField(group, "toggle_not_force_", Child(group.gameObject, "NotForce").AddComponent<Toggle>());
-				host.Scenes.SetField(group, "type", type);
+				var group = TestScenes.Add<DebugMainGameToggleGroup>(type.ToString(), panel.transform);
+				TestScenes.Set(group, "toggle_force_", TestScenes.Add<Toggle>("Force", group.transform),
+					"toggle_not_force_", TestScenes.Add<Toggle>("NotForce", group.transform), "type", type);
 			}
 			panel.SetActive(true);
 			return game;
-		}
-
-		static GameObject Child(GameObject parent, string name)
-		{
-			var go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 
 		// The build's output folder for the Android packs (named as the tool expects: AssetBundles/<platform
@@ -437,14 +420,6 @@ namespace Game.Tests
 			return SaveDataManager.PlayData.GetPartsSaveFlagCount(flag, color);
 		}
 
-		// The play data as the save file holds it now.
-		static PlayDataParam SavedFile()
-		{
-			PlayDataParam file;
-			Assert.True(SaveDataManager.LoadPlayData(out file));
-			return file;
-		}
-
 		// Nothing running (the game saves as it ends), nothing registered, no save files or play logs, no new-part
 		// list.
 		static void Clean()
@@ -457,17 +432,7 @@ namespace Game.Tests
 			{
 				Directory.Delete(Application.temporaryCachePath + "/log", true);
 			}
-			foreach(string dir in new[] { SaveDataManager.BASE_PATH, SaveDataManager.OLD_BASE_PATH })
-			{
-				if(Directory.Exists(dir))
-				{
-					// (not the storage check's probe file, which a running game writes and deletes at once)
-					foreach(string file in Directory.GetFiles(dir, "*.bin").Where(f => !f.EndsWith("78a9d71dc0be35da.bin")))
-					{
-						File.Delete(file);
-					}
-				}
-			}
+			TestScenes.DeleteSaves();
 		}
 	}
 }

@@ -341,17 +341,7 @@ namespace Game.Tests
 		{
 			Engine.Reset();
 			Resources.ClearRegistered();
-			foreach(string dir in new[] { SaveDataManager.BASE_PATH, SaveDataManager.OLD_BASE_PATH })
-			{
-				if(Directory.Exists(dir))
-				{
-					// (not the storage check's probe file, which a running game writes and deletes at once)
-					foreach(string file in Directory.GetFiles(dir, "*.bin").Where(f => !f.EndsWith("78a9d71dc0be35da.bin")))
-					{
-						File.Delete(file);
-					}
-				}
-			}
+			TestScenes.DeleteSaves();
 		}
 	}
 }
