@@ -79,11 +79,6 @@ namespace Facebook.Unity
 			FB.Reset();
 		}
 
-		public static void SetUser(string id, string name)
-		{
-			Me = new User { Id = id, Name = name };
-		}
-
 		public static User AddFriend(string id, string name, string picture_url = null)
 		{
 			var user = new User { Id = id, Name = name, PictureUrl = picture_url };

@@ -160,10 +160,5 @@ namespace UnityEngine
 		{
 			get { return ReadFirst("/etc/machine-id", Environment.MachineName); }
 		}
-
-		public static string operatingSystem
-		{
-			get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; }
-		}
 	}
 }

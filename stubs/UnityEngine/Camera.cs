@@ -76,12 +76,6 @@ namespace UnityEngine
 			set { near_clip_plane_ = value; }
 		}
 
-		public float farClipPlane
-		{
-			get { return far_clip_plane_; }
-			set { far_clip_plane_ = value; }
-		}
-
 		public Color backgroundColor
 		{
 			get { return background_color_; }

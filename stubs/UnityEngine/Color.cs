@@ -32,7 +32,6 @@ namespace UnityEngine
 		public static Color blue { get { return new Color(0.0f, 0.0f, 1.0f, 1.0f); } }
 		public static Color yellow { get { return new Color(1.0f, 0.92156863f, 0.015686275f, 1.0f); } }
 		public static Color magenta { get { return new Color(1.0f, 0.0f, 1.0f, 1.0f); } }
-		public static Color cyan { get { return new Color(0.0f, 1.0f, 1.0f, 1.0f); } }
 		public static Color clear { get { return new Color(0.0f, 0.0f, 0.0f, 0.0f); } }
 
 		public static Color Lerp(Color a, Color b, float t)

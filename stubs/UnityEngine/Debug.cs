@@ -30,11 +30,6 @@ namespace UnityEngine
 			Write(LogType.Log, message);
 		}
 
-		public static void LogFormat(string format, params object[] args)
-		{
-			Write(LogType.Log, string.Format(format, args));
-		}
-
 		public static void LogWarning(object message)
 		{
 			Write(LogType.Warning, message);
@@ -53,11 +48,6 @@ namespace UnityEngine
 		public static void LogError(object message, Object context)
 		{
 			Write(LogType.Error, message);
-		}
-
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			Write(LogType.Error, string.Format(format, args));
 		}
 
 		public static void LogException(Exception exception)

@@ -317,11 +317,6 @@ namespace UnityEngine
 			return Engine.AllGameObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			return Engine.AllGameObjects().FirstOrDefault(go => go.tag == tag && go.activeInHierarchy);
-		}
-
 		internal override void DestroyNow()
 		{
 			if(destroyed_)

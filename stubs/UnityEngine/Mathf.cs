@@ -8,7 +8,6 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Deg2Rad = PI / 180.0f;
 		public const float Rad2Deg = 180.0f / PI;
-		public const float Infinity = float.PositiveInfinity;
 		public const float NegativeInfinity = float.NegativeInfinity;
 		public static readonly float Epsilon = float.Epsilon;
 
@@ -46,22 +45,14 @@ namespace UnityEngine
 		public static float Clamp01(float v) { return Clamp(v, 0.0f, 1.0f); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
-		public static float InverseLerp(float a, float b, float v) { return a != b ? Clamp01((v - a) / (b - a)) : 0.0f; }
 		public static float MoveTowards(float current, float target, float max_delta)
 		{
 			return Math.Abs(target - current) <= max_delta ? target : current + Sign(target - current) * max_delta;
 		}
 		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0.0f, length); }
-		public static float PingPong(float t, float length) { t = Repeat(t, length * 2.0f); return length - Math.Abs(t - length); }
 		public static bool Approximately(float a, float b)
 		{
 			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8.0f);
-		}
-		public static float SmoothStep(float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = -2.0f * t * t * t + 3.0f * t * t;
-			return to * t + from * (1.0f - t);
 		}
 	}
 }

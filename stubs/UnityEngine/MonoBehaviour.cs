@@ -195,11 +195,6 @@ namespace UnityEngine
 			Engine.AddInvoke(this, method_name, time, -1.0f);
 		}
 
-		public void InvokeRepeating(string method_name, float time, float repeat_rate)
-		{
-			Engine.AddInvoke(this, method_name, time, repeat_rate);
-		}
-
 		public void CancelInvoke()
 		{
 			Engine.CancelInvoke(this, null);
@@ -213,11 +208,6 @@ namespace UnityEngine
 		public bool IsInvoking(string method_name)
 		{
 			return Engine.IsInvoking(this, method_name);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

@@ -15,11 +15,6 @@ namespace UnityEngine
 
 		public virtual string name { get; set; }
 
-		public int GetInstanceID()
-		{
-			return instance_id_;
-		}
-
 		static bool IsNull(Object o)
 		{
 			return ReferenceEquals(o, null) || o.destroyed_;
@@ -313,15 +308,6 @@ namespace UnityEngine
 				return;
 			}
 			Engine.QueueDestroy(obj, t);
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			if(IsNull(obj))
-			{
-				return;
-			}
-			obj.DestroyNow();
 		}
 
 		internal virtual void DestroyNow()

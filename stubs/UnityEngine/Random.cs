@@ -26,15 +26,5 @@ namespace UnityEngine
 		{
 			return max <= min ? min : random_.Next(min, max);
 		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				double a = random_.NextDouble() * System.Math.PI * 2.0;
-				float r = (float)System.Math.Sqrt(random_.NextDouble());
-				return new Vector2((float)System.Math.Cos(a) * r, (float)System.Math.Sin(a) * r);
-			}
-		}
 	}
 }

@@ -37,11 +37,6 @@ namespace UnityEngine.SceneManagement
 			get { return data_ != null && data_.loaded; }
 		}
 
-		public bool IsValid()
-		{
-			return data_ != null;
-		}
-
 		public GameObject[] GetRootGameObjects()
 		{
 			var self = data_;
@@ -123,11 +118,6 @@ namespace UnityEngine.SceneManagement
 
 		internal static void DetachRoot(GameObject go)
 		{
-		}
-
-		public static int sceneCount
-		{
-			get { return loaded_.Count; }
 		}
 
 		public static Scene GetActiveScene()

@@ -131,11 +131,6 @@ namespace UnityEngine
 			return b == 0.0f ? a : a / b;
 		}
 
-		public int GetSiblingIndex()
-		{
-			return parent_ == null ? 0 : parent_.children_.IndexOf(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if(parent_ == null)
@@ -182,18 +177,6 @@ namespace UnityEngine
 		public Transform FindChild(string path)
 		{
 			return Find(path);
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for(var t = this; t != null; t = t.parent_)
-			{
-				if(t == p)
-				{
-					return true;
-				}
-			}
-			return false;
 		}
 
 		// ---- Placement ------------------------------------------------------------

@@ -156,20 +156,10 @@ namespace UnityEngine
 			float m = d.magnitude;
 			return (m <= max_delta || m == 0.0f) ? target : current + d / m * max_delta;
 		}
-		public static Vector3 ClampMagnitude(Vector3 v, float max_length)
-		{
-			return v.sqrMagnitude > max_length * max_length ? v.normalized * max_length : v;
-		}
 		public static float Angle(Vector3 from, Vector3 to)
 		{
 			float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
 			return d < 1e-15f ? 0.0f : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1.0f, 1.0f)) * Mathf.Rad2Deg;
-		}
-		public static Vector3 Reflect(Vector3 dir, Vector3 normal) { return -2.0f * Dot(normal, dir) * normal + dir; }
-		public static Vector3 Project(Vector3 v, Vector3 normal)
-		{
-			float sq = Dot(normal, normal);
-			return sq < Mathf.Epsilon ? zero : normal * Dot(v, normal) / sq;
 		}
 		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
 		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
