@@ -33,26 +33,16 @@ namespace app
 		/// <summary>Encrypts data; null when it cannot (no data, bad key or IV).</summary>
 		public static byte[] Encrypt(byte[] data, byte[] key, byte[] iv)
 		{
-			if (data == null)
-			{
-				return null;
-			}
-			try
-			{
-				using (Aes aes = Create(key, iv))
-				{
-					return aes.EncryptCbc(data, iv, PaddingMode.PKCS7);
-				}
-			}
-			catch (Exception e)
-			{
-				Util.LogWarning("Cryptography.Encrypt failed: " + e.Message);
-				return null;
-			}
+			return Run(data, key, iv, true);
 		}
 
 		/// <summary>Decrypts data; null when it cannot (no data, wrong key or IV, damaged bytes).</summary>
 		public static byte[] Decrypt(byte[] data, byte[] key, byte[] iv)
+		{
+			return Run(data, key, iv, false);
+		}
+
+		static byte[] Run(byte[] data, byte[] key, byte[] iv, bool encrypt)
 		{
 			if (data == null)
 			{
@@ -62,12 +52,12 @@ namespace app
 			{
 				using (Aes aes = Create(key, iv))
 				{
-					return aes.DecryptCbc(data, iv, PaddingMode.PKCS7);
+					return encrypt ? aes.EncryptCbc(data, iv, PaddingMode.PKCS7) : aes.DecryptCbc(data, iv, PaddingMode.PKCS7);
 				}
 			}
 			catch (Exception e)
 			{
-				Util.LogWarning("Cryptography.Decrypt failed: " + e.Message);
+				Util.LogWarning("Cryptography." + (encrypt ? "Encrypt" : "Decrypt") + " failed: " + e.Message);
 				return null;
 			}
 		}
