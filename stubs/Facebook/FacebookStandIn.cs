@@ -61,13 +61,20 @@ namespace Facebook.Unity
 		// When set, the user closes the login dialog instead of logging in.
 		public static bool CancelLogin { get; set; }
 
+		// The first use fills the local data only: it must not undo an init or a login made before it.
 		static FacebookStandIn()
 		{
-			Reset();
+			Clear();
 		}
 
 		// Forgets everything a test added, logs out and drops the calls not yet answered.
 		public static void Reset()
+		{
+			Clear();
+			FB.Reset();
+		}
+
+		static void Clear()
 		{
 			Me = new User { Id = LocalUserId(), Name = Environment.UserName };
 			Friends = new List<User>();
@@ -76,7 +83,6 @@ namespace Facebook.Unity
 			Posts = new List<Post>();
 			Purchases = new List<Purchase>();
 			CancelLogin = false;
-			FB.Reset();
 		}
 
 		public static User AddFriend(string id, string name, string picture_url = null)

@@ -8,12 +8,13 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 
 	/// <summary>
-	/// An event with no argument; Invoke runs the listeners in the order they were added. A copy
-	/// of its object (Instantiate) starts with none, as code-added listeners are not copied.
+	/// An event with no argument; Invoke runs the listeners the scene or prefab file sets (kept by a copy
+	/// made with Instantiate, pointing at the copy's own objects), then those the code added (not copied).
 	/// </summary>
 	[Serializable]
 	public class UnityEvent
 	{
+		private List<UnityAction> persistent_ = new List<UnityAction>();
 		[NonSerialized] private List<UnityAction> listeners_ = new List<UnityAction>();
 
 		public void AddListener(UnityAction call)
@@ -21,9 +22,19 @@ namespace UnityEngine.Events
 			listeners_.Add(call);
 		}
 
+		// Stand-in call (not an engine API): a listener as the scene or prefab file sets it.
+		public void AddPersistentListener(UnityAction call)
+		{
+			persistent_.Add(call);
+		}
+
 		public void Invoke()
 		{
 			// a copy, so a listener may add listeners while the event runs
+			foreach (var call in persistent_.ToArray())
+			{
+				call();
+			}
 			foreach (var call in listeners_.ToArray())
 			{
 				call();
@@ -37,6 +48,7 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEvent<T0>
 	{
+		private List<UnityAction<T0>> persistent_ = new List<UnityAction<T0>>();
 		[NonSerialized] private List<UnityAction<T0>> listeners_ = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call)
@@ -44,8 +56,18 @@ namespace UnityEngine.Events
 			listeners_.Add(call);
 		}
 
+		// Stand-in call (not an engine API): a listener as the scene or prefab file sets it.
+		public void AddPersistentListener(UnityAction<T0> call)
+		{
+			persistent_.Add(call);
+		}
+
 		public void Invoke(T0 arg0)
 		{
+			foreach (var call in persistent_.ToArray())
+			{
+				call(arg0);
+			}
 			foreach (var call in listeners_.ToArray())
 			{
 				call(arg0);

@@ -506,7 +506,6 @@ namespace Game.Tests
 			capture.bill_board_background_ = Go("bg", capture.transform, typeof(CameraBillboard)).GetComponent<CameraBillboard>();
 			capture.bill_board_background_.Camera = capture.capture_camera_;
 
-			RegisterNumberArt();
 			var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
 			ui_ = ScriptableObject.CreateInstance<CharaCreateUIPrefabs>();
 			ui_.PartsSelectIconBase = Add<Button>("Icon", prefabs_, typeof(Image)).gameObject;

@@ -97,7 +97,6 @@ namespace Game.Tests
 			Resources.Register("Field/CollisionPlane", Go("CollisionPlane", store_));
 			Resources.Register("Stage/Parts/Item/ItemBarricade", Go("ItemBarricade", store_));
 			// NumberText's digit and sprites, an effect for each EffectDef.Type, the score popup
-			RegisterNumberArt();
 			var effect = Go("Effect", store_, typeof(ParticleSystem));
 			for(var type = (EffectDef.Type)0; type < EffectDef.Type.Max; ++type)
 			{

@@ -38,9 +38,13 @@ namespace Game.Tests
 		{
 			Engine.Reset();
 			Resources.ClearRegistered();
-			FacebookStandIn.Reset();
 			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-			if(!keep_data)
+			if(keep_data)
+			{
+				// a relaunch: the Facebook SDK starts again (a fresh start has it as the last test's End left it)
+				FacebookStandIn.Reset();
+			}
+			else
 			{
 				ParseServer.Reset();
 				DeleteSaves();

@@ -241,7 +241,6 @@ namespace Game.Tests
 		// From the set-up to the StageSelect scene (built as its scene file holds it).
 		static StageSelectScene OpenStageSelect()
 		{
-			SceneManager.AddScene(SceneTags.StageSelect.ToString(), BuildStageSelect);
 			Assert.True(Engine.RunUntil(() => GameManager.NowScene != SceneTags.None, 60));
 			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));

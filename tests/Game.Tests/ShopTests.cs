@@ -267,7 +267,6 @@ namespace Game.Tests
 		static StageSelectScene Boot(Action<PlayDataParam> prepare = null)
 		{
 			host.Scenes.LoadSetup();
-			SceneManager.AddScene(SceneTags.StageSelect.ToString(), BuildStageSelect);
 			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60));
 			var play = PlayData;
 			play.Life = 5;

@@ -48,8 +48,6 @@ namespace Game.Tests
 			DeleteSaves();
 			StageSelectScene.ResetLastPlayStage();
 			host.Scenes.LoadSetup();
-			RegisterNumberArt();
-			SceneManager.AddScene(SceneTags.StageSelect.ToString(), BuildStageSelect);
 			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60));
 			FillTutorials();
 			var play = PlayData;
