@@ -18,6 +18,10 @@ namespace host
 			UnityEngine.Object.DontDestroyOnLoad(holder);
 			prefabs_ = holder.transform;
 			RegisterNumberArt();
+			RegisterStageSelectPrefabs();
+			RegisterMainGamePrefabs();
+			RegisterCharaCreatePrefabs();
+			RegisterAssetDownloadPrefabs();
 		}
 
 		// The digit image prefab and digit sprites that NumberText loads.

@@ -71,6 +71,10 @@ namespace host
 			}
 		}
 
+		static void RegisterStageSelectPrefabs()
+		{
+		}
+
 		// StageSelect: the stage map, stage info, character select, the shops, help, language and menu bar panels.
 		static void BuildStageSelect(GameObject root, Component script)
 		{

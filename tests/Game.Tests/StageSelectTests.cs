@@ -30,18 +30,6 @@ namespace Game.Tests
 			return Field<T>(StageSelectScene.instance_, field);
 		}
 
-		// The help entries' titles and pages (two each) that the Setup scene's TutorialManager holds.
-		static void FillTutorials()
-		{
-			foreach(var param in TutorialManager.instance_.tutorials_)
-			{
-				int i = (int)param.type;
-				param.title_tag = "TITLE_" + i;
-				param.target_params.Add(new TutorialManager.TutorialParam.TargetParam { text_tag = "PAGE_" + i + "_1" });
-				param.target_params.Add(new TutorialManager.TutorialParam.TargetParam { text_tag = "PAGE_" + i + "_2" });
-			}
-		}
-
 		// From the set-up to the title (or story), the player's save prepared there, then the stage select.
 		static StageSelectScene Open(Action<PlayDataParam> prepare = null)
 		{
@@ -49,7 +37,6 @@ namespace Game.Tests
 			StageSelectScene.ResetLastPlayStage();
 			host.Scenes.LoadSetup();
 			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60));
-			FillTutorials();
 			var play = PlayData;
 			play.Life = 5;
 			play.Flag = 0;
@@ -449,17 +436,18 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => scene.tutorial_ui_.Enable, 600));
 			var window = scene.tutorial_ui_.GetComponentInChildren<Tutorial>();
 			var body = Field<Text>(window, "ui_body_text_");
-			Assert.Equal("PAGE_8_1", body.text);
+			Action<string> tap = button => Field<Button>(window, button).onClick.Invoke();
+			Assert.Equal(TextManager.GetText("MSG_TUTORIAL_CHANGE_CHARACTER_1"), body.text);
 			Engine.RunFrames(60);
-			window.NextTutorial();
-			Assert.Equal("PAGE_8_2", body.text);
+			tap("ui_next_button_");
+			Assert.Equal(TextManager.GetText("MSG_TUTORIAL_CHANGE_CHARACTER_2"), body.text);
 			Engine.RunFrames(20);
-			window.PrevTutorial();
-			Assert.Equal("PAGE_8_1", body.text);
+			tap("ui_prev_button_");
+			Assert.Equal(TextManager.GetText("MSG_TUTORIAL_CHANGE_CHARACTER_1"), body.text);
 			Engine.RunFrames(20);
-			window.NextTutorial();
+			tap("ui_next_button_");
 			Engine.RunFrames(20);
-			window.NextTutorial();
+			tap("ui_next_button_");
 			Assert.True(Engine.RunUntil(() => !PlayData.IsFlag(PlayDataParam.Flags.NEXT_STAGE), 300));
 			Assert.False(scene.tutorial_ui_.Enable);
 			Assert.NotEqual(0u, Saved().TutorialFlag & (1u << (int)Tutorials.ChangeCharacter));
@@ -474,7 +462,7 @@ namespace Game.Tests
 			Engine.RunFrames(2);
 			Assert.True(scene.tutorial_ui_.Enable);
 			window = scene.tutorial_ui_.GetComponentInChildren<Tutorial>();
-			Assert.Equal("PAGE_8_1", Field<Text>(window, "ui_body_text_").text);
+			Assert.Equal(TextManager.GetText("MSG_TUTORIAL_CHANGE_CHARACTER_1"), Field<Text>(window, "ui_body_text_").text);
 			Assert.True(Field<Text>(window, "ui_title_text_").gameObject.activeSelf);
 		}
 	}
