@@ -74,17 +74,14 @@ namespace app
                     Util.Log("ConsumeOwnItem:receipt="+receipt);
                     var data = LitJsonMapper.ToObject<Dictionary<string,string>>(receipt);
 
-                    if(data["orderId"] == purchase.productId&&
-                       data["purchaseToken"] == purchase.purchaseToken){
-                            onPurchaseSuccess(purchase);
-                            Util.Log( "ConsumeOwnItem:request={0}" + purchase.orderId );
+                    if(data["orderId"] == purchase.orderId){
+                            return;     // its receipt waits in the queue already
                     }
 
                 }
-            }else{
+            }
                 onPurchaseSuccess(purchase);
                 Util.Log( "ConsumeOwnItem:request={0}" + purchase.orderId );
-            }
         }
 
         public static void onPurchaseFailed( string error,int response )

@@ -38,6 +38,31 @@ public static class GoogleIAB
 		paid_.Add(sku);
 	}
 
+	// ---- the service's answers, fired by a test (not in the SDK) --------------------
+	// Without the billing key the game never sets the service up; these are the answers the service gives
+	// once set up, and only a test's own call gives them (on the next frame, as the service does).
+
+	// The user paid for this product at the store: a purchase held until consumed (its answer not yet given).
+	public static GooglePurchase StandInPaid(string sku)
+	{
+		var purchase = NewPurchase(sku);
+		owned_[sku] = purchase;
+		return purchase;
+	}
+
+	// The purchase answer (purchaseSucceeded) for a paid purchase.
+	public static void StandInAnswerPurchase(GooglePurchase purchase)
+	{
+		Later(() => GoogleIABManager.PurchaseSucceeded(purchase));
+	}
+
+	// The inventory answer (queryInventorySucceeded): these products with the store's details, and the
+	// purchases not yet consumed.
+	public static void StandInAnswerInventory(params string[] skus)
+	{
+		Later(() => GoogleIABManager.QueryInventorySucceeded(owned_.Values.ToList(), skus.Select(Details).ToList()));
+	}
+
 	// The products bought and not yet consumed.
 	public static IEnumerable<GooglePurchase> StandInOwned
 	{
@@ -118,7 +143,12 @@ public static class GoogleIAB
 		Later(() =>
 		{
 			GooglePurchase purchase;
-			if(!bound_ || !owned_.TryGetValue(sku, out purchase))
+			if(!bound_)
+			{
+				GoogleIABManager.ConsumeFailed("Billing service is not set up");
+				return;
+			}
+			if(!owned_.TryGetValue(sku, out purchase))
 			{
 				GoogleIABManager.ConsumeFailed("Unable to consume item (response: 8:Item not owned)");
 				return;

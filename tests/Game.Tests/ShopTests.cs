@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using app;
 using app.main;
 using ChartboostSDK;
+using Facebook.Unity;
 using GoogleMobileAds.Api;
+using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -15,7 +19,8 @@ using static Game.Tests.TestScenes;
 namespace Game.Tests
 {
 	// J32-J34: the diamond shop and billing, ads, analytics, from the game's set-up ("Setup" of host/) and the
-	// stage select. The billing key (a hidden resource of the purchase check) is absent: billing never starts.
+	// stage select. The billing key (a hidden resource of the purchase check) is absent: billing never starts; the
+	// tests behind the check give the billing service's answers themselves (the stand-in's test-only calls).
 	public class ShopTests : IDisposable
 	{
 		public ShopTests()
@@ -213,6 +218,105 @@ namespace Game.Tests
 			Assert.Equal("ライフ回復", hit.Fields["ea"]);
 		}
 
+		// ---- behind the billing check: the billing service's answers, fired by the test ----
+
+		// J32/J33: the store's inventory answer gives the diamond shop its packs, listed with the store's prices
+		// and the bonuses, and the store currency, which picks the ad network from the server's settings (yen:
+		// Chartboost, of higher priority; dollars: Google's, open to every currency); after 5 plays the stage
+		// map shows that network's interstitial.
+		[Theory]
+		[InlineData("JPY", "¥120 ¥600 ¥1200 ¥3000 ¥6000", true)]
+		[InlineData("USD", "$0.99 $4.99 $9.99 $24.99 $49.99", false)]
+		public void StoreInventoryListsPacksAndPicksAdNetwork(string currency, string prices, bool chartboost)
+		{
+			InterstitialAd.StandInSetFill("ca-app-pub-0000000000000000/0000000000", true);
+			Chartboost.StandInSetFill(CBLocation.MainMenu, false, true);
+			ServerVersion();
+			var scene = Boot(p => StorePacks(currency));
+			var shop = Field<DiamondShopUI>(scene, "diamond_shop_ui_");
+			scene.OpenDiamondShop();
+			Engine.RunFrames(3);
+			Assert.True(Field<RectTransform>(shop, "base_window_").gameObject.activeSelf);
+			var rows = Field<RectTransform>(shop, "shop_list_node_parent_").GetComponentsInChildren<ShopItemNode>(true);
+			Assert.Equal(GameStoreAssets.CurrencypackDiamonds.Select(p => p.itemId), rows.Select(r => r.item_id_));
+			Assert.Equal(prices, string.Join(" ", rows.Select(r => r.price_.text)));
+			Assert.Equal(new[] { 0, 5, 20, 80, 250 }, rows.Select(r => r.bonus_number_.gameObject.activeSelf ? r.bonus_number_.Value : 0));
+
+			for(int i = 0; i < AdsDefine.AD_GAMEPLAY_NUM; ++i)
+			{
+				SaveDataManager.instance_.StageStart(1, GameParameter.PlayMode.Normal);
+			}
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
+			Assert.True(Engine.RunUntil(() => Chartboost.isAnyViewVisible() || !GoogleAdsManager.IsInterstatialLoaded(AdsDefine.Location.MainMenu), 60));
+			Assert.Equal(chartboost, Chartboost.isAnyViewVisible());
+			Assert.Equal(chartboost, GoogleAdsManager.IsInterstatialLoaded(AdsDefine.Location.MainMenu));
+			Assert.True(Engine.RunUntil(() => !ChartboostManager.ActiveInterstitial && !Chartboost.isAnyViewVisible(), 10));
+		}
+
+		// J32/J34: the store's purchase answer queues the receipt and backs it up to its file; the receipt queue
+		// verifies it on the server, adds the paid diamonds, logs the purchase to the analytics tracker (item,
+		// transaction) and to Facebook, consumes it on the server and at the store (the unset service answers a
+		// failure, which the listener takes as done) and drops it. A second answer for the same order goes
+		// through the queue again and adds nothing.
+		[Fact]
+		public void PurchaseIsVerifiedCreditedOnceAndLogged()
+		{
+			var calls = ReceiptServer();
+			ServerVersion();
+			Boot(p =>
+			{
+				p.Flag |= (uint)PlayDataParam.Flags.FB_AUTO_LOGIN;
+				StorePacks("JPY");
+			});
+			Assert.True(Engine.RunUntil(() => FB.IsLoggedIn && !NetworkManager.Logining, 600));
+			var pack = GameStoreAssets.CurrencypackDiamond10;
+			var purchase = GoogleIAB.StandInPaid(pack.productId);
+			GoogleIAB.StandInAnswerPurchase(purchase);
+			Engine.RunFrame();
+			var receipt = JsonMapper.ToObject(Assert.Single(GameStoreManager.BackupReceipt_Load()));
+			Assert.Equal(purchase.orderId, (string)receipt["orderId"]);
+			Assert.Equal("0", (string)receipt["Step"]);
+			Settle();
+
+			Assert.Equal(10u, Saved().DiamondPay);
+			Assert.Equal(new[] { "VerifyReceipt_Android", "ConsumeReceipt_Android" }.Select(f => f + " " + purchase.orderId), calls);
+			var hits = GameManager.instance_.GetComponent<GoogleAnalyticsV3>().Hits;
+			var item = Assert.Single(hits, h => h.Type == "item").Fields;
+			Assert.Equal(new[] { purchase.orderId, pack.productId, "120", "JPY" }, new[] { item["ti"], item["ic"], item["ip"], item["cu"] });
+			var transaction = Assert.Single(hits, h => h.Type == "transaction").Fields;
+			Assert.Equal(new[] { purchase.orderId, "120", "JPY" }, new[] { transaction["ti"], transaction["tr"], transaction["cu"] });
+			var logged = Assert.Single(FacebookStandIn.Purchases);
+			Assert.Equal(120f, logged.Amount);
+			Assert.Equal(purchase.orderId, logged.Parameters["orderId"]);
+
+			GoogleIAB.StandInAnswerPurchase(purchase);
+			Settle();
+			Assert.Equal(4, calls.Count);
+			Assert.Equal(10u, Saved().DiamondPay);
+			Assert.Single(hits, h => h.Type == "item");
+		}
+
+		// J32: a purchase paid for whose answer never came is listed unconsumed in the store's inventory answer
+		// (ConsumeOwnItem) and credited through the receipt queue, also while another purchase's receipt waits
+		// (that one, listed too, is not queued twice).
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void UnconsumedPurchaseInInventoryIsCredited(bool another_waits)
+		{
+			var calls = ReceiptServer();
+			Boot(p => StorePacks("JPY"));
+			if(another_waits)
+			{
+				GoogleIAB.StandInAnswerPurchase(GoogleIAB.StandInPaid(GameStoreAssets.CurrencypackDiamond10.productId));
+			}
+			GoogleIAB.StandInPaid(GameStoreAssets.CurrencypackDiamond100.productId);
+			StorePacks("JPY");
+			Settle();
+			Assert.Equal(another_waits ? 130u : 120u, Saved().DiamondPay);
+			Assert.Equal(another_waits ? 4 : 2, calls.Count);
+		}
+
 		// ---- the game's set-up and the stage select ----
 
 		static string ReceiptBackupPath
@@ -242,6 +346,43 @@ namespace Game.Tests
 			return Field<string>(ui.message_text_, "label_");
 		}
 
+		// The store's inventory answer on the next frame: the diamond packs with their prices in this currency
+		// (the game's yen prices, or dollars), and the purchases not yet consumed.
+		static void StorePacks(string currency)
+		{
+			foreach(var pack in GameStoreAssets.CurrencypackDiamonds)
+			{
+				double price = currency == "JPY" ? pack.price : pack.price / 120 - 0.01;
+				string text = (currency == "JPY" ? "¥" : "$") + price.ToString(CultureInfo.InvariantCulture);
+				GoogleIAB.StandInSetSkuDetails(pack.productId, "Diamond x" + pack.num, "", text, (long)Math.Round(price * 1000000), currency);
+			}
+			GoogleIAB.StandInAnswerInventory(GameStoreAssets.GetCurrencyPackProductIds());
+		}
+
+		// The server's receipt functions (as the server answers them: the order's code); each call is recorded
+		// with the order.
+		static List<string> ReceiptServer()
+		{
+			var calls = new List<string>();
+			foreach(var name in new[] { "VerifyReceipt_Android", "ConsumeReceipt_Android" })
+			{
+				Parse.ParseCloud.RegisterFunction(name, args =>
+				{
+					var order = (string)JsonMapper.ToObject((string)args["originalJson"])["orderId"];
+					calls.Add(name + " " + order);
+					return "{\"code\":" + Util.StringToCode(order) + "}";
+				});
+			}
+			return calls;
+		}
+
+		// Runs the receipt queue until no receipt is left.
+		static void Settle()
+		{
+			Engine.RunFrame();
+			Assert.True(Engine.RunUntil(() => GameStoreManager.BackupReceipt_Load().Count == 0, 60));
+		}
+
 		// Nothing running, no ad, no purchase, no server data, no save files (at the start and end of a test); the
 		// per-run counts this file's jobs read as at a new start.
 		static void Clean()
@@ -260,6 +401,14 @@ namespace Game.Tests
 			VersionChecker.SetEnable(true);
 			typeof(GameStoreManager_Android).GetProperty("queryInventoryCount").SetValue(null, 0);
 			((System.Collections.IDictionary)typeof(GeneralAds).GetField("params_", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+			// The store's answers of the tests behind the check: no store currency, ad network or pack list.
+			Action<Type, string, object> reset = (t, f, v) => t.GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, v);
+			reset(typeof(GeneralAds), "initialized_", false);
+			reset(typeof(GeneralAds), "currency_", string.Empty);
+			reset(typeof(GeneralAds), "active_ad_", GeneralAds.ImportAds.Max);
+			reset(typeof(GeneralAds), "ad_gamepaly_count_", 0);
+			reset(typeof(GameStoreManager), "market_item_list_", null);
+			FacebookStandIn.Reset();
 			DeleteSaves();
 		}
 
