@@ -290,7 +290,7 @@ namespace create
 			// 再設定
 			for( int i=0; i<word_tab_.Items.Count; ++i )
 			{
-				Text text = word_tab_.Items[i].GetComponentInChildren<Text>();
+				Text text = word_tab_.Items[i].GetComponentInChildren<Text>(true);
 				if( text )
 				{
 					if( newInfo.head_words_length.Length > i )
@@ -330,7 +330,7 @@ namespace create
 				if( nameWords.parts_index[word_index] == null )
 					break;
 				
-				Text text = name_tab_.Items[i].GetComponentInChildren<Text>();
+				Text text = name_tab_.Items[i].GetComponentInChildren<Text>(true);
 				if( text )
 				{
 					// Only as many entry buttons as this group holds are shown; the rest are

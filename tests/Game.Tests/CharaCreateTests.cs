@@ -6,7 +6,6 @@ using System.Reflection;
 using app;
 using app.create;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestScenes;
@@ -21,9 +20,8 @@ using Prop = app.CharaCreatePartsProperty;
 
 namespace Game.Tests
 {
-	// J30-J31: avatar data and the character-create scene. The game's set-up (host's Setup) runs first; the
-	// CharacterCreate scene, the part prefabs and the price dialog are built as the scene and prefab files
-	// would hold them.
+	// J30-J31: avatar data and the character-create scene, through the host's scene table (its Setup, its
+	// CharacterCreate scene and the prefabs it registers); taps on the buttons the scene holds.
 	public class CharaCreateTests : IDisposable
 	{
 		static readonly Assembly GAME = typeof(GameManager).Assembly;
@@ -31,20 +29,28 @@ namespace Game.Tests
 		static readonly string SLOT_PATH = Sdm("BASE_PATH") + "/" + Util.StringToUInt32("CharaCreateDatas") + ".bin";
 		const Tab HAIR = Tab.Hair;
 
-		Transform prefabs_;
-		CharaCreateUIPrefabs ui_;
-		UICharaCreatePartsSelectPanel head_panel_, hair_panel_;
-		UICharaCreateNameSelect name_select_;
-		UICharaCreatePartsShopTab timed_tab_, daily_tab_;
-		SelectPricedUI color_confirm_;
-		ConfrimationUI price_confirm_;
+		// The exceptions logged while a test runs, but the billing key's (not shipped).
+		readonly List<string> exceptions_ = new List<string>();
 
-		public CharaCreateTests() => Clean();
+		public CharaCreateTests()
+		{
+			Clean();
+			Application.logMessageReceived += OnLog;
+		}
 
 		public void Dispose()
 		{
+			Application.logMessageReceived -= OnLog;
 			Engine.Reset();
 			Clean();
+		}
+
+		void OnLog(string text, string trace, LogType type)
+		{
+			if(type == LogType.Exception && !text.Contains("GameStoreManager_Android.Init"))
+			{
+				exceptions_.Add(text);
+			}
 		}
 
 		// J30: the set-up loads the part, name and preset tables; name ids encode and decode; the 120-byte
@@ -124,39 +130,48 @@ namespace Game.Tests
 			Assert.True(Slot(0).Param.Equal(param));
 		}
 
-		// J31: a body and a hair are equipped from their panels, the hair is moved, scaled, turned and
-		// mirrored, and the Complete state keeps the character in its slot: a new session edits it again.
+		// J31: a body and a hair are equipped from their tabs' panels (the scene's tutorial closed by its button),
+		// the hair is moved, scaled, turned and mirrored, and the Complete state keeps the character in its slot:
+		// a new session edits it again; nothing throws.
 		[Fact]
 		public void CreateEditAndKeepInSlot()
 		{
-			OpenScene();
-			Click(Icons(head_panel_).GetChild(1));
+			OpenScene(tutorial_seen: false);
+			var tutorial = CCS.UIMng.TutorialRoot;
+			Assert.True(tutorial.gameObject.activeSelf);
+			Tap(tutorial.GetComponentInChildren<Tutorial>().transform.Find("CloseButton"));
+			Assert.False(tutorial.gameObject.activeSelf);
+			Tap(Icons("Body").GetChild(1));
 			Assert.Equal(0, CCS.Param.parts[0].parts_index);
 			Assert.Equal(1, CCS.Param.head_type);
 			Assert.Equal("head_0001", CCS.BaseBody.HeadParts.gameObject.name);
 			EquipHair(3);
 			Assert.StartsWith("Hair_0003", CCS.BaseBody.FindParts(HAIR).gameObject.name);
-			var scene = CCS.instance_;
-			scene.PartsRightMoveIndex();
-			scene.PartsRightMoveIndex();
-			scene.PartsUpScaleIndex();
-			scene.PartsLeftRotationIndex();
-			scene.PartsReverse();
+			Tap("CharaCreate/PartsSelectController/Default/AdjustButton");
+			foreach(var button in new[] { "MoveRight", "MoveRight", "ScaleUp", "RotateLeft" })
+			{
+				Tap("CharaCreate/PartsSelectController/PartsController/" + button + "Button");
+			}
+			Tap("CharaCreate/UIMain/ReverseButton");
 			var mesh = CCS.SelectedParts.transform.GetChild(0);
 			Assert.Equal(Prop.MoveXRanks()[2], mesh.localPosition.x, 4);
 			Assert.Equal(-1.1f, mesh.localScale.x, 4);
 			Assert.Equal(10f, mesh.localEulerAngles.z, 3);
 
-			CCS.StateMachine.ChangeStateCompleteStack();
-			Engine.RunFrames(2);
+			Tap("CharaCreate/NextButton");
+			Tap("NameInput/CompleteButton");
 			var kept = CCS.Param.Clone();
 			Assert.True(Slot(0).Param.Equal(kept));
+			Tap("Complete/OKButton");
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 
 			OpenScene();
 			Assert.True(CCS.Param.Equal(kept));
 			Assert.Equal(1, CCS.Param.head_type);
 			Assert.True(CCS.Param.parts[(int)HAIR].IsEnableFlag(CharaCreatePartsParam.PartsParam.UniqueFlags.REVERSE_SCALE));
-			Assert.NotNull(CCS.BaseBody.FindParts(HAIR));
+			Tap("CharaCreate/Tabs/HairTab");
+			Assert.True(Find("CharaCreate/UIMain/ColorViewer").GetChild(0).gameObject.activeSelf);
+			Assert.Empty(exceptions_);
 		}
 
 		// Each move, scale and turn stops at the end of its ranks, reset clears them with the mirror, a tab
@@ -166,50 +181,59 @@ namespace Game.Tests
 		public void EditsStayWithinRanks()
 		{
 			OpenScene();
-			Click(Icons(head_panel_).GetChild(2));
+			Tap(Icons("Body").GetChild(2));
 			EquipHair(8);
-			var scene = CCS.instance_;
 			var p = CCS.Param.parts[(int)HAIR];
 			int x = Prop.MoveXRanks().Length - 1, y = Prop.MoveYRanks().Length - 1;
 			int s = Prop.ScaleRanks().Length - 1, r = Prop.RotationRanks().Length - 1;
-			for(int i = 0; i < 40; ++i)
+			Tap("CharaCreate/PartsSelectController/Default/AdjustButton");
+			Action<string, int> press = (button, times) =>
 			{
-				scene.PartsRightMoveIndex(); scene.PartsUpMoveIndex(); scene.PartsUpScaleIndex(); scene.PartsLeftRotationIndex();
+				for(int i = 0; i < times; ++i)
+				{
+					Tap("CharaCreate/PartsSelectController/PartsController/" + button + "Button");
+				}
+			};
+			foreach(var button in new[] { "MoveRight", "MoveUp", "ScaleUp", "RotateLeft" })
+			{
+				press(button, 40);
 			}
 			Assert.Equal(new[] { x, y, s, r }, new int[] { p.x_index, p.y_index, p.scale_index, p.rotate_index });
-			for(int i = 0; i < 80; ++i)
+			foreach(var button in new[] { "MoveLeft", "MoveDown", "ScaleDown", "RotateRight" })
 			{
-				scene.PartsLeftMoveIndex(); scene.PartsDownMoveIndex(); scene.PartsDownScaleIndex(); scene.PartsRightRotationIndex();
+				press(button, 80);
 			}
 			Assert.Equal(new[] { -x, -y, -s, -r }, new int[] { p.x_index, p.y_index, p.scale_index, p.rotate_index });
 			Assert.Equal(1f - Prop.ScaleRanks()[s].y, CCS.SelectedParts.transform.GetChild(0).localScale.y, 4);
-			scene.PartsReverse();
-			scene.PartsResetIndex();
+			Tap("CharaCreate/UIMain/ReverseButton");
+			press("Reset", 1);
 			Assert.Equal(new[] { 0, 0, 0, 0, 0 }, new int[] { p.x_index, p.y_index, p.scale_index, p.rotate_index, p.unique_flags });
 
-			CCS.ChangeTab(Tab.Eye);
-			scene.PartsRightMoveIndex();
+			Tap("CharaCreate/Tabs/EyeTab");
+			press("MoveRight", 1);
 			Assert.Equal(0, CCS.Param.parts[(int)Tab.Eye].x_index);
 
-			CCS.ChangeTab(HAIR);
-			Click(Icons(hair_panel_).GetChild(5));
+			Tap("CharaCreate/Tabs/HairTab");
+			Tap(Icons("Hair").GetChild(5));
 			Assert.Equal(-1, CCS.Param.parts[(int)HAIR].parts_index);
 			Assert.True(CCS.BaseBody.FindParts(HAIR) == null);
 			Assert.True(Slot(0).Param.IsNull());
 		}
 
-		// A part of every region goes on the body: it knows its region, hangs on its node (head or body) and
-		// wears an owned colour.
+		// A part of every region goes on the body from its tab: it knows its region, hangs on its node (head or
+		// body) and wears an owned colour.
 		[Fact]
 		public void EveryRegionIsEquipped()
 		{
 			OpenScene();
-			Click(Icons(head_panel_).GetChild(0));
+			Tap(Icons("Body").GetChild(0));
 			for(var tab = Tab.Hair; tab < Tab.Max; ++tab)
 			{
 				var region = CharaCreatePartsParam.GetTabsToRegion(tab);
 				int index = Enumerable.Range(0, 32).First(i => PlayData.IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, region, i));
-				CCS.ChangeParts(tab, index, -1);
+				string name = tab.ToString().Replace("_", "");
+				Tap("CharaCreate/Tabs/" + name + "Tab");
+				Tap(Icons(name).GetChild(0));
 				var part = CCS.BaseBody.FindParts(tab);
 				Assert.Equal(region, part.SharedInfo.region);
 				Assert.Equal(index, part.SharedInfo.parts_index);
@@ -219,8 +243,9 @@ namespace Game.Tests
 			}
 		}
 
-		// An unowned colour opens the buy dialog: paid with coins or diamonds it is unlocked and can be worn;
-		// without enough coins nothing happens, without enough diamonds the diamond shop opens.
+		// An unowned colour opens the buy dialog, which a cancel closes and the next tap opens again: paid with
+		// coins or diamonds it is unlocked and can be worn; without enough coins nothing happens, without enough
+		// diamonds the diamond shop opens.
 		[Theory]
 		[InlineData(false, true)]
 		[InlineData(false, false)]
@@ -230,25 +255,38 @@ namespace Game.Tests
 		{
 			OpenScene();
 			var play = SetMoney(!diamond && can_pay ? 1000u : 100u, diamond && !can_pay ? 0u : 5u);
-			Click(Icons(head_panel_).GetChild(0));
+			Tap(Icons("Body").GetChild(0));
 			EquipHair(3);
 			var icons = CCS.UIMng.UIMain.CharaViewer;
-			Click(icons.GetChild(2));
-			Engine.RunFrames(2);
+			Tap(icons.GetChild(2));
+			Assert.Equal((int)St.BuyColorConfirm, Active);
+			Tap("BuyColorConfirm/Dialog/CancelButton");
+			Assert.Equal((int)St.CharaCreate, Active);
+			Tap(icons.GetChild(2));
 			Assert.Equal((int)St.BuyColorConfirm, Active);
 			Assert.Equal(0, CCS.Param.parts[(int)HAIR].color_index);
 
-			if(diamond) color_confirm_.ComputePriceDiamond(); else color_confirm_.ComputePriceCoin();
-			Assert.Equal(can_pay, price_confirm_.Enable);
+			var price_confirm = GameManager.GameCanvas_.ConfirmPriceUI;
+			if(!diamond && !can_pay)
+			{
+				Assert.False(Find("BuyColorConfirm/Dialog/CoinButton").GetComponent<Button>().interactable);
+				Engine.Run(Find("BuyColorConfirm/Dialog").GetComponent<SelectPricedUI>().ComputePriceCoin);
+			}
+			else
+			{
+				Tap("BuyColorConfirm/Dialog/" + (diamond ? "Diamond" : "Coin") + "Button");
+			}
+			Assert.Equal(can_pay, price_confirm.Enable);
 			if(can_pay)
 			{
-				price_confirm_.OnDecide();
-				Engine.RunFrames(2);
+				Tap(price_confirm.transform.Find("Button"));
+				Engine.RunFrame();
 				Assert.Equal(diamond ? 2u : 700u, diamond ? play.Diamond : play.Coin);
 				Assert.Equal((int)St.BuyEvent, Active);
-				CCS.StateMachine.ChangeStatePop2();
-				Engine.RunFrames(2);
-				Click(icons.GetChild(2));
+				Tap("BuyEvent/OKButton");
+				Engine.RunFrame();
+				Assert.Equal((int)St.CharaCreate, Active);
+				Tap(icons.GetChild(2));
 				Assert.Equal(2, CCS.Param.parts[(int)HAIR].color_index);
 			}
 			else
@@ -260,32 +298,36 @@ namespace Game.Tests
 			Assert.Equal(can_pay, play.IsPartsFlag(PS.Buy, R.Hair, 3, 2));
 		}
 
-		// A name is picked on the name screen: the Hiragana tab finds the same name, a word and a name are
-		// chosen (a button with no name there is ignored), OK writes the name and the Complete state keeps it.
+		// A name is picked on the name screen: the Hiragana tab finds the same name, the Alphabet list (16
+		// initials) then the Katakana one shows all its 38, a word and a name are chosen (the word's other name
+		// cells hidden), OK writes the name and Complete keeps it.
 		[Fact]
 		public void NameIsPickedAndKept()
 		{
 			OpenScene();
-			Click(Icons(head_panel_).GetChild(0));
-			CCS.StateMachine.ChangeStateNameSelectStack();
-			Engine.RunFrames(3);
-			var text = name_select_.GetComponentsInChildren<Text>().First(t => t.gameObject.name == "Selected");
+			Tap(Icons("Body").GetChild(0));
+			Tap("CharaCreate/NextButton");
+			Tap("NameInput/NameSelectButton");
+			Engine.RunFrames(2);
+			var text = Find("NameSelect/Selected").GetComponent<Text>();
 			Assert.Equal("Aoi", text.text);
-			Click(Field<UICellItems>(name_select_, "language_tab_").Items[0]);
+			Func<string, Transform> cell = path => Find("NameSelect/" + path);
+			Func<int> shown = () => Enumerable.Range(0, cell("Word/Content").childCount).Count(i => cell("Word/Content").GetChild(i).gameObject.activeSelf);
+			Assert.Equal(16, shown());
+			Tap(cell("Language/Content/Cell1"));
+			Assert.Equal(38, shown());
+			Tap(cell("Language/Content/Cell0"));
 			Assert.Equal("あおい", text.text);
 			int word = Array.IndexOf(CP.GetWordsInfo(NL.Hiragana).head_words, 'さ');
-			Click(Field<UICellItems>(name_select_, "word_tab_").Items[word]);
-			Click(Field<UICellItems>(name_select_, "name_tab_").Items[0]);
+			Tap(cell("Word/Content/Cell" + word));
+			Tap(cell("Name/Content/Cell0"));
 			Assert.Equal("さくら", text.text);
-			Click(Field<UICellItems>(name_select_, "name_tab_").Items[1]);
-			Assert.Equal("さくら", text.text);
-			name_select_.OKButtonPressed();
-			Engine.RunFrames(2);
-			Assert.Equal((int)St.CharaCreate, Active);
+			Assert.False(cell("Name/Content/Cell1").gameObject.activeSelf);
+			Tap("NameSelect/OKButton");
+			Assert.Equal((int)St.NameInput, Active);
 			Assert.Equal("さくら", CharaCreateUtil.GetCharaNameForIndex(CCS.Param.name_index));
 
-			CCS.StateMachine.ChangeStateCompleteOverWrite();
-			Engine.RunFrames(2);
+			Tap("NameInput/CompleteButton");
 			Assert.Equal("さくら", CharaCreateUtil.GetCharaNameForIndex(Slot(0).Param.name_index));
 		}
 
@@ -298,27 +340,26 @@ namespace Game.Tests
 			PlayData.SetPartsFlag(PS.OpenNotBuy, R.Eye, 4, 1);
 			var play = SetMoney(1000, 0);
 			OpenScene(false);
-			CCS.StateMachine.ChangeStatePartsShopStack();
-			Engine.RunFrames(3);
-			var daily = Field<CharaCreatePartsSharedInfo[]>(daily_tab_, "shop_parts_");
+			Tap("CharaCreate/ShopButton");
+			Engine.RunFrames(2);
+			var daily = Field<CharaCreatePartsSharedInfo[]>(Find("PartsShop/DailyTab").GetComponent<UICharaCreatePartsShopTab>(), "shop_parts_");
 			Assert.Equal(3, daily.Length);
 			Assert.All(daily, d => Assert.True(play.IsPartsFlag(PS.Close, d.region, d.parts_index, d.color_index)));
-			var items = Field<RectTransform>(timed_tab_, "items_parent_");
+			var items = Find("PartsShop/TimedTab/Items");
 			Assert.Equal(1, items.childCount);
-			Click(items.GetChild(0));
+			Tap(items.GetChild(0));
 			Assert.StartsWith("Eye_0004", CCS.ShopParts.gameObject.name);
-			var shop = CCS.UIMng.PartsShop;
 
-			shop.PressBuySelectedItem_Diamond();
-			Engine.RunFrames(2);
+			Tap("PartsShop/Buttons/BuyDiamondButton");
 			Assert.Equal((int)St.DiamondShop, Active);
-			CCS.StateMachine.ChangeStatePop();
-			Engine.RunFrames(2);
+			Tap("DiamondShop/BackButton");
+			Assert.Equal((int)St.PartsShop, Active);
 
-			shop.PressBuySelectedItem_Coin();
-			Assert.True(price_confirm_.Enable);
-			price_confirm_.OnDecide();
-			Engine.RunFrames(2);
+			Tap("PartsShop/Buttons/BuyCoinButton");
+			var price_confirm = GameManager.GameCanvas_.ConfirmPriceUI;
+			Assert.True(price_confirm.Enable);
+			Tap(price_confirm.transform.Find("Button"));
+			Engine.RunFrame();
 			Assert.Equal(700u, play.Coin);
 			Assert.True(play.IsPartsFlag(PS.Buy, R.Eye, 4, 1));
 			Assert.False(items.GetChild(0).gameObject.activeSelf);
@@ -371,15 +412,22 @@ namespace Game.Tests
 
 		static int Active => CCS.StateMachine.StateMachine.ActiveTargetKey;
 
-		// A press on a button the player can press.
-		static void Click(Component c)
+		// An object of the scene's screens (under its state machine).
+		static Transform Find(string path) => CCS.StateMachine.transform.Find(path);
+
+		// A tap on a shown button the player can press, then a frame.
+		static void Tap(Component c)
 		{
 			var button = c.GetComponent<Button>();
-			Assert.True(button.interactable);
-			button.onClick.Invoke();
+			Assert.True(button.isActiveAndEnabled && button.interactable, c.name);
+			Engine.Run(button.onClick.Invoke);
+			Engine.RunFrame();
 		}
 
-		static Transform Icons(UICharaCreatePartsSelectPanel panel) => Field<RectTransform>(panel, "parts_parent_node_");
+		static void Tap(string path) => Tap(Find(path));
+
+		// The icons of a part tab's panel.
+		static Transform Icons(string tab) => Find("CharaCreate/PartsFrame/" + tab + "/Icons");
 
 		// The files the set-up and these tests write: the save with its backup, stamps and logs, the slots,
 		// the rescue data and the part icon cache.
@@ -394,213 +442,40 @@ namespace Game.Tests
 			CP.NewOpenParts.Clear();
 		}
 
-		void Boot()
+		// The game's set-up (the host's scene table).
+		static void Boot()
 		{
-			Engine.Reset();
-			SceneManager.ClearScenes();
-			Resources.ClearRegistered();
-			BuildPrefabs();
-			host.Scenes.Register();
-			SceneManager.AddScene(SceneTags.CharacterCreate.ToString(), BuildScene);
-			SceneManager.LoadScene("Setup");
+			host.Scenes.LoadSetup();
 			Engine.RunFrames(2);
-			// the price dialog of the game's canvas
-			var dialog = Go("ConfirmPriceUI", GameManager.GameCanvas_.transform, typeof(ConfrimationUI), typeof(PricedUI));
-			host.Scenes.SetField(dialog.GetComponent<PricedUI>(), "price_number_", Add<NumberText>("Price", dialog.transform));
-			price_confirm_ = GameManager.GameCanvas_.ConfirmPriceUI = dialog.GetComponent<ConfrimationUI>();
 		}
 
-		// Slot 0 opened for editing as the character select's edit button does (its tutorial seen).
-		void OpenScene(bool boot = true)
+		// Slot 0 opened for editing as the character select's edit button does (its tutorial seen unless asked).
+		static void OpenScene(bool boot = true, bool tutorial_seen = true)
 		{
 			if(boot)
 			{
 				Boot();
 			}
-			SdmCall("SetTutorialFlag", (int)Tutorials.CharaCreate);
+			if(tutorial_seen)
+			{
+				SdmCall("SetTutorialFlag", (int)Tutorials.CharaCreate);
+			}
 			GameManager.GameParam.SetEditCharaCreateIndex(0);
-			GameManager.ChangeScene(SceneTags.CharacterCreate);
-			Assert.True(Engine.RunUntil(() => CCS.instance_ != null && CCS.Param != null, 30));
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.CharacterCreate));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.CharacterCreate));
 			Engine.RunFrames(3);
 			Assert.Equal((int)St.CharaCreate, Active);
 		}
 
 		// The hair tab opened and an owned hair tapped.
-		void EquipHair(int hair)
+		static void EquipHair(int hair)
 		{
-			head_panel_.gameObject.SetActive(false);
-			hair_panel_.gameObject.SetActive(true);
-			Engine.RunFrame();
+			Tap("CharaCreate/Tabs/HairTab");
 			int owned = Enumerable.Range(0, hair + 1).Count(i => PlayData.IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, R.Hair, i));
-			Click(Icons(hair_panel_).GetChild(owned - 1));
+			Tap(Icons("Hair").GetChild(owned - 1));
 			Assert.Equal(hair, CCS.Param.parts[(int)HAIR].parts_index);
 			Assert.Equal(HAIR, CCS.SelectedTab);
 			Assert.Equal(R.Hair, CCS.SelectedParts.SharedInfo.region);
-		}
-
-		static GameObject Go(string name, Transform parent, params Type[] types)
-		{
-			var go = new GameObject(name, types);
-			go.transform.SetParent(parent, false);
-			return go;
-		}
-
-		static T Add<T>(string name, Transform parent, params Type[] types) where T : Component
-		{
-			return Go(name, parent, types.Concat(new[] { typeof(RectTransform), typeof(T) }).ToArray()).GetComponent<T>();
-		}
-
-		GameObject Prefab(string path, string name, params Type[] types)
-		{
-			var go = Go(name, prefabs_, types);
-			Resources.Register(path, go);
-			return go;
-		}
-
-		// The prefabs, kept under an inactive holder: every part (a mesh with a colour-lookup texture first,
-		// its colours), the bodies with their part nodes and motions, the heads, the capture rig, the digits
-		// of the price labels and the UI icons.
-		void BuildPrefabs()
-		{
-			prefabs_ = new GameObject("Prefabs").transform;
-			prefabs_.gameObject.SetActive(false);
-			UnityEngine.Object.DontDestroyOnLoad(prefabs_.gameObject);
-			Prefab("char/create/common/char_create_head", "char_create_head");
-			Prefab("char/create/common/char_create_head_hair_parts", "char_create_head_hair_parts");
-			Prefab("char/create/common/body_base", "body_base", typeof(Animator));
-			for(int region = 0; region < (int)R.Max; ++region)
-			{
-				var r = (R)region;
-				bool body = r == R.Body, clothes = r == R.Clothes;
-				for(int i = 0; i < (body ? 4 : clothes ? 1 : 32); ++i)
-				{
-					string name = r + "_" + i.ToString("D4");
-					var part = Prefab("char/create/" + r + "/" + (body ? name + "/" : "") + name, name);
-					var mesh = Go("mesh", part.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
-					mesh.sharedMaterial = new Material { mainTexture = new Texture2D(2, 2) };
-					var property = part.AddComponent<CharaCreateParts>().Property;
-					property.parent_node_ = body || clothes ? CharaCreatePartsParentNodes.Body : CharaCreatePartsParentNodes.Head;
-					property.enable_reverse_ = true;
-					property.color_variation_ = Enumerable.Range(0, body || clothes ? 8 : 4)
-						.Select(c => new Prop.CozenmeNextions { colors = new[] { new Color(c / 8f, 0.5f, 1f, 1f) } }).ToArray();
-					if(body)
-					{
-						var origin = Go("origin", part.transform);
-						Go("parts_body", Go("body", origin.transform).transform);
-						Go("parts_head", Go("head", origin.transform).transform);
-						Set(part.AddComponent<CharaCreatePartsBody>(), "origin_node_", origin, "body_type_", (CharaCreatePartsParam.BodyType)i);
-						string anim = "body_" + i.ToString("D4");
-						Resources.Register("char/create/body/" + anim + "/" + anim + "_characreate", new AnimatorControllerStandIn(anim)
-							.AddState("Stand1", "Stand1Trigger").AddState("Move", "MoveTrigger").AddState("BonusResult", "BonusResultTrigger"));
-					}
-				}
-			}
-			for(int i = 0; i < 2; ++i)
-			{
-				var head = Prefab("char/create/common/head/head_" + i.ToString("D4"), "head", typeof(CharaCreatePartsHead));
-				Go("mesh", head.transform, typeof(MeshRenderer));
-			}
-			var capture = Prefab("Enviroment/ModelCapturePreset", "Capture", typeof(ModelCaptureProoperty)).GetComponent<ModelCaptureProoperty>();
-			capture.capture_camera_ = Go("camera", capture.transform, typeof(Camera)).GetComponent<Camera>();
-			capture.model_parent_ = Go("model", capture.transform).transform;
-			capture.bill_board_background_ = Go("bg", capture.transform, typeof(CameraBillboard)).GetComponent<CameraBillboard>();
-			capture.bill_board_background_.Camera = capture.capture_camera_;
-
-			var sprite = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
-			ui_ = ScriptableObject.CreateInstance<CharaCreateUIPrefabs>();
-			ui_.PartsSelectIconBase = Add<Button>("Icon", prefabs_, typeof(Image)).gameObject;
-			ui_.PartsSelectIconClose = Add<Image>("Close", prefabs_).gameObject;
-			ui_.CharaViewerColorIcon = Add<Button>("Color", prefabs_, typeof(Image)).gameObject;
-			ui_.NewIcon = Add<Image>("New", prefabs_).gameObject;
-			ui_.PartsRegionSprites = Enumerable.Repeat(sprite, 14).ToArray();
-			ui_.ColorViewerOpened = ui_.ColorViewerClosed = ui_.ModelMotionPlay = ui_.ModelMotionStop = sprite;
-		}
-
-		// The CharacterCreate scene: its state machine (a state a screen), then the scene controller with the
-		// model view, the UI manager, the head and hair panels and the colour, name and shop screens.
-		void BuildScene()
-		{
-			var machine_go = new GameObject("CharacterCreateStateMachine");
-			var controller = new AnimatorControllerStandIn("CharacterCreateStateMachine").AddState("Entry", null);
-			machine_go.AddComponent<Animator>().runtimeAnimatorController = controller;
-			var machine = machine_go.AddComponent<UIStateMachine>();
-			var ccsm = Set(machine_go.AddComponent<CharacterCreateStateMachineBase>(), "setup_state_", St.CharaCreate);
-			machine.fake_dictionary_ = new List<UIStateMachine.ValuePair>();
-
-			var root = new GameObject(SceneTags.CharacterCreate.ToString());
-			root.AddComponent<app.Scene>().tag_ = SceneTags.CharacterCreate;
-			var scene = root.AddComponent<CharaCreateScene>();
-			var canvas = Go("Canvas", root.transform, typeof(RectTransform)).transform;
-			var screens = new Dictionary<St, Transform>();
-			foreach(St state in Enum.GetValues(typeof(St)).Cast<St>().Where(s => s != St.Max))
-			{
-				controller.AddState(state.ToString(), state + "Trigger", ScriptableObject.CreateInstance<UIState>());
-				screens[state] = state == St.Setup ? null : Go(state.ToString(), canvas, typeof(RectTransform)).transform;
-				screens[state]?.gameObject.SetActive(false);
-				machine.fake_dictionary_.Add(new UIStateMachine.ValuePair((int)state, screens[state]?.gameObject));
-			}
-
-			var main = screens[St.CharaCreate];
-			var ui_main = Set(Add<UICharaCreateMain>("UIMain", main), "cursor_image_", Add<Image>("Cursor", main).transform,
-				"chara_viewer", Go("Viewer", main, typeof(RectTransform)).transform, "reverse_button_", Add<Button>("Reverse", main).transform);
-			head_panel_ = Panel(main, R.Head, Tab.Body);
-			hair_panel_ = Panel(main, R.Hair, HAIR);
-			hair_panel_.gameObject.SetActive(false);
-
-			var dialog = Go("Dialog", screens[St.BuyColorConfirm], typeof(RectTransform), typeof(ConfrimationUI)).transform;
-			color_confirm_ = Set(dialog.gameObject.AddComponent<SelectPricedUI>(), "icon_", Add<Image>("Icon", dialog),
-				"price_button_coin_", Add<Button>("Coin", dialog, typeof(Image)),
-				"price_number_coin_", Add<NumberText>("CoinPrice", dialog), "price_number_diamond_", Add<NumberText>("DiamondPrice", dialog),
-				"price_label_coin_", PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM.ToString(),
-				"price_label_diamond_", PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM_DIA.ToString());
-			var buy_event = screens[St.BuyEvent];
-			var shop_go = screens[St.PartsShop];
-			var shop = Set(shop_go.gameObject.AddComponent<UICharaCreatePartsShop>(), "parts_icon_", Add<Image>("Icon", shop_go),
-				"vanish_text_", Add<Text>("Vanish", shop_go), "vanish_timer_text_", Add<Text>("Timer", shop_go),
-				"price_diamond_text_", Add<NumberText>("Diamond", shop_go), "price_coin_text_", Add<NumberText>("Coin", shop_go),
-				"shop_buttons_", Go("Buttons", shop_go, typeof(RectTransform)).transform, "buy_coin_button_", Add<Button>("BuyCoin", shop_go, typeof(Image)));
-			timed_tab_ = ShopTab(shop_go, "TimedTab", Add<Text>("Rescue", shop_go).transform);
-			daily_tab_ = ShopTab(shop_go, "DailyTab", null);
-
-			var names = screens[St.NameSelect];
-			name_select_ = Set(names.gameObject.AddComponent<UICharaCreateNameSelect>(),
-				"language_tab_", Cells(names, "Language", 3), "word_tab_", Cells(names, "Word", 0),
-				"name_tab_", Cells(names, "Name", 0), "selected_name_ui_", Add<Text>("Selected", names),
-				"word_tab_scroll_", Add<Scrollbar>("WordScroll", names), "name_tab_scroll_", Add<Scrollbar>("NameScroll", names));
-
-			var model = Set(Go("ModelView", root.transform, typeof(CharaCreateModelView)).GetComponent<CharaCreateModelView>(),
-				"target_camera_", Go("Camera", root.transform, typeof(Camera)).GetComponent<Camera>());
-			var manager = Set(Go("UIManager", root.transform, typeof(UIManager)).GetComponent<UIManager>(), "ui_main_", ui_main, "canvas_main_", canvas,
-				"tutorial_root_", Go("Tutorial", canvas, typeof(RectTransform)).transform, "parts_shop_", shop, "buy_color_confirm_ui_", color_confirm_,
-				"buy_event_ui_", Set(buy_event.gameObject.AddComponent<UICharaCreateBuyEvent>(), "base_image_", Add<Image>("Image", buy_event)),
-				"change_motion_", Add<Image>("Motion", canvas));
-			Set(scene, "state_machine_", ccsm, "main_state_machine_", ccsm, "model_view_", model, "ui_prefabs_", ui_, "ui_mng_", manager);
-		}
-
-		UICharaCreatePartsSelectPanel Panel(Transform parent, R region, Tab tab)
-		{
-			var panel = Add<UICharaCreatePartsSelectPanel>("Panel" + tab, parent);
-			return Set(panel, "region_", region, "tab_", tab, "parts_parent_node_", Go("Icons", panel.transform, typeof(RectTransform)).transform);
-		}
-
-		// A shop tab: the timed list (with its rescue text) or the day's list.
-		static UICharaCreatePartsShopTab ShopTab(Transform parent, string name, Transform rescue_text)
-		{
-			var tab = Add<UICharaCreatePartsShopTab>(name, parent);
-			return Set(tab, "items_parent_", Go("Items", tab.transform, typeof(RectTransform)).transform,
-				"item_soldout_", Add<Text>("SoldOut", tab.transform).transform, "rescue_text_", rescue_text);
-		}
-
-		// A row of cells cloned from a cell (a button with its label).
-		static UICellItems Cells(Transform parent, string name, int count)
-		{
-			var go = Go(name, parent, typeof(RectTransform));
-			var cell = Add<Button>("Cell", go.transform, typeof(Image));
-			Add<Text>("Label", cell.transform);
-			var cells = Set(go.AddComponent<UICellItems>(), "cell_prefab_", cell.transform,
-				"content_", Go("Content", go.transform, typeof(RectTransform)).transform);
-			cells.ITEM_COUNT = count;
-			return cells;
 		}
 	}
 }

@@ -675,63 +675,12 @@ namespace Game.Tests
 			return ScriptableObject.CreateInstance<T>();
 		}
 
-		// The created characters' models as their prefabs hold them: the base, each body (human, pig,
-		// cat, bird), head and part, the capture preset and dummy heads that take their pictures, and
-		// what the rescue demo adds (shade, trail, the bodies' demo motions).
+		// The holder of the prefabs these tests register (the created characters' models are the host's).
 		static void RegisterCharaModels()
 		{
 			var holder = prefabs_ = new GameObject("Prefabs");
 			holder.SetActive(false);
 			UnityEngine.Object.DontDestroyOnLoad(holder);
-			Resources.Register("char/create/common/body_base", Prefab(holder, "body_base").AddComponent<Animator>().gameObject);
-			for(int region = 0; region < (int)CharaCreatePartsRegion.Max; ++region)
-			{
-				for(int i = 0; i < (region == 0 ? (int)CharaCreatePartsParam.BodyType.Max : 30); ++i)
-				{
-					var name = (CharaCreatePartsRegion)region + "_" + i.ToString("D4");
-					var part = Prefab(holder, name);
-					Prefab(part, "model");
-					part.AddComponent<MeshRenderer>().material = new Material { mainTexture = new Texture2D(1, 1) };
-					var property = Field<CharaCreatePartsProperty>(part.AddComponent<CharaCreateParts>(), "property_");
-					property.color_variation_ = new CharaCreatePartsProperty.CozenmeNextions[8];
-					for(int c = 0; c < 8; ++c)
-					{
-						property.color_variation_[c] = new CharaCreatePartsProperty.CozenmeNextions { colors = new[] { Color.white } };
-					}
-					var path = "char/create/" + (CharaCreatePartsRegion)region + "/" + name;
-					if(region == 0)
-					{
-						var origin = Prefab(part, "origin");
-						Prefab(Prefab(origin, "body"), "parts_body");
-						Prefab(Prefab(origin, "head"), "parts_head");
-						var body = part.AddComponent<CharaCreatePartsBody>();
-						SetField(body, "origin_node_", origin);
-						SetField(body, "body_type_", (CharaCreatePartsParam.BodyType)i);
-						path += "/" + name;
-						var lower = name.ToLower();
-						Resources.Register("char/create/body/" + lower + "/shade", Prefab(holder, "shade"));
-						Resources.Register("Rescue/puck/puck_create/" + lower + "/" + lower, new AnimatorControllerStandIn(lower).AddState("anim", null));
-						var head = Prefab(holder, "head_" + i.ToString("D4"));
-						Prefab(head, "model").AddComponent<MeshRenderer>();
-						head.AddComponent<CharaCreatePartsHead>();
-						Resources.Register("char/create/common/head/" + head.name, head);
-					}
-					Resources.Register(path, part);
-				}
-			}
-			foreach(var name in new[] { "char_create_head", "char_create_head_hair_parts" })
-			{
-				Resources.Register("char/create/common/" + name, Prefab(holder, name));
-			}
-			var trail = Prefab(holder, "Trail");
-			trail.AddComponent<TrailRenderer>().material = new Material();
-			Resources.Register("char/puck/puck_create/Trail", trail);
-			var capture = Prefab(holder, "ModelCapturePreset").AddComponent<ModelCaptureProoperty>();
-			capture.capture_camera_ = Prefab(capture.gameObject, "camera").AddComponent<Camera>();
-			capture.model_parent_ = Prefab(capture.gameObject, "model").transform;
-			capture.bill_board_background_ = Prefab(capture.gameObject, "background").AddComponent<CameraBillboard>();
-			capture.bill_board_background_.Camera = capture.capture_camera_;
-			Resources.Register("Enviroment/ModelCapturePreset", capture.gameObject);
 		}
 
 		static GameObject Prefab(GameObject parent, string name)
