@@ -33,6 +33,7 @@ namespace UnityEngine
 	{
 		public string functionName { get; set; }
 		public float time { get; set; }
+		public int intParameter { get; set; }
 		public Object objectReferenceParameter { get; set; }
 	}
 

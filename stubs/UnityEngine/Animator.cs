@@ -567,8 +567,26 @@ namespace UnityEngine
 			due.Sort();
 			foreach (var entry in due)
 			{
-				gameObject.SendMessage(events[entry.Item3].functionName, events[entry.Item3].objectReferenceParameter);
+				var e = events[entry.Item3];
+				foreach (var script in GetComponents<MonoBehaviour>())
+				{
+					script.CallMessage(e.functionName, Argument(e, MonoBehaviour.FindMethod(script.GetType(), e.functionName)));
+				}
 			}
+		}
+
+		/// <summary>
+		/// What the event hands the function, by the type it takes: an enum gets intParameter, anything
+		/// else objectReferenceParameter.
+		/// </summary>
+		private static object Argument(AnimationEvent e, MethodInfo method)
+		{
+			var parameters = method == null ? new ParameterInfo[0] : method.GetParameters();
+			if (parameters.Length == 1 && parameters[0].ParameterType.IsEnum)
+			{
+				return Enum.ToObject(parameters[0].ParameterType, e.intParameter);
+			}
+			return e.objectReferenceParameter;
 		}
 
 		private void Exit()

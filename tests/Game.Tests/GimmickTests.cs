@@ -37,10 +37,10 @@ namespace Game.Tests
 		public void J23_PickupsAddCoinDiamondLifeAndStartFever()
 		{
 			var m = MainStage.CreateWithWave();
-			m.Place(m.coin_, new Vector3(-3, 0, 8));
-			m.Place(m.diamond_, new Vector3(-1, 0, 8));
-			m.Place(m.life_, new Vector3(1, 0, 8));
-			m.Place(m.fever_fruit_, new Vector3(3, 0, 8));
+			m.Place(MainStage.Ref("coin"), new Vector3(-3, 0, 8));
+			m.Place(MainStage.Ref("diamond"), new Vector3(-1, 0, 8));
+			m.Place(MainStage.Ref("life"), new Vector3(1, 0, 8));
+			m.Place(MainStage.Ref("feverfruits"), new Vector3(3, 0, 8));
 			m.Load();
 			MainStage.Play();
 
@@ -72,7 +72,7 @@ namespace Game.Tests
 			var m = MainStage.CreateWithWave();
 			for(int i = 0; i < placed; ++i)
 			{
-				m.Place(m.diamond_, new Vector3(i - 4, 0, 10));
+				m.Place(MainStage.Ref("diamond"), new Vector3(i - 4, 0, 10));
 			}
 			MainStage.SetDiamonds(saved);
 			m.Load();
@@ -85,9 +85,9 @@ namespace Game.Tests
 		public void J23_BumperSteroidAndBombChangeThePuck()
 		{
 			var m = MainStage.CreateWithWave();
-			m.Place(m.bumper_, new Vector3(-3, 0, 8));
-			m.Place(m.steroid_, new Vector3(0, 0, 8));
-			m.Place(m.bomb_, new Vector3(3, 0, 8));
+			m.Place(MainStage.Ref("bumper"), new Vector3(-3, 0, 8));
+			m.Place(MainStage.Ref("steroid"), new Vector3(0, 0, 8));
+			m.Place(MainStage.Ref("bomb"), new Vector3(3, 0, 8));
 			m.Load();
 			MainStage.Play();
 			var puck = MainGameScene.CharaMng.GetPlayerPuck();
@@ -115,8 +115,8 @@ namespace Game.Tests
 		public void J23_BombKillsAndSurpriseBombScaresEnemies()
 		{
 			var m = MainStage.CreateWithWave();
-			m.Place(m.bomb_, new Vector3(-3, 0, 8));
-			m.Place(m.sbomb_, new Vector3(3, 0, 8));
+			m.Place(MainStage.Ref("bomb"), new Vector3(-3, 0, 8));
+			m.Place(MainStage.Ref("sbomb"), new Vector3(3, 0, 8));
 			m.Load();
 			MainStage.Play();
 			var enemies = MainGameScene.CharaMng.ActiveEnemyList.ToArray();
@@ -137,8 +137,8 @@ namespace Game.Tests
 		public void J23_PigAndItemBlockDropCoins()
 		{
 			var m = MainStage.CreateWithWave();
-			m.Place(m.pig_, new Vector3(-3, 0, 8));
-			m.Place(m.block_, new Vector3(3, 0, 8));
+			m.Place(MainStage.Ref("pigA"), new Vector3(-3, 0, 8));
+			m.Place(MainStage.Ref("blockAa"), new Vector3(3, 0, 8));
 			m.Load();
 			MainStage.Play();
 
@@ -159,14 +159,13 @@ namespace Game.Tests
 		public void J23_CageFreesItsHostageAndTheWinUnlocksIt()
 		{
 			var m = MainStage.Create();
-			var hostage = m.RegisterPuck(PlayerID.puck_005);
-			var cage = m.EnemyPrefab(1);
+			var cage = host.Scenes.EnemyPrefab(1);
 			cage.gameObject.AddComponent<EnemyCage>();
-			Set(cage.GetComponent<EnemyCage>(), "item_joint_", MainStage.Go("Joint", cage.gameObject));
-			var wave = m.Wave(0, cage);
+			Set(cage.GetComponent<EnemyCage>(), "item_joint_", Go("Joint", cage.transform));
+			var wave = host.Scenes.Wave(m.stage_, 0, cage);
 			var action = wave.transform.GetChild(0).gameObject.AddComponent<ActionCage>();
-			Set(action, "hostage_res_", hostage.gameObject);
-			Set(action, "items_", MainStage.Random(m.coin_));
+			Set(action, "hostage_res_", Resources.Load<GameObject>("char/puck/puck_005/puck_005"));
+			Set(action, "items_", host.Scenes.RandomOf(MainStage.Ref("coin")));
 			m.Load();
 			MainStage.Play();
 			var freed = MainGameScene.CharaMng.PlayerList.Single(p => p.entity_.IsState(MainEntity.State.Hostage));
@@ -176,7 +175,7 @@ namespace Game.Tests
 			Assert.True(freed.entity_.IsState(MainEntity.State.Saved));
 			Assert.Same(MainGameScene.CharaMng.PlayerRoot.transform, freed.transform.parent);
 			Assert.Equal(EnumMainGameStateMachine.CharaRelease, MainStage.Outcome());
-			Assert.NotEqual(0u, MainStage.LoadSave().OpendPlayerPuck & (1u << (int)PlayerID.puck_005));
+			Assert.NotEqual(0u, Saved().OpendPlayerPuck & (1u << (int)PlayerID.puck_005));
 		}
 	}
 }

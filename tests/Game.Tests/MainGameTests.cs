@@ -1,80 +1,36 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using app;
 using app.main;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
-	// The MainGame scene as its scene file holds it and the prefabs a stage loads (engine data, built here;
-	// prefabs sit under an inactive holder, as a prefab gets no messages), over the game's own set-up.
+	// A stage of the host's MainGame scene, reached from the set-up through GameManager.ChangeScene: the
+	// host's plain stage, or a case's own variant at the second stage's path; collisions and the puck's moves
+	// are sent as the physics engine would.
 	public class MainStage
 	{
-		public static MainStage current_;
-		public GameObject store_, stage_, node_;
-		public GameObject coin_, diamond_, life_, fever_fruit_, bomb_, bumper_, pig_, steroid_, sbomb_, block_;
+		public GameObject stage_;
 
-		public static GameObject Go(string name, GameObject parent, params Type[] components)
+		// A gimmick's reference as a stage places it ("coin", "diamond", "life", "feverfruits", "bumper", "pigA",
+		// "steroid", "sbomb", "bomb", "blockAa").
+		public static GameObject Ref(string gimmick)
 		{
-			var go = new GameObject(name);
-			if(parent != null)
-			{
-				go.transform.SetParent(parent.transform, false);
-			}
-			foreach(var type in components)
-			{
-				go.AddComponent(type);
-			}
-			return go;
+			return host.Scenes.Prefab(gimmick + "_ref");
 		}
 
-		// A child object with a T, its fields set.
-		static T Add<T>(GameObject parent, string name, params object[] fields) where T : Component
-		{
-			return Set(Go(name, parent).AddComponent<T>(), fields);
-		}
-
-		static Animator Anim(GameObject go, params string[] triggers)
-		{
-			var controller = new AnimatorControllerStandIn(go.name).AddState("Idle", null);
-			foreach(var t in triggers)
-			{
-				controller.AddState(t, t);
-			}
-			var anim = go.AddComponent<Animator>();
-			anim.runtimeAnimatorController = controller;
-			return anim;
-		}
-
-		// The game's set-up (host/'s scene table and "Setup") until the title or story is on, saves cleared.
+		// The game's set-up until the title or story is on, saves cleared.
 		public static void Boot()
 		{
-			Engine.Reset();
+			host.Scenes.LoadSetup();
 			DeleteSaves();
 			Application.printLog = false;
 			UnityEngine.Random.InitState(20);
-			SceneManager.ClearScenes();
-			Resources.ClearRegistered();
-			host.Scenes.Register();
-			SceneManager.AddScene(SceneTags.MainGame.ToString(), BuildScene);
-			SceneManager.LoadScene("Setup");
-			Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60);
-		}
-
-		// SaveDataManager is internal to the game: its data and files through reflection.
-		static readonly Type save_ = typeof(GameManager).Assembly.GetType("app.SaveDataManager");
-
-		// The play data as the save file holds it.
-		public static PlayDataParam LoadSave()
-		{
-			var args = new object[] { null, false, true, false };
-			Assert.True((bool)save_.GetMethod("LoadPlayData").Invoke(null, args));
-			return (PlayDataParam)args[0];
+			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60));
 		}
 
 		// The diamonds of the save (read back from the file before each change).
@@ -82,285 +38,7 @@ namespace Game.Tests
 		{
 			PlayData.DiamondFree = free;
 			PlayData.DiamondPay = 0;
-			Assert.True((bool)save_.GetMethod("Save").Invoke(null, new object[] { false, true }));
-		}
-
-		// ---- prefabs ----
-
-		public MainStage()
-		{
-			store_ = new GameObject("Prefabs");
-			store_.SetActive(false);
-			UnityEngine.Object.DontDestroyOnLoad(store_);
-			RegisterPuck(PlayerID.puck_rollie);
-			Resources.Register("Field/stageAa/stageAa", Go("Field", store_, typeof(MainFieldParam)));
-			Resources.Register("Field/CollisionPlane", Go("CollisionPlane", store_));
-			Resources.Register("Stage/Parts/Item/ItemBarricade", Go("ItemBarricade", store_));
-			// NumberText's digit and sprites, an effect for each EffectDef.Type, the score popup
-			var effect = Go("Effect", store_, typeof(ParticleSystem));
-			for(var type = (EffectDef.Type)0; type < EffectDef.Type.Max; ++type)
-			{
-				Resources.Register(("Effects/" + type).ToLower(), effect);
-			}
-			Resources.Register("UI/MainGame/HitScore", Go("HitScore", store_, typeof(RectTransform), typeof(NumberText), typeof(HitScore)));
-			node_ = Go("HighScoreNode", store_, typeof(FacebookIcon));
-			Set(node_.AddComponent<HighScoreUI>(), "rank_", Add<NumberText>(node_, "Rank"), "score_", Add<NumberText>(node_, "Score"));
-
-			coin_ = Ref(Gimmick<GimmickCoin>("coin", 1024, 1));
-			diamond_ = Ref(Gimmick<GimmickDiamond>("diamond", 1026, 1));
-			life_ = Ref(Gimmick<GimmickLife>("life", 7, 1));
-			fever_fruit_ = Ref(Gimmick<GimmickFeverFruits>("feverfruits", 6, 1));
-			bumper_ = Ref(Gimmick<GimmickBumper>("bumper", 5, 0));
-			pig_ = Ref(Gimmick<GimmickPigA>("pigA", 9, 1));
-			steroid_ = Ref(Gimmick<GimmickSteroid>("steroid", 12, 1));
-			sbomb_ = Ref(Gimmick<GimmickSurpriseBomb>("sbomb", 10, 1));
-			var bomb = Gimmick<GimmickBomb>("bomb", 4, 1);
-			Set(bomb.GetComponent<GimmickBomb>(), "bomb_collision_", Go("Blast", bomb.gameObject, typeof(SphereCollider)).AddComponent<CollisionEventHandler>());
-			bomb_ = Ref(bomb);
-			block_ = Ref(Set(Gimmick<GimmickItemBlock>("blockAa", 1, 1).GetComponent<GimmickItemBlock>(), "drop_items_", Random(coin_)).GetComponent<Gimmick>());
-		}
-
-		public PlayerPuck RegisterPuck(PlayerID id)
-		{
-			var go = Go(id.ToString(), store_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider), typeof(BoardEntity));
-			go.layer = UnityLayerMasks.PlayerPuck;
-			var limit = go.AddComponent<MainEntitySpeedLimit>();
-			for(int i = 0; i < limit.accele_params_.Length; ++i)
-			{
-				limit.accele_params_[i] = new MainEntitySpeedLimit.AcceleParam { min_speed_ = 5.0f, max_speed_ = 20.0f };
-			}
-			limit.accele_params_[(int)MainEntitySpeedLimit.AcceleType.Critical].active_timer_ = new Timer(120.0f, 1.0f);
-			var puck = Set(go.AddComponent<PlayerPuck>(), "local_id_", (uint)id);
-			Resources.Register("char/puck/" + id + "/" + id, go);
-			return puck;
-		}
-
-		public static RandomArray Random(params GameObject[] resources)
-		{
-			return new RandomArray { params_ = Array.ConvertAll(resources, r => new RandomArray.Param { resource_ = r }) };
-		}
-
-		public Gimmick Gimmick<T>(string name, uint local_id, int max_hp) where T : Component
-		{
-			var go = Go(name, store_, typeof(MainEntity), typeof(SphereCollider));
-			go.layer = UnityLayerMasks.Gimmick;
-			var gimmick = Set(go.AddComponent<Gimmick>(), "local_id_", local_id, "max_hp_", max_hp);
-			go.AddComponent<T>();
-			return gimmick;
-		}
-
-		public GameObject Ref(Gimmick gimmick)
-		{
-			var go = Go(gimmick.name + "_ref", store_);
-			go.AddComponent<GimmickReference>().Entity = gimmick.GetComponent<MainEntity>();
-			return go;
-		}
-
-		// An enemy with its motions: a short damage clip back to standing, an escape clip played once.
-		public Enemy EnemyPrefab(int hp)
-		{
-			var go = Go("moleA", store_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider));
-			go.layer = UnityLayerMasks.Enemy;
-			Set(go.GetComponent<MainEntity>(), "score_point_", new[] { 100, 200, 300 });
-			var enemy = Set(go.AddComponent<Enemy>(), "max_hp_", hp, "sweat_root_", Go("Sweat", go));
-			go.AddComponent<Animator>().runtimeAnimatorController = new AnimatorControllerStandIn("moleA").AddState("stand st00", null)
-				.AddState("damage dm00", "DamageTrigger").SetClip("damage dm00", new AnimationClip { length = 0.1f }, "stand st00")
-				.AddState("escape es01", "EscapeTrigger").SetClip("escape es01", new AnimationClip { length = 0.5f }, null);
-			go.AddComponent<MainEntityAnimation>();
-			return enemy;
-		}
-
-		// The stage prefab at its resource path.
-		public MainStage Stage(string path, MainStageParam.RuleType rule, float end_timer_sec = 0, int score_1 = 0, int score_2 = 0, int score_3 = 0)
-		{
-			stage_ = Go("Stage", store_);
-			Set(stage_.AddComponent<MainStageParam>(), "field_type_", FieldType.stageAa, "field_group_", Go("FieldGroup", store_), "rule_", rule,
-				"end_timer_sec_", end_timer_sec, "score_1_", score_1, "score_2_", score_2, "score_3_", score_3);
-			Go("Block", stage_);
-			Go("Enemy", stage_);
-			Resources.Register(path, stage_);
-			return this;
-		}
-
-		// A wave of enemies (hp each, level 0), after the previous wave when there is one.
-		public MainWave Wave(int excellent_flic, params int[] hps)
-		{
-			return Wave(excellent_flic, Array.ConvertAll(hps, hp => EnemyPrefab(hp)));
-		}
-
-		public MainWave Wave(int excellent_flic, params Enemy[] enemies)
-		{
-			var root = stage_.transform.Find("Enemy");
-			var wave = Set(Go("Wave", root.gameObject).AddComponent<MainWave>(), "excellent_flic_count_", excellent_flic, "escape_count_", 0);
-			if(root.childCount > 1)
-			{
-				Set(wave, "depend_target_", root.GetChild(root.childCount - 2).GetComponent<MainWave>());
-				wave.gameObject.AddComponent<MainWaveRuleEnemyDestroyed>();
-			}
-			for(int i = 0; i < enemies.Length; ++i)
-			{
-				var reference = Go("enemy_ref", wave.gameObject);
-				reference.transform.position = new Vector3(i * 2 - 2, 0, 12);
-				reference.AddComponent<EnemyReference>().Entity = enemies[i].GetComponent<MainEntity>();
-			}
-			return wave;
-		}
-
-		// A gimmick placed on the stage's block layer.
-		public void Place(GameObject reference, Vector3 pos)
-		{
-			var go = UnityEngine.Object.Instantiate(reference, stage_.transform.Find("Block"));
-			go.transform.position = pos;
-		}
-
-		// ---- the MainGame scene ----
-
-		static void BuildScene()
-		{
-			var p = current_;
-			var root = new GameObject("MainGame");
-			root.AddComponent<app.Scene>().tag_ = SceneTags.MainGame;
-			var game = root.AddComponent<MainGameScene>();
-			// a camera looking down on the field: screen up is field forward (+z)
-			var cam = Go("MainCamera", root);
-			cam.tag = "MainCamera";
-			cam.transform.position = new Vector3(0, 30, 10);
-			cam.transform.rotation = Quaternion.Euler(90, 0, 0);
-			var camera = cam.AddComponent<Camera>();
-			camera.orthographic = true;
-			camera.orthographicSize = 12.0f;
-			var canvas = Add<Canvas>(root, "Canvas");
-			Set(game, "main_camera", cam.AddComponent<BaseCamera>(), "background_camera", Go("BgCamera", root, typeof(Camera)).AddComponent<BaseCamera>(),
-				"nearest_camera", Add<Camera>(root, "NearestCamera"), "ui_canvas", canvas, "no_raycast_canvas_", Add<Canvas>(root, "NoRaycast"),
-				"no_raycast_move_canvas_", Add<Canvas>(root, "NoRaycastMove"), "stage_root_", Go("StageRoot", root), "rule_", new MainRule());
-
-			var fever = Add<MainFever>(root, "Fever", "fever_start_item_res_", p.fever_fruit_, "fruits_params_", Random(p.Ref(p.Gimmick<GimmickCoin>("fruitsA", 2048, 1))),
-				"bonus_stage_fruits_params_", Random(p.Ref(p.Gimmick<GimmickCoin>("fruitsL", 1024, 1)), p.Ref(p.Gimmick<GimmickCoin>("coinL", 1025, 1)), p.Ref(p.Gimmick<GimmickDiamond>("diamondL", 1026, 1))));
-			var chara = Add<CharaManager>(root, "Chara", "coin_prefab_", p.coin_, "pig_prefab_", p.pig_);
-			Set(chara, "enemy_root_", Go("EnemyRoot", chara.gameObject), "player_root_", Go("PlayerRoot", chara.gameObject), "gimmick_root_", Go("GimmickRoot", chara.gameObject));
-
-			// the field: touch area z 0..5 (its near edge the destroy line), field z 0..20
-			var field = Add<FieldManager>(root, "Field");
-			var plane = Go("FieldPlane", field.gameObject);
-			plane.transform.position = new Vector3(0, 0, 10);
-			plane.transform.localScale = new Vector3(9, 1, 22);
-			var touch = Go("FieldTouch", field.gameObject);
-			touch.transform.position = new Vector3(0, 0, 2.5f);
-			touch.transform.localScale = new Vector3(9, 1, 5);
-			var conveyor = Add<MainTouchConvayer>(field.gameObject, "TouchConvayer");
-			Set(conveyor, "critial_line_obj_", Go("CriticalLine", conveyor.gameObject));
-			Set(field, "field_root_", Go("FieldRoot", field.gameObject), "field_plane_", plane, "field_touch_", touch, "touch_convayer", conveyor,
-				"static_collisions_", Add<app.util.MeshCombiner>(field.gameObject, "Collisions"), "field_blank_", Go("FieldBlank", field.gameObject));
-
-			Set(game, "fever_", fever, "chara_mng", chara, "field_mng", field, "effect_", BuildEffect(root));
-			BuildUI(root, canvas.gameObject, game);
-		}
-
-		// The HUD (UIManager's references) and the UI state machine with its controller.
-		static void BuildUI(GameObject root, GameObject canvas, MainGameScene game)
-		{
-			var ui = Add<UIManager>(canvas, "UI");
-			var u = ui.gameObject;
-			foreach(var name in new[] { "blank_panel", "input_block_panel", "time_count", "tutorial_root_", "stage_text_", "result_loginshot_", "giveup_ui_",
-				"mission_ui_", "tutorial_flic_", "tutorial_drag_", "rescue_icon_" })
-			{
-				Set(ui, name, Go(name, u));
-			}
-			var gage_root = Go("FeverGageRoot", u);
-			var gage_bg = Go("FeverGageBg", gage_root, typeof(RectTransform));
-			var gage = Set(Go("FeverGage", gage_root, typeof(Image)).AddComponent<UIFeverGage>(), "background_ui_", gage_bg.transform);
-			var score = Add<UIScore>(u, "Score");
-			var stars = new UIScoreStar[3];
-			for(int i = 0; i < 3; ++i)
-			{
-				Anim(Go("Star" + i, score.gameObject, typeof(Image)));
-				stars[i] = score.transform.GetChild(i).gameObject.AddComponent<UIScoreStar>();
-			}
-			Set(score, "star_icons_", stars, "ui_number_text_", Add<NumberText>(score.gameObject, "Number"), "ui_denominator_text_", Add<NumberText>(score.gameObject, "Denominator"),
-				"slash_text_", Add<Image>(score.gameObject, "Slash"), "score_up_icon_", Add<Image>(score.gameObject, "Up"), "score_gage_", Add<Image>(score.gameObject, "Gage"));
-			var missions = Add<UIMissionPanelManager>(u, "Missions");
-			var panel = Add<UIMissionPanel>(missions.gameObject, "Panel");
-			Set(panel, "countup_anim_", Anim(Go("CountUp", panel.gameObject)), "ui_numerator_text_", Add<NumberText>(panel.gameObject, "Numerator"),
-				"ui_denominator_text_", Add<NumberText>(panel.gameObject, "Denominator"));
-			var menu = Add<MenuBarUI>(u, "MenuBar");
-			Set(menu, "menu_bar_body_", Go("Body", menu.gameObject, typeof(RectTransform)).transform, "toggle_bgm_", Add<Toggle>(menu.gameObject, "Bgm"),
-				"toggle_se_", Add<Toggle>(menu.gameObject, "Se"));
-			menu.transform.Find("Body").gameObject.SetActive(false);
-			var flower = Go("Flower", current_.store_);
-			Anim(flower, "FlowerVanish", "FlowerArrival");
-			var cont = Add<UIContinue>(u, "Continue", "stage_time_base_", Go("TimeBase", u));
-			Set(cont, "stage_time_", Add<NumberText>(cont.gameObject, "Time"), "diamond_number_", Add<NumberText>(cont.gameObject, "Diamond"), "button_movie_", Add<Button>(cont.gameObject, "Movie"));
-			var win = Add<UIWin>(u, "ResultWin");
-			Set(win, "ui_number_text_", Add<NumberText>(win.gameObject, "Score"), "high_score_image_", Add<Image>(win.gameObject, "HighScore"),
-				"high_score_image_facebook_post_", Go("Post", win.gameObject), "diamond_plus_", Go("DiamondPlus", win.gameObject), "high_score_frame_", ScoreFrame(win.gameObject));
-			var lose = Add<UILose>(u, "ResultLose");
-			Set(lose, "ui_numerator_text_", Add<NumberText>(lose.gameObject, "Numerator"), "ui_denominator_text_", Add<NumberText>(lose.gameObject, "Denominator"),
-				"high_score_frame_", ScoreFrame(lose.gameObject));
-			var login = u.transform.Find("result_loginshot_").gameObject.AddComponent<UILoginBonusResult>();
-			Set(login, "ui_coin_text_", Add<NumberText>(login.gameObject, "Coin"), "ui_diamond_text_", Add<NumberText>(login.gameObject, "Diamond"));
-			var confirm = Add<ConfrimationUI>(u, "PriceConfirm");
-			Set(confirm.gameObject.AddComponent<PricedUI>(), "price_number_", Add<NumberText>(confirm.gameObject, "Price"), "price_icon_image_", Add<Image>(confirm.gameObject, "Icon"));
-			var info = Add<StageInfo>(u, "StageInfo");
-			Set(info, "boost_item_", Add<BoostItem>(info.gameObject, "BoostItem"));
-			Set(ui, "fever_gage", gage, "score", score, "mission_ui_text_", Add<Text>(u, "MissionText"),
-				"stage_no_", Add<NumberText>(Go("StageNoBase", u), "StageNo"), "mission_panels", missions, "menu_bar_", menu,
-				"flic_limit_", Add<UIFlicLimitBase>(u, "FlicLimit", "flower_prefab_", flower), "continue_ui_", cont.gameObject, "result_win_", win.gameObject,
-				"result_lose_", lose.gameObject, "price_confrim_", confirm, "stage_info_", info);
-
-			// the controller: a state a member of EnumMainGameStateMachine, entered by its trigger, opening its screen
-			var targets = new Dictionary<EnumMainGameStateMachine, GameObject>
-			{
-				{ EnumMainGameStateMachine.ResultWin, win.gameObject }, { EnumMainGameStateMachine.ResultLose, lose.gameObject },
-				{ EnumMainGameStateMachine.Continue, cont.gameObject }, { EnumMainGameStateMachine.ResultLoginShot, login.gameObject },
-				{ EnumMainGameStateMachine.GiveUp, u.transform.Find("giveup_ui_").gameObject }, { EnumMainGameStateMachine.PauseMenu, menu.gameObject },
-				{ EnumMainGameStateMachine.StageInfo, info.gameObject }, { EnumMainGameStateMachine.DiamondConfrim, confirm.gameObject },
-				{ EnumMainGameStateMachine.LifeShop, Go("LifeShop", u) }, { EnumMainGameStateMachine.DiamondShop, Go("DiamondShop", u) },
-			};
-			var controller = new AnimatorControllerStandIn("MainGameStateMachine").AddState("Idle", null);
-			var list = new List<UIStateMachine.ValuePair>();
-			foreach(EnumMainGameStateMachine state in Enum.GetValues(typeof(EnumMainGameStateMachine)))
-			{
-				GameObject target;
-				if(targets.TryGetValue(state, out target))
-				{
-					target.SetActive(false);
-				}
-				if(state != EnumMainGameStateMachine.Max)
-				{
-					controller.AddState(state.ToString(), state + "Trigger", ScriptableObject.CreateInstance<UIState>());
-					list.Add(new UIStateMachine.ValuePair((int)state, target));
-				}
-			}
-			var machine = Go("UIStateMachine", root, typeof(Animator));
-			machine.GetComponent<Animator>().runtimeAnimatorController = controller;
-			machine.AddComponent<UIStateMachine>().fake_dictionary_ = list;
-			Set(game, "ui_state_machine_", machine.AddComponent<UIStateMachineMainScene>(), "ui_mng", ui);
-		}
-
-		static HiScoreFrame ScoreFrame(GameObject parent)
-		{
-			var frame = Add<HiScoreFrame>(parent, "HiScoreFrame", "node_prefab_", current_.node_.GetComponent<HighScoreUI>());
-			return Set(frame, "node_parent_", Go("Nodes", frame.gameObject, typeof(RectTransform)).transform);
-		}
-
-		// The stage effects: the animator fires MainEffect.Triggers; a motion's end is its clip's event,
-		// which a test sends (EndMotion) as the engine would.
-		static MainEffect BuildEffect(GameObject root)
-		{
-			var go = Go("Effect", root);
-			Anim(go, Enum.GetNames(typeof(MainEffect.Triggers)).Select(t => t + "Trigger").ToArray());
-			var commends = new GameObject[3];
-			for(int i = 0; i < 3; ++i)
-			{
-				commends[i] = Go("Commend", current_.store_, typeof(Animator));
-				commends[i].GetComponent<Animator>().enabled = false;
-			}
-			var border = Add<MeshRenderer>(go, "Border");
-			border.sharedMaterial = new Material();
-			Func<string, MeshRenderer> light = name => Add<MeshRenderer>(go, name);
-			Func<string, SpriteRenderer> star = name => Add<SpriteRenderer>(go, name);
-			return Set(go.AddComponent<MainEffect>(), "border_renderer_", border, "commend_prefabs_", commends, "result_stars_", new[] { star("S0"), star("S1"), star("S2") },
-				"spot_lights_", new[] { light("L0"), light("L1"), light("L2") }, "scene_timeup_", new Animator[0], "mission_a_complished_", Go("MissionComp", go));
+			SaveGame();
 		}
 
 		// A normal stage (index 1, star scores 300/600/1000, a 2-second end timer) with no wave yet.
@@ -373,7 +51,7 @@ namespace Game.Tests
 			{
 				GameManager.GameParam.SetBoostItem(boost, true);
 			}
-			return new MainStage().Stage("Stage/ID/Stage_0002", rule, 2, 300, 600, 1000);
+			return new MainStage { stage_ = host.Scenes.StagePrefab("Stage/ID/Stage_0002", rule, 2, 300, 600, 1000) };
 		}
 
 		// That stage with one wave: enemies of 2 and 1 hit points.
@@ -382,6 +60,52 @@ namespace Game.Tests
 			var m = Create(rule, boosts);
 			m.Wave(0, 2, 1);
 			return m;
+		}
+
+		// A wave of moles (hp each), after the previous wave when there is one.
+		public MainWave Wave(int excellent_flic, params int[] hps)
+		{
+			return host.Scenes.Wave(stage_, excellent_flic, Array.ConvertAll(hps, hp => host.Scenes.EnemyPrefab(hp)));
+		}
+
+		// A gimmick placed on the stage's block layer.
+		public void Place(GameObject reference, Vector3 pos)
+		{
+			var go = UnityEngine.Object.Instantiate(reference, stage_.transform.Find("Block"));
+			go.transform.position = pos;
+		}
+
+		// Changes to MainGame, as stage info's play does, and runs until its start has run.
+		public void Load()
+		{
+			Engine.Run(() => GameManager.ChangeScene(SceneTags.MainGame));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.MainGame));
+		}
+
+		// Runs the start (waves spawned, start effect) until play begins.
+		public static void Play()
+		{
+			Assert.True(Engine.RunUntil(() => MainGameScene.NowState == MainGameScene.GameState.Play, 600));
+		}
+
+		// Runs the decided stage's end effect until its screen is up (a freed puck's after the win's).
+		public static EnumMainGameStateMachine Outcome()
+		{
+			var ends = new[] { EnumMainGameStateMachine.ResultWin, EnumMainGameStateMachine.ResultLose, EnumMainGameStateMachine.Continue };
+			var machine = MainGameScene.UIStateMachine_.StateMachine;
+			Assert.True(Engine.RunUntil(() => ends.Contains((EnumMainGameStateMachine)machine.ActiveTargetKey), 600));
+			Engine.RunFrames(3);
+			return (EnumMainGameStateMachine)machine.ActiveTargetKey;
+		}
+
+		// A tap on the shown button whose object path ends so.
+		public static void Tap(string path)
+		{
+			Func<Transform, string> path_of = null;
+			path_of = t => t.parent == null ? t.name : path_of(t.parent) + "/" + t.name;
+			var button = UnityEngine.Object.FindObjectsOfType<Button>().Single(b => b.isActiveAndEnabled && b.interactable && path_of(b.transform).EndsWith(path));
+			Engine.Run(button.onClick.Invoke);
+			Engine.RunFrames(2);
 		}
 
 		// Hits every enemy until the wave is cleared (waiting out the invincibility after each hit).
@@ -395,45 +119,6 @@ namespace Game.Tests
 				}
 				Engine.RunFrames(21);
 			}
-		}
-
-		// Plays the end effect of a decided stage; the result screen the UI state machine then shows.
-		public static EnumMainGameStateMachine Outcome()
-		{
-			Engine.RunFrame();
-			EndMotion(MainGameScene.NowState == MainGameScene.GameState.Result ? MainEffect.Triggers.SceneEnd : MainEffect.Triggers.SceneFailed);
-			Engine.RunFrames(2);
-			if(MainGameScene.UIStateMachine_.StateMachine.ActiveTargetKey == (int)EnumMainGameStateMachine.Default)
-			{
-				EndMotion(MainEffect.Triggers.SceneResult);
-				Engine.RunFrames(2);
-			}
-			return (EnumMainGameStateMachine)MainGameScene.UIStateMachine_.StateMachine.ActiveTargetKey;
-		}
-
-		// ---- driving the game ----
-
-		// Loads MainGame (the scene registers itself with GameManager) and runs its start.
-		public void Load()
-		{
-			current_ = this;
-			SceneManager.LoadScene(SceneTags.MainGame.ToString(), LoadSceneMode.Additive);
-			Engine.RunFrames(2);
-		}
-
-		// The end of an effect motion, as the clip's event delivers it.
-		public static void EndMotion(MainEffect.Triggers trigger)
-		{
-			MainGameScene.MainEffect.gameObject.SendMessage("EndMotion", trigger);
-		}
-
-		// Runs the start (waves spawned, start effect) until play begins.
-		public static void Play()
-		{
-			Assert.True(Engine.RunUntil(() => MainGameScene.NowState == MainGameScene.GameState.Startup2, 300));
-			EndMotion(MainEffect.Triggers.SceneStart);
-			Engine.RunFrame();
-			Assert.Equal(MainGameScene.GameState.Play, MainGameScene.NowState);
 		}
 
 		// A drag on the screen over the ground from one field point to another, held a frame, released.
@@ -514,6 +199,48 @@ namespace Game.Tests
 			Assert.Contains(puck, MainGameScene.CharaMng.PlayerList);
 		}
 
+		// Stage 1 as the host holds it: its start shows its tutorials in one window, paused; the window pages
+		// by its buttons and closes by its own, the flick guide shows, and the guided flick launches the puck
+		// and resumes play; its mole, not hit, runs off, which ends the stage won, and the result goes back to
+		// the stage select.
+		[Fact]
+		public void J20_Stage1TutorialPagesAndClosesThenTheGuidedFlickPlays()
+		{
+			MainStage.Boot();
+			GameManager.GameParam.SetPlayStage(0);
+			GameManager.GameParam.SetPlayMode(GameParameter.PlayMode.Normal);
+			new MainStage().Load();
+			Tutorial window = null;
+			Assert.True(Engine.RunUntil(() => (window = MainGameScene.UIMng.TutorialRoot.GetComponentInChildren<Tutorial>()) != null, 600));
+			Assert.True(MainGameScene.IsPauseState(MainGameScene.PauseState.Tutorial));
+			var body = window.transform.Find("Body").GetComponent<Text>();
+			string first = body.text;
+			Engine.RunFrames(50);
+			MainStage.Tap("Tutorial(Clone)/NextButton");
+			Assert.NotEqual(first, body.text);
+			Engine.RunFrames(15);
+			MainStage.Tap("Tutorial(Clone)/PrevButton");
+			Assert.Equal(first, body.text);
+			for(int page = 1; page < 6; ++page)
+			{
+				Engine.RunFrames(15);
+				MainStage.Tap("Tutorial(Clone)/NextButton");
+			}
+			MainStage.Tap("Tutorial(Clone)/CloseButton");
+			Assert.True(MainGameScene.UIMng.TutorialFlic.activeSelf);
+			Assert.Equal(0f, Time.timeScale);
+
+			MainStage.Flick(new Vector3(0, 0, 2), new Vector3(0, 0, 3));
+			Assert.False(MainGameScene.IsPause());
+			Assert.Equal(1f, Time.timeScale);
+			Assert.True(MainGameScene.CharaMng.GetPlayerPuck().rigid_body_.velocity.z > 5.0f);
+
+			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
+			Assert.Equal(1, MainGameScene.Rule.escape_enemy_counter_);
+			MainStage.Tap("ResultWin/BackButton");
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
+		}
+
 		// The other boost items: the barricade is laid, the pack can be caught, speed up raises and
 		// speed down lowers the puck's top speed (down wins when both are on), fever plus lengthens
 		// fever.
@@ -570,7 +297,7 @@ namespace Game.Tests
 			m.Load();
 			MainStage.Play();
 			var puck = MainGameScene.CharaMng.GetPlayerPuck();
-			var wall = MainStage.Go("Wall", null);
+			var wall = new GameObject("Wall");
 			wall.layer = UnityLayerMasks.FieldWall;
 			for(int i = 0; i < 6; ++i)
 			{
@@ -691,7 +418,7 @@ namespace Game.Tests
 			var m = MainStage.Create();
 			m.Wave(0, 1);
 			m.Wave(0, 1);
-			m.Place(m.fever_fruit_, new Vector3(3, 0, 8));
+			m.Place(MainStage.Ref("feverfruits"), new Vector3(3, 0, 8));
 			m.Load();
 			MainStage.Play();
 			MainStage.Hit(MainGameScene.CharaMng.ActiveEnemyList[0].gameObject);
@@ -725,7 +452,7 @@ namespace Game.Tests
 			MainStage.KillAll();
 			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
 
-			var saved = MainStage.LoadSave();
+			var saved = Saved();
 			Assert.Equal(1350u, saved.GetHiScore(1));
 			Assert.Equal(3u, saved.GetRank(1));
 			Assert.Equal(2, saved.CurrentStageIdx);
@@ -735,7 +462,8 @@ namespace Game.Tests
 			Assert.Equal(diamonds + bonus, PlayData.Diamond);
 			Assert.True(MainGameScene.UIMng.ResultWin.transform.Find("DiamondPlus").gameObject.activeSelf);
 
-			MainGameScene.instance.Restart();
+			MainStage.Tap("ResultWin/RetryButton");
+			MainStage.Tap("StageInfo/PlayButton");
 			MainStage.Play();
 			MainStage.KillAll();
 			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
@@ -756,18 +484,15 @@ namespace Game.Tests
 			var machine = MainGameScene.UIStateMachine_.StateMachine;
 
 			MainStage.SetDiamonds(0);
-			MainGameScene.instance.Continue();
-			Engine.RunFrames(2);
+			MainStage.Tap("Continue/ContinueButton");
 			Assert.Equal((int)EnumMainGameStateMachine.DiamondShop, machine.ActiveTargetKey);
-			MainGameScene.UIStateMachine_.ChangeStatePop();
-			Engine.RunFrames(2);
+			MainStage.Tap("DiamondShop/CloseButton");
+			Assert.Equal((int)EnumMainGameStateMachine.Continue, machine.ActiveTargetKey);
 
 			MainStage.SetDiamonds(50);
-			MainGameScene.instance.Continue();
-			Engine.RunFrames(2);
+			MainStage.Tap("Continue/ContinueButton");
 			Assert.Equal((int)EnumMainGameStateMachine.DiamondConfrim, machine.ActiveTargetKey);
-			MainGameScene.UIMng.PriceConfrim.OnDecide();
-			Engine.RunFrames(2);
+			MainStage.Tap("PriceConfirm/Button");
 			Assert.Equal(50u - (uint)PriceManager.GetPriceInfo(2193663259u).Value, PlayData.Diamond);
 			Assert.Equal(MainGameScene.GameState.Play, MainGameScene.NowState);
 			Assert.Equal(1, MainGameScene.Life);
@@ -788,14 +513,14 @@ namespace Game.Tests
 			Engine.RunUntil(() => MainGameScene.NowState != MainGameScene.GameState.Play, 200);
 			Assert.Equal(EnumMainGameStateMachine.ResultLose, MainStage.Outcome());
 
+			MainStage.Tap("ResultLose/RetryButton");
 			PlayData.Life = 0;
-			MainGameScene.instance.RestartStageInfo();
-			Engine.RunFrames(2);
+			MainStage.Tap("StageInfo/PlayButton");
 			Assert.Equal((int)EnumMainGameStateMachine.LifeShop, MainGameScene.UIStateMachine_.StateMachine.ActiveTargetKey);
+			MainStage.Tap("LifeShop/CloseButton");
 
 			PlayData.Life = 2;
-			MainGameScene.instance.RestartStageInfo();
-			Engine.RunFrames(2);
+			MainStage.Tap("StageInfo/PlayButton");
 			Assert.Equal(1, PlayData.Life);
 			Assert.Equal(MainGameScene.GameState.Startup1, MainGameScene.NowState);
 			Assert.Equal(0, MainGameScene.Score.score);
@@ -814,8 +539,7 @@ namespace Game.Tests
 			var timer = MainGameScene.Rule.EndTimerFrame;
 			Assert.True(timer.is_enable);
 
-			MainGameScene.UIStateMachine_.ChangeStateMenu();
-			Engine.RunFrames(2);
+			MainStage.Tap("PauseMenu/MenuButton");
 			Assert.Equal(0f, Time.timeScale);
 			Assert.True(MainGameScene.IsPause());
 			Assert.True(MainGameScene.UIMng.BlankPanel.activeSelf);
@@ -828,8 +552,7 @@ namespace Game.Tests
 			Assert.Equal(time, MainGameScene.TimeCount);
 			Assert.Equal(left, timer.time_count);
 
-			MainGameScene.UIStateMachine_.ChangeStateMenu();
-			Engine.RunFrames(2);
+			MainStage.Tap("PauseMenu/MenuButton");
 			Assert.Equal(1f, Time.timeScale);
 			Assert.False(MainGameScene.IsPause());
 			Assert.False(MainGameScene.UIMng.BlankPanel.activeSelf);
@@ -842,7 +565,7 @@ namespace Game.Tests
 		}
 
 		// J26: the back key in play pauses and asks to give up; again, it goes back to the pause menu
-		// (still paused).
+		// (still paused), and again it asks to give up, where yes goes back to the stage select.
 		[Fact]
 		public void BackKeyPausesToGiveUpThenPauseMenu()
 		{
@@ -860,6 +583,11 @@ namespace Game.Tests
 			Assert.Equal((int)EnumMainGameStateMachine.PauseMenu, machine.ActiveTargetKey);
 			Assert.True(MainGameScene.IsPauseStateEqual(MainGameScene.PauseState.Menu));
 			Assert.Equal(0f, Time.timeScale);
+
+			MainStage.Press(KeyCode.Escape);
+			Assert.Equal((int)EnumMainGameStateMachine.GiveUp, machine.ActiveTargetKey);
+			MainStage.Tap("GiveUp/YesButton");
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 		}
 
 		// J27: the login shot plays a bonus stage without using a life: its fever drops coins and
@@ -871,16 +599,11 @@ namespace Game.Tests
 			MainStage.Boot();
 			GameManager.GameParam.SetPlayMode(GameParameter.PlayMode.LoginShot);
 			var m = new MainStage();
-			for(int i = 0; i < 9; ++i)
-			{
-				m.Stage("Stage/ID/Stage_LoginStage_" + i.ToString("D4"), MainStageParam.RuleType.BonusStage);
-			}
 			int lives = PlayData.Life;
 			uint coins = PlayData.Coin, diamonds = PlayData.Diamond;
 			m.Load();
 			Assert.Equal(lives, PlayData.Life);
-			MainStage.EndMotion(MainEffect.Triggers.LoginShot);
-			Engine.RunFrame();
+			Assert.True(Engine.RunUntil(() => MainGameScene.NowState == MainGameScene.GameState.Play, 120));
 			Assert.True(MainGameScene.Fever.is_login_bonus_fever_);
 
 			int hit_coins = 0, hit_diamonds = 0;
@@ -900,11 +623,10 @@ namespace Game.Tests
 			Assert.True(hit_coins > 0 && hit_diamonds > 0);
 			Assert.Equal(hit_coins, MainGameScene.Coin);
 			Assert.Equal((uint)hit_diamonds, MainGameScene.Diamond);
-			MainStage.EndMotion(MainEffect.Triggers.LoginShotEnd);
-			Assert.True(MainGameScene.UIMng.ResultLoginShot.activeSelf);
+			Assert.True(Engine.RunUntil(() => MainGameScene.UIMng.ResultLoginShot.activeSelf, 120));
 
 			uint paid = (uint)PriceManager.GetPriceInfo(MainGameScene.price_table[hit_diamonds]).Value;
-			MainGameScene.instance.ChangeSceneStageSelect();
+			MainStage.Tap("ResultLoginShot/BackButton");
 			Assert.True(Engine.RunUntil(() => !MainGameScene.instance, 300));
 			Assert.Equal(coins + (uint)hit_coins, PlayData.Coin);
 			Assert.Equal(diamonds + paid, PlayData.Diamond);

@@ -220,6 +220,7 @@ namespace Game.Tests
 		public void EffectsEndByDurationFollowParentsAndComeFromAnimationEventsAndTouches()
 		{
 			Boot();
+			Resources.Register("effects/ptc_smoke", null);
 			Effect("PTC_SWEAT", 0.5f, false);
 			Effect("PTC_HIT_MOLEA_0", 0.5f, false);
 			Effect("TOUCH_EFC", 0.5f, false);
