@@ -53,7 +53,10 @@ namespace host
 		//   until SCENE [N]      runs until the game shows that scene (SceneTags name), at most N frames (600)
 		//   tap PATH             taps the shown button or toggle whose object path ends with PATH
 		//   drag X1 Y1 X2 Y2     a finger drags on the screen (pixels) from one point to the other and lifts
+		//   fingers N            N fingers touch the screen for a frame and lift (three: the debug menu)
 		//   key KEY              presses a key for a frame (Escape: the back key)
+		//   open SCENE           opens a scene beside the shown ones, as the editor does with one no code loads
+		//                        (DebugMenu, AssetDownload)
 		//   look                 prints the buttons and toggles that can be tapped and the texts shown
 		// "#" starts a comment.
 		static void Play(string line)
@@ -82,6 +85,16 @@ namespace host
 			case "drag":
 				var p = words.Skip(1).Select(float.Parse).ToArray();
 				Drag(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]));
+				break;
+			case "fingers":
+				Input.SetTouches(Enumerable.Range(0, int.Parse(words[1])).Select(i => new Touch { fingerId = i, position = new Vector2(100 * (i + 1), 100), phase = TouchPhase.Began }).ToArray());
+				Engine.RunFrame();
+				Input.SetTouches();
+				Engine.RunFrame();
+				break;
+			case "open":
+				SceneManager.LoadScene(words[1], LoadSceneMode.Additive);
+				Frames(2);
 				break;
 			case "key":
 				var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1]);

@@ -23,21 +23,24 @@ namespace Game.Tests
 		string root_ = Path.Combine(Path.GetTempPath(), "network-dl-" + Guid.NewGuid().ToString("N"));
 		AssetDownloadScene scene_;
 
-		// The game started on the download scene (its slider, percent text and windows as the scene holds
-		// them); the server keeps its files in the test's folder and publish fills it before the start.
+		// The game started on the download scene (the host's), the server keeping its files in the test's folder;
+		// publish fills it (or cuts the network) before the start; keep_data keeps the save and the cache.
 		void StartDownload(bool keep_data = false, Action publish = null)
 		{
 			ParseServer.FilesFolder = Path.Combine(root_, "server");
-			if(!keep_data && Directory.Exists(CACHE))
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			if(!keep_data)
 			{
-				Directory.Delete(CACHE, true);
+				ParseServer.Reset();
+				DeleteSaves();
+				if(Directory.Exists(CACHE))
+				{
+					Directory.Delete(CACHE, true);
+				}
 			}
-			Start(keep_data, SceneTags.AssetDownload, go =>
-			{
-				go.SetActive(false);
-				go.AddComponent<app.Scene>().tag_ = SceneTags.AssetDownload;
-				scene_ = MakeUi<AssetDownloadScene>(null, go);
-			}, publish);
+			publish?.Invoke();
+			host.Scenes.StartOnAssetDownload();
+			scene_ = UnityEngine.Object.FindObjectOfType<AssetDownloadScene>();
 		}
 
 		public void Dispose()
@@ -105,6 +108,12 @@ namespace Game.Tests
 			return Field<GameObject>(scene_, name);
 		}
 
+		// A tap on a window's button.
+		void Tap(string window, string button)
+		{
+			Engine.Run(Window(window).transform.Find(button).GetComponent<Button>().onClick.Invoke);
+		}
+
 		// The download is over and the game moves on to the story (the first scene of a new player).
 		static bool WentOn()
 		{
@@ -115,7 +124,7 @@ namespace Game.Tests
 		void DownloadAfterNotice()
 		{
 			Assert.True(Engine.RunUntil(() => Window("wifi_connection_window_").activeSelf, 30));
-			scene_.CloseWifiWindow();
+			Tap("wifi_connection_window_", "CloseButton");
 			Assert.True(Engine.RunUntil(WentOn, 120));
 		}
 
@@ -176,7 +185,7 @@ namespace Game.Tests
 			Assert.False(Window("wifi_connection_window_").activeSelf);
 		}
 
-		// A server without the version file shows the network error; the retry button hides it and downloads
+		// A server without the version file shows the network error; its retry button hides it and downloads
 		// once the file is there.
 		[Fact]
 		public void MissingVersionFileShowsErrorAndRetryDownloads()
@@ -186,7 +195,7 @@ namespace Game.Tests
 			Assert.False(File.Exists(scene_.GetLocalVersionCachePath()));
 
 			Publish(1, 1);
-			Engine.Run(scene_.Connect);
+			Tap("network_error_window_", "RetryButton");
 			Assert.False(Window("network_error_window_").activeSelf);
 			DownloadAfterNotice();
 			Assert.Equal(Pack("B1"), File.ReadAllBytes(Path.Combine(CACHE, PACK_B)));

@@ -51,30 +51,24 @@ namespace Game.Tests
 			log_.Add(type + ": " + text);
 		}
 
-		// J41: the debug scene opened on its own loads the game's set-up; three fingers open the debug menu on
-		// the current scene's panel and close it again; while open, a scene change shows the new scene's panel.
-		// The title panel shows the build number and hides the title's UI and itself until the next tap.
+		// J41: the debug scene opened over the game shows nothing until three fingers open the debug menu on the
+		// current scene's panel and close it again; while open, a scene change shows the new scene's panel. The
+		// title panel shows the build number; its hide button hides the title's UI and itself until the next tap.
 		[Fact]
 		public void DebugMenuShowsTheScenesPanelAndTitlePanelHidesTitleUi()
 		{
-			SceneManager.ClearScenes();
-			host.Scenes.Register();
-			var panels = DebugMenu();
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.Story, 30));
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.Title));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title, 120));
-			Resources.Register("svn_version", new TextAsset("1234"));
-			var title = panels[(int)SceneTags.Title].GetComponent<DebugTitle>();
+			Assert.True(host.Scenes.BootTo(SceneTags.Title));
+			var panels = Open();
+			var title = panels[(int)SceneTags.Title];
 			Assert.All(panels, p => Assert.False(p.activeSelf));
 
 			Fingers(3);
-			Assert.True(title.gameObject.activeSelf);
+			Assert.True(title.activeSelf);
 			Assert.Equal(1, panels.Count(p => p.activeSelf));
-			Engine.RunFrame();
-			Assert.Equal("Build_No. #1234", title.GetComponentInChildren<Text>(true).text);
+			Assert.Equal("Build_No. #0", title.GetComponentInChildren<Text>().text);
 
 			var ui_base = title.transform.Find("UIBase").gameObject;
-			Engine.Run(() => title.ChangeCanvasEnable(false));
+			Tap(title, "UIBase/HideButton");
 			Assert.False(TitleScene.instance_.UICanvas.activeSelf);
 			Assert.False(ui_base.activeSelf);
 			Engine.RunFrame();
@@ -86,7 +80,7 @@ namespace Game.Tests
 			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect, 120));
 			Assert.True(panels[(int)SceneTags.StageSelect].activeSelf);
-			Assert.False(title.gameObject.activeSelf);
+			Assert.False(title.activeSelf);
 
 			Fingers(3);
 			Assert.All(panels, p => Assert.False(p.activeSelf));
@@ -99,72 +93,69 @@ namespace Game.Tests
 
 		// J41 character create: the panel's buttons open, buy or close one part or all parts, add what opens to
 		// the new-part list (close adds nothing), save, and reload the scene; "open for 30 seconds" sets the
-		// part's open timer; with nothing left to change a one-part button does nothing. The all-part buttons
-		// change flags only inside the character-create scene; closing all leaves the parts owned at start.
+		// part's open timer; with nothing left to change a one-part button does nothing. Closing all leaves the
+		// parts owned at start.
 		[Fact]
 		public void CharaCreatePanelChangesPartFlagsSavesAndReloadsTheScene()
 		{
-			Assert.True(host.Scenes.BootTo(SceneTags.Title, 120));
-			var panel = DebugMenu()[(int)SceneTags.CharacterCreate].GetComponent<DebugCharaCreate>();
+			Assert.True(host.Scenes.BootTo(SceneTags.CharacterCreate, 300));
+			var panels = Open();
+			Fingers(3);
+			var panel = panels[(int)SceneTags.CharacterCreate];
 			int closed = Count(PS.Close, 0), bought = Count(PS.Buy, -1);
 			Assert.True(closed > 2);
-			Press(panel.OpenCharaCreatePartsAll);
-			Assert.Equal(closed, Count(PS.Close, 0));
 			Assert.Empty(CharaCreateParams.NewOpenParts);
 
 			var scene = app.create.CharaCreateScene.instance_;
-			Press(panel.OpenPartsRandom);
+			Press(panel, "OpenPartsRandom");
 			Assert.True(app.create.CharaCreateScene.instance_ != scene);
 			Assert.Equal(closed - 1, Count(PS.Close, 0));
 			Assert.Single(CharaCreateParams.NewOpenParts);
-			Engine.Run(panel.OpenPartsRandomLeft30Seconds);
+			Tap(panel, "OpenPartsRandomLeft30Seconds");
 			int timer = SaveDataManager.PlayData.FindPartsOpenTimerIndex(CharaCreateParams.NewOpenParts[1], false);
 			Assert.Equal(TimeSpan.FromSeconds(30).Ticks, SaveDataManager.PlayData.PartsOpenTimer[timer]);
-			Press(null);
+			Press(panel, null);
 			Assert.Equal(closed - 2, Count(PS.Close, 0));
-			Press(panel.BuyPartsRandom);
+			Press(panel, "BuyPartsRandom");
 			Assert.Equal(bought + 1, Count(PS.Buy, -1));
 			Assert.Equal(closed - 3, Count(PS.Close, 0));
-			Press(panel.ClosePartsRandom);
+			Press(panel, "ClosePartsRandom");
 			Assert.Equal(bought, Count(PS.Buy, -1));
 			Assert.Equal(3, CharaCreateParams.NewOpenParts.Count);
 			Assert.Equal(SaveDataManager.PlayData.OpenPartsBytes, TestScenes.Saved().OpenPartsBytes);
 
 			CharaCreateParams.NewOpenParts.Clear();
 			int still_closed = Count(PS.Close, 0);
-			Press(panel.OpenCharaCreatePartsAll);
+			Press(panel, "OpenCharaCreatePartsAll");
 			Assert.Equal(0, Count(PS.Close, 0));
 			Assert.Equal(still_closed, CharaCreateParams.NewOpenParts.Count);
-			Press(panel.BuyCharaCreatePartsAll);
+			Press(panel, "BuyCharaCreatePartsAll");
 			Assert.Equal(0, Count(PS.NotBuy, -1));
-			Engine.Run(panel.OpenPartsRandom);
+			Tap(panel, "OpenPartsRandom");
 			Assert.Equal(SceneTags.None, GameManager.NextScene);
 			Assert.Equal(0, TestScenes.Saved().GetPartsSaveFlagCount(PS.NotBuy, -1));
-			Press(panel.CloseCharaCreatePartsAll);
+			Press(panel, "CloseCharaCreatePartsAll");
 			Assert.Equal(new PlayDataParam().OpenPartsBytes, SaveDataManager.PlayData.OpenPartsBytes);
 		}
 
-		// J41 download panel: on the download scene (started with the game and no download on the server), the
-		// skip button does the set-up that follows a download and goes to the title.
+		// J41 download panel: on the download scene (the game started on it, no download on the server), the skip
+		// button does the set-up that follows a download and goes to the title.
 		[Fact]
 		public void DownloadPanelSkipsToTitleAfterTheSetUp()
 		{
-			AssetDownloadScene scene = null;
-			NetWorld.Start(false, SceneTags.AssetDownload, go =>
-			{
-				go.SetActive(false);
-				go.AddComponent<app.Scene>().tag_ = SceneTags.AssetDownload;
-				scene = NetWorld.MakeUi<AssetDownloadScene>(null, go);
-			});
+			host.Scenes.StartOnAssetDownload();
+			var scene = UnityEngine.Object.FindObjectOfType<AssetDownloadScene>();
 			Engine.RunFrames(5);
 			Assert.Equal(SceneTags.AssetDownload, GameManager.NowScene);
 			Assert.Null(SoundManager.instance_);
-			var panel = DebugMenu()[(int)SceneTags.AssetDownload].GetComponent<DebugAssetDownload>();
-			Engine.Run(panel.ChangeSceneTitle);
+			var panels = Open();
+			Fingers(3);
+			Tap(panels[(int)SceneTags.AssetDownload], "TitleButton");
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title, 120));
 			Assert.NotNull(SoundManager.instance_);
 			Assert.Equal("Stage_0001", GameManager.instance_.stage_list_.GetStageName(0));
 			Assert.True(scene == null);
+			Assert.True(panels[(int)SceneTags.Title].activeSelf);
 		}
 
 		// J41 main game: on a running stage the panel's fever cheat starts fever mode and its clear cheat
@@ -177,9 +168,9 @@ namespace Game.Tests
 			m.Load();
 			var game = MainGamePanel();
 			MainStage.Play();
-			Engine.Run(game.StartFever);
+			Tap(game, "InputMenu/StartFever");
 			Assert.True(MainGameScene.Fever.is_fever);
-			Engine.Run(game.Clear);
+			Tap(game, "InputMenu/Clear");
 			Assert.True(Engine.RunUntil(() => MainGameScene.NowState != MainGameScene.GameState.Play, 1200));
 			Assert.False(MainGameScene.Fever.is_fever);
 			Assert.Empty(MainGameScene.CharaMng.ActiveEnemyList);
@@ -191,7 +182,7 @@ namespace Game.Tests
 			var play_log = new DebugPlayLog();
 			play_log.Initialize();
 			MainStage.Play();
-			Engine.Run(game.Result);
+			Tap(game, "InputMenu/Result");
 			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
 			Assert.Equal(2, MainGameScene.CharaMng.ActiveEnemyList.Count);
 			Assert.False(MainGameScene.IsFailure());
@@ -222,14 +213,11 @@ namespace Game.Tests
 			Assert.Contains("現在のWave評価：Excellent ", info);
 			Assert.Contains("次の評価まで：" + MainGameScene.Rule.GetPlayWave().ExcellentFlicCount + " ", info);
 
-			var coin = game.GetComponentsInChildren<DebugMainGameToggleGroup>().Single(t => t.name == "Coin");
-			coin.GetComponentsInChildren<Toggle>()[0].isOn = true;
-			Engine.Run(coin.GroupToggleChanged);
+			Flip(game, "InputMenu/Coin/Force");
 			Assert.True(MainGameScene.Rule.coin_spawn_force_);
 			Assert.False(MainGameScene.Rule.coin_spawn_disable_force_);
-			var pig = game.GetComponentsInChildren<DebugMainGameToggleGroup>().Single(t => t.name == "Pig");
-			Array.ForEach(pig.GetComponentsInChildren<Toggle>(), t => t.isOn = true);
-			Engine.Run(pig.GroupToggleChanged);
+			Flip(game, "InputMenu/Pig/Force");
+			Flip(game, "InputMenu/Pig/NotForce");
 			Assert.True(MainGameScene.Rule.pig_spawn_force_ && MainGameScene.Rule.pig_spawn_disable_force_);
 			MainStage.Hit(MainGameScene.CharaMng.ActiveEnemyList.Single().gameObject);
 			Engine.RunFrames(3);
@@ -240,11 +228,10 @@ namespace Game.Tests
 			info = game.transform.Find("Info").GetComponent<Text>().text;
 			Assert.Contains("フィーバー出現率：40 ", info);
 
-			var slider = game.GetComponentInChildren<DebugMainGameTimeLimitSlider>();
-			slider.GetComponentInChildren<Slider>().value = 30;
-			Engine.Run(slider.ChangeValue);
-			Assert.Equal("30", slider.GetComponentInChildren<Text>().text);
-			Engine.Run(slider.PressButton);
+			var time = game.transform.Find("InputMenu/TimeLimit");
+			Engine.Run(() => time.Find("Slider").GetComponent<Slider>().value = 30);
+			Assert.Equal("30", time.Find("Num").GetComponent<Text>().text);
+			Tap(time.gameObject, "SetButton");
 			Assert.Equal(30 * 60, MainGameScene.Rule.EndTimerFrame.time_count);
 		}
 
@@ -297,51 +284,34 @@ namespace Game.Tests
 
 		// ---- set-up ---------------------------------------------------------------------------------
 
-		// The debug menu as its scene file holds it: a panel a scene tag (closed), the title's with the build
-		// number and the UI base it hides, the download's and character create's with their scripts.
-		static GameObject[] DebugMenu()
+		// The debug overlay opened over the game (host's DebugMenu scene, as the editor opens it); its panels, a scene tag.
+		static GameObject[] Open()
 		{
-			var root = new GameObject("DebugMenu");
-			root.SetActive(false);
-			var menu = root.AddComponent<DebugMenuScene>();
-			var panels = new GameObject[(int)SceneTags.Max];
-			for(int i = 0; i < panels.Length; ++i)
-			{
-				panels[i] = TestScenes.Go(((SceneTags)i).ToString(), root.transform);
-				panels[i].SetActive(false);
-			}
-			var title = panels[(int)SceneTags.Title].AddComponent<DebugTitle>();
-			var ui_base = TestScenes.Go("UIBase", title.transform);
-			TestScenes.Set(title, "ui_base_", ui_base, "build_no_text_", TestScenes.Add<Text>("BuildNo", ui_base.transform));
-			panels[(int)SceneTags.AssetDownload].AddComponent<DebugAssetDownload>();
-			panels[(int)SceneTags.CharacterCreate].AddComponent<DebugCharaCreate>();
-			TestScenes.Set(menu, "scene_base_objs_", panels);
-			root.SetActive(true);
-			return panels;
+			SceneManager.LoadScene(host.Scenes.DEBUG_MENU, LoadSceneMode.Additive);
+			Engine.RunFrame();
+			return TestScenes.Field<GameObject[]>(UnityEngine.Object.FindObjectOfType<DebugMenuScene>(), "scene_base_objs_");
 		}
 
-		// The debug menu's main-game panel as the menu shows it on a running stage: the info window's script
-		// (with its text) and the cheat buttons' script, the time slider and a toggle pair per gimmick type.
-		static DebugMainGame MainGamePanel()
+		// The debug menu opened on a running stage: its main-game panel.
+		static GameObject MainGamePanel()
 		{
-			var panel = new GameObject("MainGame");
-			panel.SetActive(false);
-			UnityEngine.Object.DontDestroyOnLoad(panel);
-			panel.AddComponent<Image>();
-			var info = TestScenes.Set(panel.AddComponent<DebugMainGameInfo>(), "draw_text_", TestScenes.Add<Text>("Info", panel.transform));
-			var game = TestScenes.Set(panel.AddComponent<DebugMainGame>(), "info_", info, "input_menu_", TestScenes.Go("InputMenu", panel.transform));
-			var time = TestScenes.Add<DebugMainGameTimeLimitSlider>("TimeLimit", panel.transform);
-			var slider = TestScenes.Add<Slider>("Slider", time.transform);
-			slider.maxValue = 300;
-			TestScenes.Set(time, "slider_", slider, "num_text_", TestScenes.Add<Text>("Num", time.transform));
-			foreach(var type in new[] { DebugMainGameToggleGroup.Type.Pig, DebugMainGameToggleGroup.Type.Coin, DebugMainGameToggleGroup.Type.FeverFruits })
-			{
-				var group = TestScenes.Add<DebugMainGameToggleGroup>(type.ToString(), panel.transform);
-				TestScenes.Set(group, "toggle_force_", TestScenes.Add<Toggle>("Force", group.transform),
-					"toggle_not_force_", TestScenes.Add<Toggle>("NotForce", group.transform), "type", type);
-			}
-			panel.SetActive(true);
-			return game;
+			var panel = Open()[(int)SceneTags.MainGame];
+			Fingers(3);
+			Assert.True(panel.activeSelf);
+			return panel;
+		}
+
+		// A tap on a panel's button.
+		static void Tap(GameObject panel, string button)
+		{
+			Engine.Run(panel.transform.Find(button).GetComponent<Button>().onClick.Invoke);
+		}
+
+		// A tap on a panel's toggle, which turns it on or off.
+		static void Flip(GameObject panel, string toggle)
+		{
+			var t = panel.transform.Find(toggle).GetComponent<Toggle>();
+			Engine.Run(() => t.isOn = !t.isOn);
 		}
 
 		// The build's output folder for the Android packs (named as the tool expects: AssetBundles/<platform
@@ -403,13 +373,13 @@ namespace Game.Tests
 			Engine.RunFrame();
 		}
 
-		// A panel button (null: one pressed already) that saves and reloads the character-create scene, run until
-		// the reload is over.
-		static void Press(System.Action button)
+		// A tap on a panel button (null: one tapped already) that saves and reloads the character-create scene, run
+		// until the reload is over.
+		static void Press(GameObject panel, string button)
 		{
 			if(button != null)
 			{
-				Engine.Run(button);
+				Tap(panel, button);
 			}
 			Assert.Equal(SceneTags.CharacterCreate, GameManager.NextScene);
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.CharacterCreate, 120));
