@@ -11,14 +11,6 @@ namespace host
 	{
 		// ---- the prefabs a stage loads ----
 
-		// A plain object (no RectTransform) under the parent, with these components.
-		static GameObject Node(string name, Transform parent, params Type[] types)
-		{
-			var go = new GameObject(name, types);
-			go.transform.SetParent(parent, false);
-			return go;
-		}
-
 		// A prefab under the inactive holder by its name: the gimmick references ("coin_ref", ...).
 		public static GameObject Prefab(string name)
 		{
@@ -48,7 +40,7 @@ namespace host
 		public static PlayerPuck PuckPrefab(PlayerID id, string name = null)
 		{
 			name = name ?? id.ToString();
-			var go = Node(name, prefabs_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider), typeof(BoardEntity));
+			var go = Model(name, prefabs_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider), typeof(BoardEntity));
 			go.layer = UnityLayerMasks.PlayerPuck;
 			var limit = go.AddComponent<MainEntitySpeedLimit>();
 			for(int i = 0; i < limit.accele_params_.Length; ++i)
@@ -64,11 +56,11 @@ namespace host
 		// A gimmick (its local id and hit points, the script T) and the reference a stage places.
 		static GameObject GimmickRef<T>(string name, uint local_id, int max_hp) where T : Component
 		{
-			var go = Node(name, prefabs_, typeof(MainEntity), typeof(SphereCollider));
+			var go = Model(name, prefabs_, typeof(MainEntity), typeof(SphereCollider));
 			go.layer = UnityLayerMasks.Gimmick;
 			Set(go.AddComponent<Gimmick>(), "local_id_", local_id, "max_hp_", max_hp);
 			go.AddComponent<T>();
-			var reference = Node(name + "_ref", prefabs_);
+			var reference = Model(name + "_ref", prefabs_);
 			reference.AddComponent<GimmickReference>().Entity = go.GetComponent<MainEntity>();
 			return reference;
 		}
@@ -76,10 +68,10 @@ namespace host
 		// A mole with its motions: a short damage clip back to standing, an escape clip played once.
 		public static Enemy EnemyPrefab(int hp)
 		{
-			var go = Node("moleA", prefabs_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider));
+			var go = Model("moleA", prefabs_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider));
 			go.layer = UnityLayerMasks.Enemy;
 			Set(go.GetComponent<MainEntity>(), "score_point_", new[] { 100, 200, 300 });
-			var enemy = Set(go.AddComponent<Enemy>(), "max_hp_", hp, "sweat_root_", Node("Sweat", go.transform));
+			var enemy = Set(go.AddComponent<Enemy>(), "max_hp_", hp, "sweat_root_", Model("Sweat", go.transform));
 			go.AddComponent<Animator>().runtimeAnimatorController = new AnimatorControllerStandIn("moleA").AddState("stand st00", null)
 				.AddState("damage dm00", "DamageTrigger").SetClip("damage dm00", new AnimationClip { length = 0.1f }, "stand st00")
 				.AddState("escape es01", "EscapeTrigger").SetClip("escape es01", new AnimationClip { length = 0.5f }, null);
@@ -90,11 +82,11 @@ namespace host
 		// A stage prefab at its path (field stageAa), its gimmicks under "Block", its waves under "Enemy".
 		public static GameObject StagePrefab(string path, MainStageParam.RuleType rule, float end_timer_sec = 0, int score_1 = 0, int score_2 = 0, int score_3 = 0)
 		{
-			var stage = Node("Stage", prefabs_);
-			Set(stage.AddComponent<MainStageParam>(), "field_type_", FieldType.stageAa, "field_group_", Node("FieldGroup", prefabs_), "rule_", rule,
+			var stage = Model("Stage", prefabs_);
+			Set(stage.AddComponent<MainStageParam>(), "field_type_", FieldType.stageAa, "field_group_", Model("FieldGroup", prefabs_), "rule_", rule,
 				"end_timer_sec_", end_timer_sec, "score_1_", score_1, "score_2_", score_2, "score_3_", score_3);
-			Node("Block", stage.transform);
-			Node("Enemy", stage.transform);
+			Model("Block", stage.transform);
+			Model("Enemy", stage.transform);
 			Resources.Register(path, stage);
 			return stage;
 		}
@@ -103,7 +95,7 @@ namespace host
 		public static MainWave Wave(GameObject stage, int excellent_flic, params Enemy[] enemies)
 		{
 			var root = stage.transform.Find("Enemy");
-			var wave = Set(Node("Wave", root).AddComponent<MainWave>(), "excellent_flic_count_", excellent_flic, "escape_count_", 0);
+			var wave = Set(Model("Wave", root).AddComponent<MainWave>(), "excellent_flic_count_", excellent_flic, "escape_count_", 0);
 			if(root.childCount > 1)
 			{
 				Set(wave, "depend_target_", root.GetChild(root.childCount - 2).GetComponent<MainWave>());
@@ -111,7 +103,7 @@ namespace host
 			}
 			for(int i = 0; i < enemies.Length; ++i)
 			{
-				var reference = Node("enemy_ref", wave.transform);
+				var reference = Model("enemy_ref", wave.transform);
 				reference.transform.position = new Vector3(i * 2 - 2, 0, 12);
 				reference.AddComponent<EnemyReference>().Entity = enemies[i].GetComponent<MainEntity>();
 			}
@@ -128,22 +120,15 @@ namespace host
 				PuckPrefab(id);
 			}
 			PuckPrefab(PlayerID.shellA, "puck_shellA").gameObject.AddComponent<PlayerPuckShell>();
-			var icons = ScriptableObject.CreateInstance<SpriteReference>();
-			icons.sprites = new Sprite[(int)PlayerID.PlayableMax];
-			for(int i = 0; i < icons.sprites.Length; ++i)
-			{
-				icons.sprites[i] = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), Vector2.zero);
-			}
-			Resources.Register("char/puck/PuckIconReference", icons);
 
-			var field = Node("Field", prefabs_, typeof(MainFieldParam));
+			var field = Model("Field", prefabs_, typeof(MainFieldParam));
 			foreach(FieldType type in Enum.GetValues(typeof(FieldType)))
 			{
 				Resources.Register("Field/" + type + "/" + type, field);
 			}
-			Resources.Register("Field/CollisionPlane", Node("CollisionPlane", prefabs_));
-			Resources.Register("Stage/Parts/Item/ItemBarricade", Node("ItemBarricade", prefabs_));
-			var effect = Node("Effect", prefabs_, typeof(ParticleSystem));
+			Resources.Register("Field/CollisionPlane", Model("CollisionPlane", prefabs_));
+			Resources.Register("Stage/Parts/Item/ItemBarricade", Model("ItemBarricade", prefabs_));
+			var effect = Model("Effect", prefabs_, typeof(ParticleSystem));
 			for(var type = (EffectDef.Type)0; type < EffectDef.Type.Max; ++type)
 			{
 				Resources.Register(("Effects/" + type).ToLower(), effect);
@@ -155,7 +140,7 @@ namespace host
 			Anim(Go("Flower", prefabs_), "FlowerVanish", "FlowerArrival");
 			for(int i = 0; i < 3; ++i)
 			{
-				Node("Commend" + i, prefabs_, typeof(Animator)).GetComponent<Animator>().enabled = false;
+				Model("Commend" + i, prefabs_, typeof(Animator)).GetComponent<Animator>().enabled = false;
 			}
 
 			var coin = GimmickRef<GimmickCoin>("coin", 1024, 1);
@@ -167,7 +152,7 @@ namespace host
 			GimmickRef<GimmickSteroid>("steroid", 12, 1);
 			GimmickRef<GimmickSurpriseBomb>("sbomb", 10, 1);
 			var bomb = GimmickRef<GimmickBomb>("bomb", 4, 1).GetComponent<GimmickReference>().Entity;
-			Set(bomb.GetComponent<GimmickBomb>(), "bomb_collision_", Node("Blast", bomb.transform, typeof(SphereCollider)).AddComponent<CollisionEventHandler>());
+			Set(bomb.GetComponent<GimmickBomb>(), "bomb_collision_", Model("Blast", bomb.transform, typeof(SphereCollider)).AddComponent<CollisionEventHandler>());
 			var block = GimmickRef<GimmickItemBlock>("blockAa", 1, 1).GetComponent<GimmickReference>().Entity;
 			Set(block.GetComponent<GimmickItemBlock>(), "drop_items_", RandomOf(coin));
 			GimmickRef<GimmickCoin>("fruitsA", 2048, 1);
@@ -190,8 +175,8 @@ namespace host
 			{
 				Resources.Register("Stage/ID/Stage_LoginStage_" + i.ToString("D4"), login);
 			}
-			var rescue = Set(Node("WaveGroupRule_Rescue", prefabs_).AddComponent<MainWave>(), "escape_count_", 0);
-			Node("enemy_ref", rescue.transform).AddComponent<EnemyReference>().Entity = EnemyPrefab(1).GetComponent<MainEntity>();
+			var rescue = Set(Model("WaveGroupRule_Rescue", prefabs_).AddComponent<MainWave>(), "escape_count_", 0);
+			Model("enemy_ref", rescue.transform).AddComponent<EnemyReference>().Entity = EnemyPrefab(1).GetComponent<MainEntity>();
 			Resources.Register("stage/parts/common/WaveGroupRule_Rescue", rescue.gameObject);
 		}
 
@@ -204,35 +189,35 @@ namespace host
 		{
 			var game = (MainGameScene)script;
 			var r = root.transform;
-			var cam = Node("MainCamera", r);
+			var cam = Model("MainCamera", r);
 			cam.tag = "MainCamera";
 			cam.transform.position = new Vector3(0, 30, 10);
 			cam.transform.rotation = Quaternion.Euler(90, 0, 0);
 			var camera = cam.AddComponent<Camera>();
 			camera.orthographic = true;
 			camera.orthographicSize = 12.0f;
-			var canvas = Node("Canvas", r, typeof(Canvas)).GetComponent<Canvas>();
-			Set(game, "main_camera", cam.AddComponent<BaseCamera>(), "background_camera", Node("BgCamera", r, typeof(Camera)).AddComponent<BaseCamera>(),
-				"nearest_camera", Node("NearestCamera", r, typeof(Camera)).GetComponent<Camera>(), "ui_canvas", canvas,
-				"no_raycast_canvas_", Node("NoRaycast", r, typeof(Canvas)).GetComponent<Canvas>(),
-				"no_raycast_move_canvas_", Node("NoRaycastMove", r, typeof(Canvas)).GetComponent<Canvas>(), "stage_root_", Node("StageRoot", r), "rule_", new MainRule());
+			var canvas = Model("Canvas", r, typeof(Canvas)).GetComponent<Canvas>();
+			Set(game, "main_camera", cam.AddComponent<BaseCamera>(), "background_camera", Model("BgCamera", r, typeof(Camera)).AddComponent<BaseCamera>(),
+				"nearest_camera", Model("NearestCamera", r, typeof(Camera)).GetComponent<Camera>(), "ui_canvas", canvas,
+				"no_raycast_canvas_", Model("NoRaycast", r, typeof(Canvas)).GetComponent<Canvas>(),
+				"no_raycast_move_canvas_", Model("NoRaycastMove", r, typeof(Canvas)).GetComponent<Canvas>(), "stage_root_", Model("StageRoot", r), "rule_", new MainRule());
 
-			var fever = Set(Node("Fever", r).AddComponent<MainFever>(), "fever_start_item_res_", Prefab("feverfruits_ref"), "fruits_params_", RandomOf(Prefab("fruitsA_ref")),
+			var fever = Set(Model("Fever", r).AddComponent<MainFever>(), "fever_start_item_res_", Prefab("feverfruits_ref"), "fruits_params_", RandomOf(Prefab("fruitsA_ref")),
 				"bonus_stage_fruits_params_", RandomOf(Prefab("fruitsL_ref"), Prefab("coinL_ref"), Prefab("diamondL_ref")));
-			var chara = Set(Node("Chara", r).AddComponent<CharaManager>(), "coin_prefab_", Prefab("coin_ref"), "pig_prefab_", Prefab("pigA_ref"));
-			Set(chara, "enemy_root_", Node("EnemyRoot", chara.transform), "player_root_", Node("PlayerRoot", chara.transform), "gimmick_root_", Node("GimmickRoot", chara.transform));
+			var chara = Set(Model("Chara", r).AddComponent<CharaManager>(), "coin_prefab_", Prefab("coin_ref"), "pig_prefab_", Prefab("pigA_ref"));
+			Set(chara, "enemy_root_", Model("EnemyRoot", chara.transform), "player_root_", Model("PlayerRoot", chara.transform), "gimmick_root_", Model("GimmickRoot", chara.transform));
 
-			var field = Node("Field", r).AddComponent<FieldManager>();
-			var plane = Node("FieldPlane", field.transform);
+			var field = Model("Field", r).AddComponent<FieldManager>();
+			var plane = Model("FieldPlane", field.transform);
 			plane.transform.position = new Vector3(0, 0, 10);
 			plane.transform.localScale = new Vector3(9, 1, 22);
-			var touch = Node("FieldTouch", field.transform);
+			var touch = Model("FieldTouch", field.transform);
 			touch.transform.position = new Vector3(0, 0, 2.5f);
 			touch.transform.localScale = new Vector3(9, 1, 5);
-			var conveyor = Node("TouchConvayer", field.transform).AddComponent<MainTouchConvayer>();
-			Set(conveyor, "critial_line_obj_", Node("CriticalLine", conveyor.transform));
-			Set(field, "field_root_", Node("FieldRoot", field.transform), "field_plane_", plane, "field_touch_", touch, "touch_convayer", conveyor,
-				"static_collisions_", Node("Collisions", field.transform).AddComponent<app.util.MeshCombiner>(), "field_blank_", Node("FieldBlank", field.transform));
+			var conveyor = Model("TouchConvayer", field.transform).AddComponent<MainTouchConvayer>();
+			Set(conveyor, "critial_line_obj_", Model("CriticalLine", conveyor.transform));
+			Set(field, "field_root_", Model("FieldRoot", field.transform), "field_plane_", plane, "field_touch_", touch, "touch_convayer", conveyor,
+				"static_collisions_", Model("Collisions", field.transform).AddComponent<app.util.MeshCombiner>(), "field_blank_", Model("FieldBlank", field.transform));
 
 			Set(game, "fever_", fever, "chara_mng", chara, "field_mng", field, "effect_", BuildMainEffect(r));
 			BuildMainUI(canvas.transform, game);
@@ -242,7 +227,7 @@ namespace host
 		// whose event at its end reports it (MainEffect.EndMotion with the trigger), then goes back to idle.
 		static MainEffect BuildMainEffect(Transform parent)
 		{
-			var go = Node("Effect", parent);
+			var go = Model("Effect", parent);
 			var controller = new AnimatorControllerStandIn("MainEffect").AddState("Idle", null);
 			foreach(MainEffect.Triggers trigger in Enum.GetValues(typeof(MainEffect.Triggers)))
 			{
@@ -259,13 +244,13 @@ namespace host
 				}
 			}
 			go.AddComponent<Animator>().runtimeAnimatorController = controller;
-			var border = Node("Border", go.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+			var border = Model("Border", go.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
 			border.sharedMaterial = new Material();
-			Func<string, MeshRenderer> light = name => Node(name, go.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
-			Func<string, SpriteRenderer> star = name => Node(name, go.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+			Func<string, MeshRenderer> light = name => Model(name, go.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+			Func<string, SpriteRenderer> star = name => Model(name, go.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 			return Set(go.AddComponent<MainEffect>(), "border_renderer_", border, "commend_prefabs_", new[] { Prefab("Commend0"), Prefab("Commend1"), Prefab("Commend2") },
 				"result_stars_", new[] { star("S0"), star("S1"), star("S2") }, "spot_lights_", new[] { light("L0"), light("L1"), light("L2") },
-				"scene_timeup_", new Animator[0], "mission_a_complished_", Node("MissionComp", go.transform));
+				"scene_timeup_", new Animator[0], "mission_a_complished_", Model("MissionComp", go.transform));
 		}
 
 		// The HUD (UIManager's references) and the UI state machine: a panel a state, closed until its state
@@ -366,7 +351,7 @@ namespace host
 				"hi_score_frame_", ScoreFrame(info.transform), "play_button_", play);
 			Button(info.transform, "CloseButton", () => states.ChangeStateStageInfo(false));
 
-			Set(ui, "fever_gage", gage, "score", score, "mission_ui_text_", Add<Text>("MissionText", u), "stage_no_", Add<NumberText>("StageNo", Go("StageNoBase", u).transform),
+			Set(ui, "fever_gage", gage, "score", score, "mission_ui_text_", Add<Text>("MissionText", Field<GameObject>(ui, "mission_ui_").transform), "stage_no_", Add<NumberText>("StageNo", Go("StageNoBase", u).transform),
 				"mission_panels", missions, "menu_bar_", menu, "flic_limit_", Set(Add<UIFlicLimitBase>("FlicLimit", u), "flower_prefab_", Prefab("Flower")),
 				"continue_ui_", cont.gameObject, "result_win_", win.gameObject, "result_lose_", lose.gameObject, "result_loginshot_", login.gameObject,
 				"result_chara_release_", release, "giveup_ui_", give_up.gameObject, "review_ui_", state(EnumMainGameStateMachine.Review).gameObject,

@@ -57,7 +57,8 @@ namespace host
 		//   key KEY              presses a key for a frame (Escape: the back key)
 		//   open SCENE           opens a scene beside the shown ones, as the editor does with one no code loads
 		//                        (DebugMenu, AssetDownload)
-		//   look                 prints the buttons and toggles that can be tapped and the texts shown
+		//   look                 prints the buttons and toggles that can be tapped, the texts shown and the
+		//                        time scale when the game has stopped time
 		// "#" starts a comment.
 		static void Play(string line)
 		{
@@ -177,6 +178,10 @@ namespace host
 			foreach(var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)))
 			{
 				Console.WriteLine("  \"" + text.text.Replace("\n", " ") + "\" " + PathOf(text.transform));
+			}
+			if(Time.timeScale != 1.0f)
+			{
+				Console.WriteLine("  time scale " + Time.timeScale);
 			}
 		}
 	}
