@@ -133,6 +133,10 @@ namespace host
 			{
 				Resources.Register(("Effects/" + type).ToLower(), effect);
 			}
+			// the critical effect carries the collider that the critical puck hits with
+			var critical = Model("CriticalEffect", prefabs_, typeof(ParticleSystem));
+			Model("Collider", critical.transform, typeof(SphereCollider));
+			Resources.Register(("Effects/" + EffectDef.Type.CRITICAL_EFC).ToLower(), critical);
 			Resources.Register("UI/MainGame/HitScore", Go("HitScore", prefabs_, typeof(NumberText), typeof(HitScore)));
 			var node = Go("HighScoreNode", prefabs_, typeof(FacebookIcon));
 			Set(node.AddComponent<HighScoreUI>(), "rank_", Add<NumberText>("Rank", node.transform), "score_", Add<NumberText>("Score", node.transform));

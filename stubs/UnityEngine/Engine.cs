@@ -307,11 +307,12 @@ namespace UnityEngine
 			}
 		}
 
-		// Destroys every object and clears the frame loop, the scenes and the clock (for tests).
+		// Destroys every object (the last made first, so a scene loaded later goes before the set-up that
+		// it uses, as at the engine's quit) and clears the frame loop, the scenes and the clock.
 		public static void Reset()
 		{
 			Building = false;
-			foreach(var go in objects_.ToArray())
+			foreach(var go in objects_.ToArray().Reverse())
 			{
 				if(go.transform.parent == null)
 				{
