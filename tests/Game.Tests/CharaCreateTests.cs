@@ -296,6 +296,7 @@ namespace Game.Tests
 				Assert.Equal(diamond ? 0u : 100u, diamond ? play.Diamond : play.Coin);
 			}
 			Assert.Equal(can_pay, play.IsPartsFlag(PS.Buy, R.Hair, 3, 2));
+			Assert.Empty(exceptions_);
 		}
 
 		// A name is picked on the name screen: the Hiragana tab finds the same name, the Alphabet list (16
@@ -369,6 +370,7 @@ namespace Game.Tests
 			var saved = new object[] { null, false, true, false };
 			Assert.True((bool)SdmCall("LoadPlayData", saved));
 			Assert.True(((PlayDataParam)saved[0]).IsPartsFlag(PS.Buy, R.Eye, 4, 1));
+			Assert.Empty(exceptions_);
 		}
 
 		// ---- the game's set-up and the scene's objects ----------------------------------------------
