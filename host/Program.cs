@@ -113,38 +113,15 @@ namespace host
 			}
 		}
 
-		static string PathOf(Transform t)
-		{
-			return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-		}
-
-		static bool Shown(Selectable s)
-		{
-			return s.isActiveAndEnabled && s.interactable;
-		}
-
 		static void Tap(string path)
 		{
-			var target = UnityEngine.Object.FindObjectsOfType<Selectable>()
-				.Where(s => Shown(s) && (PathOf(s.transform) == path || PathOf(s.transform).EndsWith("/" + path))).ToArray();
+			var target = Scenes.Tappable(path);
 			if(target.Length != 1)
 			{
 				Console.WriteLine("[player] " + (target.Length == 0 ? "nothing to tap at " : "more than one object at ") + path);
 				return;
 			}
-			Engine.Run(() =>
-			{
-				var button = target[0] as Button;
-				var toggle = target[0] as Toggle;
-				if(button != null)
-				{
-					button.onClick.Invoke();
-				}
-				else if(toggle != null)
-				{
-					toggle.isOn = !toggle.isOn;
-				}
-			});
+			Scenes.Tap(target[0]);
 			Engine.RunFrame();
 		}
 
@@ -170,14 +147,14 @@ namespace host
 
 		static void Look()
 		{
-			foreach(var s in UnityEngine.Object.FindObjectsOfType<Selectable>().Where(s => Shown(s) && (s is Button || s is Toggle)))
+			foreach(var s in Scenes.Tappable("").Where(s => s is Button || s is Toggle))
 			{
 				var toggle = s as Toggle;
-				Console.WriteLine("  [" + (toggle != null ? (toggle.isOn ? "x" : " ") : "button") + "] " + PathOf(s.transform));
+				Console.WriteLine("  [" + (toggle != null ? (toggle.isOn ? "x" : " ") : "button") + "] " + Scenes.PathOf(s.transform));
 			}
 			foreach(var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)))
 			{
-				Console.WriteLine("  \"" + text.text.Replace("\n", " ") + "\" " + PathOf(text.transform));
+				Console.WriteLine("  \"" + text.text.Replace("\n", " ") + "\" " + Scenes.PathOf(text.transform));
 			}
 			if(Time.timeScale != 1.0f)
 			{

@@ -203,6 +203,8 @@ namespace host
 				"button_move_right_", AnimButton(ui.transform, "NextButton", ui.MoveNextPage), "button_move_left_", AnimButton(ui.transform, "PrevButton", ui.MovePrevPage),
 				"chara_select_btn_", AnimButton(ui.transform, "CharaButton", scene.OpenCharaSelect),
 				"arearanking_", Add<UiBehaviour>("AreaRanking", ui.transform, typeof(Animator), typeof(Image), typeof(FacebookIcon)));
+			Field<UiBehaviour>(ui, "arearanking_").GetComponent<Animator>().runtimeAnimatorController = new AnimatorControllerStandIn("AreaRanking")
+				.AddState("Stand", "StandTrigger", Scale(1)).AddState("Death", "DeathTrigger", Scale(0));
 			foreach(var place in new[] { "playerplace_", "rescueplace_" })
 			{
 				foreach(var side in new[] { "right_", "left_", "right2_", "left2_" })
@@ -246,6 +248,24 @@ namespace host
 				controller.AddState(move, move + "Trigger", ScriptableObject.CreateInstance<PageSlide>()).SetClip(move, clip, "Stand");
 			}
 			return controller;
+		}
+
+		// A clip that scales its object (the area leader grows in as it stands, shrinks away as it leaves).
+		static StateMachineBehaviour Scale(float scale)
+		{
+			var clip = ScriptableObject.CreateInstance<ScaleClip>();
+			clip.scale_ = scale;
+			return clip;
+		}
+
+		class ScaleClip : StateMachineBehaviour
+		{
+			public float scale_;
+
+			public override void OnStateEnter(Animator animator, AnimatorStateInfo info, int layer)
+			{
+				animator.transform.localScale = Vector3.one * scale_;
+			}
 		}
 
 		// What a page move's clip does to the map's scroll panel: it slides out and is back in place at the end.

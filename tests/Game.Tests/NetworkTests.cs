@@ -62,18 +62,14 @@ namespace Game.Tests
 			typeof(VersionChecker).GetField("dialog_open_", ANY).SetValue(null, false);
 			VersionChecker.SetEnable(true);
 			NetworkManager.RequestedTime_Clear(false);
+			StageSelectScene.ResetLastPlayStage();
 			host.Scenes.LoadSetup();
 			if(build != null)
 			{
 				SceneManager.AddScene(extra_scene.ToString(), () => build(new GameObject(extra_scene.ToString())));
 				SceneManager.LoadScene(extra_scene.ToString(), LoadSceneMode.Additive);
 			}
-			Engine.RunFrame();
-			// The friend icons' loading spinner, which the Setup scene file gives the network manager.
-			var spinner = new GameObject("IconLoading");
-			spinner.SetActive(false);
-			host.Scenes.SetField(NetworkManager.instance_, "dummy_icon_loading_", spinner.AddComponent<RectTransform>());
-			Engine.RunFrames(3);
+			Engine.RunFrames(4);
 		}
 
 		public static void End()
@@ -191,23 +187,13 @@ namespace Game.Tests
 			return ui;
 		}
 
-		// A list row prefab (a toggle and an icon with picture and name); without a toggle, a friend icon prefab.
-		public static RectTransform NodePrefab(bool with_toggle = true)
+		// The stage select (the introductions seen), changed to from the set-up's first scene; a few frames on.
+		public static StageSelectScene StageSelect()
 		{
-			var node = new GameObject("Node");
-			node.SetActive(false);
-			var rect = node.AddComponent<RectTransform>();
-			var icon = node;
-			if(with_toggle)
-			{
-				node.AddComponent<RequestListNode>().Toggle = node.AddComponent<Toggle>();
-				icon = new GameObject("Icon");
-				icon.transform.SetParent(node.transform, false);
-			}
-			icon.AddComponent<Image>();
-			icon.AddComponent<Text>();
-			icon.AddComponent<FacebookIcon>();
-			return rect;
+			IntroductionsSeen();
+			Assert.True(host.Scenes.ChangeTo(SceneTags.StageSelect));
+			Engine.RunFrames(5);
+			return StageSelectScene.instance_;
 		}
 	}
 
@@ -338,36 +324,28 @@ namespace Game.Tests
 
 		// ---- J36: requests ----
 
-		// A friend-list screen (ask or give lives, ask or give unlocks) with its row prefab, opened.
-		static T ListScreen<T>() where T : UiBehaviour
-		{
-			var ui = MakeUi<T>(u => Set(u, "list_node_prefab_", NodePrefab()));
-			Engine.Run(ui.Open);
-			return ui;
-		}
-
-		// The inbox screen: a friend icon prefab and a grid for each list.
-		static MessageInfoUI Inbox()
-		{
-			var inbox = MakeUi<MessageInfoUI>(ui =>
-			{
-				Set(ui, "icon_prefab_", NodePrefab(false));
-				foreach(var section in new[] { "life_receive_", "life_send_", "coop_unlock_" })
-				{
-					var grid = new GameObject(section).AddComponent<GridLayoutGroup>();
-					grid.transform.SetParent(ui.transform, false);
-					Set(ui, section, grid.gameObject.AddComponent<RectTransform>());
-				}
-			});
-			Engine.Run(inbox.Open);
-			return inbox;
-		}
-
 		// The screen's send button, run until the screen closes.
 		static void Execute(UiBehaviour ui)
 		{
-			Engine.Run(() => ui.SendMessage("OnExecute"));
+			Tap(ui.transform.Find("SendButton").GetComponent<Button>());
 			Assert.True(Engine.RunUntil(() => !ui.Enable, 60));
+			Engine.RunFrames(2);
+		}
+
+		// The inbox, opened by its shelf's button.
+		static MessageInfoUI Inbox()
+		{
+			Tap("MessageUI/InboxButton");
+			return Field<MessageInfoUI>(StageSelectScene.instance_, "massage_info_ui_");
+		}
+
+		// The ask screen, from the life shop's ask button (lives run out), sent.
+		static void AskForLives()
+		{
+			PlayData.Life = 0;
+			Tap("LifeUI/PlusButton");
+			Tap("LifeShopUI/RequestButton");
+			Execute(Field<LifeRequestUI>(StageSelectScene.instance_, "life_request_ui_"));
 		}
 
 		// J36: the inbox takes a friend's life, the send screen gives a life to a friend who asked (the ask is
@@ -381,16 +359,20 @@ namespace Game.Tests
 			var ask = FacebookStandIn.AddAppRequest(ANN, "Ann", Request("ask", "heart"), DateTime.Now);
 			Login();
 			PlayData.Life = 3;
+			StageSelect();
 
 			var inbox = Inbox();
 			Assert.True(Field<RectTransform>(inbox, "life_receive_").gameObject.activeSelf);
-			Assert.Equal(1, Field<RectTransform>(inbox, "life_send_").childCount);
-			Engine.Run(inbox.ReceiveHeartAll);
+			Assert.Equal(1, Field<RectTransform>(inbox, "life_send_").GetComponentInChildren<GridLayoutGroup>().transform.childCount);
+			Tap("life_receive_/Button");
 			Assert.True(Engine.RunUntil(() => !inbox.Enable, 60));
+			Engine.RunFrames(2);
 			Assert.Equal(4, PlayData.Life);
 			Assert.Equal(new[] { ask }, FacebookStandIn.Inbox);
 
-			Execute(ListScreen<LifeSendUI>());
+			Inbox();
+			Tap("life_send_/Button");
+			Execute(Field<LifeSendUI>(StageSelectScene.instance_, "life_send_ui_"));
 			var gift = FacebookStandIn.Sent.Single();
 			Assert.Equal(ANN, gift.ToIds);
 			Assert.Equal("give", (string)Data(gift)["action"]);
@@ -398,7 +380,8 @@ namespace Game.Tests
 			Assert.Empty(FacebookStandIn.Inbox);
 			Assert.Empty(NetworkManager.AskHearts);
 
-			Execute(ListScreen<LifeRequestUI>());
+			Tap("MessageInfoUI/CloseButton");
+			AskForLives();
 			var asked = FacebookStandIn.Sent.Last();
 			Assert.Equal(ANN, asked.ToIds);
 			Assert.Equal("ask", (string)Data(asked)["action"]);
@@ -417,8 +400,9 @@ namespace Game.Tests
 			}
 			Login();
 			PlayData.Life = 4;
+			StageSelect();
 			var inbox = Inbox();
-			Engine.Run(inbox.ReceiveHeartAll);
+			Tap("life_receive_/Button");
 			Assert.True(Engine.RunUntil(() => !inbox.Enable, 60));
 
 			Assert.Equal(5, PlayData.Life);
@@ -472,7 +456,8 @@ namespace Game.Tests
 			FacebookStandIn.AddFriend(BOB, "Bob");
 			Login();
 			NetworkManager.LastLifeRequestedTime[BOB] = DateTime.Now.AddMinutes(-50);
-			Execute(ListScreen<LifeRequestUI>());
+			StageSelect();
+			AskForLives();
 			Assert.Equal(ANN, FacebookStandIn.Sent.Single().ToIds);
 
 			Start(true);
@@ -480,16 +465,18 @@ namespace Game.Tests
 			FacebookStandIn.AddFriend(BOB, "Bob");
 			Login();
 			Assert.Equal(new[] { ANN, BOB }, NetworkManager.LastLifeRequestedTime.Keys.OrderBy(id => id));
-			Execute(ListScreen<LifeRequestUI>());
+			StageSelect();
+			AskForLives();
 			Assert.Empty(FacebookStandIn.Sent);
 
 			NetworkManager.LastLifeRequestedTime[BOB] = DateTime.Now.AddMinutes(-61);
-			Execute(ListScreen<LifeRequestUI>());
+			AskForLives();
 			Assert.Equal(BOB, FacebookStandIn.Sent.Single().ToIds);
 		}
 
-		// Stage unlocks: the ask screen asks the friends for the next unlock level, once per friend until
-		// the times are cleared; the give screen answers a friend's ask with the level asked for and deletes it.
+		// Stage unlocks: the unlock's friend button opens the ask screen, which asks the friends for the next unlock
+		// level, once per friend until the times are cleared; the inbox's give screen answers a friend's ask with
+		// the level asked for and deletes it.
 		[Fact]
 		public void StageUnlocksAreAskedOnceAndGiven()
 		{
@@ -499,16 +486,28 @@ namespace Game.Tests
 			FacebookStandIn.AddAppRequest(BOB, "Bob", Request("ask", "stage_unlock", 4), DateTime.Now);
 			Login();
 			PlayData.UnlockStageLv = 2;
+			PlayData.CurrentStageIdx = 150;
+			var scene = StageSelect();
+			var unlock = Field<StageUnlockUI>(scene, "stage_unlock_ui_");
+			var send = Field<CoopUnlockSendUI>(scene, "coop_unlock_send_ui_");
+			Assert.True(Engine.RunUntil(() => unlock.Enable, 60));
 
-			Execute(ListScreen<CoopUnlockSendUI>());
+			Tap(unlock, "unlock_friend_btn_");
+			Execute(send);
 			var ask = FacebookStandIn.Sent.Single();
 			Assert.Equal(ANN + "," + BOB, ask.ToIds);
 			Assert.Equal("ask", (string)Data(ask)["action"]);
 			Assert.Equal(3, (int)Data(ask)["unlock_lv"]);
-			Execute(ListScreen<CoopUnlockSendUI>());
+			Assert.True(Engine.RunUntil(() => unlock.Enable, 10));
+			Tap(unlock, "unlock_friend_btn_");
+			Execute(send);
 			Assert.Single(FacebookStandIn.Sent);
 
-			Execute(ListScreen<CoopUnlockReceiveUI>());
+			Tap("StageUnlockUI/CloseButton");
+			Engine.RunFrames(2);
+			Inbox();
+			Tap("coop_unlock_/Button");
+			Execute(Field<CoopUnlockReceiveUI>(scene, "coop_unlock_receive_ui_"));
 			var gift = FacebookStandIn.Sent.Last();
 			Assert.Equal(BOB, gift.ToIds);
 			Assert.Equal("give", (string)Data(gift)["action"]);
@@ -531,21 +530,21 @@ namespace Game.Tests
 		{
 			Start();
 			Login();
-			var dialog = MakeUi<Facebook_PostingUI>();
-			Engine.Run(dialog.Open);
+			var scene = StageSelect();
+			var dialog = Field<Facebook_PostingUI>(scene, "facebook_posting_ui_");
 			string text;
 			switch(type)
 			{
 			case Facebook_PostingUI.Type.HiScore:
-				dialog.SetupHiScore(7, 12345);
+				Engine.Run(() => scene.OpenFacebookShareHiScore(7, 12345));
 				text = string.Format(TextManager.GetText(label), 7, 12345);
 				break;
 			case Facebook_PostingUI.Type.StageUnlock:
-				dialog.SetupStageUnlock(11);
+				Engine.Run(() => scene.OpenFacebookShareStageUnlock(11));
 				text = string.Format(TextManager.GetText(label), 11);
 				break;
 			default:
-				dialog.SetupCharaPurchase(PlayerID.puck_003);
+				Engine.Run(() => scene.OpenFacebookShareCharaPurchase(PlayerID.puck_003));
 				text = string.Format(TextManager.GetText(label), TextManager.GetText(GameParameter.CHARA_NAME_LABELS[(int)PlayerID.puck_003]));
 				break;
 			}
@@ -553,7 +552,7 @@ namespace Game.Tests
 			int reward = type == Facebook_PostingUI.Type.HiScore ? 0 : PriceManager.GetPriceInfo(3660676327u).Value;
 			Assert.True(type == Facebook_PostingUI.Type.HiScore || reward > 0, "reward " + reward);
 
-			Engine.Run(dialog.OnPost);
+			Tap("Facebook_PostingUI/PostButton");
 			Assert.True(Engine.RunUntil(() => !dialog.Enable, 10));
 			var post = FacebookStandIn.Posts.Single();
 			Assert.Equal(text, post.LinkDescription);
@@ -563,19 +562,21 @@ namespace Game.Tests
 			Assert.Equal(PlayData.Coin, Row(FacebookStandIn.Me.Id).Get<uint>("Coin"));
 		}
 
-		// A post that fails (logged out of Facebook) pays nothing and leaves the dialog open.
+		// A post that fails (logged out of Facebook) pays nothing: the network error shows, then the dialog again.
 		[Fact]
 		public void FailedPostPaysNothing()
 		{
 			Start();
 			Login();
+			var scene = StageSelect();
 			FacebookManager.Logout();
-			var dialog = MakeUi<Facebook_PostingUI>();
-			Engine.Run(dialog.Open);
-			dialog.SetupStageUnlock(11);
+			var dialog = Field<Facebook_PostingUI>(scene, "facebook_posting_ui_");
+			Engine.Run(() => scene.OpenFacebookShareStageUnlock(11));
 			uint coins = PlayData.Coin;
-			Engine.Run(dialog.OnPost);
-			Engine.RunFrames(3);
+			Tap("Facebook_PostingUI/PostButton");
+			var error = Field<ConfrimationUI>(scene, "confrimation_nobtn_ui_");
+			Assert.Equal(TextManager.GetText("MSG_UI_NETWORK_CONNECT_ERROR"), error.message_text_.GetTextObjString());
+			Decide(error);
 
 			Assert.Empty(FacebookStandIn.Posts);
 			Assert.True(dialog.Enable);
@@ -631,30 +632,27 @@ namespace Game.Tests
 			Assert.Equal(me, NetworkManager.AreaRankings[1]);
 			Assert.Equal(string.Empty, NetworkManager.AreaRankings[2]);
 
-			var frame = MakeUi<HiScoreFrame>(ui => Set(ui, "node_prefab_", HighScorePrefab()));
-			Engine.Run(() => frame.Setup(0));
-			var nodes = Field<Dictionary<string, HighScoreUI>>(frame, "HighScoreNodes_");
+			// the map, moved from the player's page to the first, shows that page's leader
+			var map = StageSelect().stage_select_ui_;
+			Tap(map, "button_move_left_", 40);
+			Tap(map, "button_move_left_", 40);
+			var leader = Field<UiBehaviour>(map, "arearanking_");
+			Assert.True(leader.gameObject.activeSelf);
+			Assert.Equal("Ann", leader.GetComponent<FacebookIcon>().UserInfo.Name);
+
+			Func<int, Dictionary<string, HighScoreUI>> scores = icon =>
+			{
+				Tap(Field<StageIconPage>(map, "icon_page_").StageIcons[icon], "button_");
+				return Field<Dictionary<string, HighScoreUI>>(Field<HiScoreFrame>(Field<StageInfo>(StageSelectScene.instance_, "stage_info_ui_"), "hi_score_frame_"), "HighScoreNodes_");
+			};
+			var nodes = scores(0);
 			Assert.Equal(new[] { 3, 2, 1 }, new[] { me, ANN, BOB }.Select(id => nodes[id].rank_.Value));
 			Assert.Equal(new[] { 100, 200, 900 }, new[] { me, ANN, BOB }.Select(id => nodes[id].score_.Value));
 			Assert.True(nodes[BOB].gameObject.activeSelf);
-			Engine.Run(() => frame.Setup(7));
+			Tap("StageInfo/CloseButton", 2);
+			scores(7);
 			Assert.False(nodes[BOB].gameObject.activeSelf);
 			Assert.True(nodes[ANN].gameObject.activeSelf);
-		}
-
-		static HighScoreUI HighScorePrefab()
-		{
-			var node = new GameObject("HighScore");
-			node.SetActive(false);
-			node.AddComponent<Image>();
-			node.AddComponent<Text>();
-			node.AddComponent<FacebookIcon>();
-			var ui = node.AddComponent<HighScoreUI>();
-			ui.rank_ = new GameObject("Rank").AddComponent<NumberText>();
-			ui.score_ = new GameObject("Score").AddComponent<NumberText>();
-			ui.rank_.transform.SetParent(node.transform, false);
-			ui.score_.transform.SetParent(node.transform, false);
-			return ui;
 		}
 
 		// Play data goes to the server only while logged in: the first login makes the player's row (read by

@@ -21,16 +21,15 @@ namespace Game.Tests
 			Sdm.Clean();
 		}
 
-		// J12: the set-up loads the shipped table (every label the code names); a price, a stage's reward and
+		// J12: the set-up loads the shipped table (every label the code names, 0 too: the forced rescue's); a price, a stage's reward and
 		// a character's diamond price are found by label or stage; a stage or label without one finds none.
 		[Fact]
 		public void PriceTableIsLoadedAndLookedUp()
 		{
 			Sdm.Boot();
-			foreach(var field in typeof(PriceLabelDef).GetFields().Where(f => f.IsLiteral))
+			foreach(var label in typeof(PriceLabelDef).GetFields().Where(f => f.IsLiteral).Select(f => (uint)f.GetValue(null)).Append(0u))
 			{
-				var label = (uint)field.GetValue(null);
-				Assert.True(PriceManager.GetPriceInfo(label) != null, field.Name);
+				Assert.True(PriceManager.GetPriceInfo(label) != null, label.ToString());
 				Assert.Equal(PriceManager.GetPriceInfo(label).Value, PriceManager.GetPriceInfoFromFile(label).Value);
 			}
 			var life = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARGE_LIFE);
@@ -59,9 +58,7 @@ namespace Game.Tests
 		{
 			Sdm.Boot();
 			var priced = GameManager.GameCanvas_.ConfirmPriceUI.GetComponent<PricedUI>();
-			Sprite diamond = new Sprite(), coin = new Sprite();
-			Set(priced, "icon_diamond_", diamond);
-			Set(priced, "icon_coin_", coin);
+			Sprite diamond = Field<Sprite>(priced, "icon_diamond_"), coin = Field<Sprite>(priced, "icon_coin_");
 			var icon = Field<Image>(priced, "price_icon_image_");
 
 			priced.Apply(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_BOOST_SPEED_UP));

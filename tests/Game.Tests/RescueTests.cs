@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
@@ -40,9 +41,10 @@ namespace Game.Tests
 
 		// ---- J28 ---------------------------------------------------------------------------------
 
-		// J28: with the rescue open, stage select fills the standby queue from the server, offers the
-		// rescue on the player's stage and it appears; two hours with the game closed count down its
-		// 24 hours (menu bar panel, map icon), 23 more end it, and the finish dialog starts the wait.
+		// J28: with the rescue open, the stage map fills the standby queue from the server, offers the
+		// rescue on the player's stage and it appears (its map icon shows who waits); two hours with the
+		// game closed count down its 24 hours (map icon, menu bar panel), 23 more end it, and the finish
+		// dialog starts the wait.
 		[Fact]
 		public void RescueAppearsCountsDownAndFinishes()
 		{
@@ -50,37 +52,33 @@ namespace Game.Tests
 			OpenRescue(8);
 			var other = ServerChara("o1", 3).ParseId;
 			var stage = BuildStageSelect();
-			Assert.Contains(other, FillQueue(stage).ConvertAll(c => c.ParseId));
-			Engine.Run(stage.PollingRescue);
-			var dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
-			Assert.Equal(string.Format(TextManager.GetText("MSG_UI_RESCUE_START"), 9), dialog.message_text_.GetComponent<Text>().text);
-			dialog.OnDecide();
+			Assert.Contains(other, FillQueue().ConvertAll(c => c.ParseId));
+			Assert.Equal(string.Format(TextManager.GetText("MSG_UI_RESCUE_START"), 9), Offer().message_text_.GetTextObjString());
+			Decide(Offer());
 			Assert.Equal(8, (int)Rescue("RescueStageIdx"));
 			Assert.NotNull(Rescue("RescueCharaSprite"));
 			var chara = (CharaCreateDataParam)Rescue("RescueCharaData");
-			stage.OpenRescueInfo();
+			Tap("RescueIcon(Clone)/InfoButton");
 			Assert.Equal(CharaCreateUtil.GetCharaNameForIndex(chara.Param.name_index), Field<Text>(stage.rescue_info_ui_, "chara_name_").text);
 
 			PassOffline(TimeSpan.FromHours(2));
 			stage = BuildStageSelect();
+			var icon = Field<RescueIcon>(stage.stage_select_ui_, "rescue_icon_");
+			Assert.Equal(21, Field<NumberText>(icon, "number_hour").Value);
+			Assert.Equal(59, Field<NumberText>(icon, "number_min").Value);
+			Assert.Same(Rescue("RescueCharaSprite"), icon.CachedImage.sprite);
 			var panel = OpenMenuBarRescue(stage);
 			Assert.True(Field<GameObject>(panel, "rescueing_menu_").activeSelf);
 			Assert.StartsWith("21:59:", Field<Text>(panel, "rescueing_menu_time_").text);
 			Assert.Equal(chara.ParseId, ((CharaCreateDataParam)Rescue("RescueCharaData")).ParseId);
-			var icon = RescueIcon();
-			Assert.Equal(21, Field<NumberText>(icon, "number_hour").Value);
-			Assert.Equal(59, Field<NumberText>(icon, "number_min").Value);
-			Assert.Same(Rescue("RescueCharaSprite"), icon.CachedImage.sprite);
 
 			PassOffline(TimeSpan.FromHours(23));
 			stage = BuildStageSelect();
-			Engine.Run(stage.PollingRescue);
-			dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
-			Assert.Equal(TextManager.GetText("MSG_UI_RESCUE_FINISH"), dialog.message_text_.GetComponent<Text>().text);
-			dialog.OnDecide();
+			Assert.True(Engine.RunUntil(() => Offer().Enable, 10));
+			Assert.Equal(TextManager.GetText("MSG_UI_RESCUE_FINISH"), Offer().message_text_.GetTextObjString());
+			Decide(Offer());
 			Assert.False((bool)Rescue("HasRescue"));
 			Assert.Equal(-1, (int)Rescue("RescueStageIdx"));
-			Engine.RunFrames(2);
 			panel = OpenMenuBarRescue(stage);
 			Assert.True(Field<GameObject>(panel, "rescue_wait_menu_").activeSelf);
 			Assert.True(Field<Image>(panel, "rescue_wait_time_chk_off_").gameObject.activeSelf);
@@ -90,37 +88,39 @@ namespace Game.Tests
 			Assert.Equal(Color.gray, force.GetComponent<Image>().color);
 		}
 
-		// A rescue is offered only once the rescue tutorial is seen, while stage select takes input,
-		// with no rescue present, and after the appear wait, which a request (the tutorial's) skips.
+		// Past the rescue's stage with the rescue tutorial not yet seen, the map shows it and offers
+		// nothing meanwhile; seen, its request brings the offer at once. A rescue is offered only while
+		// stage select takes input, with no rescue present, and after the appear wait, which a request
+		// skips.
 		[Fact]
 		public void RescueIsOfferedOnlyWhenOpenIdleAndAfterTheWait()
 		{
 			StartGame();
 			((PlayDataParam)Get("app.SaveDataManager", "PlayData")).CurrentStageIdx = 8;
+			Call(Get("app.SaveDataManager", "instance_"), "SetTutorialFlag", (int)Tutorials.CharaCreate);
 			var stage = BuildStageSelect();
-			var dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
-			Engine.Run(stage.PollingRescue);
+			Assert.True(Engine.RunUntil(() => stage.tutorial_ui_.Enable, 30));
 			Engine.RunFrames(5);
-			Assert.False(dialog.Enable);
+			Assert.False(Offer().Enable);
 			Assert.True((bool)Rescue("IsEmptyRescueCharaDataStandbyQueue"));
-
-			OpenRescue(8);
 			foreach(var guard in new[] { Field<RectTransform>(stage, "unselectable_").gameObject, Field<GameObject>(stage, "login_bonus_guard_") })
 			{
 				guard.SetActive(true);
-				Engine.Run(stage.PollingRescue);
 				Engine.RunFrames(5);
 				Assert.True((bool)Rescue("IsEmptyRescueCharaDataStandbyQueue"));
 				guard.SetActive(false);
 			}
+			Tap(stage.tutorial_ui_.GetComponentInChildren<Tutorial>(), "ui_close_button_");
+			Assert.True((bool)Rescue("HasRescueRequest"));
 			AppearRescue(stage);
-			Engine.Run(stage.PollingRescue);
-			Assert.False(dialog.Enable);
+			Assert.False((bool)Rescue("HasRescueRequest"));
+			Engine.RunFrames(5);
+			Assert.False(Offer().Enable);
 
 			Rescue("FailureRescue");
 			Assert.True((bool)Rescue("HasRestAppareTime"));
-			Engine.Run(stage.PollingRescue);
-			Assert.False(dialog.Enable);
+			Engine.RunFrames(5);
+			Assert.False(Offer().Enable);
 			Rescue("RequestAppearRescue");
 			AppearRescue(stage);
 			Assert.False((bool)Rescue("HasRescueRequest"));
@@ -158,11 +158,11 @@ namespace Game.Tests
 			}
 			ServerChara("o1", 20);
 			var stage = BuildStageSelect();
-			var queue = FillQueue(stage);
+			var queue = FillQueue();
 			Assert.Equal(8, queue.Count);
 			Assert.All(queue, c => Assert.Contains(c.ParseId, friends));
 			AppearRescue(stage);
-			stage.OpenRescueInfo();
+			Tap("RescueIcon(Clone)/InfoButton");
 			Assert.True(Field<Text>(stage.rescue_info_ui_, "player_name_").gameObject.activeSelf);
 			Assert.Equal("Friend One", Field<Text>(stage.rescue_info_ui_, "player_name_").text);
 
@@ -175,28 +175,27 @@ namespace Game.Tests
 			Engine.Run(() => Call(manager, "SaveMyDatasForServer"));
 			Assert.True(Engine.RunUntil(() => !string.IsNullOrEmpty(mine.ParseId), 60));
 			var empty = ServerChara("o2", 3, -1).ParseId;
-			var ids = FillQueue(BuildStageSelect(), ServerChara("f1", 1).ParseId, ServerChara("o1", 2).ParseId).ConvertAll(c => c.ParseId);
+			var f1 = ServerChara("f1", 1).ParseId;
+			var o1 = ServerChara("o1", 2).ParseId;
+			BuildStageSelect();
+			var ids = FillQueue(f1, o1).ConvertAll(c => c.ParseId);
 			Assert.DoesNotContain(mine.ParseId, ids);
 			Assert.DoesNotContain(empty, ids);
 			Assert.Contains(null, ids);
 		}
 
-		// The rescue's stage sends its character into the main game; a game killed while that stage
-		// was played counts as a failure on the next start (its queue kept); clearing it ends it.
+		// The rescue's stage (its icon, then play) sends its character into the main game, another stage
+		// does not; a game killed while that stage was played counts as a failure on the next start (its
+		// queue kept); clearing it ends it.
 		[Fact]
 		public void RescueFailsWhenTheGameIsKilledAndEndsOnClear()
 		{
 			StartGame();
 			OpenRescue(8);
-			var stage = BuildStageSelect();
-			AppearRescue(stage);
+			AppearRescue(BuildStageSelect());
 			var chara = (CharaCreateDataParam)Rescue("RescueCharaData");
 			var queued = Queue().Count;
-			GameManager.GameParam.SetPlayStage(7);
-			stage.ChangeSceneBattle();
-			Assert.Null(GameManager.GameParam.RescueCharaData);
-			GameManager.GameParam.SetPlayStage(8);
-			stage.ChangeSceneBattle();
+			Play(8);
 			Assert.Same(chara, GameManager.GameParam.RescueCharaData);
 			Call(Get("app.SaveDataManager", "instance_"), "StageStart", 8, GameParameter.PlayMode.Battle);
 
@@ -207,6 +206,8 @@ namespace Game.Tests
 
 			Rescue("RequestAppearRescue");
 			AppearRescue(BuildStageSelect());
+			Play(7);
+			Assert.Null(GameManager.GameParam.RescueCharaData);
 			chara = (CharaCreateDataParam)Rescue("RescueCharaData");
 			var save = Get("app.SaveDataManager", "instance_");
 			GameManager.GameParam.SetRescueCharaData(chara);
@@ -373,18 +374,21 @@ namespace Game.Tests
 				DeleteSaves();
 				ParseServer.Reset();
 			}
-			// a new process starts with no queue refresh under way
+			// a new process starts with no queue refresh under way and no stage played
 			Set(game_.GetType("app.RescueManager"), "RefreshingRescueCharaDataStandbyQueue", false);
+			StageSelectScene.ResetLastPlayStage();
 			RegisterCharaModels();
 			host.Scenes.Register();
 			SceneManager.LoadScene("Setup");
 			Engine.RunFrames(3);
 		}
 
-		// The save reaches the stage and has seen the rescue tutorial, which opens the rescue.
+		// The save reaches the stage and has seen the character-create and rescue tutorials (the latter opens
+		// the rescue).
 		static void OpenRescue(int stage_idx)
 		{
 			((PlayDataParam)Get("app.SaveDataManager", "PlayData")).CurrentStageIdx = (ushort)stage_idx;
+			Call(Get("app.SaveDataManager", "instance_"), "SetTutorialFlag", (int)Tutorials.CharaCreate);
 			Call(Get("app.SaveDataManager", "instance_"), "SetTutorialFlag", (int)Tutorials.Rescue);
 		}
 
@@ -415,11 +419,11 @@ namespace Game.Tests
 			return chara;
 		}
 
-		// Stage select fills the queue (it asks when the queue is empty); the queue, which must hold `ids`.
-		static List<CharaCreateDataParam> FillQueue(StageSelectScene stage, params string[] ids)
+		// The stage map has filled the queue from the server (it asks while the queue is empty) and offers
+		// the rescue; the queue, which must hold `ids`.
+		static List<CharaCreateDataParam> FillQueue(params string[] ids)
 		{
-			Engine.Run(stage.PollingRescue);
-			Assert.True(Engine.RunUntil(() => !(bool)Rescue("RefreshingRescueCharaDataStandbyQueue"), 600));
+			Assert.True(Engine.RunUntil(() => Offer().Enable, 600));
 			var queue = Queue();
 			Assert.All(ids, id => Assert.Contains(id, queue.ConvertAll(c => c.ParseId)));
 			return queue;
@@ -430,19 +434,26 @@ namespace Game.Tests
 			return new List<CharaCreateDataParam>((List<CharaCreateDataParam>)Rescue("RescueCharaDataStandbyQueue"));
 		}
 
+		// The stage select's dialog that offers and ends the rescue.
+		static ConfrimationUI Offer()
+		{
+			return Field<ConfrimationUI>(StageSelectScene.instance_, "confrimation_nobtn_ui_");
+		}
+
 		// Stage select offers the rescue (filling the queue first when empty) and the player accepts.
 		static void AppearRescue(StageSelectScene stage)
 		{
-			if((bool)Rescue("IsEmptyRescueCharaDataStandbyQueue"))
-			{
-				FillQueue(stage);
-			}
-			Engine.Run(stage.PollingRescue);
-			var dialog = Field<ConfrimationUI>(stage, "confrimation_nobtn_ui_");
-			Assert.True(dialog.Enable);
-			dialog.OnDecide();
+			FillQueue();
+			Decide(Offer());
 			Assert.True((bool)Rescue("HasRescue"));
-			Engine.RunFrame();
+		}
+
+		// The map's icon of a stage (by index, on the shown page), then stage info's play.
+		static void Play(int stage_idx)
+		{
+			Tap(Field<StageIconPage>(StageSelectScene.instance_.stage_select_ui_, "icon_page_").StageIcons[stage_idx % 10], "button_");
+			Tap("StageInfo/PlayButton");
+			Assert.Equal(SceneTags.MainGame, GameManager.NextScene);
 		}
 
 		// Facebook login with one friend, through the game's login.
@@ -485,67 +496,17 @@ namespace Game.Tests
 			Field<Button>(ui, button).onClick.Invoke();
 		}
 
-		// Loads stage select as its scene file holds it (each panel a child carrying its script); the
-		// stage map sits under an inactive object: its part here is the PollingRescue call the test makes.
+		// Stage select as the program opens it (the host's scene; its map polls the rescue each frame).
 		static StageSelectScene BuildStageSelect()
 		{
-			StageSelectScene scene = null;
-			SceneManager.AddScene("StageSelect", () =>
-			{
-				var root = new GameObject("StageSelect");
-				root.AddComponent<app.Scene>().tag_ = SceneTags.StageSelect;
-				scene = root.AddComponent<StageSelectScene>();
-				Fill(scene, 1);
-				Fill(Field<Component>(scene, "confrimation_nobtn_ui_"), 1);
-				Fill(Field<Component>(scene, "rescue_info_ui_"), 1);
-				Fill(Field<Component>(scene, "menubar_ui_"), 2);
-				var panel = Field<RescueConditionsUI>(Field<MenuBarUI>(scene, "menubar_ui_"), "rescue_ui_");
-				Field<Button>(panel, "rescue_wait_force_apper_btn_").gameObject.AddComponent<Image>();
-				SetField(scene.stage_select_ui_, "chara_select_pic_", Prefab(root, "CharaSelectPic").AddComponent<Image>());
-				foreach(var name in new[] { "login_bonus_guard_", "chara_select_guard_", "chara_create_guard_", "miss_touch_guard_" })
-				{
-					Field<GameObject>(scene, name).SetActive(false);
-				}
-				foreach(var name in new[] { "unselectable_", "background_", "pause_background_" })
-				{
-					Field<RectTransform>(scene, name).gameObject.SetActive(false);
-				}
-				Field<RectTransform>(scene, "pause_background_").gameObject.AddComponent<Image>();
-				// counters that draw with number sprites (not part of this fixture) stay still
-				foreach(var name in new[] { "ad_reward_price_", "life_ui_", "coin_ui_", "diamond_ui_" })
-				{
-					Field<MonoBehaviour>(scene, name).enabled = false;
-				}
-				var map_off = Prefab(root, "StageMap");
-				map_off.SetActive(false);
-				scene.stage_select_ui_.transform.SetParent(map_off.transform, false);
-			});
-			SceneManager.LoadScene("StageSelect", LoadSceneMode.Additive);
-			Engine.RunFrames(2);
-			return scene;
+			Assert.True(host.Scenes.ChangeTo(SceneTags.StageSelect));
+			return StageSelectScene.instance_;
 		}
 
-		// The stage map's rescue icon prefab (its number counters draw with sprites that are not part
-		// of this fixture: only their values are read).
-		static RescueIcon RescueIcon()
-		{
-			var go = new GameObject("RescueIcon");
-			go.SetActive(false);
-			var icon = go.AddComponent<RescueIcon>();
-			Fill(icon, 1);
-			foreach(var number in icon.GetComponentsInChildren<NumberText>(true))
-			{
-				number.enabled = false;
-			}
-			go.SetActive(true);
-			Engine.RunFrame();
-			return icon;
-		}
-
+		// The menu bar's button: its rescue conditions panel.
 		static RescueConditionsUI OpenMenuBarRescue(StageSelectScene scene)
 		{
-			scene.OpenMenubar();
-			Engine.RunFrame();
+			Tap("MenuBarUI/MenuButton");
 			return Field<RescueConditionsUI>(Field<MenuBarUI>(scene, "menubar_ui_"), "rescue_ui_");
 		}
 

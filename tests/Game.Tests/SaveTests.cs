@@ -209,42 +209,27 @@ namespace Game.Tests
 		[Fact]
 		public void LifeShopRefillsForDiamondsOrOpensTheDiamondShop()
 		{
-			Sdm.Boot();
-			for(int i = 0; i < 5; ++i)
-			{
-				Sdm.Call("StageStart", 1, GameParameter.PlayMode.Battle);
-			}
-			var scene = OpenStageSelect();
+			var scene = StageSelect(p => p.Life = 0);
 			var life_shop = Field<LifeShopUI>(scene, "life_shop_ui_");
-			scene.ChangeSceneBattle();
+			Tap(Field<StageIconPage>(scene.stage_select_ui_, "icon_page_").StageIcons[0], "button_");
+			Tap("StageInfo/PlayButton");
 			Assert.True(life_shop.Enable);
 
-			life_shop.OnChargeLife();
+			Tap("LifeShopUI/ChargeButton");
 			Assert.True(Field<DiamondShopUI>(scene, "diamond_shop_ui_").Enable);
 			Assert.Equal(0, PlayData.Life);
 
 			Sdm.Call("AddDiamond", PriceLabelDef.PRICE_SHOP_DIAMOND_55, true, "order-1", "");
-			Field<DiamondShopUI>(scene, "diamond_shop_ui_").Close();
+			Tap("DiamondShopUI/CloseButton");
 			Engine.RunFrames(2);
 			Assert.True(life_shop.Enable);
-			life_shop.OnChargeLife();
+			Tap("LifeShopUI/ChargeButton");
 			var dialog = Field<ConfrimationUI>(scene, "confrimation_chara_diamond_buy_ui_");
-			Assert.True(dialog.Enable);
 			Assert.Equal(10, dialog.GetComponent<PricedUI>().PriceInfo.Value);
-			dialog.OnDecide();
-			Engine.RunFrames(3);
+			Decide(dialog);
 			Assert.Equal(5, PlayData.Life);
 			Assert.Equal(50u, PlayData.Diamond);
 			Assert.Equal(5, Saved().Life);
-		}
-
-		// From the set-up to the StageSelect scene (built as its scene file holds it).
-		static StageSelectScene OpenStageSelect()
-		{
-			Assert.True(Engine.RunUntil(() => GameManager.NowScene != SceneTags.None, 60));
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
-			return StageSelectScene.instance_;
 		}
 
 		// Moves the stored check time back by the span, then runs a frame (GameManager.Update ->

@@ -56,8 +56,8 @@ namespace Game.Tests
 				Assert.False(Network.VersionInfo.CheckOpenCurrency());
 
 				var shop = Field<DiamondShopUI>(scene, "diamond_shop_ui_");
-				scene.OpenDiamondShop();
-				Engine.RunFrames(3);
+				Tap("DiamondUI/PlusButton");
+				Engine.RunFrames(2);
 				Assert.True(shop.Enable);
 				Assert.True(Field<RectTransform>(shop, "closed_message_").gameObject.activeSelf);
 				Assert.False(Field<RectTransform>(shop, "base_window_").gameObject.activeSelf);
@@ -123,31 +123,35 @@ namespace Game.Tests
 			int reward = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_REWARD_AD_MOVIE).Value;
 			Assert.True(reward > 0);
 
-			scene.ShowRewardedVideo();
+			Tap("AdvertisementUI/PlayButton");
 			Assert.Equal("MSG_UI_CONFRIM_AD_GET_COIN", Label(canvas.ConfirmAdUI));
-			canvas.ConfirmAdUI.OnDecide();
+			Decide(canvas.ConfirmAdUI, 0);
 			Assert.False(scene.IsSelectable);
 			Assert.True(Engine.RunUntil(() => scene.IsSelectable, 10));
 			Assert.Equal(100u + (uint)reward, Saved().Coin);
 			Assert.Equal("MSG_UI_CONFRIM_AD_GET_COIN_AFTER", Label(canvas.ConfirmCommonUI));
-			canvas.ConfirmCommonUI.OnDecide();
+			Decide(canvas.ConfirmCommonUI);
 
+			// the network has no more videos
+			Chartboost.StandInSetFill(ChartboostManager.GetCBLocation(AdsDefine.Location.MainMenu), true, false);
 			Chartboost.StandInSetFill(life_location, true, false);
-			scene.ShowRewardedVideoGetLife();
+			Tap("LifeUI/PlusButton");
+			Tap("LifeShopUI/VideoButton");
 			Assert.Equal("MSG_UI_TXT_MOVIE_GET_HEART_CONFIRM", Label(canvas.ConfirmAdUI));
-			canvas.ConfirmAdUI.OnDecide();
+			Decide(canvas.ConfirmAdUI);
 			Assert.True(Engine.RunUntil(() => PlayData.Life == 4, 10));
 			Assert.InRange(TimeSpan.FromTicks(PlayData.LifeRestTick).TotalSeconds, 1590, 1600);
 			Assert.Equal("MSG_UI_TXT_MOVIE_HEART_PLUS_AFTER", Label(canvas.ConfirmCommonUI));
 			Assert.Equal(100u + (uint)reward, PlayData.Coin);
-			canvas.ConfirmCommonUI.OnDecide();
-			Engine.RunFrames(3);
+			Decide(canvas.ConfirmCommonUI);
 
-			scene.ShowRewardedVideo();
+			Tap("LifeShopUI/VideoButton");
 			Assert.True(canvas.ConfirmNoButtonUI.Enable);
 			Assert.Equal("MSG_UI_CONFRIM_FAILD_REWARD_VIDEO", Label(canvas.ConfirmNoButtonUI));
-			canvas.ConfirmNoButtonUI.OnCancel();
-			scene.ShowRewardedVideoGetLife();
+			Decide(canvas.ConfirmNoButtonUI);
+			Tap("LifeShopUI/CloseButton");
+			Engine.RunFrames(2);
+			Tap("AdvertisementUI/PlayButton");
 			Assert.True(canvas.ConfirmNoButtonUI.Enable);
 			Assert.False(canvas.ConfirmAdUI.Enable);
 			Assert.True(scene.IsSelectable);
@@ -206,11 +210,9 @@ namespace Game.Tests
 				p.DiamondFree = 50;
 			});
 			var tracker = GameManager.instance_.GetComponent<GoogleAnalyticsV3>();
-			var life = Field<LifeShopUI>(scene, "life_shop_ui_");
-			scene.OpenLifeShop();
-			life.OnChargeLife();
-			Field<ConfrimationUI>(scene, "confrimation_chara_diamond_buy_ui_").OnDecide();
-			Engine.RunFrames(2);
+			Tap("LifeUI/PlusButton");
+			Tap("LifeShopUI/ChargeButton");
+			Decide(Field<ConfrimationUI>(scene, "confrimation_chara_diamond_buy_ui_"));
 
 			Assert.Equal(5, PlayData.Life);
 			var hit = Assert.Single(tracker.Hits, h => h.Type == "event");
@@ -412,22 +414,22 @@ namespace Game.Tests
 			DeleteSaves();
 		}
 
-		// The set-up, the title (story seen), the player's data prepared, then the stage select.
+		// The set-up, the title (story seen, policy accepted), the player's data prepared, then the title's start
+		// to the stage select.
 		static StageSelectScene Boot(Action<PlayDataParam> prepare = null)
 		{
-			host.Scenes.LoadSetup();
-			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60));
-			var play = PlayData;
-			play.Life = 5;
-			play.Flag = (uint)(PlayDataParam.Flags.POLICY | PlayDataParam.Flags.STORY);
-			if(prepare != null)
+			Assert.True(host.Scenes.BootTo(SceneTags.Title, () =>
 			{
-				prepare(play);
-			}
-			SaveGame();
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.Title));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title));
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
+				var play = PlayData;
+				play.Life = 5;
+				play.Flag = (uint)(PlayDataParam.Flags.POLICY | PlayDataParam.Flags.STORY);
+				if(prepare != null)
+				{
+					prepare(play);
+				}
+				SaveGame();
+			}));
+			Tap("StartButton");
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 			Engine.RunFrames(5);
 			return StageSelectScene.instance_;

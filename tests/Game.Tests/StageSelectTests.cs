@@ -1,14 +1,13 @@
 using System;
 using app;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestScenes;
 
 namespace Game.Tests
 {
-	// J13-J19: the stage select scene (its panels opened through StageSelectScene.OpenUi).
+	// J13-J19: the stage select scene (the host's), its panels opened and used by the taps a player makes.
 	public class StageSelectTests : IDisposable
 	{
 		// After each test: logged out, everything destroyed, the save files gone.
@@ -23,36 +22,11 @@ namespace Game.Tests
 			Facebook.Unity.FacebookStandIn.Reset();
 		}
 
-		// ---- the game's set-up, then the stage select from the title ----
+		// ---- the stage select (TestScenes.StageSelect: the program started on a prepared save) ----
 
 		static T P<T>(string field)
 		{
 			return Field<T>(StageSelectScene.instance_, field);
-		}
-
-		// From the set-up to the title (or story), the player's save prepared there, then the stage select.
-		static StageSelectScene Open(Action<PlayDataParam> prepare = null)
-		{
-			DeleteSaves();
-			StageSelectScene.ResetLastPlayStage();
-			host.Scenes.LoadSetup();
-			Assert.True(Engine.RunUntil(() => GameManager.instance_ != null && GameManager.NowScene != SceneTags.None, 60));
-			var play = PlayData;
-			play.Life = 5;
-			play.Flag = 0;
-			// The character-create and rescue introductions are seen, and the next rescue is not due.
-			play.TutorialFlag = (1u << (int)Tutorials.CharaCreate) | (1u << (int)Tutorials.Rescue);
-			var rescue = typeof(GameManager).Assembly.GetType("app.RescueManager").GetProperty("RescueInfo").GetValue(null);
-			rescue.GetType().GetProperty("RestAppearTick").SetValue(rescue, TimeSpan.FromHours(1).Ticks);
-			if(prepare != null)
-			{
-				prepare(play);
-			}
-			SaveGame();
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
-			Engine.RunFrames(5);
-			return StageSelectScene.instance_;
 		}
 
 		static void Flick(float dx, float dy)
@@ -72,25 +46,28 @@ namespace Game.Tests
 
 		// ---- J13 stage map ----
 
-		// J13: the map opens on the player's page; next, previous, back to the player's page and a sideways
-		// flick move it (a flick up does not).
+		// J13: the map opens on the player's page; next, previous, the marker back to the player's page and a
+		// sideways flick move it and redraw its icons (a flick up does not).
 		[Fact]
 		public void StageMapMovesBetweenPages()
 		{
-			var ui = Open(p => p.CurrentStageIdx = 5).stage_select_ui_;
+			var ui = StageSelect(p => p.CurrentStageIdx = 5).stage_select_ui_;
 			Func<int> page = () => Field<int>(ui, "page_");
 			Assert.Equal(0, page());
-			ui.MoveNextPage();
-			Engine.RunFrames(40);
-			ui.MoveNextPage();
-			Engine.RunFrames(40);
+			Action<string> move = button =>
+			{
+				Tap(ui, button);
+				Engine.RunFrames(40);
+			};
+			move("button_move_right_");
+			move("button_move_right_");
 			Assert.Equal(2, page());
 			Assert.Equal(21, Field<NumberText>(ui, "slider_stage_no_").Value);
-			ui.MovePrevPage();
-			Engine.RunFrames(40);
-			ui.MovePlayerPage();
-			Engine.RunFrames(40);
+			Assert.Equal(21, Icon(0).stage_no_);
+			move("button_move_left_");
+			move("playerplace_left_");
 			Assert.Equal(0, page());
+			Assert.Equal(1, Icon(0).stage_no_);
 			Flick(-200, 10);
 			Assert.Equal(1, page());
 			Flick(20, 200);
@@ -104,7 +81,7 @@ namespace Game.Tests
 		[Fact]
 		public void StageIconsShowStarsAndLockUnreachedStages()
 		{
-			Open(p => { p.CurrentStageIdx = 5; p.SetRank(1, 2); p.SetRank(2, 3); p.SetRank3BonusFlag(2, true); });
+			StageSelect(p => { p.CurrentStageIdx = 5; p.SetRank(1, 2); p.SetRank(2, 3); p.SetRank3BonusFlag(2, true); });
 			Func<int, string, bool> on = (i, image) => Field<Image>(Icon(i), image).gameObject.activeSelf;
 			Assert.True(on(1, "rank2_on_") && !on(1, "rank3_on_") && on(1, "rank3_off_") && !on(1, "diamond_on_"));
 			Assert.True(on(2, "rank3_on_") && on(2, "diamond_on_"));
@@ -119,7 +96,7 @@ namespace Game.Tests
 		[Fact]
 		public void AreaCompleteRewardIsPaidOnce()
 		{
-			var scene = Open(p =>
+			var scene = StageSelect(p =>
 			{
 				p.CurrentStageIdx = 5;
 				p.Coin = 100;
@@ -131,16 +108,14 @@ namespace Game.Tests
 			var dialog = P<ConfrimationUI>("confrimation_ui_");
 			Assert.True(Engine.RunUntil(() => dialog.Enable, 120));
 			Assert.False(scene.IsSelectable);
-			dialog.OnDecide();
+			Decide(dialog);
 			Assert.True(Engine.RunUntil(() => scene.IsSelectable, 120));
 			var reward = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_AREA_RANK3_COMPLETE_REWARD).Value;
 			Assert.Equal(100 + reward, (int)Saved().Coin);
 			Assert.Contains((ushort)0, Saved().AreaCompletedPages);
 
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.Title));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.Title));
-			Engine.Run(() => GameManager.ChangeScene(SceneTags.StageSelect));
-			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
+			Assert.True(host.Scenes.ChangeTo(SceneTags.Title));
+			Assert.True(host.Scenes.ChangeTo(SceneTags.StageSelect));
 			Engine.RunFrames(120);
 			Assert.NotSame(scene, StageSelectScene.instance_);
 			Assert.False(P<ConfrimationUI>("confrimation_ui_").Enable);
@@ -158,8 +133,8 @@ namespace Game.Tests
 
 		static StageInfo OpenStageInfo(int icon)
 		{
-			Icon(icon).OpenStageInfo();
-			Engine.RunFrames(3);
+			Tap(Icon(icon), "button_");
+			Engine.RunFrames(2);
 			return P<StageInfo>("stage_info_ui_");
 		}
 
@@ -176,7 +151,7 @@ namespace Game.Tests
 		[Fact]
 		public void BoostItemsArePaidAndPlayGoesToMainGame()
 		{
-			var scene = Open(p => PrepareBoost(p, 1000, 10));
+			var scene = StageSelect(p => PrepareBoost(p, 1000, 10));
 			var info = OpenStageInfo(2);
 			Boost(BoostItemID.LifeUp).isOn = true;
 			Boost(BoostItemID.SpeedUp).isOn = true;
@@ -185,8 +160,7 @@ namespace Game.Tests
 			Assert.Equal(500, scene.coin_ui_.UsableCoinNum);
 			Assert.Equal(7, scene.diamond_ui_.UsableDiamondNum);
 
-			info.OnButtonDownGameStart();
-			Engine.Run(info.OnButtonUpGameStart);
+			Tap(info, "play_button_");
 			Assert.Equal(SceneTags.MainGame, GameManager.NextScene);
 			Assert.Equal(2, GameManager.GameParam.play_stage_);
 			Assert.Equal(500, (int)PlayData.Coin);
@@ -202,7 +176,7 @@ namespace Game.Tests
 		[Fact]
 		public void BoostItemRulesAndPlayWithoutLife()
 		{
-			var scene = Open(p => { PrepareBoost(p, 1000, 10); p.Life = 0; });
+			var scene = StageSelect(p => { PrepareBoost(p, 1000, 10); p.Life = 0; });
 			var info = OpenStageInfo(2);
 			Boost(BoostItemID.LifeUp).isOn = true;
 			Boost(BoostItemID.CatchablePack).isOn = true;
@@ -218,17 +192,18 @@ namespace Game.Tests
 			Assert.Equal(1000, scene.coin_ui_.UsableCoinNum);
 			Assert.True(Boost(BoostItemID.CatchablePack).interactable);
 
-			info.OnButtonDownGameStart();
-			Engine.Run(info.OnButtonUpGameStart);
+			Tap(info, "play_button_");
 			Engine.RunFrames(2);
 			Assert.Same(P<UiBehaviour>("life_shop_ui_"), P<UiBehaviour>("active_ui_"));
 			Assert.NotEqual(SceneTags.MainGame, GameManager.NextScene);
 			Assert.Equal(1000, (int)PlayData.Coin);
 			Assert.Equal(10, (int)PlayData.Diamond);
 
-			P<UiBehaviour>("life_shop_ui_").Close();
+			Tap("LifeShopUI/CloseButton");
 			Engine.RunFrames(2);
 			Assert.Same(info, P<UiBehaviour>("active_ui_"));
+			Tap("StageInfo/CloseButton");
+			Engine.RunFrames(2);
 			OpenStageInfo(3);
 			Assert.False(Boost(BoostItemID.Drop).isOn);
 			Assert.Equal(10, scene.diamond_ui_.UsableDiamondNum);
@@ -241,17 +216,23 @@ namespace Game.Tests
 			get { return P<ConfrimationUI>("confrimation_chara_diamond_buy_ui_"); }
 		}
 
-		static void Decide(ConfrimationUI dialog)
-		{
-			Assert.True(dialog.Enable);
-			Engine.Run(dialog.OnDecide);
-			Engine.RunFrames(3);
-		}
-
 		// The icons: two avatar slots first (once character create is open), then the pucks by PlayerID.
 		static int PuckIcon(PlayerID id)
 		{
 			return 2 + (int)id;
+		}
+
+		// The map's character button opens character select.
+		static CharaSelectUI OpenCharaSelect()
+		{
+			Tap(StageSelectScene.instance_.stage_select_ui_, "chara_select_btn_");
+			Engine.RunFrames(2);
+			return StageSelectScene.instance_.chara_select_ui_;
+		}
+
+		static void Select(int icon)
+		{
+			Tap(Field<System.Collections.Generic.List<CharaSelectIcon>>(StageSelectScene.instance_.chara_select_ui_, "icons_")[icon].GetComponent<Button>());
 		}
 
 		// J15: a locked puck bought with coins, an avatar slot bought with diamonds, play saves the choice, edit
@@ -259,31 +240,28 @@ namespace Game.Tests
 		[Fact]
 		public void CharaSelectBuysPlaysAndEdits()
 		{
-			var scene = Open(p => { p.CurrentStageIdx = 5; p.Coin = 1500; p.DiamondFree = 60; p.OpendPlayerPuck |= 1u << (int)PlayerID.puck_001; p.CharaCreateNum = 1; });
-			scene.OpenCharaSelect();
-			Engine.RunFrames(2);
-			var chara = scene.chara_select_ui_;
-			chara.OnSelectChara(PuckIcon(PlayerID.puck_001));
-			chara.OnBuyCoin();
+			StageSelect(p => { p.CurrentStageIdx = 5; p.Coin = 1500; p.DiamondFree = 60; p.OpendPlayerPuck |= 1u << (int)PlayerID.puck_001; p.CharaCreateNum = 1; });
+			var chara = OpenCharaSelect();
+			Select(PuckIcon(PlayerID.puck_001));
+			Tap(chara, "coin_buy_button_");
 			Decide(PriceDialog);
 			Assert.Equal(500, (int)Saved().Coin);
 			Assert.NotEqual(0u, Saved().UsablePlayerPuck & (1u << (int)PlayerID.puck_001));
 
-			chara.OnSelectChara(1);
-			chara.OnCharaCreateBuy();
+			Select(1);
+			Tap(chara, "chara_create_buy_button_");
 			Decide(PriceDialog);
 			Assert.Equal(2, Saved().CharaCreateNum);
 			Assert.Equal(10, (int)Saved().Diamond);
 
-			chara.OnSelectChara(PuckIcon(PlayerID.puck_001));
-			chara.OnPlay();
+			Select(PuckIcon(PlayerID.puck_001));
+			Tap(chara, "play_button_");
 			Assert.Equal((byte)PlayerID.puck_001, Saved().PlayCharaId);
 			Assert.Equal(PlayerID.puck_001, GameManager.GameParam.UsePlayer);
 
-			scene.OpenCharaSelect();
-			Engine.RunFrames(2);
-			chara.OnSelectChara(1);
-			chara.OnCharaCreateEdit();
+			OpenCharaSelect();
+			Select(1);
+			Tap(chara, "chara_create_edit_button_");
 			Assert.Equal(SceneTags.CharacterCreate, GameManager.NextScene);
 			Assert.Equal(1, GameManager.GameParam.EditCharaCreateIndex);
 		}
@@ -294,26 +272,24 @@ namespace Game.Tests
 		[Fact]
 		public void CharaSelectLocksAndPrices()
 		{
-			var scene = Open(p => { p.CurrentStageIdx = 25; p.Coin = 100; p.DiamondFree = 40; p.OpendPlayerPuck |= 1u << (int)PlayerID.puck_003; });
-			scene.OpenCharaSelect();
-			Engine.RunFrames(2);
-			var chara = scene.chara_select_ui_;
+			StageSelect(p => { p.CurrentStageIdx = 25; p.Coin = 100; p.DiamondFree = 40; p.OpendPlayerPuck |= 1u << (int)PlayerID.puck_003; });
+			var chara = OpenCharaSelect();
 			Func<string, bool> shown = field => Field<Component>(chara, field).gameObject.activeSelf;
-			chara.OnSelectChara(PuckIcon(PlayerID.puck_002));
+			Select(PuckIcon(PlayerID.puck_002));
 			Assert.True(shown("coin_lock_button_") && !shown("coin_buy_button_") && !shown("play_button_"));
 			Assert.Equal(PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_002).CharaCoinStageNo, Field<NumberText>(chara, "coin_lock_number_").Value);
-			chara.OnSelectChara(PuckIcon(PlayerID.puck_003));
+			Select(PuckIcon(PlayerID.puck_003));
 			Assert.True(shown("coin_buy_button_"));
 			Assert.False(Field<Button>(chara, "coin_buy_button_").interactable);
 
-			chara.OnSelectChara(PuckIcon(PlayerID.puck_001));
+			Select(PuckIcon(PlayerID.puck_001));
 			Assert.True(shown("diamond_buy_button_") && !shown("diamond_lock_button_"));
-			chara.OnBuyDiamond();
+			Tap(chara, "diamond_buy_button_");
 			Decide(PriceDialog);
 			Assert.NotEqual(0u, Saved().UsablePlayerPuck & (1u << (int)PlayerID.puck_001));
 			Assert.Equal(10, (int)Saved().Diamond);
 			Assert.True(shown("play_button_"));
-			chara.OnSelectChara(1);
+			Select(1);
 			Assert.True(shown("chara_create_buy_button_") && !shown("chara_create_edit_button_"));
 			Assert.False(Field<Button>(chara, "chara_create_buy_button_").interactable);
 		}
@@ -325,10 +301,10 @@ namespace Game.Tests
 		[Fact]
 		public void StageUnlockByDiamonds()
 		{
-			var scene = Open(p => { p.CurrentStageIdx = 50; p.DiamondFree = 40; });
+			var scene = StageSelect(p => { p.CurrentStageIdx = 50; p.DiamondFree = 40; });
 			var unlock = P<StageUnlockUI>("stage_unlock_ui_");
 			Assert.True(Engine.RunUntil(() => unlock.Enable, 60));
-			unlock.OnBuyKey();
+			Tap("StageUnlockUI/KeyButton");
 			Decide(PriceDialog);
 			Assert.True(Engine.RunUntil(() => scene.stage_unlock_complete_ui_.Enable, 10));
 			Assert.Equal(1, Saved().UnlockStageLv);
@@ -346,10 +322,10 @@ namespace Game.Tests
 				Facebook.Unity.FacebookStandIn.AddFriend(id, "Friend" + id);
 				Facebook.Unity.FacebookStandIn.AddAppRequest(id, "Friend" + id, "{\"type\":\"stage_unlock\",\"action\":\"give\",\"unlock_lv\":1}", DateTime.Now);
 			}
-			var scene = Open(p => { p.CurrentStageIdx = 50; p.DiamondFree = 40; });
+			var scene = StageSelect(p => { p.CurrentStageIdx = 50; p.DiamondFree = 40; });
 			var unlock = P<StageUnlockUI>("stage_unlock_ui_");
 			Assert.True(Engine.RunUntil(() => unlock.Enable, 60));
-			Engine.Run(unlock.OnRequestFriend);
+			Tap(unlock, "unlock_friend_btn_");
 			var complete = scene.stage_unlock_complete_ui_;
 			Assert.True(Engine.RunUntil(() => complete.Enable, 600));
 			Assert.True(NetworkManager.LoggedIn);
@@ -364,17 +340,17 @@ namespace Game.Tests
 		[Fact]
 		public void StageUnlockShortOfDiamondsAndTimedChallenge()
 		{
-			var scene = Open(p => { p.CurrentStageIdx = 50; p.DiamondFree = 10; });
+			var scene = StageSelect(p => { p.CurrentStageIdx = 50; p.DiamondFree = 10; });
 			var unlock = P<StageUnlockUI>("stage_unlock_ui_");
 			Assert.True(Engine.RunUntil(() => unlock.Enable, 60));
-			unlock.OnBuyKey();
+			Tap("StageUnlockUI/KeyButton");
 			Engine.RunFrames(2);
 			Assert.Same(P<UiBehaviour>("diamond_shop_ui_"), P<UiBehaviour>("active_ui_"));
 			Assert.Equal(0, PlayData.UnlockStageLv);
-			P<UiBehaviour>("diamond_shop_ui_").Close();
+			Tap("DiamondShopUI/CloseButton");
 			Assert.True(Engine.RunUntil(() => unlock.Enable, 10));
 
-			unlock.OnCreateKey();
+			Tap(unlock, "unlock_create_btn_");
 			Engine.RunFrames(2);
 			Assert.Equal(1, Saved().UnlockStageProgress);
 			Assert.True(Saved().UnlockStageRestTick > 0);
@@ -388,41 +364,57 @@ namespace Game.Tests
 		[Fact]
 		public void LanguageSwitchRelabelsAndSaves()
 		{
-			var scene = Open(p => p.Language = (byte)SystemLanguage.Japanese);
-			scene.OpenLanguageSelect();
+			StageSelect(p => p.Language = (byte)SystemLanguage.Japanese);
+			Tap("MenuBarUI/LanguageButton");
 			Engine.RunFrames(2);
 			var lang = P<LanguageUI>("language_ui_");
 			var caption = Field<LabeledText>(lang, "caption_text_");
 			var japanese = caption.GetTextObjString();
-			lang.OnSelectLanguage("English");
+			Tap("LanguageUI/EnglishButton");
 			Assert.Equal(SystemLanguage.English, TextManager.GetLanguage());
 			Assert.NotEqual(japanese, caption.GetTextObjString());
 			Assert.Equal(TextManager.GetText("MSG_UI_BOOSTITEM_00"), caption.GetTextObjString());
 			Assert.Equal((byte)SystemLanguage.Japanese, Saved().Language);
-			lang.Close();
+			Tap("LanguageUI/CloseButton");
 			Engine.RunFrames(2);
 			Assert.Equal((byte)SystemLanguage.English, Saved().Language);
 		}
 
 		// ---- J18 menu bar ----
 
-		// J18: the menu bar's BGM and SE toggles mute and save the mute flags; off clears them.
+		// J18: the menu bar's button opens it; its BGM and SE toggles mute and save the mute flags (off clears
+		// them). The forced rescue (its panel's button stays off: diamonds are never offered) opens its price
+		// dialog, and deciding it requests the rescue: the bar closes and the rescue is offered on the map.
 		[Fact]
-		public void MenuBarMuteFlagsAreSaved()
+		public void MenuBarMutesAndForcesTheRescue()
 		{
-			var scene = Open();
-			scene.OpenMenubar();
-			Engine.RunFrames(2);
+			StageSelect(p => p.CurrentStageIdx = 8);
 			var bar = P<MenuBarUI>("menubar_ui_");
-			Field<Toggle>(bar, "toggle_bgm_").isOn = true;
-			Field<Toggle>(bar, "toggle_se_").isOn = true;
+			Tap("MenuBarUI/MenuButton");
+			Assert.True(bar.IsOpen);
+			Tap(bar, "toggle_bgm_");
+			Tap(bar, "toggle_se_");
 			Assert.True(Saved().IsFlag(PlayDataParam.Flags.MUTE_BGM));
 			Assert.True(Saved().IsFlag(PlayDataParam.Flags.MUTE_SE));
 			Assert.True(SoundManager.isSaveMuteBgm && SoundManager.isSaveMuteSE);
-			Field<Toggle>(bar, "toggle_bgm_").isOn = false;
+			Tap(bar, "toggle_bgm_");
 			Assert.False(Saved().IsFlag(PlayDataParam.Flags.MUTE_BGM));
 			Assert.True(Saved().IsFlag(PlayDataParam.Flags.MUTE_SE));
 			Assert.False(SoundManager.isSaveMuteBgm);
+
+			var panel = Field<RescueConditionsUI>(bar, "rescue_ui_");
+			Assert.True(Field<GameObject>(panel, "rescue_wait_menu_").activeInHierarchy);
+			Assert.False(Field<Button>(panel, "rescue_wait_force_apper_btn_").interactable);
+			Engine.Run(bar.AppearRescueForce);
+			Engine.RunFrame();
+			Assert.Equal(PriceManager.GetPriceInfo(0).Value, Field<NumberText>(PriceDialog.GetComponent<PricedUI>(), "price_number_").Value);
+			Decide(PriceDialog);
+			var rescue = typeof(GameManager).Assembly.GetType("app.RescueManager");
+			Assert.True((bool)rescue.GetProperty("HasRescueRequest").GetValue(null));
+			Assert.False(bar.IsOpen);
+			var offer = P<ConfrimationUI>("confrimation_nobtn_ui_");
+			Assert.True(Engine.RunUntil(() => offer.Enable, 120));
+			Assert.Equal(string.Format(TextManager.GetText("MSG_UI_RESCUE_START"), 9), offer.message_text_.GetTextObjString());
 		}
 
 		// ---- J19 tutorials ----
@@ -432,11 +424,11 @@ namespace Game.Tests
 		[Fact]
 		public void TutorialPagesSeenFlagAndHelpMenu()
 		{
-			var scene = Open(p => { p.CurrentStageIdx = 3; p.AddFlag(PlayDataParam.Flags.NEXT_STAGE); p.OpendPlayerPuck |= 1u << (int)PlayerID.puck_001; });
+			var scene = StageSelect(p => { p.CurrentStageIdx = 3; p.AddFlag(PlayDataParam.Flags.NEXT_STAGE); p.OpendPlayerPuck |= 1u << (int)PlayerID.puck_001; });
 			Assert.True(Engine.RunUntil(() => scene.tutorial_ui_.Enable, 600));
 			var window = scene.tutorial_ui_.GetComponentInChildren<Tutorial>();
 			var body = Field<Text>(window, "ui_body_text_");
-			Action<string> tap = button => Field<Button>(window, button).onClick.Invoke();
+			Action<string> tap = button => Tap(window, button);
 			Assert.Equal(TextManager.GetText("MSG_TUTORIAL_CHANGE_CHARACTER_1"), body.text);
 			Engine.RunFrames(60);
 			tap("ui_next_button_");
@@ -447,18 +439,18 @@ namespace Game.Tests
 			Engine.RunFrames(20);
 			tap("ui_next_button_");
 			Engine.RunFrames(20);
-			tap("ui_next_button_");
+			tap("ui_close_button_");
 			Assert.True(Engine.RunUntil(() => !PlayData.IsFlag(PlayDataParam.Flags.NEXT_STAGE), 300));
 			Assert.False(scene.tutorial_ui_.Enable);
 			Assert.NotEqual(0u, Saved().TutorialFlag & (1u << (int)Tutorials.ChangeCharacter));
 
 			Engine.RunFrames(5);
-			scene.OpenTutorialMenu();
+			Tap("MenuBarUI/HelpButton");
 			Engine.RunFrames(2);
 			var buttons = Field<Button[]>(P<TutorialMenuUI>("tutorial_menu_ui_"), "buttons_");
 			Assert.True(buttons[(int)Tutorials.ChangeCharacter].gameObject.activeSelf);
 			Assert.False(buttons[(int)Tutorials.Fever].gameObject.activeSelf);
-			buttons[(int)Tutorials.ChangeCharacter].onClick.Invoke();
+			Tap(buttons[(int)Tutorials.ChangeCharacter]);
 			Engine.RunFrames(2);
 			Assert.True(scene.tutorial_ui_.Enable);
 			window = scene.tutorial_ui_.GetComponentInChildren<Tutorial>();
