@@ -51,7 +51,8 @@ namespace host
 		// A player's command:
 		//   frames N             runs N frames
 		//   until SCENE [N]      runs until the game shows that scene (SceneTags name), at most N frames (600)
-		//   tap PATH             taps the shown button or toggle whose object path ends with PATH
+		//   tap PATH [N]         taps the shown button or toggle whose object path ends with PATH (the Nth from 0
+		//                        of those, in the order they were made, when several have that path)
 		//   drag X1 Y1 X2 Y2     a finger drags on the screen (pixels) from one point to the other and lifts
 		//   fingers N            N fingers touch the screen for a frame and lift (three: the debug menu)
 		//   key KEY              presses a key for a frame (Escape: the back key)
@@ -115,13 +116,19 @@ namespace host
 
 		static void Tap(string path)
 		{
+			int index = -1;
+			var words = path.Split(' ');
+			if(words.Length == 2 && int.TryParse(words[1], out index))
+			{
+				path = words[0];
+			}
 			var target = Scenes.Tappable(path);
-			if(target.Length != 1)
+			if(index < 0 ? target.Length != 1 : index >= target.Length)
 			{
 				Console.WriteLine("[player] " + (target.Length == 0 ? "nothing to tap at " : "more than one object at ") + path);
 				return;
 			}
-			Scenes.Tap(target[0]);
+			Scenes.Tap(target[Math.Max(index, 0)]);
 			Engine.RunFrame();
 		}
 

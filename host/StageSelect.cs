@@ -457,7 +457,7 @@ namespace host
 
 			var language = Add<LanguageUI>("LanguageUI", root);
 			Set(language, "caption_text_", Label(language.transform, "Caption"));
-			Set(Field<LabeledText>(language, "caption_text_"), "label_", "MSG_UI_BOOSTITEM_00");
+			Set(Field<LabeledText>(language, "caption_text_"), "label_", "MSG_UI_TITLE");
 			Button(language.transform, "JapaneseButton", () => language.OnSelectLanguage("Japanese"));
 			Button(language.transform, "EnglishButton", () => language.OnSelectLanguage("English"));
 			Set(scene, "language_ui_", language);

@@ -373,7 +373,7 @@ namespace Game.Tests
 			Tap("LanguageUI/EnglishButton");
 			Assert.Equal(SystemLanguage.English, TextManager.GetLanguage());
 			Assert.NotEqual(japanese, caption.GetTextObjString());
-			Assert.Equal(TextManager.GetText("MSG_UI_BOOSTITEM_00"), caption.GetTextObjString());
+			Assert.Equal(TextManager.GetText("MSG_UI_TITLE"), caption.GetTextObjString());
 			Assert.Equal((byte)SystemLanguage.Japanese, Saved().Language);
 			Tap("LanguageUI/CloseButton");
 			Engine.RunFrames(2);
