@@ -253,14 +253,7 @@ namespace Game.Tests
 			if(notice != null)
 			{
 				Assert.Equal(TextManager.GetText(notice), dialog.message_text_.GetComponent<Text>().text);
-				if(logs_in)
-				{
-					dialog.OnCancel();
-				}
-				else
-				{
-					dialog.OnDecide();
-				}
+				Tap(dialog.transform.Find(logs_in ? "Button2" : "Button").GetComponent<Button>(), 0);
 			}
 			Assert.True(Engine.RunUntil(LoginOver, 600));
 
@@ -284,7 +277,7 @@ namespace Game.Tests
 			Assert.Equal(TextManager.GetText("MSG_UI_TXT_FB_LOGIN_ERROR"), dialog.message_text_.GetComponent<Text>().text);
 			Assert.True(NetworkManager.Logining);
 
-			dialog.OnDecide();
+			Decide(dialog, 0);
 			Assert.True(Engine.RunUntil(() => !NetworkManager.Logining, 10));
 			Assert.False(NetworkManager.LoggedIn);
 			Assert.False(FacebookManager.IsLoggedIn);

@@ -225,7 +225,7 @@ namespace Game.Tests
 		// J32/J33: the store's inventory answer gives the diamond shop its packs, listed with the store's prices
 		// and the bonuses, and the store currency, which picks the ad network from the server's settings (yen:
 		// Chartboost, of higher priority; dollars: Google's, open to every currency); after 5 plays the stage
-		// map shows that network's interstitial.
+		// map shows that network's interstitial. A row's buy button asks, and the unpaid purchase fails.
 		[Theory]
 		[InlineData("JPY", "¥120 ¥600 ¥1200 ¥3000 ¥6000", true)]
 		[InlineData("USD", "$0.99 $4.99 $9.99 $24.99 $49.99", false)]
@@ -236,13 +236,19 @@ namespace Game.Tests
 			ServerVersion();
 			var scene = Boot(p => StorePacks(currency));
 			var shop = Field<DiamondShopUI>(scene, "diamond_shop_ui_");
-			scene.OpenDiamondShop();
-			Engine.RunFrames(3);
+			Tap("DiamondUI/PlusButton", 3);
 			Assert.True(Field<RectTransform>(shop, "base_window_").gameObject.activeSelf);
 			var rows = Field<RectTransform>(shop, "shop_list_node_parent_").GetComponentsInChildren<ShopItemNode>(true);
 			Assert.Equal(GameStoreAssets.CurrencypackDiamonds.Select(p => p.itemId), rows.Select(r => r.item_id_));
 			Assert.Equal(prices, string.Join(" ", rows.Select(r => r.price_.text)));
 			Assert.Equal(new[] { 0, 5, 20, 80, 250 }, rows.Select(r => r.bonus_number_.gameObject.activeSelf ? r.bonus_number_.Value : 0));
+			// a row's buy button (kept by its copy): confirmed, the unpaid purchase fails with the network error
+			Tap(rows[0], "button_buy_");
+			Decide(Field<ConfrimationUI>(scene, "confrimation_2btn_ui_"));
+			var error = Field<ConfrimationUI>(scene, "confrimation_nobtn_ui_");
+			Assert.True(Engine.RunUntil(() => error.Enable, 60));
+			Assert.Equal("MSG_UI_NETWORK_CONNECT_ERROR", Label(error));
+			Decide(error);
 
 			for(int i = 0; i < AdsDefine.AD_GAMEPLAY_NUM; ++i)
 			{
