@@ -15,14 +15,14 @@ namespace host
 		// The scene's UI prefab set (the icons the panels clone, the viewer's sprites).
 		static CharaCreateUIPrefabs chara_create_ui_;
 
-		// CharacterCreate: first its state machine (a screen a state; its Awake runs before the scene controller's,
-		// which initializes it), then the scene controller with the model view and the UI manager.
+		// CharacterCreate: first its state machine (its Awake runs before the scene controller's, which initializes
+		// it), then the scene controller with the canvas (a screen a state of the machine, the tutorial's place),
+		// the model view and the UI manager.
 		static void BuildCharaCreate()
 		{
 			var machine_obj = new GameObject("CharacterCreateStateMachine");
 			AddStateMachine(machine_obj, typeof(St));
 			var machine = Set(machine_obj.AddComponent<CharacterCreateStateMachineBase>(), "setup_state_", St.CharaCreate);
-			var screens = machine_obj.transform;
 
 			var root = new GameObject(SceneTags.CharacterCreate.ToString());
 			root.AddComponent<app.Scene>().tag_ = SceneTags.CharacterCreate;
@@ -30,7 +30,12 @@ namespace host
 			var prefabs = Child(root.transform, "Prefabs").transform;
 			prefabs.gameObject.SetActive(false);
 			var canvas = Go("Canvas", root.transform);
-			var tutorial = Go("TutorialRoot", canvas.transform);
+			var screens = canvas.transform;
+			while(machine_obj.transform.childCount > 0)
+			{
+				machine_obj.transform.GetChild(0).SetParent(screens, false);
+			}
+			var tutorial = Go("TutorialRoot", screens);
 			tutorial.SetActive(false);
 			var model_view = Set(Child(root.transform, "ModelView").AddComponent<CharaCreateModelView>(),
 				"target_camera_", Child(root.transform, "Camera").AddComponent<Camera>());

@@ -414,8 +414,8 @@ namespace Game.Tests
 
 		static int Active => CCS.StateMachine.StateMachine.ActiveTargetKey;
 
-		// An object of the scene's screens (under its state machine).
-		static Transform Find(string path) => CCS.StateMachine.transform.Find(path);
+		// An object of the scene's screens (on its canvas).
+		static Transform Find(string path) => CCS.UIMng.CanvasMain.Find(path);
 
 		// A tap on a shown button the player can press, then a frame.
 		static void Tap(Component c)
