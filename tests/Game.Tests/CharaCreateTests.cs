@@ -422,7 +422,7 @@ namespace Game.Tests
 		{
 			var button = c.GetComponent<Button>();
 			Assert.True(button.isActiveAndEnabled && button.interactable, c.name);
-			Engine.Run(button.onClick.Invoke);
+			host.Scenes.Tap(button);
 			Engine.RunFrame();
 		}
 
