@@ -31,10 +31,8 @@ namespace Game.Tests
 		}
 
 		// A fresh start of the game (server, Facebook and save files emptied, the server holding this
-		// version); keep_data restarts the game over the same server and save files, as a relaunch does;
-		// build makes a scene that opens with the set-up, as its scene file holds it; server fills the
-		// server before the start.
-		public static void Start(bool keep_data = false, SceneTags extra_scene = SceneTags.None, Action<GameObject> build = null, Action server = null)
+		// version); keep_data restarts the game over the same server and save files, as a relaunch does.
+		public static void Start(bool keep_data = false)
 		{
 			Engine.Reset();
 			Resources.ClearRegistered();
@@ -50,10 +48,6 @@ namespace Game.Tests
 				DeleteSaves();
 				PutVersion("1.4.2");
 			}
-			if(server != null)
-			{
-				server();
-			}
 			// A new process starts with these cleared.
 			typeof(NetworkManager).GetProperty("LoggedIn").SetValue(null, false);
 			typeof(NetworkManager).GetProperty("Logining").SetValue(null, false);
@@ -64,11 +58,6 @@ namespace Game.Tests
 			NetworkManager.RequestedTime_Clear(false);
 			StageSelectScene.ResetLastPlayStage();
 			host.Scenes.LoadSetup();
-			if(build != null)
-			{
-				SceneManager.AddScene(extra_scene.ToString(), () => build(new GameObject(extra_scene.ToString())));
-				SceneManager.LoadScene(extra_scene.ToString(), LoadSceneMode.Additive);
-			}
 			Engine.RunFrames(4);
 		}
 
@@ -140,51 +129,6 @@ namespace Game.Tests
 		public static JsonData Data(FacebookStandIn.AppRequest request)
 		{
 			return JsonMapper.ToObject(request.Data);
-		}
-
-		// A screen as its prefab holds it: the script on an inactive object, each empty serialized UI field
-		// given an object of its own (buttons with their animator, windows hidden), then woken.
-		public static T MakeUi<T>(Action<T> fill = null, GameObject go = null) where T : MonoBehaviour
-		{
-			go = go ?? new GameObject(typeof(T).Name);
-			go.SetActive(false);
-			go.AddComponent<RectTransform>();
-			var ui = go.AddComponent<T>();
-			if(fill != null)
-			{
-				fill(ui);
-			}
-			for(var type = typeof(T); type != typeof(MonoBehaviour); type = type.BaseType)
-			{
-				foreach(var field in type.GetFields(ANY & ~BindingFlags.Static))
-				{
-					bool ui_field = field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType);
-					bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField));
-					if(!ui_field || !serialized || field.GetValue(ui) != null || field.FieldType.IsAbstract)
-					{
-						continue;
-					}
-					var child = new GameObject(field.Name);
-					child.transform.SetParent(go.transform, false);
-					if(field.FieldType == typeof(GameObject))
-					{
-						child.SetActive(false);
-						field.SetValue(ui, child);
-						continue;
-					}
-					if(field.FieldType == typeof(LabeledText))
-					{
-						child.AddComponent<Text>();
-					}
-					if(field.FieldType == typeof(Button))
-					{
-						child.AddComponent<Animator>();
-					}
-					field.SetValue(ui, field.FieldType == typeof(RectTransform) ? child.AddComponent<RectTransform>() : child.AddComponent(field.FieldType));
-				}
-			}
-			go.SetActive(true);
-			return ui;
 		}
 
 		// The stage select (the introductions seen), changed to from the set-up's first scene; a few frames on.

@@ -398,12 +398,6 @@ namespace Game.Tests
 			Engine.Reset();
 			GoogleIAB.StandInReset();
 			Chartboost.StandInReset();
-			// A main game torn down by Engine.Reset throws in its OnDestroy (GameManager went first) before it
-			// leaves the ad SDK's static events: those listeners are dropped, as a new process has none.
-			foreach(var f in typeof(Chartboost).GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				f.SetValue(null, null);
-			}
 			InterstitialAd.StandInReset();
 			Parse.ParseServer.Reset();
 			VersionChecker.SetEnable(true);
