@@ -36,11 +36,11 @@ namespace host
 			return new RandomArray { params_ = Array.ConvertAll(resources, r => new RandomArray.Param { resource_ = r }) };
 		}
 
-		// A puck at char/puck/<name>/<name>: its speed limits (critical for 2 seconds), the player's layer.
+		// A puck at char/puck/<name>/<name>: its speed limits (critical for 2 seconds), the player's layer, its animator.
 		public static PlayerPuck PuckPrefab(PlayerID id, string name = null)
 		{
 			name = name ?? id.ToString();
-			var go = Model(name, prefabs_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider), typeof(BoardEntity));
+			var go = Model(name, prefabs_, typeof(MainEntity), typeof(Rigidbody), typeof(SphereCollider), typeof(BoardEntity), typeof(Animator));
 			go.layer = UnityLayerMasks.PlayerPuck;
 			var limit = go.AddComponent<MainEntitySpeedLimit>();
 			for(int i = 0; i < limit.accele_params_.Length; ++i)
@@ -112,7 +112,7 @@ namespace host
 
 		// Pucks, the fields, gimmicks, enemies, effects, popups and the stages: a plain stage (the stage
 		// table's rule and end time, a wave of a mole that runs off when not hit) under every name of the
-		// stage list, the login bonus stages, the rescue stage's extra wave.
+		// stage list, the login bonus stages; what the rescue loads.
 		static void RegisterMainGamePrefabs()
 		{
 			for(var id = PlayerID.puck_rollie; id < PlayerID.PlayableMax; ++id)
@@ -179,9 +179,7 @@ namespace host
 			{
 				Resources.Register("Stage/ID/Stage_LoginStage_" + i.ToString("D4"), login);
 			}
-			var rescue = Set(Model("WaveGroupRule_Rescue", prefabs_).AddComponent<MainWave>(), "escape_count_", 0);
-			Model("enemy_ref", rescue.transform).AddComponent<EnemyReference>().Entity = EnemyPrefab(1).GetComponent<MainEntity>();
-			Resources.Register("stage/parts/common/WaveGroupRule_Rescue", rescue.gameObject);
+			RegisterRescuePrefabs();
 		}
 
 		// ---- the MainGame scene ----
@@ -225,6 +223,7 @@ namespace host
 
 			Set(game, "fever_", fever, "chara_mng", chara, "field_mng", field, "effect_", BuildMainEffect(r));
 			BuildMainUI(canvas.transform, game);
+			BuildRescueDemo(r, canvas.transform.Find("UIStateMachine/" + EnumMainGameStateMachine.Rescue), Field<MainEffect>(game, "effect_"));
 		}
 
 		// The stage effects: the animator fires MainEffect.Triggers; each motion the game waits for plays a clip
@@ -361,6 +360,85 @@ namespace host
 				"result_chara_release_", release, "giveup_ui_", give_up.gameObject, "review_ui_", state(EnumMainGameStateMachine.Review).gameObject,
 				"price_confrim_", confirm, "stage_info_", info);
 			Set(game, "ui_state_machine_", states, "ui_mng", ui);
+		}
+
+		// ---- the rescue ----
+
+		// What the rescue loads: the rescue stage's extra wave (after the stage's waves, a cage holding the captive on
+		// its joint), the created character's puck (the captive in play), each puck's demo motions, and the demos:
+		// each motion moves on as its clip ends (the drum roll, a fight in the third, the celebration, then the
+		// photo); the exit trigger leads to the result.
+		static void RegisterRescuePrefabs()
+		{
+			var cage = EnemyPrefab(1);
+			cage.name = "cage_rescue";
+			Set(cage.gameObject.AddComponent<EnemyCageRescue>(), "item_joint_", Model("ItemJoint", cage.transform));
+			var wave = Set(Model("WaveGroupRule_Rescue", prefabs_).AddComponent<MainWave>(), "escape_count_", 0);
+			wave.gameObject.AddComponent<MainWaveRuleEnemyDestroyed>();
+			Model("enemy_ref", wave.transform).AddComponent<EnemyReference>().Entity = cage.GetComponent<MainEntity>();
+			Resources.Register("stage/parts/common/WaveGroupRule_Rescue", wave.gameObject);
+			PuckPrefab(PlayerID.puck_create);
+			for(var id = PlayerID.puck_rollie; id < PlayerID.PlayableMax; ++id)
+			{
+				Resources.Register(MainRescue.GetPuckAnimResourcePath(id), new AnimatorControllerStandIn(id.ToString()).AddState("anim", null).AddState("joy", "JoyTrigger"));
+			}
+			for(int i = 1; i <= 3; ++i)
+			{
+				string name = "rescue_demo_00" + i;
+				var motions = i == 3 ? new[] { "anim com", "anim fight", "anim demo", "demo end" } : new[] { "anim com", "anim demo", "demo end" };
+				var controller = new AnimatorControllerStandIn(name);
+				foreach(var motion in motions)
+				{
+					controller.AddState(motion, null, ScriptableObject.CreateInstance<RescueDemoState>());
+				}
+				controller.AddState("to result", "Exit Trigger", ScriptableObject.CreateInstance<RescueDemoState>());
+				for(int m = 0; m + 1 < motions.Length; ++m)
+				{
+					controller.SetClip(motions[m], new AnimationClip { length = 1.0f }, motions[m + 1]);
+				}
+				Resources.Register("Rescue/demo/" + name + "/" + name, controller);
+			}
+		}
+
+		// The rescue demo (MainEffect's, off until a rescue stage ends with the captive freed): its animator (the
+		// drawn demo's motions), camera, turntable and start-up commands (the camera placed, both characters shown,
+		// the player's joy); the photo screen in the main UI's Rescue panel.
+		static void BuildRescueDemo(Transform root, Transform panel, MainEffect effect)
+		{
+			var go = Model("Rescue", root, typeof(Animator));
+			go.SetActive(false);
+			var commands = ScriptableObject.CreateInstance<MainRescueUserCommands>();
+			commands.DefineUserCommands = new[]
+			{
+				new MainRescueUserCommands.UserCommandInfo { name = "StartupDemo", commands = new[] { "SetActive:Camera:true", "SetCamera:Position:0,1,-6",
+					"UserCommand:ShowCharas", "ChangeMotion:PlayerChara:JoyTrigger" } },
+				new MainRescueUserCommands.UserCommandInfo { name = "ShowCharas", commands = new[] { "SetActive:PlayerChara:true", "SetActive:RescueChara:true" } },
+			};
+			var demo = Set(go.AddComponent<MainRescue>(), "camera_", Model("Camera", go.transform, typeof(Camera)).GetComponent<Camera>(),
+				"rotate_", Model("Rotate", go.transform, typeof(RescueCameraController)).transform, "background_material_", new Material(),
+				"UserCommandData", commands, "rescue_demo_ui_", BuildRescueDemoUI(panel));
+			Set(effect, "rescue_", demo);
+		}
+
+		// The photo screen: its state machine (photo; the parts reward's dialog, whose button moves on to finish;
+		// the coin reward; finish), the photo, frame and finish buttons, the frame with the date and the names, the
+		// flash.
+		static RescueDemoUI BuildRescueDemoUI(Transform panel)
+		{
+			var go = Go("RescueDemoUI", panel);
+			var machine = AddStateMachine(go, typeof(EnumRescueStateMachine));
+			var states = Set(go.AddComponent<RescueStateMachineBase>(), "auto_initialize_", true, "setup_state_", EnumRescueStateMachine.Photo);
+			var ui = go.AddComponent<RescueDemoUI>();
+			var frame = Go("PhotoFrame", go.transform, typeof(Image));
+			Set(ui, "PhotoButton", Button(go.transform, "PhotoButton", ui.OnPhotoButton), "FrameButton", Button(go.transform, "FrameButton", ui.OnFrameButton),
+				"FinishButton", Button(go.transform, "FinishButton", ui.OnFinishButton), "PhotoFrame", frame, "PhotoFlash", Add<Image>("PhotoFlash", go.transform),
+				"RescueDate", Add<Text>("Date", frame.transform), "RescueCharaName", Add<Text>("CharaName", frame.transform),
+				"RescueCharaFriendNameDescription", Add<Text>("FriendNameDescription", frame.transform), "RescueCharaFriendName", Add<Text>("FriendName", frame.transform));
+			Add<Text>("Label", Field<Button>(ui, "FrameButton").transform);
+			var reward = Dialog(go.transform, "RewardDialog", false);
+			reward.transform.Find("Button").GetComponent<Button>().onClick.AddPersistentListener(states.ChangeStateFinishOverWrite);
+			machine.SetFakeDic((int)EnumRescueStateMachine.RewardParts, reward.gameObject);
+			return ui;
 		}
 
 		static HiScoreFrame ScoreFrame(Transform parent)

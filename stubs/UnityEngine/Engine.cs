@@ -225,16 +225,30 @@ namespace UnityEngine
 			return behaviours_.ToArray();
 		}
 
+		// A script starts before its first frame's updates; one destroyed before then (at this frame's end) never
+		// starts, as with the engine.
 		static void RunStarts()
 		{
 			foreach(var b in Live())
 			{
-				if(!b.started_ && !b.destroyed_ && b.isActiveAndEnabled)
+				if(!b.started_ && !b.destroyed_ && b.isActiveAndEnabled && !Going(b))
 				{
 					b.started_ = true;
 					b.CallMessage("Start");
 				}
 			}
+		}
+
+		static bool Going(MonoBehaviour b)
+		{
+			for(var t = b.transform; t != null; t = t.parent)
+			{
+				if(destroys_.Exists(d => d.Value <= Time.time && (d.Key == t.gameObject || d.Key == b)))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		static void Send(string message)

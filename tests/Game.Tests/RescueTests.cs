@@ -21,7 +21,6 @@ namespace Game.Tests
 		static readonly Assembly game_ = typeof(GameManager).Assembly;
 		static readonly string[] SAVE_FILES = { "94be7e5ba801cc42.bin", "10f42ac3d038a8a3.bin", "a0bd545a02b8f274.bin",
 			"7b538dd5a4500f1f.bin", Util.StringToUInt32("RescueDatas") + ".bin", Util.StringToUInt32("CharaCreateDatas") + ".bin" };
-		static GameObject prefabs_;		// the prefabs the tests register (inactive, kept across scene loads)
 
 		public RescueTests()
 		{
@@ -221,10 +220,10 @@ namespace Game.Tests
 
 		// ---- J29 ---------------------------------------------------------------------------------
 
-		// J29: after the rescue stage the demo plays (its start-up commands show both characters),
-		// then the photo screen: the photo calls the device's screen capture, the frame shows the
-		// date and the names, finish gives the reward (a closed part the rescued character wears)
-		// and the demo hands over to the result.
+		// J29: the rescue's stage played from the map and won (its cage broken, the captive freed), the demo
+		// plays (its start-up commands show both characters), then the photo screen: the photo calls the
+		// device's screen capture, the frame shows the date and the names, finish gives the reward (a closed
+		// part the rescued character wears) and the demo hands over to the result, which returns to the map.
 		[Fact]
 		public void RescueDemoTakesPhotoShowsFrameGivesRewardAndFinishes()
 		{
@@ -235,27 +234,24 @@ namespace Game.Tests
 				ServerChara("o1", 7, 1, CharaCreatePartsRegion.Hair, 5);
 			}
 			AppearRescue(BuildStageSelect());
-			var demo = BuildMainGame();
-			var ui = Field<RescueDemoUI>(demo, "rescue_demo_ui_");
-			demo.gameObject.SetActive(true);
-			demo.Initialize();
+			var demo = ClearRescueStage();
+			Assert.True(Engine.RunUntil(() => demo.gameObject.activeSelf, 200));
 			var player = demo.GetChild("PlayerChara").gameObject;
 			var rescued = demo.GetChild("RescueChara").gameObject;
 			Assert.False(player.activeSelf || rescued.activeSelf);
-			Assert.True(Engine.RunUntil(() => player.activeSelf && rescued.activeSelf, 60));
+			Assert.True(Engine.RunUntil(() => player.activeSelf && rescued.activeSelf, 200));
 			Assert.Equal(new Vector3(0, 1, -6), demo.GetChild("Camera").localPosition);
-			Assert.True(Engine.RunUntil(() => ui.gameObject.activeSelf, 200));
-			Engine.RunFrame();
+			var ui = PhotoScreen(demo);
 			Assert.Equal((int)EnumMainGameStateMachine.Rescue, MainGameScene.UIStateMachine_.StateMachine.ActiveTargetKey);
 
 			var before = AIRPlugins.LastCapturePath;
-			Click(ui, "PhotoButton");
+			Tap(ui, "PhotoButton");
 			Assert.True(Engine.RunUntil(() => AIRPlugins.LastCapturePath != before, 20));
 			Assert.True(File.Exists(AIRPlugins.LastCapturePath));
 			Assert.True(Engine.RunUntil(() => Field<Button>(ui, "PhotoButton").gameObject.activeSelf, 600));
 			Assert.Equal(1.0f, Time.timeScale);
 
-			Click(ui, "FrameButton");
+			Tap(ui, "FrameButton");
 			Assert.True(Field<GameObject>(ui, "PhotoFrame").activeSelf);
 			Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), Field<Text>(ui, "RescueDate").text);
 			Assert.Equal(CharaCreateUtil.GetCharaNameForIndex(7), Field<Text>(ui, "RescueCharaName").text);
@@ -263,16 +259,19 @@ namespace Game.Tests
 
 			var play = (PlayDataParam)Get("app.SaveDataManager", "PlayData");
 			Assert.False(play.IsPartsOpenFlag(CharaCreatePartsRegion.Hair, 5, 0));
-			Click(ui, "FinishButton");
-			Engine.RunFrames(3);
+			Tap(ui, "FinishButton", 3);
 			var reward = ui.GetComponentInChildren<ConfrimationUI>();
 			Assert.True(reward.Enable);
 			Assert.Equal(TextManager.GetText("MSG_UI_RESCUE_REWARD_PARTS"), reward.message_text_.GetComponent<Text>().text);
 			Assert.NotNull(reward.image_.sprite);
-			reward.GetComponentInChildren<Button>().onClick.Invoke();
-			Assert.True(Engine.RunUntil(() => MainGameScene.EndRescueScene, 30));
+			Decide(reward);
+			Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
+			Assert.True(MainGameScene.EndRescueScene);
 			Assert.True(play.IsPartsOpenFlag(CharaCreatePartsRegion.Hair, 5, 0));
 			Assert.False(ui.gameObject.activeSelf || demo.gameObject.activeSelf);
+			Assert.False((bool)Rescue("HasRescue"));
+			Tap("ResultWin/BackButton");
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 		}
 
 		// With every part open there is no part to give: the reward is coins (the reward price). The
@@ -288,8 +287,8 @@ namespace Game.Tests
 				ServerChara("f1", 7);
 			}
 			AppearRescue(BuildStageSelect());
-			var ui = StartDemo(BuildMainGame());
-			Click(ui, "FrameButton");
+			var ui = PhotoScreen(ClearRescueStage());
+			Tap(ui, "FrameButton");
 			Assert.True(Field<Text>(ui, "RescueCharaFriendName").gameObject.activeSelf);
 			Assert.Equal("Friend One", Field<Text>(ui, "RescueCharaFriendName").text);
 
@@ -302,7 +301,7 @@ namespace Game.Tests
 				}
 			}
 			uint coins = play.Coin;
-			Click(ui, "FinishButton");
+			Tap(ui, "FinishButton");
 			Assert.True(Engine.RunUntil(() => MainGameScene.EndRescueScene, 30));
 			Assert.Equal(coins + (uint)PriceManager.GetPriceInfo(PriceLabelDef.PRICE_RESCUE_REWARD_COIN).Value, play.Coin);
 			Assert.False(ui.GetComponentInChildren<ConfrimationUI>(true).Enable);
@@ -317,11 +316,11 @@ namespace Game.Tests
 			StartGame();
 			OpenRescue(8);
 			AppearRescue(BuildStageSelect());
-			var demo = BuildMainGame();
-			var ui = StartDemo(demo);
+			var demo = ClearRescueStage();
+			var ui = PhotoScreen(demo);
 			var camera = demo.GetChild("Camera");
 			var player = demo.GetChild("PlayerChara").gameObject;
-			foreach(var bad in new[] { "SetActive:PlayerChara", "SetActive:Nobody:true", "Jump:PlayerChara", "UserCommand:Nothing", "SetCamera:Zoom:1,1,1", "StopSE:SE_OIWAI1" })
+			foreach(var bad in new[] { "SetActive:PlayerChara", "SetActive:Nobody:true", "Jump:PlayerChara", "UserCommand:Nothing", "SetCamera:Zoom:1,1,1", "StopSE:SE_CLAW1" })
 			{
 				demo.StateCommand(bad);
 			}
@@ -337,8 +336,7 @@ namespace Game.Tests
 
 			var turntable = demo.GetChild("Rotate");
 			Assert.True(Math.Abs(Drag(turntable)) > 1f);
-			Click(ui, "PhotoButton");
-			Engine.RunFrame();
+			Tap(ui, "PhotoButton");
 			Assert.Equal(0f, Time.timeScale);
 			Assert.Equal(0f, Drag(turntable), 2);
 			Assert.True(Engine.RunUntil(() => Time.timeScale == 1.0f, 600));
@@ -367,8 +365,6 @@ namespace Game.Tests
 		static void StartGame(bool fresh = true)
 		{
 			Engine.Reset();
-			SceneManager.ClearScenes();
-			Resources.ClearRegistered();
 			if(fresh)
 			{
 				DeleteSaves();
@@ -377,9 +373,7 @@ namespace Game.Tests
 			// a new process starts with no queue refresh under way and no stage played
 			Set(game_.GetType("app.RescueManager"), "RefreshingRescueCharaDataStandbyQueue", false);
 			StageSelectScene.ResetLastPlayStage();
-			RegisterCharaModels();
-			host.Scenes.Register();
-			SceneManager.LoadScene("Setup");
+			host.Scenes.LoadSetup();
 			Engine.RunFrames(3);
 		}
 
@@ -465,13 +459,27 @@ namespace Game.Tests
 			Assert.True(Engine.RunUntil(() => NetworkManager.LoggedIn, 600));
 		}
 
-		// The main game hands over to the demo, which plays until its photo screen shows.
-		static RescueDemoUI StartDemo(MainRescue demo)
+		// The rescue's stage played from the map (its icon, then play) and won: its waves cleared, the rescue
+		// wave's cage broken with the captive freed; the demo that follows.
+		static MainRescue ClearRescueStage()
+		{
+			Play((int)Rescue("RescueStageIdx"));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.MainGame));
+			MainStage.Play();
+			for(int i = 0; i < 10 && !MainGameScene.RescueSuccess; ++i)
+			{
+				MainStage.KillAll();
+				Engine.RunFrames(30);
+			}
+			Assert.True(MainGameScene.RescueSuccess);
+			return MainGameScene.MainEffect.Rescue;
+		}
+
+		// The demo plays until its photo screen shows.
+		static RescueDemoUI PhotoScreen(MainRescue demo)
 		{
 			var ui = Field<RescueDemoUI>(demo, "rescue_demo_ui_");
-			demo.gameObject.SetActive(true);
-			demo.Initialize();
-			Assert.True(Engine.RunUntil(() => ui.gameObject.activeSelf, 200));
+			Assert.True(Engine.RunUntil(() => ui.gameObject.activeInHierarchy, 600));
 			Engine.RunFrame();
 			return ui;
 		}
@@ -491,11 +499,6 @@ namespace Game.Tests
 			return Mathf.Repeat(turntable.eulerAngles.y - before + 180f, 360f) - 180f;
 		}
 
-		static void Click(object ui, string button)
-		{
-			Field<Button>(ui, button).onClick.Invoke();
-		}
-
 		// Stage select as the program opens it (the host's scene; its map polls the rescue each frame).
 		static StageSelectScene BuildStageSelect()
 		{
@@ -510,179 +513,7 @@ namespace Game.Tests
 			return Field<RescueConditionsUI>(Field<MenuBarUI>(scene, "menubar_ui_"), "rescue_ui_");
 		}
 
-		// The main game's scene at the end of a rescue stage, with what the demo uses of its scene
-		// file: the scene script (stopped: playing the stage is the main game's job), its UI state
-		// machine, effect, character and field managers, and the rescue demo prefab (MainRescue with
-		// camera, turntable and user commands; the photo screen; the player's puck; the demo motions).
-		static MainRescue BuildMainGame()
-		{
-			var puck = Prefab(prefabs_, "puck_001");
-			puck.AddComponent<Animator>();
-			puck.AddComponent<Rigidbody>();
-			Resources.Register("char/puck/puck_001/puck_001", puck);
-			Resources.Register("Rescue/puck/puck_001/puck_001", new AnimatorControllerStandIn("puck_001").AddState("anim", null).AddState("joy", "JoyTrigger"));
-			var clip = new AnimationClip { length = 0.5f };
-			var controller = new AnimatorControllerStandIn("demo")
-				.AddState("anim com", null, Behaviour<RescueDemoState>()).AddState("anim demo", null, Behaviour<RescueDemoState>())
-				.AddState("demo end", null, Behaviour<RescueDemoState>()).AddState("to result", "Exit Trigger", Behaviour<RescueDemoState>())
-				.SetClip("anim com", clip, "anim demo").SetClip("anim demo", clip, "demo end");
-			foreach(var name in new[] { "rescue_demo_001", "rescue_demo_002", "rescue_demo_003" })
-			{
-				Resources.Register("Rescue/demo/" + name + "/" + name, controller);
-			}
-			MainRescue demo = null;
-			SceneManager.AddScene("MainGame", () =>
-			{
-				var root = new GameObject("MainGame");
-				root.AddComponent<app.Scene>().tag_ = SceneTags.MainGame;
-				var scene = root.AddComponent<MainGameScene>();
-				scene.enabled = false;
-				var ui = StateMachine<EnumMainGameStateMachine>(Prefab(root, "UI"), state => null);
-				SetField(scene, "ui_state_machine_", ui.AddComponent<UIStateMachineMainScene>());
-				var chara_mng = Prefab(root, "CharaManager").AddComponent<CharaManager>();
-				chara_mng.enabled = false;
-				SetField(chara_mng, "player_root_", Prefab(chara_mng.gameObject, "PlayerRoot"));
-				SetField(scene, "chara_mng", chara_mng);
-				var field_mng = Prefab(root, "FieldManager").AddComponent<FieldManager>();
-				field_mng.enabled = false;
-				SetField(field_mng, "field_ins_", Prefab(field_mng.gameObject, "Field").AddComponent<MainFieldParam>());
-				SetField(scene, "field_mng", field_mng);
-
-				var rescue = Prefab(root, "Rescue");
-				rescue.SetActive(false);
-				rescue.AddComponent<Animator>();
-				demo = rescue.AddComponent<MainRescue>();
-				SetField(demo, "camera_", Prefab(rescue, "Camera").AddComponent<Camera>());
-				SetField(demo, "rotate_", Prefab(rescue, "Rotate").AddComponent<RescueCameraController>().transform);
-				var commands = ScriptableObject.CreateInstance<MainRescueUserCommands>();
-				commands.DefineUserCommands = new[]
-				{
-					new MainRescueUserCommands.UserCommandInfo { name = "StartupDemo", commands = new[] { "SetActive:Camera:true", "SetCamera:Position:0,1,-6", "UserCommand:ShowCharas", "ChangeMotion:PlayerChara:JoyTrigger" } },
-					new MainRescueUserCommands.UserCommandInfo { name = "ShowCharas", commands = new[] { "SetActive:PlayerChara:true", "SetActive:RescueChara:true" } },
-				};
-				SetField(demo, "UserCommandData", commands);
-
-				// the photo screen: its reward states open the reward dialog, whose button closes it
-				// and moves on to Finish
-				var photo = Prefab(root, "RescueDemoUI");
-				photo.SetActive(false);
-				var dialog = Prefab(photo, "RewardDialog").AddComponent<ConfrimationUI>();
-				dialog.gameObject.SetActive(false);
-				Fill(dialog, 1);
-				StateMachine<EnumRescueStateMachine>(photo, state => state == EnumRescueStateMachine.RewardParts || state == EnumRescueStateMachine.RewardCoin ? dialog.gameObject : null);
-				var state_machine = photo.AddComponent<RescueStateMachineBase>();
-				SetField(state_machine, "auto_initialize_", true);
-				SetField(state_machine, "setup_state_", EnumRescueStateMachine.Photo);
-				var ok = Prefab(dialog.gameObject, "OK").AddComponent<Button>();
-				ok.onClick.AddListener(dialog.OnDecide);
-				ok.onClick.AddListener(state_machine.ChangeStateFinishOverWrite);
-				var demo_ui = photo.AddComponent<RescueDemoUI>();
-				Fill(demo_ui, 1);
-				Prefab(Field<Button>(demo_ui, "FrameButton").gameObject, "Label").AddComponent<Text>();
-				Field<Button>(demo_ui, "PhotoButton").onClick.AddListener(demo_ui.OnPhotoButton);
-				Field<Button>(demo_ui, "FrameButton").onClick.AddListener(demo_ui.OnFrameButton);
-				Field<Button>(demo_ui, "FinishButton").onClick.AddListener(demo_ui.OnFinishButton);
-				SetField(demo, "rescue_demo_ui_", demo_ui);
-
-				var effect = Prefab(root, "Effect");
-				effect.AddComponent<Animator>();
-				var main_effect = effect.AddComponent<MainEffect>();
-				SetField(main_effect, "rescue_", demo);
-				Fill(main_effect, 1);
-				var lights = new MeshRenderer[3];
-				var commend = new GameObject[3];
-				for(int i = 0; i < 3; ++i)
-				{
-					lights[i] = Prefab(effect, "SpotLight" + i).AddComponent<MeshRenderer>();
-					commend[i] = Prefab(prefabs_, "Commend" + i);
-				}
-				SetField(main_effect, "spot_lights_", lights);
-				SetField(main_effect, "commend_prefabs_", commend);
-				Field<MeshRenderer>(main_effect, "border_renderer_").sharedMaterial = new Material();
-				SetField(scene, "effect_", main_effect);
-			});
-			SceneManager.LoadScene("MainGame", LoadSceneMode.Additive);
-			Engine.RunFrame();
-			// the main game's part up to the demo: the stage start, and the cage's report of the rescue
-			MainGameScene.UsePlayer = PlayerID.puck_001;
-			MainGameScene.EndRescueScene = false;
-			MainGameScene.RescueSuccess = true;
-			MainGameScene.UIStateMachine_.Initialize();
-			Engine.RunFrames(2);
-			return demo;
-		}
-
-		// A UI state machine over the states of T (its animator controller: a state and trigger each)
-		// and what each state opens.
-		static GameObject StateMachine<T>(GameObject go, Func<T, GameObject> target) where T : Enum
-		{
-			var controller = new AnimatorControllerStandIn(typeof(T).Name).AddState("Entry", null);
-			var pairs = new List<UIStateMachine.ValuePair>();
-			foreach(T state in Enum.GetValues(typeof(T)))
-			{
-				if(state.ToString() != "Max")
-				{
-					controller.AddState(state.ToString(), state + "Trigger", Behaviour<UIState>());
-					pairs.Add(new UIStateMachine.ValuePair(Convert.ToInt32(state), target(state)));
-				}
-			}
-			go.AddComponent<Animator>().runtimeAnimatorController = controller;
-			go.AddComponent<UIStateMachine>().fake_dictionary_ = pairs;
-			return go;
-		}
-
-		static StateMachineBehaviour Behaviour<T>() where T : StateMachineBehaviour
-		{
-			return ScriptableObject.CreateInstance<T>();
-		}
-
-		// The holder of the prefabs these tests register (the created characters' models are the host's).
-		static void RegisterCharaModels()
-		{
-			var holder = prefabs_ = new GameObject("Prefabs");
-			holder.SetActive(false);
-			UnityEngine.Object.DontDestroyOnLoad(holder);
-		}
-
-		static GameObject Prefab(GameObject parent, string name)
-		{
-			var go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
-		// Gives each empty object field that a scene file sets (public or [SerializeField]) a child
-		// carrying that type, down to `depth` levels.
-		static void Fill(Component target, int depth)
-		{
-			for(var type = target.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-			{
-				foreach(var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					var ft = field.FieldType;
-					if(!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(target) as UnityEngine.Object != null)
-					{
-						continue;
-					}
-					if(ft == typeof(GameObject))
-					{
-						field.SetValue(target, Prefab(target.gameObject, field.Name));
-					}
-					else if(typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && depth > 0)
-					{
-						var child = Prefab(target.gameObject, field.Name);
-						var c = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
-						field.SetValue(target, c);
-						if(c is MonoBehaviour)
-						{
-							Fill(c, depth - 1);
-						}
-					}
-				}
-			}
-		}
-
-		// ---- members by name: the game's internal managers, and the fields a scene file sets -------
+		// ---- members by name: the game's internal managers ----------------------------------------
 
 		static object Rescue(string member)
 		{
@@ -718,24 +549,6 @@ namespace Game.Tests
 		{
 			var type = target as Type ?? target.GetType();
 			return type.GetMethod(method, ALL).Invoke(target is Type ? null : target, args);
-		}
-
-		static T Field<T>(object target, string name)
-		{
-			for(var type = target.GetType(); type != null; type = type.BaseType)
-			{
-				var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if(field != null)
-				{
-					return (T)field.GetValue(target);
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
-
-		static void SetField(object target, string name, object value)
-		{
-			host.Scenes.SetField(target, name, value);
 		}
 	}
 }
