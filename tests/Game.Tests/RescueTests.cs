@@ -6,7 +6,6 @@ using app;
 using app.main;
 using Parse;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestScenes;
