@@ -48,13 +48,7 @@ namespace Game.Tests
 				DeleteSaves();
 				PutVersion("1.4.2");
 			}
-			// A new process starts with these cleared.
-			typeof(NetworkManager).GetProperty("LoggedIn").SetValue(null, false);
-			typeof(NetworkManager).GetProperty("Logining").SetValue(null, false);
-			typeof(NetworkManager).GetField("servertime_", ANY).SetValue(null, null);
-			typeof(NetworkManager).GetField("servertime_making_", ANY).SetValue(null, false);
-			typeof(VersionChecker).GetField("dialog_open_", ANY).SetValue(null, false);
-			VersionChecker.SetEnable(true);
+			NewProcess();
 			NetworkManager.RequestedTime_Clear(false);
 			StageSelectScene.ResetLastPlayStage();
 			host.Scenes.LoadSetup();

@@ -396,11 +396,11 @@ namespace Game.Tests
 		static void Clean()
 		{
 			Engine.Reset();
+			NewProcess();
 			GoogleIAB.StandInReset();
 			Chartboost.StandInReset();
 			InterstitialAd.StandInReset();
 			Parse.ParseServer.Reset();
-			VersionChecker.SetEnable(true);
 			typeof(GameStoreManager_Android).GetProperty("queryInventoryCount").SetValue(null, 0);
 			((System.Collections.IDictionary)typeof(GeneralAds).GetField("params_", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 			// The store's answers of the tests behind the check: no store currency, ad network or pack list.

@@ -21,6 +21,18 @@ namespace Game.Tests
 
 		public static T Add<T>(string name, Transform parent, params Type[] more) where T : Component => host.Scenes.Add<T>(name, parent, more);
 
+		// The network's static state as a new process starts with it (no login, no server time, no version dialog).
+		public static void NewProcess()
+		{
+			const BindingFlags ANY = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+			typeof(NetworkManager).GetProperty("LoggedIn").SetValue(null, false);
+			typeof(NetworkManager).GetProperty("Logining").SetValue(null, false);
+			typeof(NetworkManager).GetField("servertime_", ANY).SetValue(null, null);
+			typeof(NetworkManager).GetField("servertime_making_", ANY).SetValue(null, false);
+			typeof(VersionChecker).GetField("dialog_open_", ANY).SetValue(null, false);
+			VersionChecker.SetEnable(true);
+		}
+
 		// ---- a player's taps ----
 
 		// A tap on a shown button or toggle the scene holds (a toggle flips): its listeners run, then `frames`.
