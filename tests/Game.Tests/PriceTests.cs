@@ -51,8 +51,7 @@ namespace Game.Tests
 		}
 
 		// J12: the game canvas's price dialog (its PricedUI) shows a price and charges it; a diamond price the player can't
-		// pay is refused and charges nothing. SelectPricedUI (labels as its prefab holds them) greys the
-		// coin choice the player can't afford and reports which choice can be paid, charging nothing.
+		// pay is refused and charges nothing. (SelectPricedUI: the colour purchase of CharaCreateTests.)
 		[Fact]
 		public void PricedUIChargesAPriceAndRefusesOneThePlayerCantPay()
 		{
@@ -74,43 +73,7 @@ namespace Game.Tests
 			Sdm.Call("AddCoin", 1000);
 			Assert.True(priced.ComputePrice());
 			Assert.Equal(800u, PlayData.Coin);
-
-			var select = NewPrefab<SelectPricedUI>("BuyColorConfirmUI");
-			var coin_button = NewPrefab<Button>("Coin");
-			coin_button.gameObject.AddComponent<Image>();
-			Set(select, "price_button_coin_", coin_button);
-			Set(select, "price_number_coin_", NewPrefab<NumberText>("CoinPrice"));
-			Set(select, "price_number_diamond_", NewPrefab<NumberText>("DiamondPrice"));
-			Set(select, "price_label_coin_", PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM.ToString());
-			Set(select, "price_label_diamond_", PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM_DIA.ToString());
-			string answer = null;
-			select.coin_success_event_ += () => answer = "coin";
-			select.coin_failure_event_ += () => answer = "no coin";
-			select.diamond_success_event_ += () => answer = "diamond";
-			select.diamond_failure_event_ += () => answer = "no diamond";
-			select.gameObject.SetActive(true);
-
-			Assert.True(coin_button.interactable);
-			select.ComputePriceCoin();
-			Assert.Equal("coin", answer);
-			select.ComputePriceDiamond();
-			Assert.Equal("no diamond", answer);
-			Sdm.Call("AddCoin", -600);
-			select.gameObject.SetActive(false);
-			select.gameObject.SetActive(true);
-			Assert.False(coin_button.interactable);
-			select.ComputePriceCoin();
-			Assert.Equal("no coin", answer);
-			Assert.Equal(200u, PlayData.Coin);
 			Assert.Equal(2u, PlayData.Diamond);
-		}
-
-		// A prefab's object, inactive until its fields are set (as the prefab file holds them).
-		static T NewPrefab<T>(string name) where T : Component
-		{
-			var go = new GameObject(name);
-			go.SetActive(false);
-			return go.AddComponent<T>();
 		}
 	}
 }
