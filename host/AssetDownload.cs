@@ -42,10 +42,5 @@ namespace host
 			obj.SetActive(false);
 			return obj;
 		}
-
-		// The download loads no prefab.
-		static void RegisterAssetDownloadPrefabs()
-		{
-		}
 	}
 }

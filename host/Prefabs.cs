@@ -21,7 +21,6 @@ namespace host
 			RegisterStageSelectPrefabs();
 			RegisterMainGamePrefabs();
 			RegisterCharaCreatePrefabs();
-			RegisterAssetDownloadPrefabs();
 		}
 
 		// The digit image prefab and digit sprites that NumberText loads.
