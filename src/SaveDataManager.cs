@@ -72,7 +72,7 @@ internal class SaveDataManager {
 	// 保存データ参照
 	public static PlayDataParam PlayData {
 		get {
-			return instance_.save_data_;
+			return instance_ != null ? instance_.save_data_ : null;
 		}
 	}
 

@@ -82,7 +82,8 @@ namespace Game.Tests
 		}
 
 		// J4: a failed device check (on resume) shows the error dialog, stops time and blocks scene changes
-		// and the back key; at start it stops the set-up before any scene.
+		// and the back key; at start it stops the set-up before any scene, and its Quit (no play data yet) opens
+		// the default support page.
 		[Fact]
 		public void FailedDeviceCheckShowsErrorDialogAndBlocksSceneChange()
 		{
@@ -108,14 +109,33 @@ namespace Game.Tests
 			Assert.True(GameManager.instance_.is_error_);
 			Assert.True(GameManager.GameCanvas_.ConfirmErrorUI.gameObject.activeSelf);
 			Assert.Equal(SceneTags.None, GameManager.NowScene);
+			var logs = new List<string>();
+			Application.LogCallback log = (text, stack, type) => logs.Add(type + " " + text);
+			Application.logMessageReceived += log;
+			try
+			{
+				host.Scenes.Tap(GameManager.GameCanvas_.ConfirmErrorUI.GetComponentInChildren<Button>());
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			Assert.Contains("Log Application.OpenURL: http://www.game-site.example/support/", logs);
 		}
 
-		// J5: the start button opens the policy dialog while it is not accepted (the back key closes it, and on
-		// the title opens the quit dialog); accepting sets the flag and goes to StageSelect.
+		// J5: the title's version check tells of a newer version on the server (its text); the start button opens
+		// the policy dialog while it is not accepted (the back key closes it, and on the title opens the quit
+		// dialog); accepting sets the flag and goes to StageSelect.
 		[Fact]
 		public void TitleStartAsksPolicyThenAcceptGoesToStageSelect()
 		{
+			ServerVersion("1.5.0");
 			Assert.True(host.Scenes.BootTo(SceneTags.Title));
+			var notice = GameManager.GameCanvas_.ConfirmTwoButtonUI;
+			Assert.True(Engine.RunUntil(() => notice.Enable, 60));
+			Assert.Equal(TextManager.GetText("MSG_UI_NEW_VERSION_MIN"), notice.message_text_.GetComponent<Text>().text);
+			Assert.NotEqual("MSG_UI_NEW_VERSION_MIN", TextManager.GetText("MSG_UI_NEW_VERSION_MIN"));
+			host.Scenes.Tap(notice.transform.Find("Button2").GetComponent<Button>());
 			var machine = TitleMachine();
 			Engine.RunFrames(2);
 			Assert.Equal((int)EnumTitleStateMachine.Default, machine.ActiveTargetKey);

@@ -225,7 +225,8 @@ namespace Game.Tests
 		// J32/J33: the store's inventory answer gives the diamond shop its packs, listed with the store's prices
 		// and the bonuses, and the store currency, which picks the ad network from the server's settings (yen:
 		// Chartboost, of higher priority; dollars: Google's, open to every currency); after 5 plays the stage
-		// map shows that network's interstitial. A row's buy button asks, and the unpaid purchase fails.
+		// map shows that network's interstitial. A row's buy button asks; billing was never set up (no key), so the
+		// purchase stops before it reaches billing and the network error shows.
 		[Theory]
 		[InlineData("JPY", "¥120 ¥600 ¥1200 ¥3000 ¥6000", true)]
 		[InlineData("USD", "$0.99 $4.99 $9.99 $24.99 $49.99", false)]
@@ -242,12 +243,13 @@ namespace Game.Tests
 			Assert.Equal(GameStoreAssets.CurrencypackDiamonds.Select(p => p.itemId), rows.Select(r => r.item_id_));
 			Assert.Equal(prices, string.Join(" ", rows.Select(r => r.price_.text)));
 			Assert.Equal(new[] { 0, 5, 20, 80, 250 }, rows.Select(r => r.bonus_number_.gameObject.activeSelf ? r.bonus_number_.Value : 0));
-			// a row's buy button (kept by its copy): confirmed, the unpaid purchase fails with the network error
+			// a row's buy button (kept by its copy): confirmed, the purchase stops at the unset billing with the network error
 			Tap(rows[0], "button_buy_");
 			Decide(Field<ConfrimationUI>(scene, "confrimation_2btn_ui_"));
 			var error = Field<ConfrimationUI>(scene, "confrimation_nobtn_ui_");
 			Assert.True(Engine.RunUntil(() => error.Enable, 60));
 			Assert.Equal("MSG_UI_NETWORK_CONNECT_ERROR", Label(error));
+			Assert.False((bool)typeof(GameStoreManager).GetField("is_initialized", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
 			Decide(error);
 
 			for(int i = 0; i < AdsDefine.AD_GAMEPLAY_NUM; ++i)
@@ -330,23 +332,6 @@ namespace Game.Tests
 		static string ReceiptBackupPath
 		{
 			get { return SaveDataManager.BASE_PATH + "/" + Util.StringToUInt32("BackupReceipt") + ".bin"; }
-		}
-
-		// The server's version record (read by the title's version check): this version, the diamond shop open
-		// for every currency, the ad networks' settings and the continue offer's ad rate.
-		static void ServerVersion()
-		{
-			var version = new Parse.ParseObject(Network.VERSION_CLASS_NAME);
-			version["platform"] = Network.VERSION_PLATFORM;
-			version["version"] = "1.4.2";
-			version["location"] = "jp";
-			version["OpenDiamondShop"] = true;
-			version["OpenDiamondCurrency"] = "*";
-			version["CloseDiamondCurrency"] = "";
-			version["Ads"] = "{\"GoogleAds\":{\"priority\":1,\"enable_currency\":[\"*\"]},"
-				+ "\"ChartBoost\":{\"priority\":2,\"enable_currency\":[\"jpy\"],\"disable_currency\":[]}}";
-			version["ExtParam"] = "{\"Ads\":{\"show_rate\":1}}";
-			Assert.True(version.SaveAsync().Wait(1000));
 		}
 
 		static string Label(ConfrimationUI ui)
