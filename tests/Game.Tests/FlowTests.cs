@@ -129,7 +129,7 @@ namespace Game.Tests
 		[Fact]
 		public void TitleStartAsksPolicyThenAcceptGoesToStageSelect()
 		{
-			ServerVersion("1.5.0");
+			NetWorld.PutVersion("1.5.0");
 			Assert.True(host.Scenes.BootTo(SceneTags.Title));
 			var notice = GameManager.GameCanvas_.ConfirmTwoButtonUI;
 			Assert.True(Engine.RunUntil(() => notice.Enable, 60));

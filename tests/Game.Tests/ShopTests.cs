@@ -334,6 +334,23 @@ namespace Game.Tests
 			get { return SaveDataManager.BASE_PATH + "/" + Util.StringToUInt32("BackupReceipt") + ".bin"; }
 		}
 
+		// The server's version record (read by the title's version check): this version, the diamond shop open
+		// for every currency, the ad networks' settings and the continue offer's ad rate.
+		static void ServerVersion()
+		{
+			var version = new Parse.ParseObject(Network.VERSION_CLASS_NAME);
+			version["platform"] = Network.VERSION_PLATFORM;
+			version["version"] = "1.4.2";
+			version["location"] = "jp";
+			version["OpenDiamondShop"] = true;
+			version["OpenDiamondCurrency"] = "*";
+			version["CloseDiamondCurrency"] = "";
+			version["Ads"] = "{\"GoogleAds\":{\"priority\":1,\"enable_currency\":[\"*\"]},"
+				+ "\"ChartBoost\":{\"priority\":2,\"enable_currency\":[\"jpy\"],\"disable_currency\":[]}}";
+			version["ExtParam"] = "{\"Ads\":{\"show_rate\":1}}";
+			Assert.True(version.SaveAsync().Wait(1000));
+		}
+
 		static string Label(ConfrimationUI ui)
 		{
 			return Field<string>(ui.message_text_, "label_");

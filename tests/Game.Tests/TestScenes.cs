@@ -33,23 +33,6 @@ namespace Game.Tests
 			VersionChecker.SetEnable(true);
 		}
 
-		// The server's version record (read by the title's version check): this version or the one given, the
-		// diamond shop open for every currency, the ad networks' settings and the continue offer's ad rate.
-		public static void ServerVersion(string version_no = "1.4.2")
-		{
-			var version = new Parse.ParseObject(Network.VERSION_CLASS_NAME);
-			version["platform"] = Network.VERSION_PLATFORM;
-			version["version"] = version_no;
-			version["location"] = "jp";
-			version["OpenDiamondShop"] = true;
-			version["OpenDiamondCurrency"] = "*";
-			version["CloseDiamondCurrency"] = "";
-			version["Ads"] = "{\"GoogleAds\":{\"priority\":1,\"enable_currency\":[\"*\"]},"
-				+ "\"ChartBoost\":{\"priority\":2,\"enable_currency\":[\"jpy\"],\"disable_currency\":[]}}";
-			version["ExtParam"] = "{\"Ads\":{\"show_rate\":1}}";
-			Assert.True(version.SaveAsync().Wait(1000));
-		}
-
 		// ---- a player's taps ----
 
 		// A tap on a shown button or toggle the scene holds (a toggle flips): its listeners run, then `frames`.
