@@ -12,6 +12,10 @@ namespace host
 		// (SceneManager.LoadScene(DEBUG_MENU, LoadSceneMode.Additive)), and loads Setup when the game is not up.
 		public const string DEBUG_MENU = "DebugMenu";
 
+		// The asset upload tool's scene, an editor tool that no code loads: opened on its own as the editor runs it,
+		// its Start uploads the packs under ./AssetBundles to the server.
+		public const string ASSET_UPLOAD = "AssetUpload";
+
 		// DebugMenu: the overlay (kept across scene loads) with a panel a scene tag, closed until three fingers open
 		// the current scene's: the title's build number and hide button, the download's skip, character create's
 		// part flag buttons, the main game's info, cheats, time limit slider and spawn toggles.

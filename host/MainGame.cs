@@ -263,10 +263,14 @@ namespace host
 			var ui = Add<UIManager>("UI", canvas);
 			var u = ui.transform;
 			foreach(var name in new[] { "blank_panel", "input_block_panel", "time_count", "tutorial_root_", "stage_text_", "mission_ui_", "tutorial_flic_",
-				"tutorial_drag_", "rescue_icon_" })
+				"rescue_icon_" })
 			{
 				Set(ui, name, Go(name, u));
 			}
+			// the drag guide, hidden until the tutorial shows it; it ends once the puck moves
+			var drag = Go("tutorial_drag_", u, typeof(TutorialDrag));
+			drag.SetActive(false);
+			Set(ui, "tutorial_drag_", drag);
 			var gage_root = Go("FeverGageRoot", u);
 			var gage = Set(Add<UIFeverGage>("FeverGage", gage_root.transform, typeof(Image)), "background_ui_", Go("FeverGageBg", gage_root.transform).transform);
 			var score = Add<UIScore>("Score", u);
@@ -286,14 +290,15 @@ namespace host
 
 			var machine = AddStateMachine(Go("UIStateMachine", canvas), typeof(EnumMainGameStateMachine));
 			var states = machine.gameObject.AddComponent<UIStateMachineMainScene>();
+			var events = Set(machine.gameObject.AddComponent<MainGameStateMachineBase>(), "setup_state_", EnumMainGameStateMachine.Default);
 			Func<EnumMainGameStateMachine, Transform> state = s => machine.transform.Find(s.ToString());
 
-			// the menu bar (the pause menu's): its button pauses and resumes, the sound toggles, the body (opened
-			// paused); the back key asks to give up
+			// the menu bar (the pause menu's): its button pauses and resumes, the body (opened paused) with the sound
+			// toggles; the back key asks to give up
 			var menu = state(EnumMainGameStateMachine.PauseMenu).gameObject.AddComponent<MenuBarUI>();
 			var body = Go("Body", menu.transform);
 			body.SetActive(false);
-			Set(menu, "menu_bar_body_", body.transform, "toggle_bgm_", Add<Toggle>("Bgm", menu.transform), "toggle_se_", Add<Toggle>("Se", menu.transform));
+			Set(menu, "menu_bar_body_", body.transform, "toggle_bgm_", Add<Toggle>("Bgm", body.transform), "toggle_se_", Add<Toggle>("Se", body.transform));
 			Field<Toggle>(menu, "toggle_bgm_").onValueChanged.AddPersistentListener(menu.ToggleBGM);
 			Field<Toggle>(menu, "toggle_se_").onValueChanged.AddPersistentListener(menu.ToggleSE);
 			Button(menu.transform, "MenuButton", states.ChangeStateMenu);
@@ -312,11 +317,11 @@ namespace host
 			Priced(confirm.gameObject);
 			machine.SetFakeDic((int)EnumMainGameStateMachine.DiamondConfrim, confirm.gameObject);
 
-			// the results: won (next stage, retry, stage select), lost (retry, stage select), a freed puck, the
-			// login bonus, the review request
+			// the results: won (next stage, retry, stage select, the new high score's post), lost (retry, stage
+			// select), a freed puck, the login bonus, the review request; the post's dialog
 			var win = state(EnumMainGameStateMachine.ResultWin).gameObject.AddComponent<UIWin>();
 			Set(win, "ui_number_text_", Add<NumberText>("Score", win.transform), "high_score_image_", Add<Image>("HighScore", win.transform),
-				"high_score_image_facebook_post_", Go("Post", win.transform), "diamond_plus_", Go("DiamondPlus", win.transform), "high_score_frame_", ScoreFrame(win.transform));
+				"high_score_image_facebook_post_", Button(win.transform, "Post", events.ChangeStateFacebookPostingStack).gameObject, "diamond_plus_", Go("DiamondPlus", win.transform), "high_score_frame_", ScoreFrame(win.transform));
 			Button(win.transform, "NextButton", game.ChangeSceneStageSelect_NextStage);
 			var lose = state(EnumMainGameStateMachine.ResultLose).gameObject.AddComponent<UILose>();
 			Set(lose, "ui_numerator_text_", Add<NumberText>("Numerator", lose.transform), "ui_denominator_text_", Add<NumberText>("Denominator", lose.transform),
@@ -332,7 +337,11 @@ namespace host
 			Set(login, "ui_coin_text_", Add<NumberText>("Coin", login.transform), "ui_diamond_text_", Add<NumberText>("Diamond", login.transform));
 			Button(login.transform, "BackButton", game.ChangeSceneStageSelect);
 			Button(state(EnumMainGameStateMachine.Review), "ReviewButton", game.ShowAppStoreReview);
-			foreach(var s in new[] { EnumMainGameStateMachine.CharaRelease, EnumMainGameStateMachine.Review, EnumMainGameStateMachine.LifeShop, EnumMainGameStateMachine.DiamondShop })
+			var posting = state(EnumMainGameStateMachine.FacebookPosting).gameObject.AddComponent<Facebook_PostingUI>();
+			Set(posting, "massage_text_", Label(posting.transform, "Message"));
+			Button(posting.transform, "PostButton", posting.OnPost);
+			foreach(var s in new[] { EnumMainGameStateMachine.CharaRelease, EnumMainGameStateMachine.Review, EnumMainGameStateMachine.LifeShop, EnumMainGameStateMachine.DiamondShop,
+				EnumMainGameStateMachine.FacebookPosting })
 			{
 				Button(state(s), "CloseButton", states.ChangeStatePop);
 			}
@@ -340,11 +349,7 @@ namespace host
 			// stage info (retry): the stage's boost items and play
 			var info = state(EnumMainGameStateMachine.StageInfo).gameObject.AddComponent<StageInfo>();
 			var boost = Add<BoostItem>("BoostItem", info.transform);
-			var boost_node = Go("BoostNode", prefabs_, typeof(Animator));
-			Go("Checkmark", Go("Background", Go("Toggle", boost_node.transform, typeof(Toggle)).transform, typeof(Image)).transform, typeof(Image));
-			Go("PriceIcon", boost_node.transform, typeof(Image));
-			Go("Price", boost_node.transform, typeof(NumberText));
-			Set(boost, "BoostItemNodePrefab", boost_node.transform, "ExplainText", Add<Text>("Explain", boost.transform),
+			Set(boost, "BoostItemNodePrefab", BoostNode(prefabs_), "ExplainText", Add<Text>("Explain", boost.transform),
 				"coin_ui_", Add<CoinUI>("Coin", info.transform), "diamond_ui_", Add<DiamondUI>("Diamond", info.transform));
 			Go("Number", Field<CoinUI>(boost, "coin_ui_").transform, typeof(NumberText));
 			Go("Number", Field<DiamondUI>(boost, "diamond_ui_").transform, typeof(NumberText));

@@ -54,12 +54,12 @@ namespace host
 		//   tap PATH [N]         taps the shown button or toggle whose object path ends with PATH (the Nth from 0
 		//                        of those, in the order they were made, when several have that path)
 		//   drag X1 Y1 X2 Y2     a finger drags on the screen (pixels) from one point to the other and lifts
-		//   fingers N            N fingers touch the screen for a frame and lift (three: the debug menu)
+		//   fingers N            N fingers touch the screen for a frame and lift the next (three: the debug menu)
 		//   key KEY              presses a key for a frame (Escape: the back key)
 		//   open SCENE           opens a scene beside the shown ones, as the editor does with one no code loads
-		//                        (DebugMenu, AssetDownload)
-		//   look                 prints the buttons and toggles that can be tapped, the texts shown and the
-		//                        time scale when the game has stopped time
+		//                        (DebugMenu, AssetDownload, AssetUpload)
+		//   look                 prints the buttons, toggles and fields that can be tapped, the texts and numbers
+		//                        shown and the time scale when the game has stopped time
 		// "#" starts a comment.
 		static void Play(string line)
 		{
@@ -89,7 +89,10 @@ namespace host
 				Drag(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]));
 				break;
 			case "fingers":
-				Input.SetTouches(Enumerable.Range(0, int.Parse(words[1])).Select(i => new Touch { fingerId = i, position = new Vector2(100 * (i + 1), 100), phase = TouchPhase.Began }).ToArray());
+				var fingers = Enumerable.Range(0, int.Parse(words[1])).Select(i => new Touch { fingerId = i, position = new Vector2(100 * (i + 1), 100), phase = TouchPhase.Began }).ToArray();
+				Input.SetTouches(fingers);
+				Engine.RunFrame();
+				Input.SetTouches(fingers.Select(t => { t.phase = TouchPhase.Ended; return t; }).ToArray());
 				Engine.RunFrame();
 				Input.SetTouches();
 				Engine.RunFrame();
@@ -154,14 +157,19 @@ namespace host
 
 		static void Look()
 		{
-			foreach(var s in Scenes.Tappable("").Where(s => s is Button || s is Toggle))
+			foreach(var s in Scenes.Tappable("").Where(s => s is Button || s is Toggle || s is InputField))
 			{
 				var toggle = s as Toggle;
-				Console.WriteLine("  [" + (toggle != null ? (toggle.isOn ? "x" : " ") : "button") + "] " + Scenes.PathOf(s.transform));
+				var field = s as InputField;
+				Console.WriteLine("  [" + (toggle != null ? (toggle.isOn ? "x" : " ") : field != null ? "field \"" + field.text + "\"" : "button") + "] " + Scenes.PathOf(s.transform));
 			}
 			foreach(var text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)))
 			{
 				Console.WriteLine("  \"" + text.text.Replace("\n", " ") + "\" " + Scenes.PathOf(text.transform));
+			}
+			foreach(var number in UnityEngine.Object.FindObjectsOfType<app.NumberText>().Where(n => n.isActiveAndEnabled))
+			{
+				Console.WriteLine("  " + number.Value + " " + Scenes.PathOf(number.transform));
 			}
 			if(Time.timeScale != 1.0f)
 			{

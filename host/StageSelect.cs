@@ -282,9 +282,8 @@ namespace host
 			}
 		}
 
-		// Stage info: its stars, boost items (node prefab: toggle > background > checkmark, price icon, price),
-		// high scores (node prefab; the switch between the player's and the ranking), play (pressed and
-		// released: a tap is both).
+		// Stage info: its stars, boost items (node prefab, BoostNode), high scores (node prefab; the switch between
+		// the player's and the ranking), play (pressed and released: a tap is both).
 		static void BuildStageInfo(Transform root, Transform prefabs, StageSelectScene scene)
 		{
 			var info = Add<StageInfo>("StageInfo", root);
@@ -294,11 +293,7 @@ namespace host
 				stars[i] = Add<Image>("Star" + i, info.transform);
 			}
 			var boost = Add<BoostItem>("BoostItem", info.transform);
-			var node = Go("BoostNode", prefabs, typeof(Animator));
-			Go("Checkmark", Go("Background", Go("Toggle", node.transform, typeof(Toggle)).transform, typeof(Image)).transform, typeof(Image));
-			Go("PriceIcon", node.transform, typeof(Image));
-			Go("Price", node.transform, typeof(NumberText));
-			Set(boost, "BoostItemNodePrefab", node.transform);
+			Set(boost, "BoostItemNodePrefab", BoostNode(prefabs));
 			var scores = Add<HiScoreFrame>("HiScoreFrame", info.transform);
 			var row = Add<HighScoreUI>("HighScoreNode", prefabs, typeof(Image), typeof(FacebookIcon));
 			Go("Name", row.transform, typeof(Text));
@@ -307,6 +302,35 @@ namespace host
 			play.onClick.AddPersistentListener(info.OnButtonUpGameStart);
 			Set(info, "rank_on_", stars, "boost_item_", boost, "hi_score_frame_", scores, "play_button_", play);
 			Set(scene, "stage_info_ui_", info);
+		}
+
+		// A boost item node prefab: toggle > background > checkmark, price icon, price; its animator locks the
+		// toggle (it can't be tapped) while the item is not open (isOpen false), as the prefab's animation does.
+		static Transform BoostNode(Transform prefabs)
+		{
+			var node = Go("BoostNode", prefabs);
+			Go("Checkmark", Go("Background", Go("Toggle", node.transform, typeof(Toggle)).transform, typeof(Image)).transform, typeof(Image));
+			Go("PriceIcon", node.transform, typeof(Image));
+			Go("Price", node.transform, typeof(NumberText));
+			node.AddComponent<Animator>().runtimeAnimatorController = new AnimatorControllerStandIn("BoostNode")
+				.AddState("Stand", null, ScriptableObject.CreateInstance<LockedWhileClosed>()).AddParameter("isOpen", AnimatorControllerParameterType.Bool, 0);
+			return node.transform;
+		}
+
+		class LockedWhileClosed : StateMachineBehaviour
+		{
+			public override void OnStateEnter(Animator animator, AnimatorStateInfo info, int layer)
+			{
+				OnStateUpdate(animator, info, layer);
+			}
+
+			public override void OnStateUpdate(Animator animator, AnimatorStateInfo info, int layer)
+			{
+				if(!animator.GetBool("isOpen"))
+				{
+					animator.GetComponentInChildren<Toggle>().interactable = false;
+				}
+			}
 		}
 
 		// Character select: the icon prefab (picture, background; a tap selects it), the random icon, the
@@ -357,7 +381,10 @@ namespace host
 			var row = Add<ShopItemNode>("ShopItemNode", prefabs);
 			Set(row, "button_buy_", AnimButton(row.transform, "BuyButton", row.Buy));
 			var window = Go("base_window_", shop.transform);
+			var closed = Go("closed_message_", shop.transform, typeof(Text), typeof(LabeledText));
+			Set(closed.GetComponent<LabeledText>(), "label_", "MSG_UI_DIAMOND_SHOP_CLOSED");
 			Set(shop, "shop_list_node_prefab_", row.transform, "base_window_", window.transform, "shop_list_node_parent_", Go("List", window.transform).transform,
+				"closed_message_", closed.transform,
 				"text_low01_", AnimButton(shop.transform, "SettlementLawLink", scene.OpenSettlementLawDialog),
 				"text_low02_", AnimButton(shop.transform, "TransactionLawLink", scene.OpenTransactionLawDialog));
 			Set(scene, "diamond_shop_ui_", shop);
@@ -380,6 +407,8 @@ namespace host
 			var friend = Add<FacebookIcon>("FriendIcon", prefabs, typeof(Image));
 			Go("Name", friend.transform, typeof(Text));
 			Set(inbox, "icon_prefab_", friend.transform);
+			var connect = Go("connect_", inbox.transform);
+			Set(inbox, "connect_", connect.transform, "connect_button_", AnimButton(connect.transform, "LoginButton", null));
 			var sections = new Dictionary<string, UnityAction> { { "life_receive_", inbox.ReceiveHeartAll }, { "life_send_", scene.OpenLifeSend },
 				{ "coop_unlock_", scene.OpenCoopUnlockReceive }, { "invite_", scene.OpenFriendInvite } };
 			foreach(var section in sections)
@@ -395,6 +424,7 @@ namespace host
 			var request = node.AddComponent<RequestListNode>();
 			request.Toggle = node.GetComponent<Toggle>();
 			var icon = Go("Icon", node.transform, typeof(Image), typeof(FacebookIcon));
+			Set(icon.GetComponent<FacebookIcon>(), "is_player_", false);
 			request.IconImage = icon.GetComponent<Image>();
 			request.NameText = Add<Text>("Name", icon.transform);
 			foreach(var screen in new[] { typeof(LifeSendUI), typeof(LifeRequestUI), typeof(CoopUnlockReceiveUI), typeof(CoopUnlockSendUI), typeof(FriendInviteUI) })
@@ -414,9 +444,11 @@ namespace host
 			Label(friends.transform, "Label");
 			Set(unlock, "unlock_friend_btn_", friends, "unlock_create_btn_", AnimButton(unlock.transform, "CreateButton", unlock.OnCreateKey));
 			var complete = Add<StageUnlockCompleteUI>("StageUnlockCompleteUI", root);
+			var coop = Go("coop_friends", complete.transform);
+			Set(complete, "coop_friends", coop.transform);
 			for(int i = 1; i <= 3; ++i)
 			{
-				var f = Add<FacebookIcon>("coop_friend_" + i, complete.transform, typeof(Image));
+				var f = Set(Add<FacebookIcon>("coop_friend_" + i, coop.transform, typeof(Image)), "is_player_", false);
 				Go("Name", f.transform, typeof(Text));
 				Set(complete, "coop_friend_" + i, f);
 			}
@@ -434,7 +466,8 @@ namespace host
 			Button(bar.transform, "MenuButton", bar.Press);
 			var body = Go("Body", bar.transform);
 			var rescue = Add<RescueConditionsUI>("RescueConditionsUI", body.transform);
-			Set(rescue, "rescue_wait_force_apper_btn_", AnimButton(rescue.transform, "ForceButton", bar.AppearRescueForce));
+			var wait = Go("rescue_wait_menu_", rescue.transform);
+			Set(rescue, "rescue_wait_menu_", wait, "rescue_wait_force_apper_btn_", AnimButton(wait.transform, "ForceButton", bar.AppearRescueForce));
 			var bgm = Add<Toggle>("BGMToggle", bar.transform, typeof(Image));
 			bgm.onValueChanged.AddPersistentListener(bar.ToggleBGM);
 			var se = Add<Toggle>("SEToggle", bar.transform, typeof(Image));

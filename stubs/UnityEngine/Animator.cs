@@ -327,6 +327,12 @@ namespace UnityEngine
 			Rt.values_[StringToHash(name)] = value ? 1.0f : 0.0f;
 		}
 
+		public bool GetBool(string name)
+		{
+			float value;
+			return Rt.values_.TryGetValue(StringToHash(name), out value) && value != 0.0f;
+		}
+
 		public void SetInteger(int id, int value)
 		{
 			Rt.values_[id] = value;

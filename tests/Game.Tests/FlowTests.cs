@@ -169,14 +169,15 @@ namespace Game.Tests
 			Assert.Equal(SceneTags.StageSelect, GameManager.NextScene);
 		}
 
-		// J6: user support saves the play data as a record on the server and shows its id; when the server
-		// does not take it (an ended session) the failed state shows and the connecting indicator goes off.
+		// J6: the title's support button opens the support message, whose connect saves the play data as a
+		// record on the server and shows its id; when the server does not take it (an ended session) the failed
+		// state shows and the connecting indicator goes off.
 		[Fact]
 		public void UserSupportStoresRecordAndShowsIdOrFailedState()
 		{
 			Assert.True(host.Scenes.BootTo(SceneTags.Title));
 			var machine = TitleMachine();
-			Engine.Run(() => TitleScene.instance_.DoConnectUserSupport());
+			ConnectUserSupport();
 			Assert.True(NetworkManager.IsEnableConnectingUI());
 			Engine.RunFrames(5);
 
@@ -190,7 +191,8 @@ namespace Game.Tests
 
 			ParseFacebookUtils.LogInAsync("10001", "token", DateTime.UtcNow.AddDays(1)).Wait();
 			ParseServer.RevokeSessions();
-			Engine.Run(() => TitleScene.instance_.DoConnectUserSupport());
+			PressBack();
+			ConnectUserSupport();
 			Engine.RunFrames(5);
 			Assert.Equal((int)EnumTitleStateMachine.SupportConnectFailed, machine.ActiveTargetKey);
 			Assert.False(NetworkManager.IsEnableConnectingUI());
@@ -229,6 +231,14 @@ namespace Game.Tests
 		static void Click(string path)
 		{
 			Engine.Run(() => Panel(path).GetComponent<Button>().onClick.Invoke());
+		}
+
+		// The support button on the title, then connect on the support message.
+		static void ConnectUserSupport()
+		{
+			Engine.RunFrames(2);
+			Tap("Default/SupportButton", 2);
+			Tap("SupportMsg/ConnectButton", 0);
 		}
 
 		static void PressBack()

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using app;
+using app.main;
 using Facebook.Unity;
 using LitJson;
 using Parse;
@@ -255,9 +256,10 @@ namespace Game.Tests
 
 		// ---- J36: requests ----
 
-		// The screen's send button, run until the screen closes.
+		// The screen's send button (each row names its friend), run until the screen closes.
 		static void Execute(UiBehaviour ui)
 		{
+			Assert.All(ui.GetComponentsInChildren<RequestListNode>(), row => Assert.Equal(row.GetComponentInChildren<FacebookIcon>().UserInfo.Name, row.NameText.text));
 			Tap(ui.transform.Find("SendButton").GetComponent<Button>());
 			Assert.True(Engine.RunUntil(() => !ui.Enable, 60));
 			Engine.RunFrames(2);
@@ -293,6 +295,7 @@ namespace Game.Tests
 			StageSelect();
 
 			var inbox = Inbox();
+			Assert.False(Field<Button>(inbox, "connect_button_").gameObject.activeInHierarchy);
 			Assert.True(Field<RectTransform>(inbox, "life_receive_").gameObject.activeSelf);
 			Assert.Equal(1, Field<RectTransform>(inbox, "life_send_").GetComponentInChildren<GridLayoutGroup>().transform.childCount);
 			Tap("life_receive_/Button");
@@ -450,9 +453,9 @@ namespace Game.Tests
 
 		// ---- J37, J38: posts, server time, rankings, upload ----
 
-		// J37: the posting dialog posts a high score, a stage unlock or a character purchase to the feed and
-		// closes; the unlock and purchase posts pay the post reward in coins (saved with the server), the high
-		// score does not.
+		// J37: the posting dialog posts a high score (a won stage's, from its result's post button), a stage unlock
+		// or a character purchase to the feed and closes; the unlock and purchase posts pay the post reward in coins
+		// (saved with the server), the high score does not.
 		[Theory]
 		[InlineData(Facebook_PostingUI.Type.HiScore, "MSG_UI_FB_SHARE_TXT_HISCORE")]
 		[InlineData(Facebook_PostingUI.Type.StageUnlock, "MSG_UI_FB_SHARE_TXT_STAGE_UNLOCK")]
@@ -467,8 +470,14 @@ namespace Game.Tests
 			switch(type)
 			{
 			case Facebook_PostingUI.Type.HiScore:
-				Engine.Run(() => scene.OpenFacebookShareHiScore(7, 12345));
-				text = string.Format(TextManager.GetText(label), 7, 12345);
+				GameManager.GameParam.SetPlayStage(1);
+				Assert.True(host.Scenes.ChangeTo(SceneTags.MainGame));
+				MainStage.Play();
+				MainStage.KillAll();
+				Assert.Equal(EnumMainGameStateMachine.ResultWin, MainStage.Outcome());
+				Tap("ResultWin/Post", 3);
+				dialog = UnityEngine.Object.FindObjectOfType<Facebook_PostingUI>();
+				text = string.Format(TextManager.GetText(label), 2, MainGameScene.Score.score);
 				break;
 			case Facebook_PostingUI.Type.StageUnlock:
 				Engine.Run(() => scene.OpenFacebookShareStageUnlock(11));
@@ -483,8 +492,8 @@ namespace Game.Tests
 			int reward = type == Facebook_PostingUI.Type.HiScore ? 0 : PriceManager.GetPriceInfo(3660676327u).Value;
 			Assert.True(type == Facebook_PostingUI.Type.HiScore || reward > 0, "reward " + reward);
 
-			Tap("Facebook_PostingUI/PostButton");
-			Assert.True(Engine.RunUntil(() => !dialog.Enable, 10));
+			Tap("PostButton");
+			Assert.True(Engine.RunUntil(() => !dialog.isActiveAndEnabled, 10));
 			var post = FacebookStandIn.Posts.Single();
 			Assert.Equal(text, post.LinkDescription);
 			Assert.Equal(TextManager.GetText("MSG_UI_TITLE"), post.LinkName);

@@ -297,7 +297,7 @@ namespace Game.Tests
 		// ---- J16 stage unlock ----
 
 		// J16: the map reaching the locked area opens the unlock; diamonds unlock it, the complete screen
-		// follows and the new level is saved.
+		// follows (no friend shown) and the new level is saved.
 		[Fact]
 		public void StageUnlockByDiamonds()
 		{
@@ -307,6 +307,7 @@ namespace Game.Tests
 			Tap("StageUnlockUI/KeyButton");
 			Decide(PriceDialog);
 			Assert.True(Engine.RunUntil(() => scene.stage_unlock_complete_ui_.Enable, 10));
+			Assert.DoesNotContain(scene.stage_unlock_complete_ui_.GetComponentsInChildren<FacebookIcon>(), icon => icon.gameObject.activeInHierarchy);
 			Assert.Equal(1, Saved().UnlockStageLv);
 			Assert.Equal(10, (int)Saved().Diamond);
 		}
@@ -331,7 +332,7 @@ namespace Game.Tests
 			Assert.True(NetworkManager.LoggedIn);
 			Assert.Equal(1, Saved().UnlockStageLv);
 			Assert.Equal(40, (int)Saved().Diamond);
-			Assert.Equal("Friend12", Field<FacebookIcon>(complete, "coop_friend_2").UserInfo.Name);
+			Assert.True(Engine.RunUntil(() => Field<FacebookIcon>(complete, "coop_friend_2").CachedText.text == "Friend12", 60));
 			Assert.Empty(NetworkManager.GiveStageUnlocks);
 		}
 
