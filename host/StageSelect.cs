@@ -146,7 +146,10 @@ namespace host
 			Set(scene, "confrimation_chara_diamond_buy_ui_", price_dialog);
 			foreach(var c in root.GetComponentsInChildren<MonoBehaviour>(true))
 			{
-				Fill(c, prefabs);
+				if(!(c is ConfrimationUI))	// a dialog is built whole: a one-button dialog has no second label
+				{
+					Fill(c, prefabs);
+				}
 			}
 
 			// Closed at the start: the input guard, the backgrounds, the miss-touch guard; a close button on each panel.

@@ -332,7 +332,8 @@ namespace Game.Tests
 			return name;
 		}
 
-		// The tool run in the build's folder (the editor's working folder) until it reports the upload done.
+		// The tool's scene (host's AssetUpload in the program's scene table, opened as the editor runs it) in the
+		// build's folder (the editor's working folder) until it reports the upload done.
 		void Upload()
 		{
 			string cwd = Directory.GetCurrentDirectory();
@@ -340,9 +341,10 @@ namespace Game.Tests
 			try
 			{
 				log_.Clear();
-				var tool = new GameObject("EditorAssetUpload").AddComponent<EditorAssetUpload>();
+				host.Scenes.Register();
+				SceneManager.LoadScene(host.Scenes.ASSET_UPLOAD, LoadSceneMode.Additive);
 				Assert.True(Engine.RunUntil(() => log_.Contains("Log: Upload Complete!"), 60));
-				UnityEngine.Object.Destroy(tool.gameObject);
+				SceneManager.UnloadScene(host.Scenes.ASSET_UPLOAD);
 				Engine.RunFrame();
 			}
 			finally

@@ -241,6 +241,28 @@ namespace Game.Tests
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 		}
 
+		// J20/J21: stage 7's drag tutorial closes into the drag guide (the menu bar hidden), which ends once the
+		// puck has moved (TutorialDrag), the menu bar back.
+		[Fact]
+		public void DragGuideEndsOnceThePuckMoves()
+		{
+			MainStage.Boot();
+			GameManager.GameParam.SetPlayStage(6);
+			GameManager.GameParam.SetPlayMode(GameParameter.PlayMode.Normal);
+			new MainStage().Load();
+			Assert.True(Engine.RunUntil(() => MainGameScene.UIMng.TutorialRoot.GetComponentInChildren<Tutorial>() != null, 600));
+			Engine.RunFrames(50);
+			MainStage.Tap("Tutorial(Clone)/NextButton");
+			Engine.RunFrames(15);
+			MainStage.Tap("Tutorial(Clone)/CloseButton");
+			Assert.True(MainGameScene.UIMng.TutorialDrag.activeSelf);
+			Assert.False(MainGameScene.UIMng.MenuBar.gameObject.activeSelf);
+
+			MainStage.Carry(MainGameScene.CharaMng.GetPlayerPuck().transform.position + new Vector3(0, 0, 2));
+			Assert.False(MainGameScene.UIMng.TutorialDrag.activeSelf);
+			Assert.True(MainGameScene.UIMng.MenuBar.gameObject.activeSelf);
+		}
+
 		// The other boost items: the barricade is laid, the pack can be caught, speed up raises and
 		// speed down lowers the puck's top speed (down wins when both are on), fever plus lengthens
 		// fever.

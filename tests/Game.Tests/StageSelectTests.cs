@@ -170,6 +170,15 @@ namespace Game.Tests
 			Assert.False(GameManager.GameParam.IsEnableBoostItem(BoostItemID.SpeedUp));
 		}
 
+		// J14 rules: an item not yet open (its flags unset) can't be tapped, however full the wallet.
+		[Fact]
+		public void LockedBoostItemsCannotBeTapped()
+		{
+			StageSelect(p => { PrepareBoost(p, 1000, 10); p.BoostItemFlag = 0; });
+			OpenStageInfo(2);
+			Assert.Empty(host.Scenes.Tappable("Toggle"));
+		}
+
 		// J14 rules: a choice the wallet can't pay stays off and what it can't pay is greyed; turning an item off
 		// refunds it; without a life play opens the life shop and charges nothing; the stage info opened again
 		// has its choices cleared.
