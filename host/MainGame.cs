@@ -321,7 +321,8 @@ namespace host
 			// select), a freed puck, the login bonus, the review request; the post's dialog
 			var win = state(EnumMainGameStateMachine.ResultWin).gameObject.AddComponent<UIWin>();
 			Set(win, "ui_number_text_", Add<NumberText>("Score", win.transform), "high_score_image_", Add<Image>("HighScore", win.transform),
-				"high_score_image_facebook_post_", Button(win.transform, "Post", events.ChangeStateFacebookPostingStack).gameObject, "diamond_plus_", Go("DiamondPlus", win.transform), "high_score_frame_", ScoreFrame(win.transform));
+				"high_score_image_facebook_post_", Button(win.transform, "Post", events.ChangeStateFacebookPostingStack).gameObject,
+				"diamond_plus_", Go("DiamondPlus", win.transform), "high_score_frame_", ScoreFrame(win.transform));
 			Button(win.transform, "NextButton", game.ChangeSceneStageSelect_NextStage);
 			var lose = state(EnumMainGameStateMachine.ResultLose).gameObject.AddComponent<UILose>();
 			Set(lose, "ui_numerator_text_", Add<NumberText>("Numerator", lose.transform), "ui_denominator_text_", Add<NumberText>("Denominator", lose.transform),
