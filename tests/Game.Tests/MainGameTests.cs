@@ -82,6 +82,19 @@ namespace Game.Tests
 			Assert.True(host.Scenes.RunUntilScene(SceneTags.MainGame));
 		}
 
+		// The host's stage of this index (from 0) loaded from the set-up, run until its start shows its tutorial
+		// window; the window.
+		public static Tutorial LoadTutorialStage(int stage_idx)
+		{
+			Boot();
+			GameManager.GameParam.SetPlayStage(stage_idx);
+			GameManager.GameParam.SetPlayMode(GameParameter.PlayMode.Normal);
+			new MainStage().Load();
+			Tutorial window = null;
+			Assert.True(Engine.RunUntil(() => (window = MainGameScene.UIMng.TutorialRoot.GetComponentInChildren<Tutorial>()) != null, 600));
+			return window;
+		}
+
 		// Runs the start (waves spawned, start effect) until play begins.
 		public static void Play()
 		{
@@ -206,12 +219,7 @@ namespace Game.Tests
 		[Fact]
 		public void J20_Stage1TutorialPagesAndClosesThenTheGuidedFlickPlays()
 		{
-			MainStage.Boot();
-			GameManager.GameParam.SetPlayStage(0);
-			GameManager.GameParam.SetPlayMode(GameParameter.PlayMode.Normal);
-			new MainStage().Load();
-			Tutorial window = null;
-			Assert.True(Engine.RunUntil(() => (window = MainGameScene.UIMng.TutorialRoot.GetComponentInChildren<Tutorial>()) != null, 600));
+			var window = MainStage.LoadTutorialStage(0);
 			Assert.True(MainGameScene.IsPauseState(MainGameScene.PauseState.Tutorial));
 			var body = window.transform.Find("Body").GetComponent<Text>();
 			string first = body.text;
@@ -246,11 +254,7 @@ namespace Game.Tests
 		[Fact]
 		public void DragGuideEndsOnceThePuckMoves()
 		{
-			MainStage.Boot();
-			GameManager.GameParam.SetPlayStage(6);
-			GameManager.GameParam.SetPlayMode(GameParameter.PlayMode.Normal);
-			new MainStage().Load();
-			Assert.True(Engine.RunUntil(() => MainGameScene.UIMng.TutorialRoot.GetComponentInChildren<Tutorial>() != null, 600));
+			MainStage.LoadTutorialStage(6);
 			Engine.RunFrames(50);
 			MainStage.Tap("Tutorial(Clone)/NextButton");
 			Engine.RunFrames(15);
