@@ -293,12 +293,12 @@ namespace host
 			var events = Set(machine.gameObject.AddComponent<MainGameStateMachineBase>(), "setup_state_", EnumMainGameStateMachine.Default);
 			Func<EnumMainGameStateMachine, Transform> state = s => machine.transform.Find(s.ToString());
 
-			// the menu bar (the pause menu's): its button pauses and resumes, the body (opened paused) with the sound
-			// toggles; the back key asks to give up
+			// the menu bar (the pause menu's): its button pauses and resumes, the sound toggles, the body (opened
+			// paused); the back key asks to give up
 			var menu = state(EnumMainGameStateMachine.PauseMenu).gameObject.AddComponent<MenuBarUI>();
 			var body = Go("Body", menu.transform);
 			body.SetActive(false);
-			Set(menu, "menu_bar_body_", body.transform, "toggle_bgm_", Add<Toggle>("Bgm", body.transform), "toggle_se_", Add<Toggle>("Se", body.transform));
+			Set(menu, "menu_bar_body_", body.transform, "toggle_bgm_", Add<Toggle>("Bgm", menu.transform), "toggle_se_", Add<Toggle>("Se", menu.transform));
 			Field<Toggle>(menu, "toggle_bgm_").onValueChanged.AddPersistentListener(menu.ToggleBGM);
 			Field<Toggle>(menu, "toggle_se_").onValueChanged.AddPersistentListener(menu.ToggleSE);
 			Button(menu.transform, "MenuButton", states.ChangeStateMenu);
@@ -323,6 +323,7 @@ namespace host
 			Set(win, "ui_number_text_", Add<NumberText>("Score", win.transform), "high_score_image_", Add<Image>("HighScore", win.transform),
 				"high_score_image_facebook_post_", Button(win.transform, "Post", events.ChangeStateFacebookPostingStack).gameObject,
 				"diamond_plus_", Go("DiamondPlus", win.transform), "high_score_frame_", ScoreFrame(win.transform));
+			Field<GameObject>(win, "high_score_image_facebook_post_").SetActive(false);	// shown on a new high score
 			Button(win.transform, "NextButton", game.ChangeSceneStageSelect_NextStage);
 			var lose = state(EnumMainGameStateMachine.ResultLose).gameObject.AddComponent<UILose>();
 			Set(lose, "ui_numerator_text_", Add<NumberText>("Numerator", lose.transform), "ui_denominator_text_", Add<NumberText>("Denominator", lose.transform),

@@ -308,20 +308,26 @@ namespace host
 		}
 
 		// A boost item node prefab: toggle > background > checkmark, price icon, price; its animator locks the
-		// toggle (it can't be tapped) while the item is not open (isOpen false), as the prefab's animation does.
+		// toggle (it takes no tap) while the item is not open (isOpen false), as the prefab's animation does; once the
+		// open effect has played (OpenTrigger) the node is open and the toggle is left to BoostItem.
 		static Transform BoostNode(Transform prefabs)
 		{
 			var node = Go("BoostNode", prefabs);
 			Go("Checkmark", Go("Background", Go("Toggle", node.transform, typeof(Toggle)).transform, typeof(Image)).transform, typeof(Image));
 			Go("PriceIcon", node.transform, typeof(Image));
 			Go("Price", node.transform, typeof(NumberText));
+			var opened = ScriptableObject.CreateInstance<LockedWhileClosed>();
+			opened.opens_ = true;
 			node.AddComponent<Animator>().runtimeAnimatorController = new AnimatorControllerStandIn("BoostNode")
-				.AddState("Stand", null, ScriptableObject.CreateInstance<LockedWhileClosed>()).AddParameter("isOpen", AnimatorControllerParameterType.Bool, 0);
+				.AddState("Stand", null, ScriptableObject.CreateInstance<LockedWhileClosed>()).AddState("Open", "OpenTrigger", opened)
+				.AddParameter("isOpen", AnimatorControllerParameterType.Bool, 0);
 			return node.transform;
 		}
 
 		class LockedWhileClosed : StateMachineBehaviour
 		{
+			public bool opens_;
+
 			public override void OnStateEnter(Animator animator, AnimatorStateInfo info, int layer)
 			{
 				OnStateUpdate(animator, info, layer);
@@ -329,10 +335,11 @@ namespace host
 
 			public override void OnStateUpdate(Animator animator, AnimatorStateInfo info, int layer)
 			{
-				if(!animator.GetBool("isOpen"))
+				if(opens_)
 				{
-					animator.GetComponentInChildren<Toggle>().interactable = false;
+					animator.SetBool("isOpen", true);
 				}
+				animator.GetComponentInChildren<Toggle>().enabled = animator.GetBool("isOpen");
 			}
 		}
 

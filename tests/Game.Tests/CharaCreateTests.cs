@@ -176,7 +176,7 @@ namespace Game.Tests
 
 		// Each move, scale and turn stops at the end of its ranks, reset clears them with the mirror, a tab
 		// with no part takes no edit, tapping the worn hair takes it off, and no edit reaches the slot before
-		// Complete.
+		// Complete, nor after leaving.
 		[Fact]
 		public void EditsStayWithinRanks()
 		{
@@ -217,6 +217,21 @@ namespace Game.Tests
 			Tap(Icons("Hair").GetChild(5));
 			Assert.Equal(-1, CCS.Param.parts[(int)HAIR].parts_index);
 			Assert.True(CCS.BaseBody.FindParts(HAIR) == null);
+			Assert.True(Slot(0).Param.IsNull());
+
+			// leaving asks first, Yes only (the back key cancels), and keeps no edit
+			var confirm = GameManager.GameCanvas_.ConfirmCommonUI;
+			Tap("CharaCreate/ExitButton");
+			Assert.True(confirm.Enable);
+			Assert.Null(confirm.transform.Find("Button2"));
+			Input.SetKey(KeyCode.Escape, true);
+			Engine.RunFrame();
+			Input.SetKey(KeyCode.Escape, false);
+			Engine.RunFrame();
+			Assert.False(confirm.Enable);
+			Tap("CharaCreate/ExitButton");
+			Tap(confirm.transform.Find("Button"));
+			Assert.True(host.Scenes.RunUntilScene(SceneTags.StageSelect));
 			Assert.True(Slot(0).Param.IsNull());
 		}
 

@@ -553,7 +553,7 @@ namespace Game.Tests
 		}
 
 		// J26: the pause menu stops time (time scale 0, the stage's end timer, the puck's scripts, the
-		// chain and the fever timer) and closing it restores them.
+		// chain and the fever timer), its BGM toggle mutes and saves, and closing it restores them.
 		[Fact]
 		public void J26_PauseStopsTimeResumeRestoresIt()
 		{
@@ -573,6 +573,8 @@ namespace Game.Tests
 			Assert.False(puck.enabled);
 			Assert.False(MainGameScene.Chain.is_enable_);
 			Assert.False(MainGameScene.Fever.fever_timer.is_enable);
+			Tap("PauseMenu/Bgm");
+			Assert.True(Saved().IsFlag(PlayDataParam.Flags.MUTE_BGM));
 			float time = MainGameScene.TimeCount, left = timer.time_count;
 			Engine.RunFrames(10);
 			Assert.Equal(time, MainGameScene.TimeCount);

@@ -173,7 +173,7 @@ namespace Game.Tests
 		}
 
 		// The version check decides the login: the same version logs in; a minor update is told and may be
-		// put off, then logs in; a major update is told, sends the player to the store and does not log in.
+		// put off, then logs in; a major update is told (OK only), sends the player to the store and does not log in.
 		[Theory]
 		[InlineData("1.4.2", null, true)]
 		[InlineData("1.5.0", "MSG_UI_NEW_VERSION_MIN", true)]
@@ -192,6 +192,7 @@ namespace Game.Tests
 			if(notice != null)
 			{
 				Assert.Equal(TextManager.GetText(notice), dialog.message_text_.GetComponent<Text>().text);
+				Assert.Equal(logs_in, dialog.transform.Find("Button2") != null);	// a major update's notice has one button
 				Tap(dialog.transform.Find(logs_in ? "Button2" : "Button").GetComponent<Button>(), 0);
 			}
 			Assert.True(Engine.RunUntil(LoginOver, 600));

@@ -146,15 +146,17 @@ namespace Game.Tests
 			p.BoostItemFlag = 0xFFFF;
 		}
 
-		// J14: a coin item and a diamond item chosen (speed down replacing speed up), play pays both and goes to
-		// the main game with them on.
+		// J14: a coin item and a diamond item chosen (speed up, just opened, tapped on this first visit; speed down
+		// replacing it), play pays both and goes to the main game with them on.
 		[Fact]
 		public void BoostItemsArePaidAndPlayGoesToMainGame()
 		{
-			var scene = StageSelect(p => PrepareBoost(p, 1000, 10));
+			var scene = StageSelect(p => { PrepareBoost(p, 1000, 10); p.BoostItemFlag &= ~(uint)PlayDataParam.BoostItemFlags.SPEEDUP_OPENED; });
 			var info = OpenStageInfo(2);
+			Assert.True(Engine.RunUntil(() => !P<RectTransform>("unselectable_").gameObject.activeSelf, 200));	// the open effect
+			Tap(Boost(BoostItemID.SpeedUp));
+			Assert.Equal(7, scene.diamond_ui_.UsableDiamondNum);
 			Boost(BoostItemID.LifeUp).isOn = true;
-			Boost(BoostItemID.SpeedUp).isOn = true;
 			Boost(BoostItemID.SpeedDown).isOn = true;
 			Assert.False(Boost(BoostItemID.SpeedUp).isOn);
 			Assert.Equal(500, scene.coin_ui_.UsableCoinNum);
