@@ -224,10 +224,7 @@ namespace Game.Tests
 			Tap("CharaCreate/ExitButton");
 			Assert.True(confirm.Enable);
 			Assert.Null(confirm.transform.Find("Button2"));
-			Input.SetKey(KeyCode.Escape, true);
-			Engine.RunFrame();
-			Input.SetKey(KeyCode.Escape, false);
-			Engine.RunFrame();
+			PressBack();
 			Assert.False(confirm.Enable);
 			Tap("CharaCreate/ExitButton");
 			Tap(confirm.transform.Find("Button"));

@@ -241,14 +241,6 @@ namespace Game.Tests
 			Tap("SupportMsg/ConnectButton", 0);
 		}
 
-		static void PressBack()
-		{
-			Input.SetKey(KeyCode.Escape, true);
-			Engine.RunFrame();
-			Input.SetKey(KeyCode.Escape, false);
-			Engine.RunFrames(2);
-		}
-
 		// Nothing running (the game saves as it ends), no save files, an empty server, an unmodified device.
 		static void Clean()
 		{

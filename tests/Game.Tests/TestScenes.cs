@@ -43,6 +43,15 @@ namespace Game.Tests
 			Engine.RunFrames(frames);
 		}
 
+		// The back key pressed and let go.
+		public static void PressBack()
+		{
+			Input.SetKey(KeyCode.Escape, true);
+			Engine.RunFrame();
+			Input.SetKey(KeyCode.Escape, false);
+			Engine.RunFrames(2);
+		}
+
 		// A tap on the one shown button or toggle whose path ends with `path`, as a player names it.
 		public static void Tap(string path, int frames = 1)
 		{
