@@ -688,6 +688,7 @@ internal class CharaCreateDataManager : MonoBehaviour
         NetworkManager.EnableConnectingUI(NetworkManager.ConnectingState.CharaCreate, true);
 
         Util.Log("Coroutine_LoadOtherDatasFromServer Start!!!");
+        instance_.other_datas_.Clear();
         // Fetches every slot ordered by updatedAt, ascending. Results are added to other_datas_ by
         // Coroutine_LoadFromServer.
         Parse.ParseQuery<Parse.ParseObject> query = CreateOrderByUpdatedAtQuery();
