@@ -138,6 +138,7 @@ namespace app {
 		public void ChangeHeadParts( int parts_index ) {
 			// Only the Human body carries a separate head; other body types ignore this call.
 			if( body_type_ != CharaCreatePartsParam.BodyType.Human ) return;
+			if( HeadParts != null ) Destroy( HeadParts.gameObject );
 			// The index is zero-padded to four digits, so 7 becomes "head_0007".
 			string file_base_name = "head_" + parts_index.ToString( "D4" );
 			string assetpath = "char/create/common/head/" + file_base_name;
@@ -172,6 +173,7 @@ namespace app {
 		public void ChangeParts( CharaCreatePartsParam.PartsParam parts_param, CharaCreatePartsTabs tab ) {
 			if( tab == CharaCreatePartsTabs.Body ) {
 				Util.LogError( "ボディは差し替えできません" );
+				return;
 			}
 			if( parts_param == null ) {
 				return;
