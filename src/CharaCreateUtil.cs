@@ -583,8 +583,8 @@ namespace app
             // 前回のレンダリングデータの記憶
             var last_rendar = UnityEngine.RenderTexture.active;
 
-            // The render texture is not released in this method, and the camera keeps it as its
-            // target until the preset is destroyed.
+            // The render texture is released at the end of this method, after it is removed as
+            // the camera's target.
             var render_texture = new UnityEngine.RenderTexture(capture_size, capture_size, 1);
             render_texture.wrapMode = UnityEngine.TextureWrapMode.Clamp;
             render_texture.filterMode = UnityEngine.FilterMode.Bilinear;
@@ -629,6 +629,11 @@ namespace app
 
             // レンダリング先を元に戻す
             UnityEngine.RenderTexture.active = last_rendar;
+
+            // レンダーテクスチャの解放
+            capture_preset.capture_camera_.targetTexture = null;
+            render_texture.Release();
+            UnityEngine.Object.Destroy(render_texture);
 
             // プリセットの削除
             UnityEngine.GameObject.Destroy(capture_preset_object);

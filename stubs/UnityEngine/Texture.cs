@@ -190,6 +190,13 @@ namespace UnityEngine
 			Resize(width, height);
 		}
 
+		/// <summary>
+		/// Frees the texture's GPU copy; this stand-in keeps none, so nothing is freed.
+		/// </summary>
+		public void Release()
+		{
+		}
+
 		internal void Fill(Color color)
 		{
 			for (int i = 0; i < pixels_.Length; i++)
