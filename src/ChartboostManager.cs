@@ -138,7 +138,7 @@ namespace app
         void Awake()
         {
             // Keeps the first instance; later ones still run Update but their handlers are not
-            // attached because OnEnable checks only that some instance exists.
+            // attached because OnEnable attaches them only for the registered instance.
             if ( instance_ != null )
             {
                 Util.LogError( "ChartboostManagerインスタンスは複数生成できません" );
@@ -151,7 +151,10 @@ namespace app
 
         void OnDestroy()
         {
-            instance_ = null;
+            if ( instance_ == this )
+            {
+                instance_ = null;
+            }
         }
 
 
@@ -189,7 +192,7 @@ namespace app
         {
             // Each handler added here must be removed in OnDisable with the same list, or a
             // destroyed object keeps receiving callbacks.
-            if ( instance_ == null )
+            if ( instance_ != this )
             {
                 return;
             }
@@ -319,6 +322,17 @@ namespace app
         void didFailToLoadRewardedVideo( ChartboostSDK.CBLocation location, ChartboostSDK.CBImpressionError error )
         {
             Util.Log( string.Format( "didFailToLoadRewardedVideo: {0} at location {1}", error, location ) );
+            if ( ActiveRewardVideo )
+            {
+                if ( StageSelectScene.instance_ != null )
+                {
+                    StageSelectScene.instance_.SetSelectable( true );
+                }
+                else if ( main.MainGameScene.instance != null )
+                {
+                    main.MainGameScene.EnableInputBlockPanel( false );
+                }
+            }
             ActiveRewardVideo = false;
         }
 
