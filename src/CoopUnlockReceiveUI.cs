@@ -151,7 +151,7 @@ public class CoopUnlockReceiveUI : UiBehaviour
 		foreach( RequestListNode node in request_nodes_ )
 		{
 			// チェックしているものだけ.
-			if( node.Toggle.isOn )
+			if( node.Toggle.isOn && node.RequestInfo != null )
 			{
 				// A StageUnlockInfo is needed to give the unlock back; any other request type
 				// gives null here.
