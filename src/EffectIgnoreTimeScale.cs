@@ -18,10 +18,10 @@ namespace app
 
 		void Update()
 		{
-			// Advances the system one second every frame while paused, so paused motion runs
-			// faster than real time.
+			// Advances the system by the real frame time every frame while paused, so paused motion
+			// runs at real time.
 			if(Time.timeScale == 0)
-				particle_.Simulate(1);
+				particle_.Simulate(Time.unscaledDeltaTime, true, false);
 		}
 	}
 }

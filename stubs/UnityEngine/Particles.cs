@@ -93,5 +93,19 @@ namespace UnityEngine
 			paused_ = true;
 			simulated_ = t;
 		}
+
+		/// <summary>
+		/// Runs the system `t` seconds further (from the start when `restart`) and pauses it there,
+		/// with the systems below it when `withChildren`.
+		/// </summary>
+		public void Simulate(float t, bool withChildren, bool restart)
+		{
+			foreach (var system in withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this })
+			{
+				system.playing_ = false;
+				system.paused_ = true;
+				system.simulated_ = restart ? t : system.simulated_ + t;
+			}
+		}
 	}
 }
