@@ -209,7 +209,7 @@ namespace app
 
 			// Reuses the first instance that has stopped playing; a new one is made only when all
 			// are busy.
-			ParticleInfo pInfo = info.active_particles.Find(s => s != null && s.IsPlayEnd());
+			ParticleInfo pInfo = info.active_particles.Find(s => s != null && s.base_obj != null && s.IsPlayEnd());
 
 			if (pInfo == null)
 			{
