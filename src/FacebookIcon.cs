@@ -69,12 +69,13 @@ public class FacebookIcon : MonoBehaviour {
 			if(CurrentUserInfo != null)
 			{
 				// イメージを差し替え
-				if(CachedImage) { CachedImage.sprite = CurrentUserInfo.Icon; }
+				bool icon_ready = CurrentUserInfo.Icon != null && loading_image_ == null;
+				if(CachedImage && icon_ready) { CachedImage.sprite = CurrentUserInfo.Icon; }
                 // テキストを差し替え
                 if (CachedText) { CachedText.text = CurrentUserInfo.Name; }
 
                 // is_set_text_ is not set here, so Update may still overwrite the name later.
-                is_set_icon_ = true;
+                is_set_icon_ = icon_ready;
 			}
 			// ユーザー情報がなければ
 			else
