@@ -693,12 +693,12 @@ namespace app
         return false;
       }
 
-      if (z < 0 || z > field_height_)
+      if (z <= 0 || z > field_height_)
       {
         return false;
       }
 
-      // Z = 20 maps to row 0. The bound check lets z = 0 through, which gives row 20, outside the
+      // Z = 20 maps to row 0. The bound check stops z = 0, which would give row 20, outside the
       // 180-entry map.
       int array_pos = (int)(field_height_ - z) * (int)field_width_ + (int)x;
       if (field_map_[array_pos] == MainEntity.Kind.None)
