@@ -85,11 +85,19 @@ public class GoogleAdsManager : MonoBehaviour
 		if(instance_.interstitials_[(int)location] == null){
 			return false;
 		}
-		// A loaded ad is kept unless force is set; force destroys it and loads the same object
-		// again.
+		// A loaded ad is kept unless force is set; force destroys it and loads a new object for
+		// the same slot.
 		if(instance_.interstitials_[(int)location].IsLoaded ()){
 			if(force){
 				instance_.interstitials_[(int)location].Destroy ();
+				InterstitialAd ad = new InterstitialAd (AD_LOCATION_IDS[(int)location]);
+				ad.AdClosed += instance_.CallbackAdClosed;
+				ad.AdClosing += instance_.CallbackAdClosing;
+				ad.AdFailedToLoad += instance_.CallbackAdFailedToLoad;
+				ad.AdLeftApplication += instance_.CallbackAdLeftApplication;
+				ad.AdLoaded += instance_.CallbackAdLoaded;
+				ad.AdOpened += instance_.CallbackAdOpened;
+				instance_.interstitials_[(int)location] = ad;
 			}else{
 				Util.Log("Admob Interstitial not empty.");
 				return true;
