@@ -43,14 +43,15 @@ namespace app {
     }
 
     /// <summary>
-    /// A non-empty Android label permanently replaces label_, on every platform, before the text is
-    /// applied.
+    /// A non-empty platform label (the iOS label on iOS, the Android label elsewhere) permanently
+    /// replaces label_ before the text is applied.
     /// </summary>
     private void ApplyPlatformText()
     {
-      if (!Extensions.IsNullOrEmpty(label_android_))
+      string platform_label = Application.platform == RuntimePlatform.IPhonePlayer ? label_ios_ : label_android_;
+      if (!Extensions.IsNullOrEmpty(platform_label))
       {
-        label_ = label_android_;
+        label_ = platform_label;
       }
       ApplyText();
     }
