@@ -31,7 +31,7 @@ namespace app
             public int	chain_timer                     = 100;
             [XmlElementAttribute(ElementName = "連鎖成立時のスコア倍率増分")]
             public float	chain_score_mag                 = 0.5f;
-            [XmlElementAttribute(ElementName = "連鎖成立時のスコア倍率増分")]
+            [XmlElementAttribute(ElementName = "連鎖成立時のスコア倍率上限")]
             public float	chain_score_mag_cap             = 5.0f;
             [XmlElementAttribute(ElementName = "アイテム「スコアプラス」でのスコア加算倍率")]
             public float	score_plus_add_ratio            = 0.25f;
@@ -44,7 +44,7 @@ namespace app
             /// </summary>
             [XmlElementAttribute(ElementName = "アイテム：フィーバープラスの延長時間")]
             public float	fever_plus_time_frame			= 300;
-            [XmlElementAttribute(ElementName = "フィーバーゲージ量")]
+            [XmlElementAttribute(ElementName = "ログインステージのゲージ量")]
             public float	login_stage_gage_max			= 1200;
 
             [XmlElementAttribute(ElementName = "豚の貯金箱出現ステージクリア数")]
