@@ -70,7 +70,7 @@ namespace app
                     return true;
                 }
             } 
-            return true;
+            return false;
         }
     }
 	//サーバと通信するメソッドを集めたクラス
@@ -335,14 +335,16 @@ namespace app
                                 VersionInfo.version					= version;
                                 VersionInfo.location				= location;
 
-                                VersionInfo.OpenDiamondCurrency		= open_currencys.Split(',');
+                                VersionInfo.OpenDiamondCurrency		= (open_currencys ?? string.Empty).Split(',');
                                 for(int i = 0;i < VersionInfo.OpenDiamondCurrency.Length;i++){
                                     VersionInfo.OpenDiamondCurrency[i] = VersionInfo.OpenDiamondCurrency[i].ToLower().Trim();
                                 }
-                                VersionInfo.CloseDiamondCurrency	= close_currencys.Split(',');
+                                VersionInfo.CloseDiamondCurrency	= (close_currencys ?? string.Empty).Split(',');
                                 for(int i = 0;i < VersionInfo.CloseDiamondCurrency.Length;i++){
                                     VersionInfo.CloseDiamondCurrency[i] = VersionInfo.CloseDiamondCurrency[i].ToLower().Trim();
                                 }
+
+                                VersionInfo.OpenDiamondShop			= OpenDiamondShop;
 
                                 GeneralAds.SetAdParam(ads);
 
@@ -350,6 +352,7 @@ namespace app
 
                                     Util.Log("ExtParam:"+ext_param);
 
+                                    try{
                                     var jbase = LitJsonMapper.ToObject<JsonData>(ext_param);
 
                                     var jdata = jbase.HasKey("Ads") ? jbase["Ads"] : null;
@@ -373,6 +376,9 @@ namespace app
                                         }
                                     }else{
                                         Util.LogError("Version [URLs] not found!");
+                                    }
+                                    }catch(Exception ex){
+                                        Util.LogError("ext_param_parse_error:"+ex);
                                     }
                                 }
                                 break;

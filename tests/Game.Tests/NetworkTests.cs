@@ -202,6 +202,25 @@ namespace Game.Tests
 			Assert.Equal(logs_in ? 1 : 0, Rows(PlayDataParam.GetParseClassName()).Count);
 		}
 
+		// A version record without the currency fields and with an ExtParam that is not JSON still ends the
+		// check, and the login goes on.
+		[Fact]
+		public void VersionRecordWithMissingFieldsStillLogsIn()
+		{
+			Start();
+			var version = Rows("Version").Single();
+			var record = new ParseObject("Version");
+			foreach(var key in new[] { "platform", "version", "Ads" })
+			{
+				record[key] = version[key];
+			}
+			record["ExtParam"] = "{";
+			version.DeleteAsync().Wait();
+			record.SaveAsync().Wait();
+			Login();
+			Assert.True(NetworkManager.LoggedIn);
+		}
+
 		// A closed Facebook dialog or no network: the login error is shown and the player stays logged out.
 		[Theory]
 		[InlineData(false)]
