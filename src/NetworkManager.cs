@@ -252,7 +252,6 @@ namespace app
                                 break;
                             }
                         }
-                        EnableConnectingUI (ConnectingState.ClearTokens, false);
                     });
                 }
                 catch (InvalidOperationException ioe)
@@ -264,6 +263,7 @@ namespace app
             // Raised by the continuation above, so the full Logout runs on a later frame.
             if (invalid_session_token_fb_logout_flag_)
             {
+                EnableConnectingUI (ConnectingState.ClearTokens, false);
                 Logout ();
                 invalid_session_token_fb_logout_flag_ = false;
             }
@@ -1119,8 +1119,13 @@ namespace app
                 invitable_user_info.IconUrl = (string)json ["data"][i]["picture"]["data"]["url"];
                 invitable_user_info.IconSilhouette = (bool)json ["data"][i]["picture"]["data"]["is_silhouette"];
 
-                // Keyed by display name, so a second friend with the same name makes Add throw.
-                InvitableFriends.Add (invitable_user_info.Name, invitable_user_info);
+                // Keyed by display name; a second friend with the same name gets the invite token appended.
+                string invitable_key = invitable_user_info.Name;
+                if (InvitableFriends.ContainsKey (invitable_key))
+                {
+                    invitable_key = invitable_user_info.Name + invitable_user_info.InviteToken;
+                }
+                InvitableFriends.Add (invitable_key, invitable_user_info);
             }
 
             // ページングがある場合
@@ -1825,7 +1830,7 @@ namespace app
 				{
 					Util.Log("loadTask.IsFaulted");
 				}
-                if (loadTask.IsCompleted)
+                if (loadTask.IsCompleted && !loadTask.IsCanceled && !loadTask.IsFaulted)
 				{
 					IEnumerable <ParseObject> objs = loadTask.Result;
 					foreach (var obj in objs)
