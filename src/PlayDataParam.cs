@@ -110,6 +110,14 @@ namespace app
             PartsOpenTimer = new long[PlayDataParam.PartsNewOpenMax()];
             PartsOpenTimerID = new uint[PlayDataParam.PartsNewOpenMax()];
             DairyPartsShopID = new uint[PlayDataParam.DairyPartsNewOpenMax()];
+            for( int i = 0; i < PartsOpenTimerID.Length; ++i )
+            {
+                PartsOpenTimerID[i] = PartsNewOpenInvalid();
+            }
+            for( int i = 0; i < DairyPartsShopID.Length; ++i )
+            {
+                DairyPartsShopID[i] = PartsNewOpenInvalid();
+            }
             ClearOpenParts();
             AreaCompletedPages = new List<ushort>();
             CharaCreateNum = 1;
@@ -130,8 +138,8 @@ namespace app
             PartsOpenTimerID = new uint[PlayDataParam.PartsNewOpenMax()];
             DairyPartsShopID = new uint[PlayDataParam.DairyPartsNewOpenMax()];
             ClearOpenParts();
-            // Timer and shop slots start as PartsNewOpenInvalid so they read as free; the default
-            // constructor leaves them 0, which is a valid packed id (region 0, color 0, part 0).
+            // Timer and shop slots start as PartsNewOpenInvalid so they read as free; 0 would be
+            // a valid packed id (region 0, color 0, part 0).
             for( int i = 0; i < PartsOpenTimerID.Length; ++i )
             {
                 PartsOpenTimerID[i] = PartsNewOpenInvalid();
