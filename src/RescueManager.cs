@@ -1055,9 +1055,9 @@ namespace app
 
 				//1週目なら既に1週分(8)以上はストックに追加されているので、その回数分以上の取得済みプリセットを作る
 				List<int> got = new List<int>();
-				// got is still empty here, so this count is always zero and no presets are drawn
-				// at random.
-				int try_got_presets_num = Math.Min(STANDBY_NUM - RescueCharaDataStandbyQueue.Count, got.Count);
+				// The surplus beyond the free room in the queue is drawn at random into got, so only
+				// as many presets as the queue can hold remain to be added.
+				int try_got_presets_num = Math.Max(0, not_got_presets.Count - (STANDBY_NUM - RescueCharaDataStandbyQueue.Count));
 				for (int i = 0; i < try_got_presets_num; ++i)
 				{
 					int got_idx = UnityEngine.Random.Range(0, not_got_presets.Count);
