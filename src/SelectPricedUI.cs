@@ -89,9 +89,8 @@ namespace app
       this.price_number_coin_.Value = price_coin.Value;
       this.price_number_diamond_.Value = price_diamond.Value;
 
-      // Affordability is checked against the price looked up from the serialized coin label, not
-      // against the price_coin argument.
-      if (SaveDataManager.instance_.GetCoin() - PriceManager.GetPriceInfo(Util.StringToUInt32(this.price_label_coin_)).value < 0)
+      // Affordability is checked against the price_coin argument.
+      if (SaveDataManager.instance_.GetCoin() - price_coin.Value < 0)
       {
           this.price_button_coin_.interactable = false;
       }
