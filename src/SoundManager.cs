@@ -256,8 +256,8 @@ namespace app
 					param.type_ = AudioType.Voice;
                 }
 				i++;
-				param.volume_ = float.Parse(temp[i++]);
-				param.pitch_ = float.Parse(temp[i++]);
+				param.volume_ = float.Parse(temp[i++], System.Globalization.CultureInfo.InvariantCulture);
+				param.pitch_ = float.Parse(temp[i++], System.Globalization.CultureInfo.InvariantCulture);
 				param.priority_ = int.Parse(temp[i++]);
 
 				string str = temp[i++];
@@ -583,6 +583,7 @@ namespace app
 			if (instance_.now_bgm_ == info && !overwrite) return true;
 
 			SoundManager.StopBGM();
+			info = LoadSound(tag);
 
 			if(isMuteBgm)
             {
@@ -637,7 +638,7 @@ namespace app
 			{
 				if (instance_.se_sources_[i] == null) continue;
 				if (instance_.se_sources_[i].audio_source_ == null) continue;
-				instance_.se_sources_[i].audio_source_.Stop();
+				StopSE(instance_.se_sources_[i]);
 			}
 		}
 
@@ -716,9 +717,9 @@ namespace app
 		public static void StopRequestBGM()
 		{
 			instance_.request_bgm_ = -1;
-			// Cancelling resets the volume to 1 instead of the clip's own volume, and it ignores
-			// mute flags.
-			instance_.bgm_source_.volume = 1;
+			// Cancelling resets the volume to 1 instead of the clip's own volume, or to 0 while
+			// muted.
+			instance_.bgm_source_.volume = isMuteBgm ? 0 : 1;
 			instance_.bgm_state_ = PlayBGMState.Default;
 			instance_.bgm_state_timer_.End();
 		}
