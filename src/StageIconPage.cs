@@ -70,7 +70,7 @@ namespace app
                 obj.transform.SetParent(IconCenterNode.transform , false);
 
                 var stage_icon=obj.GetComponent<StageIcon>();
-                stage_icon.Setup(stage_no , open_event);
+                stage_icon.Setup(stage_no , false , open_event);
 
                 stage_icon.transform.Translate(
                     (float)CalcIconDelta(prefab_rect_w , IconSpanSizeX , PAGE_ICON_PLACE_X[i])
