@@ -137,7 +137,7 @@ namespace app
 			if (ret.IsCanceled || ret.IsFaulted)
 			{
 				Util.Log("Send ConsumeReceipt Faild...");
-				Util.Log("result:" + ret.Result);
+				Util.Log("result:" + ret.Exception);
 			}
 			else
 			{
