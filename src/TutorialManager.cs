@@ -165,15 +165,14 @@ namespace app
      */
     void Update()
     {
-      //!<  実体が作られてなければ戻る
+      //!<  実体が作られてなければ飛ばす
       for (int index = 0; index < tutorials_.Length; ++index)
       {
         var item = tutorials_[index];
-        // Returns at the first entry with no screen, so entries after it are not processed this
-        // frame.
+        // Skips an entry with no screen, so entries after it are still processed this frame.
         if (item.game_obj == false)
         {
-          return;
+          continue;
         }
 
         // One shared wait timer applies to every inactive screen; once it reaches zero, each of
