@@ -117,7 +117,7 @@ namespace create
 					CharaCreateParts clothes = CharaCreateScene.BaseBody.FindParts(CharaCreatePartsTabs.Clothes);
 					if( clothes )
 					{
-						for( int i=0; i<color_icons_.Length; ++i )
+						for( int i=0; i<color_icons_.Length/2; ++i )
 						{
 							if( i >= clothes.Property.color_variation_.Length )
 							{
