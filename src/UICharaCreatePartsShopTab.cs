@@ -46,6 +46,7 @@ namespace app
 			private bool initialize_cancel_ = false;
 			private IEnumerator left_time_update_;
 			private IEnumerator capture_icons_;
+			private bool holding_capture_ = false;
 			#endregion
 			
 			#region PROPERTY
@@ -96,7 +97,7 @@ namespace app
 				}
 				UpdateCursorPosition();
 				// Coroutines stop when the object is disabled, so the saved enumerators are
-				// restarted here and resume where they stopped.
+				// started again here.
 				if(left_time_update_ != null)
 				{
 					StartCoroutine(left_time_update_);
@@ -111,6 +112,12 @@ namespace app
 			{
 				// The shared cursor is hidden so it does not stay visible on a hidden icon.
 				CharaCreateScene.UIMng.UIMain.CursorImage.gameObject.SetActive(false);
+				if(holding_capture_)
+				{
+					CharaCreateScene.UIMng.PartsShop.CAPTURING_ICON = false;
+					holding_capture_ = false;
+					capture_icons_ = CaptureIcons();
+				}
 				return;
 			}
 			#endregion
@@ -315,6 +322,7 @@ namespace app
 					yield return null;
 				}
 				CharaCreateScene.UIMng.PartsShop.CAPTURING_ICON = true;
+				holding_capture_ = true;
 				for(int i = 0; i < child_icons_.Length; ++i)
 				{
 					UnityEngine.UI.Image child = child_icons_[i].GetComponent<UnityEngine.UI.Image>();
@@ -336,6 +344,7 @@ namespace app
 					}
 				}
 				CharaCreateScene.UIMng.PartsShop.CAPTURING_ICON = false;
+				holding_capture_ = false;
 			}
 			#endregion
 			#region PRIVATE_METHOD
