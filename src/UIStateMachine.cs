@@ -336,7 +336,8 @@ namespace app
             }
 
             //同じリクエストなら拒否
-            if (req_param_.req_key != 0 && req_param_.type == type)
+            if (req_param_.req_key != 0 && req_param_.type == type
+                && (type == RequestType.Pop || type == RequestType.Pop2 || req_param_.req_key == key))
             {
                 return;
             }
