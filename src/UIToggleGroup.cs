@@ -112,9 +112,12 @@ namespace app
                 return;
             }
             active_button_ = button;
+            cursor_instance_.anchorMin = Vector2.zero;
+            cursor_instance_.anchorMax = Vector2.one;
             // Reparenting with worldPositionStays false keeps the stretched anchors, so the cursor
             // fits the new button.
             cursor_instance_.transform.SetParent(active_button_.transform, false);
+            cursor_instance_.gameObject.SetActive(true);
         }
     }
 }
