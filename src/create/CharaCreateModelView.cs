@@ -127,6 +127,10 @@ namespace app.create
 					is_pinched_ = false;
 				}
 			}
+			else
+			{
+				is_pinched_ = false;
+			}
 
 			if( is_pinched_ == false )
 			{
