@@ -334,6 +334,8 @@ namespace app.create
 				else if(BaseBody != null)
 				{
 					// その他のパーツは今の体に着脱する
+					if(Param.parts[(int)tab] == null)
+						Param.parts[(int)tab] = new CharaCreatePartsParam.PartsParam();
 					Param.parts[(int)tab].parts_index = (short)parts_index;
 					// Swapping a part always clears its mirrored state.
 					Param.parts[(int)tab].SetFlag(CharaCreatePartsParam.PartsParam.UniqueFlags.REVERSE_SCALE, false);
