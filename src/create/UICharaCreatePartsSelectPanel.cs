@@ -271,7 +271,7 @@ namespace app.create
 				{
 					CharaCreateScene.AddChildNewIcon(child_icons_[j].image.transform);
 				}
-				if (CharaCreateScene.Param.parts[(int)tab_].parts_index == child_icons_[j].parts_index)
+				if (CharaCreateScene.Param.parts[(int)tab_] != null && CharaCreateScene.Param.parts[(int)tab_].parts_index == child_icons_[j].parts_index)
 				{
 					// For split Head part 0, the cursor goes only on the icon whose sub category
 					// matches the current head_type.
