@@ -36,8 +36,8 @@ namespace app
 			if(!MainGameScene.instance)
 				return;
 
-			// No shake during the main game scene itself.
-			if (GameManager.NowScene == SceneTags.MainGame)
+			// No shake outside the main game scene.
+			if (GameManager.NowScene != SceneTags.MainGame)
 				return;
 
 			MainGameScene.MainCamera.Shake(power);
