@@ -378,7 +378,10 @@ namespace app.main
                 case ActionCycle.Mountain:
                     enemy_.entity_.SetState(MainEntity.State.Stand1,false);
                     enemy_.entity_.SetState(MainEntity.State.Unique1,true);
-                    act_move_line_.enabled = false;
+                    if(act_move_line_)
+                    {
+                        act_move_line_.enabled = false;
+                    }
                     break;
                     
                 case ActionCycle.Clockwise:
