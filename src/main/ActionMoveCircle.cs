@@ -80,7 +80,7 @@ public class ActionMoveCircle : Action
 
 	public void	Update()
 	{
-        if (ent_ref_.ParentWave && !ent_ref_.ParentWave.is_end_awake_ && !ent_ref_.EntityIns)
+        if ((ent_ref_.ParentWave && !ent_ref_.ParentWave.is_end_awake_) || !ent_ref_.EntityIns)
 		{
 			return;
 		}
