@@ -95,12 +95,12 @@ public class ActionMoveLine : Action
 		case InitPositionType.Center:
 			break;
 		case InitPositionType.DistMin:
-			// The extra 0.01 places the start just past the limit side, so the first turn test
-			// fires right after the first step.
+			// The 0.01 keeps the start just inside the limit, so the first step is not taken for
+			// a turn.
 			moved_dist_	= - move_dist_ + 0.01f;
 			break;
 		case InitPositionType.DistMax:
-			moved_dist_	= move_dist_ + 0.01f;
+			moved_dist_	= move_dist_ - 0.01f;
 			// Starting from DistMax flips the speed so the first move heads back toward the
 			// centre.
 			move_spd_	*= -1.0f;
