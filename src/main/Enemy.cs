@@ -90,6 +90,8 @@ public class Enemy : MonoBehaviour
         /// </summary>
         public void Revival(MainEntity entity) 
         {
+            hp_ = max_hp_;
+            damage_death_ = false;
             Start();
         }
 
