@@ -101,7 +101,13 @@ namespace app.main
                 // アイテム放出
                 spawn_item_.transform.SetParent(MainGameScene.FieldMng.stage_block_root_);
                 spawn_item_.EntityIns.SetState(MainEntity.State.Hostage, false);
+                Collider item_col = spawn_item_.EntityIns.GetComponent<Collider>();
+                if (item_col)
+                {
+                    item_col.enabled = true;
+                }
                 spawn_item_.GimmickIns_.OnCollisionEnter(col);
+                spawn_item_ = null;
             }
 
             // 捕虜があるなら解放
