@@ -44,10 +44,10 @@ namespace app.main
         {
             if (!LayerCheck.IsPlayerPuck(col.gameObject.layer)) return;
 
-            // The trigger area is deactivated on the puck's hit, so the blast applies only to
-            // objects already in contact.
+            // The trigger area is activated on the puck's hit, so the blast applies to
+            // objects inside it.
             SoundManager.PlaySE(SEDef.Tag.SE_BOMB);
-            this.bomb_collision_.gameObject.SetActive(false);
+            this.bomb_collision_.gameObject.SetActive(true);
             this.gimmick_.entity_.SetState(MainEntity.State.Death);
         }
 

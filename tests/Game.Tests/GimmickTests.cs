@@ -109,8 +109,8 @@ namespace Game.Tests
 			Assert.True(puck.rigid_body_.velocity.x < velocity.x);
 		}
 
-		// A bomb's blast kills the enemies in it; a surprise bomb sends every enemy running, and
-		// enemies that ran from it don't lower the wave's rank.
+		// The puck's hit sets a bomb off: its blast kills the enemies in it; a surprise bomb sends every
+		// enemy running, and enemies that ran from it don't lower the wave's rank.
 		[Fact]
 		public void J23_BombKillsAndSurpriseBombScaresEnemies()
 		{
@@ -122,6 +122,8 @@ namespace Game.Tests
 			var enemies = MainGameScene.CharaMng.ActiveEnemyList.ToArray();
 
 			var blast = Spawned(4).GetComponentInChildren<CollisionEventHandler>().gameObject;
+			MainStage.Hit(Spawned(4).gameObject);
+			Assert.True(blast.activeSelf);
 			blast.SendMessage("OnTriggerEnter", enemies[0].GetComponent<Collider>());
 			Assert.True(enemies[0].entity_.IsState(MainEntity.State.Death));
 
