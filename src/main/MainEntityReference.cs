@@ -56,9 +56,9 @@ namespace app.main
 		private void OnEnable()
 		{
 			if( !initialized_ ) return;
-			if( entity_ins_ == null ) return;
+			if( entity_ins_ != null )
+				Destroy( entity_ins_.gameObject );
 			
-			Destroy( entity_ins_.gameObject );
 			Start();
 		}
 		
