@@ -187,7 +187,7 @@ private void UpdateActiveSpeedLimit()
             }
         }
         // エフェクトのライフが終わっていたら再設定
-        if (critical_efc_.IsPlayEnd())
+        if (critical_efc_ != null && critical_efc_.IsPlayEnd())
         {
             critical_efc_.PlayParticles();
             if (critical_collider_)
@@ -235,12 +235,12 @@ public void AddSpeedLimit(float add_spd)
         accele_params_[i].now_max_speed_ += add_spd;
         accele_params_[i].now_min_speed_ += add_spd;
 
-        // The current max never exceeds the ceiling, and the min is moved down by the amount the
-        // max sits above its base.
+        // The current max never exceeds the ceiling, and the min is moved up from its base by the
+        // amount the max sits above its base.
         if (accele_params_[i].now_max_speed_ > ACCELE_SPEED_MAX)
         {
             accele_params_[i].now_max_speed_ = ACCELE_SPEED_MAX;
-            float add_max = accele_params_[i].max_speed_ - accele_params_[i].now_max_speed_;
+            float add_max = accele_params_[i].now_max_speed_ - accele_params_[i].max_speed_;
             accele_params_[i].now_min_speed_ = accele_params_[i].min_speed_ + add_max;
         }
 
@@ -322,9 +322,10 @@ private void FixedUpdate()
                 param.is_active_ = false;
                 if (i == 1) ClearEffect();
                 // フラグの折られた箇所が現在の有効な速度制限の時
-                if (i == active_target_)
+                if (i == active_target_ || i == 1 || i == 6)
                 {
-                    // Only a change to the current target needs a re-selection.
+                    // A change to the current target needs a re-selection, and Critical or
+                    // GiantGrowth also needs the mass restored.
                     is_update = true;
                 }
             }
