@@ -38,7 +38,7 @@ namespace app.main
                 add_count_event_(this);
             }
             // 完了のカウント数になったら、完了イベントを呼ぶ
-            if (complete_count_ >= complete_target_) {
+            if (!is_complete_ && complete_count_ >= complete_target_) {
                 is_complete_ = true;
                 if (complete_event_ != null) {
                     complete_event_(this);
