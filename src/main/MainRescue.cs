@@ -282,7 +282,7 @@ namespace app.main {
  /// </summary>
  void CmdReplaceChara(string[] commands)
  { 
-  if(commands.Length < 2)
+  if(commands.Length < 3)
   {
    Util.LogError("Argument error...");
    return;
@@ -290,9 +290,10 @@ namespace app.main {
 
   var command = commands[0];
   var target_name = commands[1];
+  var replace_name = commands[2];
 
-  Transform target = GetChild(command);
-  Transform replace = GetChild(target_name);
+  Transform target = GetChild(target_name);
+  Transform replace = GetChild(replace_name);
   
   Transform model = target.GetChild(0);
   Transform replace_model = replace.GetChild(0); 
@@ -454,9 +455,9 @@ namespace app.main {
   
   if(vecs.Length > 2)
   {
-   float.TryParse(vecs[0],out vec.x);
-   float.TryParse(vecs[1],out vec.y);
-   float.TryParse(vecs[2],out vec.z);
+   float.TryParse(vecs[0],System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out vec.x);
+   float.TryParse(vecs[1],System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out vec.y);
+   float.TryParse(vecs[2],System.Globalization.NumberStyles.Float,System.Globalization.CultureInfo.InvariantCulture,out vec.z);
   }
   else
   {
