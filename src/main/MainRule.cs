@@ -541,9 +541,7 @@ namespace app.main
             //　最終ウェーブだとループ限定分からも抜いてしまう
             if (target_wave_ >= last_wave_)
             {
-                // The loop index is meant for ranking a loop wave, but CalcRank still reads
-                // child_waves_ with it, so a loop wave is ranked by the child wave at the same
-                // position.
+                // The loop index is used by CalcRank to rank the loop wave itself.
                 play_wave = (target_wave_ - last_wave_) % MainGameScene.StageParam.loop_waves_.Length;
             }
 
@@ -681,7 +679,8 @@ namespace app.main
 
 	    void CalcRank(EndWaveParam param, int play_wave)
         {
-            int excellent_flic = MainGameScene.StageParam.child_waves_[play_wave].ExcellentFlicCount;
+            MainWave rank_wave = (target_wave_ >= last_wave_) ? MainGameScene.StageParam.loop_waves_[play_wave] : MainGameScene.StageParam.child_waves_[play_wave];
+            int excellent_flic = rank_wave.ExcellentFlicCount;
 
             Vector3 pos = Vector3.zero;
             pos.Set(-5.5f, 0.0f, 32.0f);
@@ -714,7 +713,7 @@ namespace app.main
             }
 
 
-		    if ( MainGameScene.StageParam.child_waves_[play_wave].is_escaped_enemy_ && param.end_rank_ != EndWaveParam.EndRank.None)
+		    if ( rank_wave.is_escaped_enemy_ && param.end_rank_ != EndWaveParam.EndRank.None)
 		    {
 				// どれか一匹でも逃がした場合にランクを一つ下げる
                 param.end_rank_ = (EndWaveParam.EndRank)((int)param.end_rank_ + 1);
