@@ -229,6 +229,7 @@ namespace app.main {
 			}
 
 			EffectManager.ParticleInfo ptc = null;
+			bool is_hit_wait = !hit_timer_.is_zero;
 
 			for(int i = 0; i < MainGameScene.CharaMng.PlayerList.Count; ++i) {
 				PlayerPuck player = MainGameScene.CharaMng.PlayerList[i];
@@ -237,7 +238,7 @@ namespace app.main {
 					continue;
 				}
 
-				if(!hit_timer_.is_zero && !player.is_hit_entity_) {
+				if(is_hit_wait && !player.is_hit_entity_) {
 					continue;
 				}
                 
