@@ -13,9 +13,8 @@ namespace app.main
         /// </summary>
         public void Initialize()
         {
-            // A new array holds only null elements, so every inspector-set panel is lost here and
-            // Clear is called on null.
-            panels_ = new UIBingoPanel[MainGameScene.Rule.mission_count_max_];
+            // The inspector-set panels are kept and trimmed to the mission count.
+            System.Array.Resize(ref panels_, Mathf.Min(panels_.Length, MainGameScene.Rule.mission_count_max_));
             for (int i = 0; i < panels_.Length; i++)
             {
                 panels_[i].Clear();
