@@ -84,7 +84,7 @@ namespace app{
             string local_version_cache_path = GetLocalVersionCachePath();
             if (File.Exists(local_version_cache_path)) {
                 string tmp = Cryptography.Load(local_version_cache_path, Util.GetStrRand());
-                local_version = LitJsonMapper.ToObject<AssetBundleVersion>(tmp);
+                local_version = LitJson.JsonMapper.ToObject<AssetBundleVersion>(tmp);
             } else
                 no_download_permit = false;
 
@@ -131,7 +131,7 @@ namespace app{
             bw.Close();
 
             string tmp_data = Cryptography.Load(tmp_filepath, Util.GetStrRand());
-            AssetBundleVersion new_version = LitJsonMapper.ToObject<AssetBundleVersion>(tmp_data);
+            AssetBundleVersion new_version = LitJson.JsonMapper.ToObject<AssetBundleVersion>(tmp_data);
 
             // Only a first install, with no local version cache, shows the Wi-Fi prompt. The
             // download stays paused until CloseWifiWindow hides the window.
@@ -303,7 +303,7 @@ namespace app{
             }
             Util.Log("load cache:" + local_version_cache_path);
             string tmp = Cryptography.Load(local_version_cache_path, Util.GetStrRand());
-            var local_version = LitJsonMapper.ToObject<AssetBundleVersion>(tmp);
+            var local_version = LitJson.JsonMapper.ToObject<AssetBundleVersion>(tmp);
             // All pack loads start at once. Waiting on them in order still ends only after every
             // one has finished.
             var cor = new Coroutine[local_version.params_.Length];

@@ -171,12 +171,12 @@ internal class CharaCreateDataManager : MonoBehaviour
 
         if (json != string.Empty)
         {
-            JsonData jd = LitJsonMapper.ToObject<JsonData>(json);
+            JsonData jd = LitJson.JsonMapper.ToObject<JsonData>(json);
             if (jd.HasKey("PresetDatas"))
             {
                 // Round-tripping through a JSON string converts the JsonData subtree into typed
                 // params.
-                preset_datas_ = LitJsonMapper.ToObject<List<CharaCreateDataParam>>(LitJsonMapper.ToJson(jd["PresetDatas"]));
+                preset_datas_ = LitJson.JsonMapper.ToObject<List<CharaCreateDataParam>>(LitJson.JsonMapper.ToJson(jd["PresetDatas"]));
             }
         }
     }
@@ -223,12 +223,12 @@ internal class CharaCreateDataManager : MonoBehaviour
         // マイ作りデータ
         if (instance_.my_datas_.Count > 0)
         {
-            jd["MyDatas"] = LitJsonMapper.ToObject<JsonData>(LitJsonMapper.ToJson(instance_.my_datas_));
+            jd["MyDatas"] = LitJson.JsonMapper.ToObject<JsonData>(LitJson.JsonMapper.ToJson(instance_.my_datas_));
         }
 
         // Jsonデータの保存
         string path = SaveDataManager.BASE_PATH + "/" + Util.StringToUInt32("CharaCreateDatas") + ".bin";
-        string json = LitJsonMapper.ToJson(jd);
+        string json = LitJson.JsonMapper.ToJson(jd);
         Util.Log("CharaCreateDatas Save=" + json);
         Cryptography.Save(path, Util.GetStrRand(), json);
 
@@ -251,11 +251,11 @@ internal class CharaCreateDataManager : MonoBehaviour
         if (str != string.Empty)
         {
             Util.Log("CharaCreateDatas Load=" + str);
-            JsonData jd = LitJsonMapper.ToObject<JsonData>(str);
+            JsonData jd = LitJson.JsonMapper.ToObject<JsonData>(str);
             // マイ作りデータ
             if (jd.HasKey("MyDatas"))
             {
-                instance_.my_datas_ = LitJsonMapper.ToObject<List<CharaCreateDataParam>>(LitJsonMapper.ToJson(jd["MyDatas"]));
+                instance_.my_datas_ = LitJson.JsonMapper.ToObject<List<CharaCreateDataParam>>(LitJson.JsonMapper.ToJson(jd["MyDatas"]));
                 for (int i=0; i<instance_.my_datas_.Count; ++i)
                 {
                     // Null entries in the saved array are kept in place but are not expanded.

@@ -168,7 +168,7 @@ public class CoopUnlockReceiveUI : UiBehaviour
 
 							if( result.Error == null ) {
 
-								JsonData json = LitJsonMapper.ToObject< JsonData >( result.RawResult );
+								JsonData json = LitJson.JsonMapper.ToObject< JsonData >( result.RawResult );
 
 								// キャンセルされたら.
 								if( json.HasKey( "cancelled" ) ) {

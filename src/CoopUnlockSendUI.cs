@@ -176,7 +176,7 @@ public class CoopUnlockSendUI : UiBehaviour
 
 						if( result.Error == null ) {
 
-							JsonData json = LitJsonMapper.ToObject< JsonData >( result.RawResult );
+							JsonData json = LitJson.JsonMapper.ToObject< JsonData >( result.RawResult );
 
 							// キャンセルされたら.
 							if( json.HasKey( "cancelled" ) ) {

@@ -225,7 +225,7 @@ namespace app
 					Util.Log(result.RawResult);
 
 					if (result.Error == null) {
-						JsonData data = LitJsonMapper.ToObject<JsonData>(result.RawResult);
+						JsonData data = LitJson.JsonMapper.ToObject<JsonData>(result.RawResult);
 
 						if (data.HasKey("cancelled")) {
 							// リクエストキャンセル.

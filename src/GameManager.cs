@@ -414,7 +414,7 @@ namespace app
 			// If the asset is missing, stage_params_ stays null and the stage parameter getters
 			// will fail on Count.
 			if (stage_param_asset == null) {return;}
-			instance_.stage_params_ = LitJsonMapper.ToObject<JsonData>(stage_param_asset.text);
+			instance_.stage_params_ = LitJson.JsonMapper.ToObject<JsonData>(stage_param_asset.text);
 		}
 		#region -- シーン外で待機し、連続処理に使う
 

@@ -106,7 +106,7 @@ namespace app
             json["label"] = (long)label;
             json["currency_code"] = "jpy";
 
-            return LitJsonMapper.ToObject<CurrencyPack>(LitJsonMapper.ToJson(json));
+            return LitJson.JsonMapper.ToObject<CurrencyPack>(LitJson.JsonMapper.ToJson(json));
         }
 
         /// <summary>

@@ -259,15 +259,15 @@ namespace app
             // float.Parse uses the current culture, so the market price string must parse in it.
             var price = float.Parse(mi.price);
             var currency = mi.priceCurrencyCode;
-            var details = LitJsonMapper.ToObject<Dictionary<string, object>>(LitJsonMapper.ToJson(dic));
+            var details = LitJson.JsonMapper.ToObject<Dictionary<string, object>>(LitJson.JsonMapper.ToJson(dic));
             FacebookManager.FBLogPurchase(
                 price,
                 currency,
                 details);
 
-            dic["SaveData"] = LitJsonMapper.ToJson(SaveDataManager.PlayData);
+            dic["SaveData"] = LitJson.JsonMapper.ToJson(SaveDataManager.PlayData);
             dic["Step"] = VERIFY_STEP_VERIFY_RECEIPT;
-            instance_.receipts_.Add(LitJsonMapper.ToJson(dic));
+            instance_.receipts_.Add(LitJson.JsonMapper.ToJson(dic));
             // Persisted right away so a crash before verification still leaves the receipt to
             // resume.
             BackupReceipt_Save(instance_.receipts_);
@@ -346,7 +346,7 @@ namespace app
             // Load and save must build the same path and key, or saved receipts cannot be read
             // back.
             string path = SaveDataManager.BASE_PATH + "/" + Util.StringToUInt32("BackupReceipt") + ".bin";
-            var str = LitJsonMapper.ToJson(receipts);
+            var str = LitJson.JsonMapper.ToJson(receipts);
             Util.Log("Receipt Save=" + str);
             Util.Log("ReceiptCount=" + receipts.Count);
             Cryptography.Save(path, Util.GetStrRand(), str);
@@ -360,7 +360,7 @@ namespace app
             // An empty load string means no backup or an unreadable one, and gives an empty queue.
             if (str != string.Empty)
             {
-                var ret = LitJsonMapper.ToObject<List<string>>(str);
+                var ret = LitJson.JsonMapper.ToObject<List<string>>(str);
                 Util.Log("ReceiptCount=" + ret.Count);
                 return ret;
             }
@@ -431,7 +431,7 @@ namespace app
 
                     if (receipts_.Count > 0)
                     {
-                        receipt_obj_ = LitJsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
+                        receipt_obj_ = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
                         if (receipt_obj_["Step"] == VERIFY_STEP_VERIFY_RECEIPT)
                         {
                             SendVerifyReceipt();
@@ -494,11 +494,11 @@ namespace app
             {
                 Util.Log("result:" + ret.Result);
 
-                JsonData json_data = LitJsonMapper.ToObject<JsonData>(ret.Result as string);
+                JsonData json_data = LitJson.JsonMapper.ToObject<JsonData>(ret.Result as string);
 
                 // The server shows success by returning a code derived from the order id; any
                 // other value is an error code.
-                var data = LitJsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
+                var data = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
                 var org_order_id = data["orderId"];
                 var code = Util.StringToCode(org_order_id);
                 Util.Log("CallbackVerifyReceipt:code=" + code + " response=" + (int)json_data["code"]);
@@ -515,9 +515,9 @@ namespace app
                     else if ((int)json_data["code"] == ERROR_ANDROID_GETPURCHASEINFO_PURCHASE_TOKEN_NOT_FOUND_FAILD)
                     {
                         Util.Log("Send VerifyReceipt ERROR_ANDROID_GETPURCHASEINFO_PURCHASE_TOKEN_NOT_FOUND_FAILD!!!");
-                        data = LitJsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
+                        data = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
                         data["Step"] = VERIFY_STEP_CONSUMED_DIAMOND;
-                        receipts_[0] = LitJsonMapper.ToJson(data);
+                        receipts_[0] = LitJson.JsonMapper.ToJson(data);
                         BackupReceipt_Save(receipts_);
                         receipt_obj_ = null;
                     }
@@ -539,9 +539,9 @@ namespace app
                         // guards against a concurrent change.
                         if (old[0] == receipts_[0])
                         {
-                            var new_data = LitJsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
+                            var new_data = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
                             new_data["Step"] = VERIFY_STEP_ADD_DIAMND;
-                            receipts_[0] = LitJsonMapper.ToJson(new_data);
+                            receipts_[0] = LitJson.JsonMapper.ToJson(new_data);
                             save_label_ = GameStoreAssets.CurrencypackPriceLabels[new_data["ItemId"]];
                             Util.Log("Send VerifyReceipt Complete!!!");
                             BackupReceipt_Save(receipts_);
@@ -568,14 +568,14 @@ namespace app
             {
                 if (old[0] == receipts_[0])
                 {
-                    var data = LitJsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
+                    var data = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
                     save_label_ = GameStoreAssets.CurrencypackPriceLabels[data["ItemId"]];
                     // A label of zero means an unknown pack; the step is left as is and retried on
                     // the next frame.
                     if (save_label_ != 0)
                     {
                         var org_order_id = data["orderId"];
-                        var org_json_data = LitJsonMapper.ToJson(data);
+                        var org_json_data = LitJson.JsonMapper.ToJson(data);
 
                         // The order id check stops a second credit if the app died after crediting
                         // but before the step was saved.
@@ -629,7 +629,7 @@ namespace app
                         {
                             save_label_ = 0;
                             data["Step"] = VERIFY_STEP_SAVED_DIAMOND;
-                            receipts_[0] = LitJsonMapper.ToJson(data);
+                            receipts_[0] = LitJson.JsonMapper.ToJson(data);
                         }
                         BackupReceipt_Save(receipts_);
 
@@ -689,9 +689,9 @@ namespace app
             {
                 Util.Log("result:" + ret.Result);
 
-                JsonData json_data = LitJsonMapper.ToObject<JsonData>(ret.Result as string);
+                JsonData json_data = LitJson.JsonMapper.ToObject<JsonData>(ret.Result as string);
 
-                var data = LitJsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
+                var data = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
                 var org_order_id = data["orderId"];
                 var code = Util.StringToCode(org_order_id);
                 Util.Log("CallbackVerifyReceipt:code=" + code + " response=" + (int)json_data["code"]);
@@ -711,9 +711,9 @@ namespace app
                     {
                         if (old[0] == receipts_[0])
                         {
-                            var new_data = LitJsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
+                            var new_data = LitJson.JsonMapper.ToObject<Dictionary<string, string>>(receipts_[0]);
                             new_data["Step"] = VERIFY_STEP_CONSUMED_DIAMOND;
-                            receipts_[0] = LitJsonMapper.ToJson(new_data);
+                            receipts_[0] = LitJson.JsonMapper.ToJson(new_data);
                             BackupReceipt_Save(receipts_);
                         }
                         else

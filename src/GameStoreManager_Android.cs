@@ -72,7 +72,7 @@ namespace app
             if(receipts.Count > 0){
                 foreach( var receipt in receipts){
                     Util.Log("ConsumeOwnItem:receipt="+receipt);
-                    var data = LitJsonMapper.ToObject<Dictionary<string,string>>(receipt);
+                    var data = LitJson.JsonMapper.ToObject<Dictionary<string,string>>(receipt);
 
                     if(data["orderId"] == purchase.orderId){
                             return;     // its receipt waits in the queue already

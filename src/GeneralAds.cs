@@ -49,7 +49,7 @@ public class GeneralAds
 			return;
 		}
 		params_.Clear();
-		var list = LitJsonMapper.ToObject<LitJson.JsonData>(ads_json);
+		var list = LitJson.JsonMapper.ToObject<LitJson.JsonData>(ads_json);
 		foreach(var name in IMPORT_AD_NAMES){
 			var param = new AdParam();
 			// On a parse failure the error is only logged; TryParse leaves priority at 0 and the

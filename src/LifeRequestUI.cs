@@ -207,7 +207,7 @@ namespace app
 					Util.Log("AppRequest_AskHeart:" + result.RawResult);
 
 					if (result.Error == null) {
-						JsonData data = LitJsonMapper.ToObject<JsonData>(result.RawResult);
+						JsonData data = LitJson.JsonMapper.ToObject<JsonData>(result.RawResult);
 
 						if (data.HasKey("cancelled")) {
 							// リクエストキャンセル.

@@ -190,7 +190,7 @@ namespace app {
 				NetworkManager.AppRequest_Delete( NetworkManager.GiveHearts[0].Id, ( result ) => {
 					Util.Log( "Coroutine_ReceiveHeartAll/AppRequest_Delete:" + result.RawResult );
 					if ( result.Error == null ) {
-						var json = LitJsonMapper.ToObject<LitJson.JsonData>( result.RawResult );
+						var json = LitJson.JsonMapper.ToObject<LitJson.JsonData>( result.RawResult );
 						if ( json.HasKey( "success" ) ) {
 							int num = NetworkManager.GiveHearts[0].Num;
 							SaveDataManager.PlayData.AddLife( num );

@@ -353,7 +353,7 @@ namespace app
                                     Util.Log("ExtParam:"+ext_param);
 
                                     try{
-                                    var jbase = LitJsonMapper.ToObject<JsonData>(ext_param);
+                                    var jbase = LitJson.JsonMapper.ToObject<JsonData>(ext_param);
 
                                     var jdata = jbase.HasKey("Ads") ? jbase["Ads"] : null;
                                     if(jdata != null){

@@ -277,19 +277,19 @@ namespace app
             JsonData json = new JsonData();
             if (LastLifeRequestedTime.Count > 0)
             {
-                json["LastLifeRequestedTime"] = LitJsonMapper.ToObject<JsonData> (LitJsonMapper.ToJson (LastLifeRequestedTime));
+                json["LastLifeRequestedTime"] = LitJson.JsonMapper.ToObject<JsonData> (LitJson.JsonMapper.ToJson (LastLifeRequestedTime));
             }
             if (LastUnlockRequestedTime.Count > 0)
             {
-                json["LastUnlockRequestedTime"] = LitJsonMapper.ToObject<JsonData> (LitJsonMapper.ToJson (LastUnlockRequestedTime));
+                json["LastUnlockRequestedTime"] = LitJson.JsonMapper.ToObject<JsonData> (LitJson.JsonMapper.ToJson (LastUnlockRequestedTime));
             }
             if (LastInviteRequestedTime.Count > 0)
             {
-                json["LastInviteRequestedTime"] = LitJsonMapper.ToObject<JsonData> (LitJsonMapper.ToJson (LastInviteRequestedTime));
+                json["LastInviteRequestedTime"] = LitJson.JsonMapper.ToObject<JsonData> (LitJson.JsonMapper.ToJson (LastInviteRequestedTime));
             }
 
             string path = SaveDataManager.BASE_PATH + "/" + Util.StringToUInt32 ("NetwrokRequestedTime") + ".bin";
-            string save_json = LitJsonMapper.ToJson (json);
+            string save_json = LitJson.JsonMapper.ToJson (json);
             Util.Log ("Save=" + save_json);
             Cryptography.Save (path, Util.GetStrRand (), save_json);
         }
@@ -302,7 +302,7 @@ namespace app
             if (json != string.Empty)
             {
                 Util.Log ("Load=" + json);
-                JsonData data = LitJsonMapper.ToObject <JsonData> (json);
+                JsonData data = LitJson.JsonMapper.ToObject <JsonData> (json);
                 if (data.HasKey ("LastLifeRequestedTime"))
                 {
                     foreach (string key in data["LastLifeRequestedTime"].Keys)

@@ -328,14 +328,14 @@ namespace app
 
 
 			JsonData json = new JsonData();
-			json["RescueInfo"] = LitJsonMapper.ToJson(RescueInfo);
-			json["RescueCharaDataStandbyQueue"] = LitJsonMapper.ToJson(RescueCharaDataStandbyQueue);
-			json["RescueCharaDataStandbyHistory"] = LitJsonMapper.ToJson(RescueCharaDataStandbyHistory);
-			json["RescueCharaDataStandbyPresetHistory"] = LitJsonMapper.ToJson(RescueCharaDataStandbyPresetHistory);
+			json["RescueInfo"] = LitJson.JsonMapper.ToJson(RescueInfo);
+			json["RescueCharaDataStandbyQueue"] = LitJson.JsonMapper.ToJson(RescueCharaDataStandbyQueue);
+			json["RescueCharaDataStandbyHistory"] = LitJson.JsonMapper.ToJson(RescueCharaDataStandbyHistory);
+			json["RescueCharaDataStandbyPresetHistory"] = LitJson.JsonMapper.ToJson(RescueCharaDataStandbyPresetHistory);
 			// The file name is derived from a fixed key through Util.StringToUInt32, and Load
 			// builds the same path; the two must stay identical or saved data is not found.
 			string path = SaveDataManager.BASE_PATH + "/" + Util.StringToUInt32("RescueDatas") + ".bin";
-			string json_str = LitJsonMapper.ToJson(json);
+			string json_str = LitJson.JsonMapper.ToJson(json);
 			Util.Log("RescueDatas Save=" + json_str);
 			// The same Util.GetStrRand() value is passed to Cryptography.Load, so changing it on
 			// one side alone leaves earlier saves unreadable.
@@ -369,23 +369,23 @@ namespace app
 			if (json_str != string.Empty)
 			{
 				Util.Log("RescueDatas Load=" + json_str);
-				JsonData json = LitJsonMapper.ToObject<JsonData>(json_str);
+				JsonData json = LitJson.JsonMapper.ToObject<JsonData>(json_str);
 				if(json.HasKey("RescueInfo") == true)
 				{
-					RescueInfo = LitJsonMapper.ToObject<RescueInfoParam>(json["RescueInfo"].ToString());
+					RescueInfo = LitJson.JsonMapper.ToObject<RescueInfoParam>(json["RescueInfo"].ToString());
 					ApplyTimeString();
 				}
 				if (json.HasKey("RescueCharaDataStandbyQueue") == true)
 				{
-					RescueCharaDataStandbyQueue = LitJsonMapper.ToObject<List<CharaCreateDataParam>>(json["RescueCharaDataStandbyQueue"].ToString());
+					RescueCharaDataStandbyQueue = LitJson.JsonMapper.ToObject<List<CharaCreateDataParam>>(json["RescueCharaDataStandbyQueue"].ToString());
 				}
 				if (json.HasKey("RescueCharaDataStandbyHistory") == true)
 				{
-					RescueCharaDataStandbyHistory = LitJsonMapper.ToObject<List<string>>(json["RescueCharaDataStandbyHistory"].ToString());
+					RescueCharaDataStandbyHistory = LitJson.JsonMapper.ToObject<List<string>>(json["RescueCharaDataStandbyHistory"].ToString());
 				}
 				if (json.HasKey("RescueCharaDataStandbyPresetHistory") == true)
 				{
-					RescueCharaDataStandbyPresetHistory = LitJsonMapper.ToObject<List<int>>(json["RescueCharaDataStandbyPresetHistory"].ToString());
+					RescueCharaDataStandbyPresetHistory = LitJson.JsonMapper.ToObject<List<int>>(json["RescueCharaDataStandbyPresetHistory"].ToString());
 				}
 			}
 
@@ -643,7 +643,7 @@ namespace app
 			// is random.
 			RescueInfo.RescueCharaData = RescueCharaDataStandbyQueue[0];
 			RescueCharaDataStandbyQueue.RemoveAt(0);
-			Util.Log("RescueCharaDataStandbyQueue=" + RescueCharaDataStandbyQueue.Count + ":" + LitJsonMapper.ToJson(RescueCharaDataStandbyQueue));
+			Util.Log("RescueCharaDataStandbyQueue=" + RescueCharaDataStandbyQueue.Count + ":" + LitJson.JsonMapper.ToJson(RescueCharaDataStandbyQueue));
 
 			LoadRescueCharaSprete();
 			// Clearing the chosen stage makes the next rescue compute a fresh stage unless one is
@@ -1093,7 +1093,7 @@ namespace app
 
 			RescueCharaDataStandbyQueue = add_list;
 
-			Util.Log("RescueCharaDataStandbyQueue=" + RescueCharaDataStandbyQueue.Count + ":" + LitJsonMapper.ToJson(RescueCharaDataStandbyQueue));
+			Util.Log("RescueCharaDataStandbyQueue=" + RescueCharaDataStandbyQueue.Count + ":" + LitJson.JsonMapper.ToJson(RescueCharaDataStandbyQueue));
 		}
 
 		static private void AddRescueCharaDataStandbyHistory(string id)

@@ -78,7 +78,7 @@ internal class SaveDataManager {
 
 	public static JsonData PlayDataJsonData {
 		get {
-			return LitJsonMapper.ToObject<LitJson.JsonData>(LitJsonMapper.ToJson(instance_.save_data_));
+			return LitJson.JsonMapper.ToObject<LitJson.JsonData>(LitJson.JsonMapper.ToJson(instance_.save_data_));
 		}
 	}
 
@@ -168,7 +168,7 @@ internal class SaveDataManager {
 			NetworkManager.PlayData_Save();
 		}
 
-		string json = LitJsonMapper.ToJson(instance_.save_data_);
+		string json = LitJson.JsonMapper.ToJson(instance_.save_data_);
 		
 		byte[] json_bytes = Cryptography.Encrypt(System.Text.Encoding.Unicode.GetBytes(json), Cryptography.GenerageKey(EnemyID.moleA.ToString()), Cryptography.GenerageIV("genarate_0000"));
 		// The last four ciphertext bytes are reversed into key_bytes and appended again after the
@@ -256,7 +256,7 @@ internal class SaveDataManager {
 		TextManager.SetLanguage((SystemLanguage)PlayData.Language);
 		GameManager.GameParam.SetUsePlayer((PlayerID)PlayData.PlayCharaId);
 		GameManager.GameParam.SetCharaCreateIndex(PlayData.PlayCreateCharaIdx);
-		app.Util.Log(LitJsonMapper.ToJson(PlayData));
+		app.Util.Log(LitJson.JsonMapper.ToJson(PlayData));
 
 
 		//DiamondLog
@@ -375,7 +375,7 @@ internal class SaveDataManager {
 			try{
 				// Trailing null characters left after decryption would make the JSON parser throw.
 				app.Util.JsonTrim(ref json);	//お尻に\0の文字があって、エラーになるのを整形するため
-				out_data = LitJsonMapper.ToObject<PlayDataParam>(json);
+				out_data = LitJson.JsonMapper.ToObject<PlayDataParam>(json);
 			}catch( System.Exception e ){
 				error = true;
 				app.Util.LogWarning("JsonToObject error. load backup save...:" + e);
@@ -442,7 +442,7 @@ internal class SaveDataManager {
 
 		//-----
 		// セーブ
-		string json = LitJsonMapper.ToJson(diamond_log_);
+		string json = LitJson.JsonMapper.ToJson(diamond_log_);
 		Cryptography.Save(DIAMOND_LOG_PATH, Util.GetStrRand(), json);
 		app.Util.Log("DiamondLog_Save=" + json);
 	}
@@ -458,7 +458,7 @@ internal class SaveDataManager {
 		app.Util.Log("DiamondLog_Load=" + json);
 		if( json != string.Empty ) {
 			try {
-				diamond_log_ = LitJsonMapper.ToObject<DiamondLog>(json);
+				diamond_log_ = LitJson.JsonMapper.ToObject<DiamondLog>(json);
 				app.Util.Log("DiamondLog_Load:scuuess!!!");
 			} catch {
 				diamond_log_.logs_ = new List<DiamondLogItem>();
@@ -476,7 +476,7 @@ internal class SaveDataManager {
 			return string.Empty;
 		}
 
-		return LitJsonMapper.ToJson(diamond_log_.logs_);
+		return LitJson.JsonMapper.ToJson(diamond_log_.logs_);
 	}
 
 

@@ -351,7 +351,7 @@ namespace app
 			{
 				if (Util.StringToUInt32(current) == label)
 				{
-					app.PriceManager.PriceInfo priceInfo = LitJsonMapper.ToObject<app.PriceManager.PriceInfo>(LitJsonMapper.ToJson(jsonData[current]));
+					app.PriceManager.PriceInfo priceInfo = LitJson.JsonMapper.ToObject<app.PriceManager.PriceInfo>(LitJson.JsonMapper.ToJson(jsonData[current]));
 					priceInfo.SetLabel(label);
 					return priceInfo;
 				}
@@ -427,7 +427,7 @@ namespace app
 			{
 				// Reads through instance_ rather than this, so this method only works when called
 				// on the singleton, as Initialize does.
-				app.PriceManager.PriceInfo priceInfo = LitJsonMapper.ToObject<app.PriceManager.PriceInfo>(LitJsonMapper.ToJson(app.PriceManager.instance_.price_data_[current]));
+				app.PriceManager.PriceInfo priceInfo = LitJson.JsonMapper.ToObject<app.PriceManager.PriceInfo>(LitJson.JsonMapper.ToJson(app.PriceManager.instance_.price_data_[current]));
 				uint num = Util.StringToUInt32(current);
 				priceInfo.SetLabel(num);
 				if (priceInfo.reward_stage_no > 0)

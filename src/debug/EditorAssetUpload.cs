@@ -57,7 +57,7 @@ namespace app.debug
 				yield return clear_cor;
 
 				var data = Cryptography.Load(version_file, Util.GetStrRand());
-				var version_data = LitJsonMapper.ToObject<AssetBundleVersion>(data);
+				var version_data = LitJson.JsonMapper.ToObject<AssetBundleVersion>(data);
 
 				foreach (var info in version_data.params_)
 				{
@@ -228,7 +228,7 @@ namespace app.debug
 				reader.Flush();
 				reader.Close();
 				var data = Cryptography.Load(tmp_filepath, Util.GetStrRand());
-				old_version = LitJsonMapper.ToObject<AssetBundleVersion>(data);
+				old_version = LitJson.JsonMapper.ToObject<AssetBundleVersion>(data);
 				File.Delete(tmp_filepath);
 			}
 
@@ -270,7 +270,7 @@ namespace app.debug
 				ver.params_[i].split_files = Util.SplitFile(filepath, AssetBundleDef.SPLIT_SIZE);
 			}
 
-			string map = LitJsonMapper.ToJson(ver);
+			string map = LitJson.JsonMapper.ToJson(ver);
 			string local_path = out_path + "/" + AssetBundleDef.TagToSha256(AssetBundleDef.Tags.version);
 			Util.Log("output_file:" + local_path);
 			Util.Log(map);

@@ -136,7 +136,7 @@ namespace app.main {
  {
   UserCommands = UserCommandData.MakeUserCommands();
   
-  Util.Log("ApplyUserCommands=" + LitJsonMapper.ToJson(UserCommands));
+  Util.Log("ApplyUserCommands=" + LitJson.JsonMapper.ToJson(UserCommands));
  }
 
  /// <summary>
@@ -745,7 +745,7 @@ namespace app.main {
   Util.Log("demolist_json=" + demolist_ta.text);
 
   //パーセントは100で仕様
-  var demolist_data = LitJsonMapper.ToObject<LitJson.JsonData>(demolist_ta.text);  
+  var demolist_data = LitJson.JsonMapper.ToObject<LitJson.JsonData>(demolist_ta.text);  
   if(!demolist_data.HasKey("categories"))
   {
    Util.LogError("demolist have not categories...");

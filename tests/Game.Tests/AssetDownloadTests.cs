@@ -99,7 +99,7 @@ namespace Game.Tests
 				new AssetBundleInfo { name_tag = AssetBundleDef.Tags.DLC002, version = version_b },
 			};
 			var version = AssetBundleDef.TagToSha256(AssetBundleDef.Tags.version);
-			Cryptography.Save(Path.Combine(dir, version), Util.GetStrRand(), LitJsonMapper.ToJson(new AssetBundleVersion { params_ = infos }));
+			Cryptography.Save(Path.Combine(dir, version), Util.GetStrRand(), LitJson.JsonMapper.ToJson(new AssetBundleVersion { params_ = infos }));
 			Upload(dir, version);
 		}
 

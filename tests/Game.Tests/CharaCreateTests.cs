@@ -124,7 +124,7 @@ namespace Game.Tests
 			Assert.True(Slot(0).Param.IsNull());
 
 			var three = Enumerable.Range(0, 3).Select(i => new CharaCreateDataParam { Index = i, Param = Sample() }).ToList();
-			Cryptography.Save(SLOT_PATH, Util.GetStrRand(), "{\"MyDatas\":" + LitJsonMapper.ToJson(three) + "}");
+			Cryptography.Save(SLOT_PATH, Util.GetStrRand(), "{\"MyDatas\":" + LitJson.JsonMapper.ToJson(three) + "}");
 			Assert.True((bool)Ccdm("Load"));
 			Assert.Equal(1, (int)Ccdm("GetMyDataNum"));
 			Assert.True(Slot(0).Param.Equal(param));

@@ -355,7 +355,7 @@ namespace Game.Tests
 
 		static AssetBundleInfo[] Version(string path)
 		{
-			return LitJsonMapper.ToObject<AssetBundleVersion>(Cryptography.Load(path, Util.GetStrRand())).params_;
+			return LitJson.JsonMapper.ToObject<AssetBundleVersion>(Cryptography.Load(path, Util.GetStrRand())).params_;
 		}
 
 		// n fingers down for a frame, then lifted.
