@@ -167,9 +167,8 @@ private void UpdateActiveSpeedLimit()
     #endregion
 
     #region エフェクト制御
-    // Index 1 is Critical. While it is active, the effect is created once and replayed each time
-    // its life ends.
-    if (accele_params_[1].is_active_)																// クリティカルの処理
+    // While Critical is active, the effect is created once and replayed each time its life ends.
+    if (accele_params_[(int)AcceleType.Critical].is_active_)																// クリティカルの処理
     {
         // エフェクトが存在しないとき
         if (critical_efc_ == null)
@@ -204,7 +203,7 @@ private void UpdateActiveSpeedLimit()
 
     #region マスの可変処理
     // Critical (1) or GiantGrowth (6) makes the body very heavy, so collisions barely deflect it.
-    if (accele_params_[1].is_active_ || accele_params_[6].is_active_)								// クリティカル
+    if (accele_params_[(int)AcceleType.Critical].is_active_ || accele_params_[(int)AcceleType.GiantGrowth].is_active_)								// クリティカル
     {
         if (rigid_body_)
         {
@@ -309,7 +308,7 @@ private void FixedUpdate()
             // other timers keep counting.
             if (MainGameScene.Fever.is_fever == false ||   // フィーバーに入っていないか
                 MainGameScene.Fever.is_login_bonus_fever_ ||     // ログインボーナスフィーバー中
-                i != 1)  // クリティカル以外はタイマーを回す
+                i != (int)AcceleType.Critical)  // クリティカル以外はタイマーを回す
             {
                 param.active_timer_.Update(Util.update_frame);				// タイマー減少
             }
@@ -320,9 +319,9 @@ private void FixedUpdate()
             if (param.active_timer_.time_max > 0 && param.active_timer_.is_zero)
             {
                 param.is_active_ = false;
-                if (i == 1) ClearEffect();
+                if (i == (int)AcceleType.Critical) ClearEffect();
                 // フラグの折られた箇所が現在の有効な速度制限の時
-                if (i == active_target_ || i == 1 || i == 6)
+                if (i == active_target_ || i == (int)AcceleType.Critical || i == (int)AcceleType.GiantGrowth)
                 {
                     // A change to the current target needs a re-selection, and Critical or
                     // GiantGrowth also needs the mass restored.
