@@ -85,16 +85,6 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// As the engine does: restarts the system, runs it `t` seconds and pauses it there.
-		/// </summary>
-		public void Simulate(float t)
-		{
-			playing_ = false;
-			paused_ = true;
-			simulated_ = t;
-		}
-
-		/// <summary>
 		/// Runs the system `t` seconds further (from the start when `restart`) and pauses it there,
 		/// with the systems below it when `withChildren`.
 		/// </summary>
