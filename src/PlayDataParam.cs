@@ -175,7 +175,7 @@ namespace app
 		public static uint PartsNewOpenInvalid() { return (1U << 31); }
 		
 		///
-		///ユニークIDをプレイデータに登録(Load時にセットしてしまうと不正回避できてしまうので)pag2292.課金防止に備えて追加修正
+		///ユニークIDをプレイデータに登録(Load時にセットしてしまうと不正回避できてしまうので)課金防止に備えて追加修正
 		///
 		public void ResetUniqueID()
 		{
@@ -657,7 +657,7 @@ namespace app
             // NetworkManager.LoginCheck内で通信開始前にLoadを行いPlayDataParam.IdをNetworkManager.Me.UserIdに同期させている
             // NetworkManager.LoggedInがfalseの時はセーブデータから得たuserIDを用いておりマージの為にここで同期しなくてはならない
             // ↑'LoggedIn'ではない状況は「まだログイン処理を行っていない」「オフライン」→同期を行わなくてはならない
-            // pag1912 Idの同期も行うようにした
+            // Idの同期も行うようにした
             if (NetworkManager.LoggedIn)
             {
                 // When logged in, the id comes from the network session; otherwise from the server

@@ -269,7 +269,7 @@ public class ActionMoveLine : Action
 	{
 		// After damage ends, the facing is worked out again from the current direction and wait.
 		if (state == MainEntity.State.Damage && !enabled)
-		{	// 奇跡を折り返し動作の移動モーション込みでやり直す（#45507対応）
+		{	// 奇跡を折り返し動作の移動モーション込みでやり直す
 			UpdateEntityState();
 		}
 	}

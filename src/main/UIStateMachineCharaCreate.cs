@@ -7,9 +7,6 @@ namespace app.main
 	/// <summary>
 	/// キャラ作成
 	/// </summary>
-	/// <description>
-	/// 仕様AB037
-	/// </description>
 	[RequireComponent(typeof(UIStateMachine))]
 	public class UIStateMachineCharaCreate : MonoBehaviour
 	{
