@@ -195,7 +195,7 @@ namespace host
 					property.parent_node_ = (CharaCreatePartsParentNodes)table[at];
 					property.enable_reverse_ = true;
 					property.color_variation_ = Enumerable.Range(0, table[at + 1])
-						.Select(c => new CharaCreatePartsProperty.CozenmeNextions { colors = new[] { new Color(c / 8f, 0.5f, 1f, 1f) } }).ToArray();
+						.Select(c => new CharaCreatePartsProperty.ColorVariations { colors = new[] { new Color(c / 8f, 0.5f, 1f, 1f) } }).ToArray();
 					string path = "char/create/" + region + "/" + name;
 					if(region == R.Body)
 					{

@@ -197,11 +197,11 @@ namespace app {
 		//カラーバリエーション情報
 		//カラーバリエーション
 		[System.Serializable]
-		public class CozenmeNextions {
+		public class ColorVariations {
 			public Color[] colors;
 		};
 		[HideInInspector][Tooltip( "カラーバリエーション" )]
-		public CozenmeNextions[]	color_variation_ = new CozenmeNextions[ 1 ];
+		public ColorVariations[]	color_variation_ = new ColorVariations[ 1 ];
 
 
 		//============================================================

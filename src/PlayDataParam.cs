@@ -1398,7 +1398,7 @@ namespace app
         /// Returns true if any color of the part matches; reads the global
         /// SaveDataManager.PlayData, not this instance.
         /// </summary>
-        public bool IsPartsBuyFlagIgnoreCozenmeNextion(PlayDataParam.PartsSaveFlags flag, CharaCreatePartsRegion region, int parts_id )
+        public bool IsPartsBuyFlagIgnoreColorVariation(PlayDataParam.PartsSaveFlags flag, CharaCreatePartsRegion region, int parts_id )
         {
             CharaCreatePartsAdvanceParams create_param = CharaCreateParams.GetPartsAdvanceParam( region );
             for( int j = 0; j < create_param.param[parts_id].color_veriation_count; ++j )

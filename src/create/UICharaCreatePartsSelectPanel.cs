@@ -212,7 +212,7 @@ namespace app.create
 			int child_icons_num = 0;
 			for (int i = 0; i < addon_prop.length; i++)
 			{
-				if (!SaveDataManager.PlayData.IsPartsBuyFlagIgnoreCozenmeNextion(PlayDataParam.PartsSaveFlags.Buy, region_, i))
+				if (!SaveDataManager.PlayData.IsPartsBuyFlagIgnoreColorVariation(PlayDataParam.PartsSaveFlags.Buy, region_, i))
 				{
 					continue;
 				}

@@ -242,7 +242,7 @@ namespace Game.Tests
 			for(var tab = Tab.Hair; tab < Tab.Max; ++tab)
 			{
 				var region = CharaCreatePartsParam.GetTabsToRegion(tab);
-				int index = Enumerable.Range(0, 32).First(i => PlayData.IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, region, i));
+				int index = Enumerable.Range(0, 32).First(i => PlayData.IsPartsBuyFlagIgnoreColorVariation(PS.Buy, region, i));
 				string name = tab.ToString().Replace("_", "");
 				Tap("CharaCreate/Tabs/" + name + "Tab");
 				Tap(Icons(name).GetChild(0));
@@ -485,7 +485,7 @@ namespace Game.Tests
 		static void EquipHair(int hair)
 		{
 			Tap("CharaCreate/Tabs/HairTab");
-			int owned = Enumerable.Range(0, hair + 1).Count(i => PlayData.IsPartsBuyFlagIgnoreCozenmeNextion(PS.Buy, R.Hair, i));
+			int owned = Enumerable.Range(0, hair + 1).Count(i => PlayData.IsPartsBuyFlagIgnoreColorVariation(PS.Buy, R.Hair, i));
 			Tap(Icons("Hair").GetChild(owned - 1));
 			Assert.Equal(hair, CCS.Param.parts[(int)HAIR].parts_index);
 			Assert.Equal(HAIR, CCS.SelectedTab);
