@@ -15,15 +15,10 @@ internal class CharaCreateDataManager : MonoBehaviour
     public static CharaCreateDataManager instance_ { get; private set; }
     // 作りスロットの上限数
     public const int CHARA_CREATE_DATA_MAX = 2;
-    // A slot's parts by meaning: Body is the body tab, whose parts_index -1 marks an empty slot
-    public enum PC
-    {
-        Body = (int)CharaCreatePartsTabs.Body,
-    }
     // プリセットデータファイルパス（Resourcesフォルダ内のパス）
     const string CHARACREATE_PRESETDATAS_RESOURCE_PATH = "Params/CharaCreate/CharaCreatePresetDatas";
     // 作りスロットダウンロード処理コールバック
-    static Action<CharaCreateDataParam> gp = null;
+    static Action<CharaCreateDataParam> download_callback_ = null;
 
     // マイ作りスロットデータ
     List<CharaCreateDataParam> my_datas_ = new List<CharaCreateDataParam>();

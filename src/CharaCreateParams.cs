@@ -59,7 +59,6 @@ namespace app
 		public enum NameLanguage : uint
 		{
 			Hiragana = 0, Katakana, Alphabet, Max,
-			Kanji = Hiragana, // an older name for the first script (the name select's shifts put Kanji in Hiragana's place)
 		};
 
 		//.名前コード
@@ -169,11 +168,11 @@ namespace app
 			if ( textAsset )
 			{
 				const char SEPARATOR = ',';
-				const char ADD = '\n';
+				const char NEWLINE = '\n';
 
 				// Commas and newlines both split, so a file of rows with three entries each yields
 				// one flat array; a trailing newline leaves one empty entry at the end.
-				instance_.names_ = textAsset.text.Split( new char[] { SEPARATOR, ADD } );
+				instance_.names_ = textAsset.text.Split( new char[] { SEPARATOR, NEWLINE } );
 			}
 			
 			//.パーツ情報

@@ -94,7 +94,7 @@ namespace app
 		/// throwing. stage_params_ itself must already be loaded by DownloadAfterInitialize.
 		/// </summary>
 		public MainStageParam.RuleType GetStageParamRule(uint stage_idx){
-			return stage_idx < instance_.stage_params_.Count ? (MainStageParam.RuleType)((int)instance_.stage_params_[(int)stage_idx]["rule"]) : MainStageParam.RuleType.Eliminate;
+			return stage_idx < instance_.stage_params_.Count ? (MainStageParam.RuleType)((int)instance_.stage_params_[(int)stage_idx]["rule"]) : MainStageParam.RuleType.EnemyDestroy;
 		}
 		public float GetStageParamEndTimerSec(uint stage_idx){
 			// The JSON value is read through a double cast, so it must be parsed as a
@@ -215,7 +215,7 @@ namespace app
 			for(int i = 0 ; i < num ; i++){
 				// A body parts_index of -1 marks a created slot with no body, which does not count
 				// as a usable character.
-				if(CharaCreateDataManager.GetMyData(i).Param.parts[(int)CharaCreateDataManager.PC.Body].parts_index == -1){continue;}
+				if(CharaCreateDataManager.GetMyData(i).Param.parts[(int)CharaCreatePartsTabs.Body].parts_index == -1){continue;}
 				id_array.Add(PlayerID.puck_create);
 				// puck_create is added at most once, however many created characters qualify.
 				break;
@@ -243,7 +243,7 @@ namespace app
 			List<int> id_array = new List<int>();
 
 			for(int i = 0 ; i < c_num ; i++){
-				if(CharaCreateDataManager.GetMyData(i).Param.parts[(int)CharaCreateDataManager.PC.Body].parts_index == -1){continue;}
+				if(CharaCreateDataManager.GetMyData(i).Param.parts[(int)CharaCreatePartsTabs.Body].parts_index == -1){continue;}
 				if(i == old_random_id_){continue;}
 				id_array.Add(i);
 			}

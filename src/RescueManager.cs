@@ -880,7 +880,7 @@ namespace app
 					continue;
 				}
 				MainStageParam.RuleType rule = GameManager.instance_.GetStageParamRule((uint)index);
-				if (rule != MainStageParam.RuleType.NORMAL)
+				if (rule != MainStageParam.RuleType.EnemyDestroy)
 				{
 					continue;
 				}
@@ -924,7 +924,7 @@ namespace app
 					}
 					MainStageParam.RuleType rule = GameManager.instance_.GetStageParamRule((uint)unlocked_stage);
 					//ルールのチェック
-					if (rule == MainStageParam.RuleType.NORMAL)
+					if (rule == MainStageParam.RuleType.EnemyDestroy)
 					{//ノーマルステージ
 						WillRescueStageIdx = unlocked_stage;
 						Util.Log("ComputeRescueStageIdx:unlocked_idx=" + WillRescueStageIdx);

@@ -211,9 +211,9 @@ namespace create
 			)
 			{
 				// base_hosei shifts the stored entry value by the distance between scripts
-				// (Hiragana to Katakana +1, to Alphabet +2, Katakana to Kanji -1, and so on) so it
-				// matches the corresponding entry in the target script. Switches from Kanji, or
-				// from Hiragana to Kanji, get no shift.
+				// (Hiragana to Katakana +1, to Alphabet +2, Katakana to Hiragana -1, and so on) so it
+				// matches the corresponding entry in the target script. A switch to the same script gets
+				// no shift.
 				int base_hosei = 0;
 				int base_multipler = 1;
 				switch(seID_Language)
@@ -229,7 +229,7 @@ namespace create
 					}
 					break;
 				case CharaCreateParams.NameLanguage.Katakana:
-					if( language == CharaCreateParams.NameLanguage.Kanji )
+					if( language == CharaCreateParams.NameLanguage.Hiragana )
 					{
 						base_hosei -= base_multipler*1;
 					}
@@ -239,7 +239,7 @@ namespace create
 					}
 					break;
 				case CharaCreateParams.NameLanguage.Alphabet:
-					if( language == CharaCreateParams.NameLanguage.Kanji )
+					if( language == CharaCreateParams.NameLanguage.Hiragana )
 					{
 						base_hosei -= base_multipler*2;
 					}

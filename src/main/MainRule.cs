@@ -797,7 +797,6 @@ namespace app.main
             Time,
             DestroyAndTime,
             BonusStage,
-            Eliminate = EnemyDestroy, NORMAL = EnemyDestroy, Import = EnemyDestroy, // other versions' names for the destroy rule
         }
 
         [SerializeField, Tooltip("フィールド見た目")]

@@ -83,7 +83,7 @@ namespace app.main
 			ui_denominator_text_.Value = MainGameScene.StageParam.score_1_;
 
 			// These rules show the score alone, without the one-star target as denominator.
-			if (MainGameScene.StageParam.Rule == MainStageParam.RuleType.Import || MainGameScene.StageParam.Rule == MainStageParam.RuleType.DestroyAndTime) {
+			if (MainGameScene.StageParam.Rule == MainStageParam.RuleType.EnemyDestroy || MainGameScene.StageParam.Rule == MainStageParam.RuleType.DestroyAndTime) {
 				ui_denominator_text_.gameObject.SetActive (false);
 				slash_text_.gameObject.SetActive (false);
 			}

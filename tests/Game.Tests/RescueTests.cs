@@ -137,7 +137,7 @@ namespace Game.Tests
 			AppearRescue(BuildStageSelect());
 			int idx = (int)Rescue("RescueStageIdx");
 			Assert.InRange(idx, min, max);
-			Assert.Equal(MainStageParam.RuleType.NORMAL, GameManager.instance_.GetStageParamRule((uint)idx));
+			Assert.Equal(MainStageParam.RuleType.EnemyDestroy, GameManager.instance_.GetStageParamRule((uint)idx));
 		}
 
 		// The standby queue takes friends' characters first, up to 8; then others' while there is
