@@ -236,13 +236,13 @@ namespace app
         /// </summary>
         private bool UseBoostItem(BoostItemID id, bool on)
         {
-            PriceManager.PriceInfo g = PriceManager.GetPriceInfo(GameParameter.BOOST_ITEM_PRICE_LABELS[(int)id]);
-            if (g.IsDiamond)
+            PriceManager.PriceInfo price_info = PriceManager.GetPriceInfo(GameParameter.BOOST_ITEM_PRICE_LABELS[(int)id]);
+            if (price_info.IsDiamond)
             {
                 return diamond_ui_.UseBoostItem(id, on);
             }
             else
-            if(g.IsCoin)
+            if(price_info.IsCoin)
             {
                 return coin_ui_.UseBoostItem(id, on);
             }
@@ -493,9 +493,9 @@ namespace app
                     boostitems_[item_id].open_icon_ = SaveDataManager.PlayData.IsBoostItemFlag(BOOST_ITEM_INFO[item_id].open_flag_);
                     boostitems_[item_id].opened_icon_ = SaveDataManager.PlayData.IsBoostItemFlag(BOOST_ITEM_INFO[item_id].opened_flag_);
                  
-                    PriceManager.PriceInfo g = PriceManager.GetPriceInfo(GameParameter.BOOST_ITEM_PRICE_LABELS[item_id]);
-                    boostitems_[item_id].price_.Value = g.Value;
-                    if (g.IsDiamond)
+                    PriceManager.PriceInfo price_info = PriceManager.GetPriceInfo(GameParameter.BOOST_ITEM_PRICE_LABELS[item_id]);
+                    boostitems_[item_id].price_.Value = price_info.Value;
+                    if (price_info.IsDiamond)
                     {
                         boostitems_[item_id].price_icon_.sprite = PriceDiamondIcon;
                     }

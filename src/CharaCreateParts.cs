@@ -99,16 +99,16 @@ namespace app
 				str = gameObject.name;
 			}
 
-			System.Array details = System.Enum.GetNames( typeof( CharaCreatePartsRegion ) );
+			string[] region_names = System.Enum.GetNames( typeof( CharaCreatePartsRegion ) );
 			int select_region = -1;
-			for( int i=0 ; i<details.Length ; ++i )
+			for( int i=0 ; i<region_names.Length ; ++i )
 			{
 				// The length check skips most names before the case-insensitive compare.
-				if( str.Length != ( details as string[] )[i].Length )
+				if( str.Length != region_names[i].Length )
 				{
 					continue;
 				}
-				if( Util.StringEqual( ( details as string[] )[i].ToLower() , str.ToLower() ) )
+				if( Util.StringEqual( region_names[i].ToLower() , str.ToLower() ) )
 				{
 					select_region = i;
 					break;
@@ -118,7 +118,7 @@ namespace app
 			{
 				// Region is the value of the matched name (its position in the GetNames list is not,
 				// as Head shares Body's value).
-				SharedInfo.region = (CharaCreatePartsRegion)System.Enum.Parse( typeof( CharaCreatePartsRegion ), ( details as string[] )[select_region] );
+				SharedInfo.region = (CharaCreatePartsRegion)System.Enum.Parse( typeof( CharaCreatePartsRegion ), region_names[select_region] );
 			}else{
 				Util.LogError( "パーツの種類が取得できませんでした：" + gameObject.name );
 			}

@@ -199,32 +199,32 @@ namespace app
 
 		private void RefreshButton(int no)
 		{
-			CharaSelectIcon selected_icon_new = null;
+			CharaSelectIcon prev_selected_icon = null;
 			// This is skipped while select_no_ is -1, which happens right after the icons are
 			// rebuilt.
 			if (select_no_ >= 0)
 			{
-				selected_icon_new = icons_[select_no_].GetComponent<CharaSelectIcon>();
+				prev_selected_icon = icons_[select_no_].GetComponent<CharaSelectIcon>();
 			}
 			CharaSelectIcon selected_icon = icons_[no].GetComponent<CharaSelectIcon>();
 
 			if (scroll_contents_.childCount > 0)
 			{
-				if (selected_icon_new != null)
+				if (prev_selected_icon != null)
 				{
 					// Both triggers are cleared on both icons first, so a trigger still queued
 					// from a fast earlier tap cannot fire after the new one.
-					selected_icon_new.GetComponent<Animator>().ResetTrigger("Chara_Select");
-					selected_icon_new.GetComponent<Animator>().ResetTrigger("Chara_Deselect");
+					prev_selected_icon.GetComponent<Animator>().ResetTrigger("Chara_Select");
+					prev_selected_icon.GetComponent<Animator>().ResetTrigger("Chara_Deselect");
 				}
 				selected_icon.GetComponent<Animator>().ResetTrigger("Chara_Select");
 				selected_icon.GetComponent<Animator>().ResetTrigger("Chara_Deselect");
 				if (no != select_no_)
 				{
 					// 前回のキャラを非選択の状態に
-					if (selected_icon_new != null)
+					if (prev_selected_icon != null)
 					{
-						selected_icon_new.GetComponent<Animator>().SetTrigger("Chara_Deselect");
+						prev_selected_icon.GetComponent<Animator>().SetTrigger("Chara_Deselect");
 					}
 
 					// 今回のキャラを選択状態に

@@ -530,10 +530,10 @@ namespace app
     /// 位置や向きを修正して
     /// </summary>
     /// <param name="length"></param>
-    /// <param name="column"></param>
-    /// <param name="raw"></param>
+    /// <param name="row"></param>
+    /// <param name="col"></param>
     /// <param name="plate_pos"></param>
-    private void CreatePlate(int length, int column, int raw, PlatePos plate_pos)
+    private void CreatePlate(int length, int row, int col, PlatePos plate_pos)
     {
       // 1ブロックの大きさ
       float block_size_x = 1.0f;
@@ -546,9 +546,9 @@ namespace app
       Vector3 plate_scale = Vector3.one;
       // 設置座標の計算
       Vector3 plate_pos_local = new Vector3(
-        col_offset_x + raw * block_size_x,
+        col_offset_x + col * block_size_x,
         0.5f,
-        col_offset_z - column * block_size_z
+        col_offset_z - row * block_size_z
         );
       // デフォルト向きは上
       Vector3 euler_angle = Vector3.zero;

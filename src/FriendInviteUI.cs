@@ -196,7 +196,7 @@ namespace app
 
 			// One timestamp is taken before sending, so every friend in this batch is recorded
 			// with the same time.
-			DateTime today = DateTime.Now;
+			DateTime now = DateTime.Now;
 			List<string> send_id_list = new List<string>(request_nodes_.Count);
 
 			foreach (RequestListNode node in request_nodes_) {
@@ -242,7 +242,7 @@ namespace app
 									Util.Log("sended:AppRequest_GiveHeart/to=" + to_array[to_i]);
 
 									// 送信日時を記録.
-									NetworkManager.LastInviteRequestedTime[to_array[to_i]] = today;
+									NetworkManager.LastInviteRequestedTime[to_array[to_i]] = now;
 								}
 							} else {
 								// Otherwise recipients come as separate keys such as to[0] and
@@ -256,7 +256,7 @@ namespace app
 										Util.Log("sended:AppRequest_GiveHeart/" + key + "=" + user_id);
 
 										// 送信日時を記録.
-										NetworkManager.LastInviteRequestedTime[user_id] = today;
+										NetworkManager.LastInviteRequestedTime[user_id] = now;
 
 										++to_len;
 									}

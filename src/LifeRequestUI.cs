@@ -175,7 +175,7 @@ namespace app
 			NetworkManager.EnableConnectingUI(NetworkManager.ConnectingState.AppRequest, true);
 
 			// A single timestamp is used for both the cooldown check and the record of this send.
-			DateTime today = DateTime.Now;
+			DateTime now = DateTime.Now;
 			List<string> send_id_list = new List<string>(request_nodes_.Count);
 
 			foreach (RequestListNode node in request_nodes_) {
@@ -187,7 +187,7 @@ namespace app
 						// friend is skipped. At exactly 11:00 the friend is sent again, because
 						// the comparison is strictly greater.
 						DateTime limit = request_time.AddHours(1);	// 1時間経過していない場合は送信できない.
-						if (limit > today) {
+						if (limit > now) {
 							// 1時間経過していない.
 							continue;
 						}
@@ -223,7 +223,7 @@ namespace app
 									Util.Log("sended:AppRequest_AskHeart/to=" + to_array[to_i]);
 
 									// 送信日時を記録.
-									NetworkManager.LastLifeRequestedTime[to_array[to_i]] = today;
+									NetworkManager.LastLifeRequestedTime[to_array[to_i]] = now;
 								}
 
 								// The recipient count is logged, taken from whichever result
@@ -242,7 +242,7 @@ namespace app
 										Util.Log("sended:AppRequest_AskHeart/" + key + "=" + user_id);
 
 										// 送信日時を記録.
-										NetworkManager.LastLifeRequestedTime[user_id] = today;
+										NetworkManager.LastLifeRequestedTime[user_id] = now;
 
 										++len;
 									}

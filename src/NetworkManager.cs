@@ -1630,7 +1630,7 @@ namespace app
             // もし同じ結果の場合は合計値にする
 
             // 最終的なランキングデータ
-            Dictionary <string, int> userid____rank = new Dictionary <string, int> ();
+            Dictionary <string, int> rank_sum_by_user = new Dictionary <string, int> ();
             for (int stage = stage_begin; stage < stage_end; stage ++)
             {
                 List <HiScoreFrame.RankingData> rank = HiScoreFrame.MakeRankng (stage);
@@ -1645,13 +1645,13 @@ namespace app
                         // 同じページのユーザーではないので足しこまない
                         continue;
                     }
-                    if (userid____rank.ContainsKey (ranking_data.userid))
+                    if (rank_sum_by_user.ContainsKey (ranking_data.userid))
                     {
-                        userid____rank [ranking_data.userid] += ranking_data.rank;
+                        rank_sum_by_user [ranking_data.userid] += ranking_data.rank;
                     }
                     else
                     {
-                        userid____rank [ranking_data.userid] = ranking_data.rank;
+                        rank_sum_by_user [ranking_data.userid] = ranking_data.rank;
                     }
                 }
             }
@@ -1659,21 +1659,21 @@ namespace app
             // 一番強いやつを探す
             string strong_user_id = string.Empty;
             int strong_element_rank = -1;
-            foreach (string user_id in userid____rank.Keys)
+            foreach (string user_id in rank_sum_by_user.Keys)
             {
                 // A negative value marks that no user has been taken yet, so this relies on ranks
                 // never being negative. On a tie Me takes the page; between two other users the
                 // one reached first keeps it.
-                if (strong_element_rank < 0 || strong_element_rank > userid____rank [user_id])
+                if (strong_element_rank < 0 || strong_element_rank > rank_sum_by_user [user_id])
                 {
-                    strong_element_rank = userid____rank [user_id];
+                    strong_element_rank = rank_sum_by_user [user_id];
                     strong_user_id = user_id;
                 }
                 // 優劣が同じ場合は自分を優先
-                else if (strong_element_rank == userid____rank [user_id]
+                else if (strong_element_rank == rank_sum_by_user [user_id]
                     && user_id == Me.UserId)
                 {
-                    strong_element_rank = userid____rank [user_id];
+                    strong_element_rank = rank_sum_by_user [user_id];
                     strong_user_id = user_id;
                 }
             }

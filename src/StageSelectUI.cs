@@ -263,20 +263,20 @@ public class StageSelectUI : UiBehaviour, ITouchInput {
 		icon_page_.ResetIcon(page_, is_keep_out_, NextStageOpen);
 		page_disp_ = page_;
 		int page_stage_idx = PlayerStageIdx % PAGE_ICON_NUM;
-		int w;
-		int s;
+		int open_slot;
+		int open_stage_no;
 		if (NextStageOpen) {
 			// 解放演出
 			page_stage_idx = OpenEventStageIdx % PAGE_ICON_NUM;
 			clear_icon_ = icon_page_.StageIcons[page_stage_idx];
-			w = page_stage_idx + 1;
+			open_slot = page_stage_idx + 1;
 			// When the cleared stage is the last slot on the page, the newly opened stage wraps to
-			// slot 0. s is the 1-based stage number. For example, on page 2 with w = 0, s = 21.
-			if (w >= PAGE_ICON_NUM) w -= PAGE_ICON_NUM;
-			open_icon_ = icon_page_.StageIcons[w];
-			s = (page_disp_ * PAGE_ICON_NUM) + w + 1;
+			// slot 0. For example, on page 2 with open_slot 0, the 1-based open_stage_no is 21.
+			if (open_slot >= PAGE_ICON_NUM) open_slot -= PAGE_ICON_NUM;
+			open_icon_ = icon_page_.StageIcons[open_slot];
+			open_stage_no = (page_disp_ * PAGE_ICON_NUM) + open_slot + 1;
 			
-			open_icon_.Setup(s, true, false);
+			open_icon_.Setup(open_stage_no, true, false);
 		}
 		
 		if ((PlayerPage == page_disp_) || NextStageOpen) {

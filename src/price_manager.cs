@@ -388,25 +388,25 @@ namespace app
 			{
 				return null;
 			}
-			uint num = app.PriceManager.instance_.chara_buy_diamond_label_[stage_idx];
-			app.PriceManager.PriceInfo priceInfo = app.PriceManager.GetPriceInfo(num);
+			uint label = app.PriceManager.instance_.chara_buy_diamond_label_[stage_idx];
+			app.PriceManager.PriceInfo priceInfo = app.PriceManager.GetPriceInfo(label);
 			// Entries with no diamond stage number are returned with player_id left as None; only
 			// diamond-stage entries need a matching slot in DIAMOND_PRICE_LABELS.
 			if (priceInfo != null && priceInfo.CharaDiamondStageNo > 0)
 			{
 				// Index in DIAMOND_PRICE_LABELS doubles as the PlayerID value, so the array order
 				// must match the PlayerID enum; slot 0 is a zero placeholder.
-				int num2 = System.Array.IndexOf<uint>(app.PriceLabelDef.DIAMOND_PRICE_LABELS, num);
+				int player_index = System.Array.IndexOf<uint>(app.PriceLabelDef.DIAMOND_PRICE_LABELS, label);
 				// A label absent from DIAMOND_PRICE_LABELS yields no result at all, even though a
 				// PriceInfo was found.
-				if (num2 < 0)
+				if (player_index < 0)
 				{
 					player_id = PlayerID.None;
 					priceInfo = null;
 				}
 				else
 				{
-					player_id = (PlayerID)num2;
+					player_id = (PlayerID)player_index;
 				}
 			}
 			return priceInfo;
@@ -428,8 +428,8 @@ namespace app
 				// Reads through instance_ rather than this, so this method only works when called
 				// on the singleton, as Initialize does.
 				app.PriceManager.PriceInfo priceInfo = LitJson.JsonMapper.ToObject<app.PriceManager.PriceInfo>(LitJson.JsonMapper.ToJson(app.PriceManager.instance_.price_data_[current]));
-				uint num = Util.StringToUInt32(current);
-				priceInfo.SetLabel(num);
+				uint label = Util.StringToUInt32(current);
+				priceInfo.SetLabel(label);
 				if (priceInfo.reward_stage_no > 0)
 				{
 					// Stage numbers in the data are 1-based; the dictionary is keyed 0-based, so
@@ -441,11 +441,11 @@ namespace app
 				{
 					// Same 1-based to 0-based shift as stage rewards; only the label is stored,
 					// and the PriceInfo is fetched again through price_info_dic_.
-					this.chara_buy_diamond_label_[priceInfo.chara_diamond_stage_no - 1] = num;
+					this.chara_buy_diamond_label_[priceInfo.chara_diamond_stage_no - 1] = label;
 				}
 				// Add throws on a duplicate label, so two JSON keys that parse to the same number
 				// abort loading partway, leaving the stage tables partly filled.
-				this.price_info_dic_.Add(num, priceInfo);
+				this.price_info_dic_.Add(label, priceInfo);
 			}
 			return true;
 		}

@@ -223,10 +223,10 @@ namespace app.debug
 				Util.Log("write_cache:" + tmp_filepath);
 
 
-				BinaryWriter reader = new BinaryWriter(File.Open(tmp_filepath, FileMode.Create));
-				reader.Write(www.bytes);
-				reader.Flush();
-				reader.Close();
+				BinaryWriter writer = new BinaryWriter(File.Open(tmp_filepath, FileMode.Create));
+				writer.Write(www.bytes);
+				writer.Flush();
+				writer.Close();
 				var data = Cryptography.Load(tmp_filepath, Util.GetStrRand());
 				old_version = LitJson.JsonMapper.ToObject<AssetBundleVersion>(data);
 				File.Delete(tmp_filepath);

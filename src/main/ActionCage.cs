@@ -68,11 +68,11 @@ namespace app.main
                 return;
             }
 
-            GameObject i = GameObject.Instantiate(res) as GameObject;
+            GameObject item = GameObject.Instantiate(res) as GameObject;
 
-            if(i)
+            if(item)
             {
-                item_ins_ = i.GetComponent<GimmickReference>();
+                item_ins_ = item.GetComponent<GimmickReference>();
                 cage_.SetSpawnItem(item_ins_);
             }
 

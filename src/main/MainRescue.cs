@@ -344,17 +344,17 @@ namespace app.main {
   }
 
   var command = commands[0];
-  var transform_no = commands[1];
-  var transform = commands[2];
+  var transform_target = commands[1];
+  var vector_text = commands[2];
 
-  Vector3 vec = _CmdGetVector(transform);
+  Vector3 vec = _CmdGetVector(vector_text);
 
-  if(string.Equals(transform_no,"Position",System.StringComparison.OrdinalIgnoreCase) == true)
+  if(string.Equals(transform_target,"Position",System.StringComparison.OrdinalIgnoreCase) == true)
   {
    Util.Log(camera_.name + ".Position=" + vec.ToString());   
    camera_.transform.localPosition = vec;
   }
-  else if(string.Equals(transform_no,"Rotation",System.StringComparison.OrdinalIgnoreCase) == true)
+  else if(string.Equals(transform_target,"Rotation",System.StringComparison.OrdinalIgnoreCase) == true)
   {
    Util.Log(camera_.name + ".Rotation=" + vec.ToString());   
    Quaternion rotation = camera_.transform.localRotation;
@@ -363,14 +363,14 @@ namespace app.main {
    rotation.eulerAngles = vec;
    camera_.transform.localRotation = rotation;
   }
-  else if(string.Equals(transform_no,"Scale",System.StringComparison.OrdinalIgnoreCase) == true)
+  else if(string.Equals(transform_target,"Scale",System.StringComparison.OrdinalIgnoreCase) == true)
   {
    Util.Log(camera_.name + ".Scale=" + vec.ToString());   
    camera_.transform.localScale = vec;
   }
   else
   {
-   Util.LogError(transform_no + ":Unknown Transform target...");
+   Util.LogError(transform_target + ":Unknown Transform target...");
   } 
  }
  
