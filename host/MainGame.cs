@@ -164,7 +164,7 @@ namespace host
 			GimmickRef<GimmickCoin>("coinL", 1025, 1);
 			GimmickRef<GimmickDiamond>("diamondL", 1026, 1);
 
-			var table = (LitJson.JsonData)LitJson.JsonMapper.ToObject(Resources.Load<TextAsset>("Params/Stage/StageParam").text)[0];
+			var table = LitJson.JsonMapper.ToObject(Resources.Load<TextAsset>("Params/Stage/StageParam").text)[0];
 			var stage = StagePrefab("Stage/ID/Stage_0001", (MainStageParam.RuleType)(int)table["rule"], (float)(double)table["end_timer_sec"], (int)(double)table["score_1"]);
 			Set(Wave(stage, 0, EnemyPrefab(1)), "escape_count_", 1);
 			foreach(var line in Resources.Load<TextAsset>("Params/Stage/StageList").text.Split('\n'))

@@ -341,7 +341,7 @@ namespace app
 
                 //アルファだけ戻す
                 col.a = 1.0f;
-                (trailObj as UnityEngine.TrailRenderer).material.SetColor("_TintColor", col);
+                trailObj.material.SetColor("_TintColor", col);
             }
             /* 本体親の色を決定する必要がある元となるパーツ */
 

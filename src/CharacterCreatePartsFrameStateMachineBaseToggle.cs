@@ -109,7 +109,7 @@ namespace app
 		{
 			// The int is not checked against the enum, so any value reaches the machine. The
 			// request is always OverWrite.
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, state);
 		}
 
 		
@@ -118,7 +118,7 @@ namespace app
 		/// </summary>
 		public void ChangeStateStack(int state)
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, state);
 		}
 		
 		/// <summary>
@@ -128,7 +128,7 @@ namespace app
 		{
 			// Pop and Pop2 differ only in request type. What each one removes is decided inside
 			// UIStateMachine, and both send 0 as the state.
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, 0);
 		}
 		
 		/// <summary>
@@ -136,7 +136,7 @@ namespace app
 		/// </summary>
 		public void ChangeStatePop2()
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, 0);
 		}
 
 

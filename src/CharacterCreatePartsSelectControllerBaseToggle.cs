@@ -98,7 +98,7 @@ namespace app
 		/// </summary>
 		public void ChangeState(int state)
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, state);
 		}
 
 		
@@ -107,7 +107,7 @@ namespace app
 		/// </summary>
 		public void ChangeStateStack(int state)
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, state);
 		}
 		
 		/// <summary>
@@ -115,7 +115,7 @@ namespace app
 		/// </summary>
 		public void ChangeStatePop()
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, 0);
 		}
 		
 		/// <summary>
@@ -123,7 +123,7 @@ namespace app
 		/// </summary>
 		public void ChangeStatePop2()
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, 0);
 		}
 
 

@@ -103,7 +103,7 @@ namespace app
 		/// </summary>
 		public void ChangeState(int state)
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, state);
 		}
 
 		
@@ -113,7 +113,7 @@ namespace app
 		public void ChangeStateStack(int state)
 		{
 			// Like ChangeState(int), this does not check the int against the enum.
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, state);
 		}
 		
 		/// <summary>
@@ -121,7 +121,7 @@ namespace app
 		/// </summary>
 		public void ChangeStatePop()
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, 0);
 		}
 		
 		/// <summary>
@@ -129,7 +129,7 @@ namespace app
 		/// </summary>
 		public void ChangeStatePop2()
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, 0);
 		}
 
 

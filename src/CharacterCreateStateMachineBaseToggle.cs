@@ -102,7 +102,7 @@ namespace app
 		public void ChangeState(int state)
 		{
 			// The value is forwarded without checking it against the enum, always as OverWrite.
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.OverWrite, state);
 		}
 
 		
@@ -111,7 +111,7 @@ namespace app
 		/// </summary>
 		public void ChangeStateStack(int state)
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, (int)state);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Stack, state);
 		}
 		
 		/// <summary>
@@ -119,7 +119,7 @@ namespace app
 		/// </summary>
 		public void ChangeStatePop()
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop, 0);
 		}
 		
 		/// <summary>
@@ -127,7 +127,7 @@ namespace app
 		/// </summary>
 		public void ChangeStatePop2()
 		{
-			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, (int)0);
+			this.state_machine_.ChangeRequest(UIStateMachine.RequestType.Pop2, 0);
 		}
 
 

@@ -230,9 +230,6 @@ namespace app
 			if( lookup_color == null ){	return null; }
 			if( lookup_color.Length <= 0 ){	return null; }
 
-			// Unused; the loops read width and height directly.
-			int all_length = target_tex.width * target_tex.height;
-
 			// A new texture is created on every call; the source texture is left as it is.
 			Texture2D w_tex = new Texture2D( target_tex.width , target_tex.height , TextureFormat.ARGB32 , false );
 			Color	col = new Color( 0.0f , 0.0f , 0.0f , 0.0f );

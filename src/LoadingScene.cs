@@ -139,7 +139,6 @@ namespace app
 			}
 			
 			// コマ落ち防止
-			float tmp = Time.timeScale;
 			// Game time is frozen for 20 frames while the new scene settles, then time scale is
 			// set back to 1.
 			Time.timeScale = 0f;

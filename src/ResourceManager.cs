@@ -202,7 +202,7 @@ namespace app
 
 		private GameObject LoadMainEntity_(string path, UInt32 id, ResourceType type)
 		{
-			int kind = (int)MainEntity.GetKindInt(id);
+			int kind = MainEntity.GetKindInt(id);
 
 			if (mainentity_resources_[kind].ContainsKey(id) == true)
 			{
@@ -233,7 +233,7 @@ namespace app
 
 		static public GameObject GetMainEntityResource(UInt32 id)
 		{
-			int kind = (int)MainEntity.GetKindInt(id);
+			int kind = MainEntity.GetKindInt(id);
 			// The indexer throws KeyNotFoundException for an id that is not cached; use
 			// FindMainEntityResource first.
 			return instance_.mainentity_resources_[kind][id];
@@ -241,7 +241,7 @@ namespace app
 
 		static public bool FindMainEntityResource(UInt32 id)
 		{
-			int kind = (int)MainEntity.GetKindInt(id);
+			int kind = MainEntity.GetKindInt(id);
 			return instance_.mainentity_resources_[kind].ContainsKey(id);
 		}
 

@@ -203,10 +203,10 @@ namespace app.main
             // Pig and coin spawning are decided once per stage: the unlock stage must have a rank
             // above zero and enough score flags must be saved. EndWave clears the flag after one
             // spawn, so each gimmick appears at most once per stage unless forced.
-            pig_spawn_flag_ = (SaveDataManager.PlayData.GetRank((int)MainGameSettings.Rule.gimmick_pig_spawn_unlock_stage) > 0) &&
+            pig_spawn_flag_ = (SaveDataManager.PlayData.GetRank(MainGameSettings.Rule.gimmick_pig_spawn_unlock_stage) > 0) &&
                               SaveDataManager.PlayData.GetScorePigFlagCount() >= MainGameSettings.Rule.gimmick_pig_spawn_stage_count;
 
-            coin_spawn_flag_ = (SaveDataManager.PlayData.GetRank((int)MainGameSettings.Rule.gimmick_coin_spawn_unlock_stage) > 0) &&
+            coin_spawn_flag_ = (SaveDataManager.PlayData.GetRank(MainGameSettings.Rule.gimmick_coin_spawn_unlock_stage) > 0) &&
                                SaveDataManager.PlayData.GetScoreCoinFlagCount() >= MainGameSettings.Rule.gimmick_coin_spawn_stage_count;
 
             fever_rate_ = 0.0f;
@@ -549,7 +549,7 @@ namespace app.main
             // can grow even when no rank is earned.
             if (CanFeverRateAdd() && fever_rate_ <= float.Epsilon)
             {
-                fever_rate_ += (float)MainGameSettings.Rule.rank_fix_add_fever_rate;
+                fever_rate_ += MainGameSettings.Rule.rank_fix_add_fever_rate;
             }
 
             // CalcRank can add to fever_rate_, so it must run before the fever fruit roll below.
@@ -726,7 +726,7 @@ namespace app.main
 					SoundManager.PlaySE(SEDef.Tag.VCE_SYS_003, false);
 					if (CanFeverRateAdd())
                     {
-                        fever_rate_ += (float)MainGameSettings.Rule.rank_excellent_add_fever_rate;
+                        fever_rate_ += MainGameSettings.Rule.rank_excellent_add_fever_rate;
                     }
                     break;
 
@@ -735,7 +735,7 @@ namespace app.main
                     SoundManager.PlaySE(SEDef.Tag.VCE_SYS_002, false);
                     if (CanFeverRateAdd())
                     {
-                        fever_rate_ += (float)MainGameSettings.Rule.rank_great_add_fever_rate;
+                        fever_rate_ += MainGameSettings.Rule.rank_great_add_fever_rate;
                     }
                     break;
 
@@ -744,14 +744,14 @@ namespace app.main
                     SoundManager.PlaySE(SEDef.Tag.VCE_SYS_001, false);
                     if (CanFeverRateAdd())
                     {
-                        fever_rate_ += (float)MainGameSettings.Rule.rank_good_add_fever_rate;
+                        fever_rate_ += MainGameSettings.Rule.rank_good_add_fever_rate;
                     }
                     break;
 
                 case EndWaveParam.EndRank.None:
                     if (CanFeverRateAdd())
                     {
-                        fever_rate_ += (float)MainGameSettings.Rule.rank_none_add_fever_rate;
+                        fever_rate_ += MainGameSettings.Rule.rank_none_add_fever_rate;
                     }
                     break;
             }

@@ -53,8 +53,7 @@ namespace app.main
 			// The continue price comes from the price table and is shown as a whole number of
 			// gems.
 			var price_info = PriceManager.GetPriceInfo(2193663259u);
-			var sku_price = price_info.Value;
-			diamond_number_.Value = (int)sku_price;
+			diamond_number_.Value = price_info.Value;
 		}
 
 		private void OnDestroy()
