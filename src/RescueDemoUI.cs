@@ -222,31 +222,31 @@ namespace app
 		}
 
 		/// <summary>
-		/// The keys are state identifiers from UIStateMachine. Opening state 105792233 immediately
-		/// overwrites it with 174881412, whose open event ends the scene.
+		/// The keys are state identifiers from UIStateMachine. Opening the RewardCoin state
+		/// immediately overwrites it with Finish, whose open event ends the scene.
 		/// </summary>
 		private void OnStateOpen(GameObject target, int key)
 		{
 			UIStateMachine Usm = this.GetComponent<UIStateMachine>();
 			// 各画面のステート名で分岐
 			switch (key) {
-			case 226815674:	break;
+			case (int)EnumRescueStateMachine.Photo:	break;
 
 
-			case 212557709:
+			case (int)EnumRescueStateMachine.RewardParts:
 				if(reward_setup_event_ != null)
 				{ reward_setup_event_( target.GetComponent<ConfrimationUI>() ); }
 				break;
 
 
-			case 105792233:
+			case (int)EnumRescueStateMachine.RewardCoin:
 				if(Usm)
 				{
-					Usm.ChangeRequest(UIStateMachine.RequestType.OverWrite, 174881412);
+					Usm.ChangeRequest(UIStateMachine.RequestType.OverWrite, (int)EnumRescueStateMachine.Finish);
 				}
 				break;
 				
-			case 174881412:
+			case (int)EnumRescueStateMachine.Finish:
 				if(finish_event_ != null)
 				{ finish_event_(); }
 				break;
@@ -258,15 +258,15 @@ namespace app
 			// 各画面のステート名で分岐
 
 			switch (key) {
-			case 226815674:	break;
-			case 105792233:
+			case (int)EnumRescueStateMachine.Photo:	break;
+			case (int)EnumRescueStateMachine.RewardCoin:
 			// Closing either confirmation state fires the reward event with that screen's
 			// ConfrimationUI.
-			case 212557709:
+			case (int)EnumRescueStateMachine.RewardParts:
 				if(reward_event_ != null)
 				{ reward_event_( target.GetComponent<ConfrimationUI>() ); }
 				break;
-			case 174881412:	break;
+			case (int)EnumRescueStateMachine.Finish:	break;
 
 			default:							break;
 			}

@@ -204,12 +204,12 @@ namespace app
 				// ActiveTargetKey values are compared as raw numbers; they have to match the keys
 				// the title state machine registers, or the back key falls through to the pop
 				// branch.
-				if (state_machine_title_.StateMachine.ActiveTargetKey == 35328284L)
+				if (state_machine_title_.StateMachine.ActiveTargetKey == (int)EnumTitleStateMachine.Default)
 				{
 					state_machine_title_.ChangeStateGameExit();
 				}
-				else if (state_machine_title_.StateMachine.ActiveTargetKey == 88117661L
-					|| state_machine_title_.StateMachine.ActiveTargetKey == 10052672L)
+				else if (state_machine_title_.StateMachine.ActiveTargetKey == (int)EnumTitleStateMachine.SupportConnectComp
+					|| state_machine_title_.StateMachine.ActiveTargetKey == (int)EnumTitleStateMachine.SupportConnectFailed)
 				{
 					state_machine_title_.ChangeStateDefault();
 				}

@@ -268,11 +268,11 @@ namespace app.create
 
 			// The back button is routed by the active state key. Unlisted states simply pop one
 			// state.
-			if(this.state_machine_.StateMachine.ActiveTargetKey == 7055686L)
+			if(this.state_machine_.StateMachine.ActiveTargetKey == (int)EnumCharacterCreateStateMachine.CharaCreate)
 			{
 				this.ExitCharacterCreate();
 			}
-			else if(this.state_machine_.StateMachine.ActiveTargetKey == 60105132L)
+			else if(this.state_machine_.StateMachine.ActiveTargetKey == (int)EnumCharacterCreateStateMachine.PartsShop)
 			{
 				// ショップ表示しっぱなしにしない
 				this.ChangePartsShopPage(false);
@@ -280,7 +280,7 @@ namespace app.create
 				// preview part is destroyed.
 				this.state_machine_.ChangeStatePop();
 			}
-			else if(this.state_machine_.StateMachine.ActiveTargetKey == 212484492L)
+			else if(this.state_machine_.StateMachine.ActiveTargetKey == (int)EnumCharacterCreateStateMachine.BuyColorConfirm)
 			{
 				// バックボタン押しても色選択画面は戻らない
 			}

@@ -1274,7 +1274,7 @@ namespace app.main {
 				return;
 			}
 
-			else if( UIStateMachine_.StateMachine.ActiveTargetKey == 22796635L ) {
+			else if( UIStateMachine_.StateMachine.ActiveTargetKey == (int)EnumMainGameStateMachine.GiveUp ) {
 				UIStateMachine_.ChangeStateMenu();
 
 				// Only GiveUp is cleared here; Menu stays set, so the game remains paused while
@@ -1283,9 +1283,9 @@ namespace app.main {
 				return;
 			}
 
-			else if( UIStateMachine_.StateMachine.ActiveTargetKey == 52412145L ) { ShowResultFailure( true ); return; }
+			else if( UIStateMachine_.StateMachine.ActiveTargetKey == (int)EnumMainGameStateMachine.Continue ) { ShowResultFailure( true ); return; }
 
-			else if( UIStateMachine_.StateMachine.ActiveTargetKey == 112492577L ) { ContinueCancel( UIMng.PriceConfrim ); return; }
+			else if( UIStateMachine_.StateMachine.ActiveTargetKey == (int)EnumMainGameStateMachine.DiamondConfrim ) { ContinueCancel( UIMng.PriceConfrim ); return; }
 
 
 			// 1つ前の画面に戻る
@@ -1293,7 +1293,7 @@ namespace app.main {
 
 				// On this state, the back key either ends an active tutorial or pops the tutorial
 				// menu, and clears the matching pause reason.
-				if( UIStateMachine_.StateMachine.ActiveTargetKey == 203855915L ) {
+				if( UIStateMachine_.StateMachine.ActiveTargetKey == (int)EnumMainGameStateMachine.Tutorial ) {
 					if( TutorialManager.IsActive() ) {
 						TutorialManager.EndForce();
 
