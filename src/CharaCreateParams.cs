@@ -106,7 +106,7 @@ namespace app
 		public static int HeadPartsMax{ get ; private set ; }
 
 		//.パーツ高度情報
-		private CharaCreatePartsAdvanceParams[] parts_adv_params_ = new CharaCreatePartsAdvanceParams[14];
+		private CharaCreatePartsAdvanceParams[] parts_adv_params_ = new CharaCreatePartsAdvanceParams[(int)CharaCreatePartsRegion.Max];
 		/// <summary>
 		/// Returns null for a region whose slot was never filled, which happens only if Initialize
 		/// did not run.
@@ -176,7 +176,7 @@ namespace app
 			}
 			
 			//.パーツ情報
-			instance_.parts_count_max_ = new int[14];
+			instance_.parts_count_max_ = new int[(int)CharaCreatePartsRegion.Max];
 
 			path = "Params/CharaCreate/PartsCount";
 			textAsset = Resources.Load<TextAsset>( path );
@@ -187,7 +187,7 @@ namespace app
 				int index = 0;
 				// PartsCount is 14 little-endian Int32 values followed by one more Int32 for
 				// HeadPartsMax, 60 bytes in all; a shorter file throws.
-				for ( int i = 0; i < 14; ++i )
+				for ( int i = 0; i < (int)CharaCreatePartsRegion.Max; ++i )
 				{
 					instance_.parts_count_max_[i] = BitConverter.ToInt32( textAsset.bytes, index );
 					index += INT_SIZE;
@@ -200,7 +200,7 @@ namespace app
 			byte[] data = null;
 
 			string foldername = "Params/CharaCreate/";
-			for ( int i = 0; i < 14; ++i )
+			for ( int i = 0; i < (int)CharaCreatePartsRegion.Max; ++i )
 			{
 				// Each region's file name is the lower-cased enum name, so renaming an enum member
 				// requires renaming its resource.

@@ -117,7 +117,7 @@ namespace app
 		{
 			if (icon.IsCreateChara)
 			{
-				return StageInfo.GetCharaSprite(255, icon.CharaCreateIndex);
+				return StageInfo.GetCharaSprite((int)PlayerID.puck_create, icon.CharaCreateIndex);
 			}
 			else
 			{
@@ -592,7 +592,7 @@ namespace app
 			int using_chara_num = 0;
 			// Every flag is rebuilt from the save bitmasks here, unlike OnStart, which only sets
 			// flags. This lets a purchase or a save change clear flags as well as set them.
-			for (int i = 0; i < 14; ++i)
+			for (int i = 0; i < (int)PlayerID.PlayableMax; ++i)
 			{
 				unlockd_flag_[i] = true;
 				playable_flag_[i] = false;
@@ -617,12 +617,12 @@ namespace app
 			}
 
 			num_chara_playable_.Value = using_chara_num;
-			num_chara_max_.Value = 14;
+			num_chara_max_.Value = (int)PlayerID.PlayableMax;
 
 			// Slot 14 belongs to the random icon (PlayerNo of PlayableMax); it is forced unlocked
 			// and playable so it can always be picked.
-			unlockd_flag_[14] = true;
-			playable_flag_[14] = true;
+			unlockd_flag_[(int)PlayerID.PlayableMax] = true;
+			playable_flag_[(int)PlayerID.PlayableMax] = true;
 
 			for (int i = 0; i < PriceLabelDef.DIAMOND_PRICE_LABELS.Length; ++i)
 			{
@@ -689,7 +689,7 @@ namespace app
 		{
 			// プレイヤーリスト初期化
 			int using_chara_num = 0;
-			for (int i = 0; i < 14; ++i)
+			for (int i = 0; i < (int)PlayerID.PlayableMax; ++i)
 			{
 				// This only sets flags and never clears them, so bits removed from the save stay
 				// set until Refresh runs. Refresh is called later in this method.
@@ -706,10 +706,10 @@ namespace app
 			}
 
 			num_chara_playable_.Value = using_chara_num;
-			num_chara_max_.Value = 14;
+			num_chara_max_.Value = (int)PlayerID.PlayableMax;
 
-			unlockd_flag_[14] = true;
-			playable_flag_[14] = true;
+			unlockd_flag_[(int)PlayerID.PlayableMax] = true;
+			playable_flag_[(int)PlayerID.PlayableMax] = true;
 
 			for (int i = 0; i < PriceLabelDef.DIAMOND_PRICE_LABELS.Length; ++i)
 			{
@@ -745,7 +745,7 @@ namespace app
 			{
 				// Index 0 to 1 are avatar slots. Slots at or beyond CHARA_CREATE_DATA_NUM are
 				// shown as buyable instead of playable.
-				for (int i = 0; i < 2; ++i)
+				for (int i = 0; i < CharaCreateDataManager.CHARA_CREATE_DATA_MAX; ++i)
 				{
 					RectTransform obj = Instantiate(chara_icon_prefab_);
 					CharaSelectIcon chara_select_icon = obj.GetComponent<CharaSelectIcon>();
@@ -765,7 +765,7 @@ namespace app
 					++UseIconNum;
 				}
 			}
-			for (int i = 0; i < 14; ++i)
+			for (int i = 0; i < (int)PlayerID.PlayableMax; ++i)
 			{
 				RectTransform obj = Instantiate(chara_icon_prefab_);
 				CharaSelectIcon chara_select_icon = obj.GetComponent<CharaSelectIcon>();

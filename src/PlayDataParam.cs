@@ -11,19 +11,19 @@ namespace app
     public class PlayDataParam
     {
         /// <summary>スコア等で使うマスク</summary>
-        private readonly uint SCORE_MASK = app.Util.CalcMask(20, 0);
+        private readonly uint SCORE_MASK = app.Util.CalcMask(SCORE_BIT, SCORE_SHIFT);
 
         /// <summary>ランキング等で使うマスク</summary>
-        private readonly uint RANK_MASK = app.Util.CalcMask(2, 30);
+        private readonly uint RANK_MASK = app.Util.CalcMask(RANK_BIT, RANK_SHIFT);
 
         /// <summary>ビッグコイン使用フラグのマスク</summary>
-        private readonly uint SCORE_PIG_FLAG_MASK = app.Util.CalcMask(1, 29);
+        private readonly uint SCORE_PIG_FLAG_MASK = app.Util.CalcMask(SCORE_PIG_FLAG_BIT, SCORE_PIG_FLAG_SHIFT);
 
         /// <summary>コイン２倍使用フラグのマスク</summary>
-        private readonly uint SCORE_COIN_FLAG_MASK = app.Util.CalcMask(1, 28);
+        private readonly uint SCORE_COIN_FLAG_MASK = app.Util.CalcMask(SCORE_COIN_FLAG_BIT, SCORE_COIN_FLAG_SHIFT);
 
         /// <summary>ランク3ボーナス判定フラグのマスク</summary>
-        private readonly uint RANK3_BONUS_MASK = app.Util.CalcMask(1, 27);
+        private readonly uint RANK3_BONUS_MASK = app.Util.CalcMask(RANK3_BONUS_BIT, RANK3_BONUS_SHIFT);
         
         public enum Flags
         {
@@ -220,7 +220,7 @@ namespace app
         public void ClearOpenParts()
         {
             // 領域確保
-            int region_max = 14;
+            int region_max = (int)CharaCreatePartsRegion.Max;
             // Regions are fixed at 14 here and in ExpandParts, SearchPartsSaveFlag_Random and
             // GetPartsSaveFlagCount; these counts must stay equal.
             OpenPartsBytes = new byte[region_max][];
@@ -775,7 +775,7 @@ namespace app
                 Util.LogError( "CharaCreateParamsが初期化されていません。" );
             }
 
-            int region_max = 14;
+            int region_max = (int)CharaCreatePartsRegion.Max;
             // Resizing keeps the existing region arrays and leaves the new slots null; the loop
             // below fills them.
             if( region_max > OpenPartsBytes.Length ) // 領域不足＝パーツ数変動
@@ -812,7 +812,7 @@ namespace app
         /// </summary>
         public void ExpandParts()
         {
-            int region_max = 14;
+            int region_max = (int)CharaCreatePartsRegion.Max;
             if( region_max > OpenPartsBytes.Length )
             {
                 // 2次元配列は領域を拡張できないので、新規作成
@@ -1476,7 +1476,7 @@ namespace app
 
         public CharaCreatePartsSharedInfo SearchPartsSaveFlag_Random( PlayDataParam.PartsSaveFlags check_flag, int check_force_color = -1 )
         {
-            int region_max = 14;
+            int region_max = (int)CharaCreatePartsRegion.Max;
             // Random.Range(int, int) excludes the maximum, so the start is 0..12, never 13; the
             // wrap-around below still visits every region.
             int region_begin = UnityEngine.Random.Range( 0, region_max - 1 );
@@ -1523,7 +1523,7 @@ namespace app
         public int GetPartsSaveFlagCount( PlayDataParam.PartsSaveFlags check_flag, int check_force_color = -1 )
         {
             int count = 0;
-            for( int i = 0; i < 14; ++i )
+            for( int i = 0; i < (int)CharaCreatePartsRegion.Max; ++i )
             {
                 CharaCreatePartsAdvanceParams create_param = CharaCreateParams.GetPartsAdvanceParam( (CharaCreatePartsRegion)i );
                 // Uses create_param.length while the search loop uses param.Length; both must give

@@ -840,14 +840,14 @@ internal class SaveDataManager {
 	//------- キャラメイク -------
 
 	public int GetCharaCreateNum() {
-		return Math.Min(save_data_.CharaCreateNum, 2);
+		return Math.Min(save_data_.CharaCreateNum, CharaCreateDataManager.CHARA_CREATE_DATA_MAX);
 	}
 	public void AddCharaCreateNum(int num) {
-		save_data_.CharaCreateNum = Math.Min(save_data_.CharaCreateNum+num, 2);
+		save_data_.CharaCreateNum = Math.Min(save_data_.CharaCreateNum+num, CharaCreateDataManager.CHARA_CREATE_DATA_MAX);
 	}
 	
 	public bool CanAddCharaCreateNum(int num) {
-		return save_data_.CharaCreateNum+num <= 2;
+		return save_data_.CharaCreateNum+num <= CharaCreateDataManager.CHARA_CREATE_DATA_MAX;
 	}
 
 	// チュートリアルを突破した場合

@@ -715,13 +715,13 @@ public class StageSelectUI : UiBehaviour, ITouchInput {
 
 		// Prompts are raised only after Start, and only while nothing else is guarding the scene.
 		if (started_ && GameManager.IsSelectable() && !StageSelectScene.instance_.IsGuarding()) {
-			if (!SaveDataManager.instance_.IsTutorialFlag(14) && CharaCreateUtil.CanOpenCharaCreate && !RescueManager.HasRescueRequest) {
+			if (!SaveDataManager.instance_.IsTutorialFlag(TutorialFlag.VIEW_CHARAMAKE) && CharaCreateUtil.CanOpenCharaCreate && !RescueManager.HasRescueRequest) {
 				ConfrimationUI confrim_ui = StageSelectScene.instance_.OpenConfrimation("MSG_TXT_CHARA_CREATE_TUTORIAL");
 				// The handler removes itself when it runs, so each confirmation fires it at most
 				// once.
 				confrim_ui.decided_event_ += CallbackCharaCreateTutorial;
-			} else if (!RescueManager.IsActiveRescue && RescueManager.CanActiveRescue && SaveDataManager.instance_.IsTutorialFlag(14) && !StageSelectScene.instance_.tutorial_ui_.gameObject.activeSelf) {
-				StageSelectScene.instance_.OpenTutorial(13);
+			} else if (!RescueManager.IsActiveRescue && RescueManager.CanActiveRescue && SaveDataManager.instance_.IsTutorialFlag(TutorialFlag.VIEW_CHARAMAKE) && !StageSelectScene.instance_.tutorial_ui_.gameObject.activeSelf) {
+				StageSelectScene.instance_.OpenTutorial((int)Tutorials.Rescue);
 				RescueManager.RequestAppearRescue();
 			}
 		}
@@ -974,9 +974,9 @@ public class StageSelectUI : UiBehaviour, ITouchInput {
 
 				// At most one tutorial branch runs. Each branch clears NextStageOpen so that the
 				// Update ad check can proceed.
-				if (!SaveDataManager.instance_.IsTutorialFlag(12) && StageSelectScene.IsDispLoginShot) {
+				if (!SaveDataManager.instance_.IsTutorialFlag((int)Tutorials.BonusStage) && StageSelectScene.IsDispLoginShot) {
 					NextStageOpen = false;
-					StageSelectScene.instance_.OpenTutorial(12);
+					StageSelectScene.instance_.OpenTutorial((int)Tutorials.BonusStage);
 
 					while (StageSelectScene.instance_.tutorial_ui_.gameObject.activeSelf) {
 						yield return null;
@@ -985,9 +985,9 @@ public class StageSelectUI : UiBehaviour, ITouchInput {
 					login_bonus_guard_.SetActive(true);
 					StageSelectScene.IsTutorialLoginShot = true;
 					GameManager.NextStageInfoOpen = false;
-				} else if (!SaveDataManager.instance_.IsTutorialFlag(8) && SaveDataManager.instance_.IsUnlockPlayerPuck(PlayerID.puck_001)) {
+				} else if (!SaveDataManager.instance_.IsTutorialFlag((int)Tutorials.ChangeCharacter) && SaveDataManager.instance_.IsUnlockPlayerPuck(PlayerID.puck_001)) {
 					NextStageOpen = false;
-					StageSelectScene.instance_.OpenTutorial(8);
+					StageSelectScene.instance_.OpenTutorial((int)Tutorials.ChangeCharacter);
 					while (StageSelectScene.instance_.tutorial_ui_.gameObject.activeSelf) {
 						yield return null;
 					}
@@ -995,7 +995,7 @@ public class StageSelectUI : UiBehaviour, ITouchInput {
 					GameManager.NextStageInfoOpen = false;
 				} else if (!RescueManager.IsActiveRescue && RescueManager.CanActiveRescue) {
 					NextStageOpen = false;
-				} else if (!SaveDataManager.instance_.IsTutorialFlag(14) && CharaCreateUtil.CanOpenCharaCreate) {
+				} else if (!SaveDataManager.instance_.IsTutorialFlag(TutorialFlag.VIEW_CHARAMAKE) && CharaCreateUtil.CanOpenCharaCreate) {
 					NextStageOpen = false;
 				}
 

@@ -56,7 +56,7 @@ namespace app
     }
 
     [SerializeField]
-    public TutorialParam[] tutorials_ = new TutorialParam[15];  //!<  全データ
+    public TutorialParam[] tutorials_ = new TutorialParam[(int)Tutorials.Max];  //!<  全データ
 
     [SerializeField]
     [Tooltip("Tutorialコンポーネントを所持したプレハブを指定")]

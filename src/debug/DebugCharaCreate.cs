@@ -59,8 +59,7 @@ namespace app.debug
 				return;
 			}
 
-			// 14 is used as the region count; it must track CharaCreatePartsRegion.
-			for(int region_index = 0;region_index < 14; ++region_index)
+			for(int region_index = 0;region_index < (int)CharaCreatePartsRegion.Max; ++region_index)
 			{
 				CharaCreatePartsAdvanceParams param = CharaCreateParams.GetPartsAdvanceParam((CharaCreatePartsRegion)region_index);
 				for (int parts_index = 0; parts_index < param.length; ++parts_index)
