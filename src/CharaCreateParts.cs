@@ -283,7 +283,7 @@ namespace app
 				}
 				// 頭パーツなら体型に合わせて頭パーツが移動する
 				if (Property.parent_node_ == CharaCreatePartsParentNodes.Head &&
-					(int)body.BodyType == 0 && body.HeadParts != null) {
+					body.BodyType == CharaCreatePartsParam.BodyType.Human && body.HeadParts != null) {
 					pos += body.HeadParts.HeadOffset;
 				}
 				child_trans.localPosition = pos;

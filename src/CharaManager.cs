@@ -387,7 +387,7 @@ namespace app
 					player.entity_.SetState( MainEntity.State.Stand1, true );
 					player.rigid_body_.velocity = Vector3.zero;
 					player.transform.eulerAngles = Vector3.zero;
-					player.gameObject.layer = 2;
+					player.gameObject.layer = UnityLayerMasks.IgnoreRaycast;
 				}
             }
 		}
@@ -398,7 +398,7 @@ namespace app
 				if( MainGameScene.CharaMng.GimmickList[i].gameObject.activeInHierarchy ){
 					// Gimmicks with local ID 1026 are the ones counted as diamonds; inactive ones
 					// are not counted.
-					if( MainGameScene.CharaMng.GimmickList[i].LocalID == 1026 ){
+					if( MainGameScene.CharaMng.GimmickList[i].LocalID == (uint)MainGimmick.LocalID.Diamond ){
 						count++;
 					}
 				}

@@ -593,8 +593,8 @@ namespace app
 			if(scene && !instance_.loaded_scenes_.Contains(scene)){
 				instance_.loaded_scenes_.Add(scene);
 			}
-			// Both 0 and None mean no scene is loaded yet, so there is nothing to unload.
-			if(instance_.now_scene_tag_ != 0 && instance_.now_scene_tag_ != SceneTags.None){
+			// The Loading scene stays loaded, and None means no scene is loaded yet.
+			if(instance_.now_scene_tag_ != SceneTags.Loading && instance_.now_scene_tag_ != SceneTags.None){
 				SceneManager.UnloadScene(instance_.now_scene_tag_.ToString());
 			}
 

@@ -167,7 +167,7 @@ public class GeneralAds
 
 				// Resetting the play count here stops a play-count ad from following right after
 				// the pause ad.
-				if(total_pause_time_.TotalMinutes >= 5 && !NetworkManager.IsEnableConnectingUI()){
+				if(total_pause_time_.TotalMinutes >= AdsDefine.AD_RESUME_MINUTE && !NetworkManager.IsEnableConnectingUI()){
 					total_pause_time_ = TimeSpan.Zero;
 					ShowInterstatial(AdsDefine.Location.Pause);
 					ClrAdGamePlayCount();
@@ -251,7 +251,7 @@ public class GeneralAds
 		}
 		// Five plays are needed; AddAdGamePlayCount adds the plays and ShowAdGamePlay clears the
 		// count.
-		return ad_gamepaly_count_ >= 5;
+		return ad_gamepaly_count_ >= AdsDefine.AD_GAMEPLAY_NUM;
 	}
 	///<summary>
 	///	ゲームを一定回数プレイしたら出てしまう広告

@@ -26,7 +26,7 @@ public class GoogleAdsManager : MonoBehaviour
 	/// <summary>
 	/// Six slots, one per location index; the closed callback also loops over six.
 	/// </summary>
-	private InterstitialAd[] interstitials_ = new InterstitialAd[6];//画面を切り替える時に出るビッグな広告を配列分確保（六個）
+	private InterstitialAd[] interstitials_ = new InterstitialAd[(int)AdsDefine.Location.Max];//画面を切り替える時に出るビッグな広告を配列分確保（六個）
 
 	//もっと広大な広告か。
 	public static InterstitialAd GetInterstitial(AdsDefine.Location location){
@@ -129,7 +129,7 @@ public class GoogleAdsManager : MonoBehaviour
 		Util.Log("interstitial CallbackAdClose: " + sender.ToString() + " ... " + args);
 		// Any closed ad reloads all six slots with force, so even unshown ads are thrown away and
 		// fetched again.
-		for(int i = 0 ; i < 6 ; i++){
+		for(int i = 0 ; i < (int)AdsDefine.Location.Max ; i++){
 			LoadInterstitial((AdsDefine.Location)i,true);
 		}
 	}

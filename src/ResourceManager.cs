@@ -75,10 +75,10 @@ namespace app
 		Dictionary<UInt32, GameObject>[] mainentity_resources_;	//メインエンジンのキャッシュ配列.
 		AssetBundle[] asset_bundles_;	//DLC読み込み用
 		/// <summary>
-		/// The size 9 must match RESTYPE_BASEPATH, whose index picks the dictionary in
+		/// The size, ResourceType.Max, must match RESTYPE_BASEPATH, whose index picks the dictionary in
 		/// AddAssetBundle.
 		/// </summary>
-		Dictionary<string, DLCAssetParam>[] dlc_params_ = new Dictionary<string, DLCAssetParam>[9];	//アセットバンドルの Asset 群.
+		Dictionary<string, DLCAssetParam>[] dlc_params_ = new Dictionary<string, DLCAssetParam>[(int)ResourceType.Max];	//アセットバンドルの Asset 群.
 
 
 
@@ -116,15 +116,14 @@ namespace app
 		/// </summary>
 		static public void Initialize()
 		{
-			const int CACHE_MAIN_ENTITY_NUM = 5;
+			const int CACHE_MAIN_ENTITY_NUM = (int)MainEntity.Kind.Max;
 			instance_.mainentity_resources_ = new Dictionary<uint, GameObject>[CACHE_MAIN_ENTITY_NUM];
 			for (int i = 0; i < CACHE_MAIN_ENTITY_NUM; ++i)
 			{
 				instance_.mainentity_resources_[i] = new Dictionary<uint, GameObject>();
 			}
-			// Bundles are stored by their AssetBundleDef.Tags value, so every tag value must be
-			// below 10.
-			instance_.asset_bundles_ = new AssetBundle[10];
+			// Bundles are stored by their AssetBundleDef.Tags value.
+			instance_.asset_bundles_ = new AssetBundle[(int)AssetBundleDef.Tags.Max];
 			for (int i = 0; i < instance_.dlc_params_.Length; ++i)
 			{
 				instance_.dlc_params_[i] = new Dictionary<string, DLCAssetParam>();

@@ -31,7 +31,7 @@ namespace create
 		/// <summary>
 		/// Default script index until Start reads the saved name id.
 		/// </summary>
-		int selected_language_ = 2;
+		int selected_language_ = (int)CharaCreateParams.NameLanguage.Alphabet;
 		Vector3 model_view_pos_ = Vector3.zero;
 
 		// Use this for initialization

@@ -12,7 +12,7 @@ namespace app.debug
 		bool now_toggle_ = false;
 
 		[SerializeField]
-		GameObject[] scene_base_objs_ = new GameObject[7];
+		GameObject[] scene_base_objs_ = new GameObject[(int)SceneTags.Max];
 
 		bool is_enable_disp_ = true;
 

@@ -141,7 +141,7 @@ namespace app.debug
 
 			Write("■ブーストアイテム使用状況");
 			// Bits 0 to 7 of boost_item_bits_ map to the BoostItemID values 0 to 7.
-			for (int i = 0; i < 8; ++i)
+			for (int i = 0; i < (int)BoostItemID.NUM; ++i)
 			{
 				Write(((BoostItemID)i).ToString() + "：" + ((MainGameScene.Rule.boost_item_bits_ & (1 << i)) != 0));
 			}

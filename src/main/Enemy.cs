@@ -354,8 +354,8 @@ public class Enemy : MonoBehaviour
                     && !col_ply.entity_.IsState(MainEntity.State.GiantGrowth)
                     && !col_ply.speed_limit_.IsActiveParam(MainEntitySpeedLimit.AcceleType.Critical))
                 {
-                    float max_spd = col_ply.speed_limit_.accele_params_[0].now_max_speed_; // エネミー貫通モードでプレイヤーの最大速度（マックス）を取得
-                    float min_spd = col_ply.speed_limit_.accele_params_[0].now_min_speed_; // エネミー貫通モードでプレイヤーの最低速度（ミニム）を取得
+                    float max_spd = col_ply.speed_limit_.accele_params_[(int)MainEntitySpeedLimit.AcceleType.Default].now_max_speed_; // エネミー貫通モードでプレイヤーの最大速度（マックス）を取得
+                    float min_spd = col_ply.speed_limit_.accele_params_[(int)MainEntitySpeedLimit.AcceleType.Default].now_min_speed_; // エネミー貫通モードでプレイヤーの最低速度（ミニム）を取得
 
                     // 中サイズ
                     if (entity_.entity_level_ >= 1)

@@ -30,7 +30,7 @@ namespace app.main
         private void CollisionEnterEvent(Collision col)
         {
             // Layer 8 hits put the mallet into Damage directly, without the puck checks below.
-            if ( col.gameObject.layer == 8 )
+            if ( col.gameObject.layer == UnityLayerMasks.PlayerCritical )
             {
                 gimmick_.entity_.SetState( MainEntity.State.Damage );
                 return;

@@ -58,7 +58,7 @@ namespace app.main
             Gimmick gimmick = this.Entity.GetComponent<Gimmick>();
             if (gimmick)
             {
-                if (gimmick.LocalID == 1026u)
+                if (gimmick.LocalID == (uint)MainGimmick.LocalID.Diamond)
                 {
                     // ダイヤ最大を超えていたら
                     // ダイヤ総数は７個以上超えない

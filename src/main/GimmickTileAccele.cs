@@ -406,7 +406,7 @@ namespace app.main
 			giant_growth_timer_.Restart();
 
 			entity_.SetState(MainEntity.State.GiantGrowth, true);
-			gameObject.layer = 12;
+			gameObject.layer = UnityLayerMasks.GrowthPlayerPuck;
 
 			speed_limit_.SetActive(MainEntitySpeedLimit.AcceleType.Critical, false);
 			speed_limit_.SetActive(MainEntitySpeedLimit.AcceleType.GiantGrowth, true);
@@ -420,7 +420,7 @@ namespace app.main
 				entity_.SetState(MainEntity.State.GiantGrowth, false);
 				SoundManager.PlaySE(SEDef.Tag.SE_POWERDOWN);
 			}
-			gameObject.layer = 9;
+			gameObject.layer = UnityLayerMasks.PlayerPuck;
 			speed_limit_.SetActive(MainEntitySpeedLimit.AcceleType.GiantGrowth, false);
 		}
 		/// <summary>
@@ -504,7 +504,7 @@ namespace app.main
 			}
 
 			// 減速ゾーンに衝突.
-			if (col.gameObject.layer == 19 && speed_limit_)
+			if (col.gameObject.layer == UnityLayerMasks.FieldWall && speed_limit_)
 			{
 				speed_limit_.AddSpeedLimit(-WALL_HIT_SPD_BRAKE);
 			}

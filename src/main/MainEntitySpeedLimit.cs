@@ -378,7 +378,7 @@ private void FixedUpdate()
             if (rigid_body_.velocity == Vector3.zero &&
                 collider_.enabled &&
                 MainGameScene.NowState == MainGameScene.GameState.Play &&
-                gameObject.layer != 2)
+                gameObject.layer != UnityLayerMasks.IgnoreRaycast)
             {
                 // A stopped puck in play is nudged backward so it cannot stall. Layer 2 (Unity's
                 // Ignore Raycast) is excluded.

@@ -331,7 +331,7 @@ namespace app.main {
 
 				if(player == MainGameScene.CharaMng.GetPlayerPuck()) {
 					MainGameScene.Rule.AddPlayerPuckShotCounter();
-					player.speed_limit_.AddSpeedLimit(0.22f);
+					player.speed_limit_.AddSpeedLimit(PlayerPuck.SHOT_SPD_ACCELE);
 					
 					if(MainGameScene.IsEnableTutorialFlic) {
 						MainGameScene.DisableFlicGuide();
