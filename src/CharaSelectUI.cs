@@ -352,7 +352,7 @@ namespace app
 					}
 					if (chara_create_buy_button_.gameObject.activeInHierarchy)
 					{
-						PriceManager.PriceInfo price_info = PriceManager.GetPriceInfo(2386922948u);
+						PriceManager.PriceInfo price_info = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_CREATE_UNLOCK);
 						diamond_price_create_.Value = price_info.Value;
 
 						bool price_enough = true;
@@ -362,7 +362,7 @@ namespace app
 						{
 							price_enough = false;
 						}
-						if (!SaveDataManager.instance_.AddDiamondCheck(2386922948u, false))
+						if (!SaveDataManager.instance_.AddDiamondCheck(PriceLabelDef.PRICE_CHARA_CREATE_UNLOCK, false))
 						{
 							price_enough = false;
 						}
@@ -481,7 +481,7 @@ namespace app
 			CharaSelectIcon selected_icon = icons_[select_no_].GetComponent<CharaSelectIcon>();
 			if (selected_icon.CharaCreateIndex >= CharaCreateDataManager.CHARA_CREATE_DATA_NUM)
 			{
-				PriceManager.PriceInfo price_info = PriceManager.GetPriceInfo(2386922948u);
+				PriceManager.PriceInfo price_info = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_CREATE_UNLOCK);
 				buy_confrim_ui_ = StageSelectScene.instance_.OpenConfrimationCharaCreateBuyDiamondUnlocked(price_info);
 				buy_confrim_ui_.GetComponent<PricedUI>().Apply(price_info);
 			}

@@ -385,7 +385,7 @@ namespace app
             Util.Log( string.Format( "didCompleteRewardedVideo: reward {0} at location {1}", reward, location ) );
 
             //.リワード広告コインプレゼント
-            PriceManager.PriceInfo price = PriceManager.GetPriceInfo( 3594792896 );
+            PriceManager.PriceInfo price = PriceManager.GetPriceInfo( PriceLabelDef.PRICE_REWARD_AD_MOVIE );
 
             // Continue and life rewards only recache here; their rewards are handled elsewhere,
             // and coins are paid only for other locations.

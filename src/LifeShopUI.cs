@@ -102,7 +102,7 @@ namespace app {
 		/// <summary>
 		/// Key passed to PriceManager; the same id drives the shown price and the charge.
 		/// </summary>
-		const uint PRICE_LIFE_CHARGE_ID = 2053213217;
+		const uint PRICE_LIFE_CHARGE_ID = PriceLabelDef.PRICE_CHARGE_LIFE;
 
 		/// <summary>
 		/// Grey used to dim the countdown while lives are full.

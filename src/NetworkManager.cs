@@ -1579,7 +1579,7 @@ namespace app
 
         public static void Feed_Reward ()
         {
-            PriceManager.PriceInfo info = PriceManager.GetPriceInfo (3660676327u);
+            PriceManager.PriceInfo info = PriceManager.GetPriceInfo (PriceLabelDef.PRICE_REWARD_FB_SHARE);
             if (info.IsCoin)
             {
                 SaveDataManager.instance_.AddCoin (info.Value);

@@ -550,7 +550,7 @@ public class StageSelectScene : MonoBehaviour
 		IsDispLoginShotCache = IsDispLoginShot;
 
 		// 広告視聴報酬を表示更新
-		ad_reward_price_.Value = PriceManager.GetPriceInfo(3594792896u).value;
+		ad_reward_price_.Value = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_REWARD_AD_MOVIE).value;
 
 		// ログインショット
 		loginshot_ui_.gameObject.SetActive(IsDispLoginShotCache);

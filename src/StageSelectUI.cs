@@ -825,7 +825,7 @@ public class StageSelectUI : UiBehaviour, ITouchInput {
 
 		yield return StartCoroutine(Util.WaitForSecondsIgnoreTimeScale(0.15f));
 
-		PriceManager.PriceInfo area_complete_reward = PriceManager.GetPriceInfo(823790181);
+		PriceManager.PriceInfo area_complete_reward = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_AREA_RANK3_COMPLETE_REWARD);
 		ConfrimationUI confrim_ui = StageSelectScene.instance_.OpenConfrimationAreaRank3Complated(area_complete_reward, "MSG_UI_CONFRIM_BTN_CNFRIM");
 		if (confrim_ui) {
 			while(confrim_ui.Enable){

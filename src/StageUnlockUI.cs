@@ -33,7 +33,7 @@ namespace app
 
 		const int COOP_FIENDS_MAX = 3;
 
-		const uint UNLOCK_KEY_PRICE_ID = 1122835468u;
+		const uint UNLOCK_KEY_PRICE_ID = PriceLabelDef.PRICE_KEY;
 
 		// 共闘申請ボタンタイプ
 		enum UnlockFriendBtnType

@@ -264,7 +264,7 @@ namespace create
 		{
 			PricedUI priced = GameManager.GameCanvas_.ConfirmPriceUI.GetComponent<PricedUI>();
 
-			priced.Apply( PriceManager.GetPriceInfo(3240144206u) );
+			priced.Apply( PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM) );
 			GameManager.GameCanvas_.ConfirmPriceUI.Open( PriceConfirmDecideEvent, PriceConfirmCancelEvent, "MSG_TXT_CHARA_CREATE_BUY_COLOR_COIN_CONFIRM",
 				"MSG_UI_COM_YES", "MSG_UI_COM_NO", true, true );
 			
@@ -281,7 +281,7 @@ namespace create
 		{
 			PricedUI priced = GameManager.GameCanvas_.ConfirmPriceUI.GetComponent<PricedUI>();
 
-			priced.Apply( PriceManager.GetPriceInfo(3129332206u) );
+			priced.Apply( PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CHARA_CREATE_PARTS_COLOR_COM_DIA) );
 			GameManager.GameCanvas_.ConfirmPriceUI.Open( PriceConfirmDecideEvent, PriceConfirmCancelEvent, "MSG_TXT_CHARA_CREATE_BUY_COLOR_DIAMOND_CONFIRM",
 				"MSG_UI_COM_YES", "MSG_UI_COM_NO", true, true );
 			

@@ -98,47 +98,45 @@ namespace app
 		public const uint PRICE_STAGE_REWARD_NO250 = 3505372833u;
 		public const uint PRICE_STAGE_REWARD_NO300 = 3886594878u;
 		/// <summary>
-		/// Indexed by PlayerID; zero entries at both ends mark slots with no coin price. Values
-		/// repeat the PRICE_CHARA_ constants in the same order.
+		/// Indexed by PlayerID; zero entries at both ends mark slots with no coin price.
 		/// </summary>
 		public static readonly uint[] COIN_PRICE_LABELS = new uint[]
 		{
 			0u,
-			3084382347u,
-			421347785u,
-			2477133926u,
-			390627890u,
-			2567196107u,
-			3636155088u,
-			3716980753u,
-			2130676808u,
-			2621916817u,
-			4093630976u,
-			126222906u,
-			3448315619u,
-			1908040518u,
+			PRICE_CHARA_001,
+			PRICE_CHARA_002,
+			PRICE_CHARA_003,
+			PRICE_CHARA_004,
+			PRICE_CHARA_005,
+			PRICE_CHARA_006,
+			PRICE_CHARA_007,
+			PRICE_CHARA_008,
+			PRICE_CHARA_009,
+			PRICE_CHARA_010,
+			PRICE_CHARA_011,
+			PRICE_CHARA_012,
+			PRICE_CHARA_013,
 			0u
 		};
 		/// <summary>
-		/// Indexed by PlayerID, as GetCharaBuyDiamond relies on; values repeat the PRICE_CHARA_DIA_
-		/// constants in order.
+		/// Indexed by PlayerID, as GetCharaBuyDiamond relies on.
 		/// </summary>
 		public static readonly uint[] DIAMOND_PRICE_LABELS = new uint[]
 		{
 			0u,
-			963832270u,
-			2281326548u,
-			1338768695u,
-			2795674351u,
-			1627276217u,
-			2590951846u,
-			2241680679u,
-			3060938374u,
-			3814791637u,
-			2131919422u,
-			4250599505u,
-			886433026u,
-			3508925739u,
+			PRICE_CHARA_DIA_001,
+			PRICE_CHARA_DIA_002,
+			PRICE_CHARA_DIA_003,
+			PRICE_CHARA_DIA_004,
+			PRICE_CHARA_DIA_005,
+			PRICE_CHARA_DIA_006,
+			PRICE_CHARA_DIA_007,
+			PRICE_CHARA_DIA_008,
+			PRICE_CHARA_DIA_009,
+			PRICE_CHARA_DIA_010,
+			PRICE_CHARA_DIA_011,
+			PRICE_CHARA_DIA_012,
+			PRICE_CHARA_DIA_013,
 			0u
 		};
 		public PriceLabelDef()

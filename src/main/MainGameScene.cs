@@ -80,7 +80,10 @@ namespace app.main {
 		/// entries. Index 0 maps to 0u, so a bonus stage with no diamonds collected passes 0u at
 		/// scene end.
 		/// </summary>
-		public static readonly uint[]	price_table = new uint[] { 0u, 3049870214u, 3379571704u, 3556051366u, 3088152146u, 878101864u, 2200423585u, 2610373660u };
+		public static readonly uint[]	price_table = new uint[] {
+			0u, PriceLabelDef.PRICE_BONUS_STAGE_1, PriceLabelDef.PRICE_BONUS_STAGE_2, PriceLabelDef.PRICE_BONUS_STAGE_3,
+			PriceLabelDef.PRICE_BONUS_STAGE_4, PriceLabelDef.PRICE_BONUS_STAGE_5, PriceLabelDef.PRICE_BONUS_STAGE_6, PriceLabelDef.PRICE_BONUS_STAGE_7
+		};
 
 		// インスタンス取得
 		public static MainGameScene instance
@@ -1646,9 +1649,9 @@ namespace app.main {
 		{
 			// The same price id is used for the balance check, the confirmation display and the
 			// actual charge in ContinueDicide.
-			var price_info = PriceManager.GetPriceInfo( 2193663259u );
+			var price_info = PriceManager.GetPriceInfo( PriceLabelDef.PRICE_CONTINUE );
 
-			if( !SaveDataManager.instance_.AddDiamondCheck( 2193663259u, false ) )
+			if( !SaveDataManager.instance_.AddDiamondCheck( PriceLabelDef.PRICE_CONTINUE, false ) )
 			{
 				UIStateMachine_.ChangeStateDiamondShop( true );
 				return;
@@ -1666,7 +1669,7 @@ namespace app.main {
 		public void ContinueDicide( ConfrimationUI confrim_ui ) 
 		{
 			// If the charge fails, no continue happens and the count is left unchanged.
-			if( !SaveDataManager.instance_.AddDiamond( 2193663259u, false, string.Empty, string.Empty ) )
+			if( !SaveDataManager.instance_.AddDiamond( PriceLabelDef.PRICE_CONTINUE, false, string.Empty, string.Empty ) )
 			{
 				return;
 			}

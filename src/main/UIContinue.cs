@@ -52,7 +52,7 @@ namespace app.main
 
 			// The continue price comes from the price table and is shown as a whole number of
 			// gems.
-			var price_info = PriceManager.GetPriceInfo(2193663259u);
+			var price_info = PriceManager.GetPriceInfo(PriceLabelDef.PRICE_CONTINUE);
 			diamond_number_.Value = price_info.Value;
 		}
 

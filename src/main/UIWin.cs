@@ -78,8 +78,8 @@ namespace app.main
 			// ３つ星を初めてとった
 			if( star_count == 3 &&
 			    !SaveDataManager.PlayData.IsRank3BonusFlag( GameManager.GameParam.play_stage_ ) &&
-			    SaveDataManager.instance_.AddDiamondCheck( 2449470891u, false ) ) {
-				SaveDataManager.instance_.AddDiamond( 2449470891u, false, string.Empty, string.Empty );
+			    SaveDataManager.instance_.AddDiamondCheck( PriceLabelDef.PRICE_STAGE_CLEAR, false ) ) {
+				SaveDataManager.instance_.AddDiamond( PriceLabelDef.PRICE_STAGE_CLEAR, false, string.Empty, string.Empty );
 				SaveDataManager.PlayData.SetRank3BonusFlag( GameManager.GameParam.play_stage_, true );
 				diamond_plus_.gameObject.SetActive( true );
 			}else
