@@ -57,8 +57,8 @@ namespace app
                 name_ = "Node_Score", 
                 explain_ = "MSG_UI_BOOSTITEM_04",
                 id_ = BoostItemID.ScorePlus,
-                open_flag_=PlayDataParam.BoostItemFlags.BARRICADE_OPEN,
-                opened_flag_=PlayDataParam.BoostItemFlags.BARRICADE_OPENED,
+                open_flag_=PlayDataParam.BoostItemFlags.SCOREUP_OPEN,
+                opened_flag_=PlayDataParam.BoostItemFlags.SCOREUP_OPENED,
             },
 
             new BoostItemNodeInfo
@@ -66,8 +66,8 @@ namespace app
                 name_ = "Node_Barricade", 
                 explain_ = "MSG_UI_BOOSTITEM_03",
                 id_ = BoostItemID.Barricade,
-                open_flag_=PlayDataParam.BoostItemFlags.SCOREUP_OPEN,
-                opened_flag_=PlayDataParam.BoostItemFlags.SCOREUP_OPENED,
+                open_flag_=PlayDataParam.BoostItemFlags.BARRICADE_OPEN,
+                opened_flag_=PlayDataParam.BoostItemFlags.BARRICADE_OPENED,
             },
 
             new BoostItemNodeInfo
@@ -288,7 +288,7 @@ namespace app
 
                     // The tutorial shown after the open effect runs only when one of these two
                     // items is among the newly unlocked ones.
-                    if(item_id == (int)BoostItemID.ScorePlus || item_id == (int)BoostItemID.CatchablePack)
+                    if(item_id == (int)BoostItemID.Barricade || item_id == (int)BoostItemID.CatchablePack)
                     {
                         do_tutorial_ = true;
                     }

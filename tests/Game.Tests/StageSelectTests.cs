@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using app;
 using UnityEngine;
 using UnityEngine.UI;
@@ -172,13 +173,16 @@ namespace Game.Tests
 			Assert.False(GameManager.GameParam.IsEnableBoostItem(BoostItemID.SpeedUp));
 		}
 
-		// J14 rules: an item not yet open (its flags unset) can't be tapped, however full the wallet.
-		[Fact]
-		public void LockedBoostItemsCannotBeTapped()
+		// J14 rules: an item not yet open (its flags unset) can't be tapped, however full the wallet; an item's own
+		// flags open its node and no other.
+		[Theory]
+		[InlineData((PlayDataParam.BoostItemFlags)0, null)]
+		[InlineData(PlayDataParam.BoostItemFlags.SCOREUP_OPEN | PlayDataParam.BoostItemFlags.SCOREUP_OPENED, "Node_Score")]
+		public void LockedBoostItemsCannotBeTapped(PlayDataParam.BoostItemFlags flags, string open)
 		{
-			StageSelect(p => { PrepareBoost(p, 1000, 10); p.BoostItemFlag = 0; });
+			StageSelect(p => { PrepareBoost(p, 1000, 10); p.BoostItemFlag = (uint)flags; });
 			OpenStageInfo(2);
-			Assert.Empty(host.Scenes.Tappable("Toggle"));
+			Assert.Equal(open == null ? new string[0] : new[] { open }, host.Scenes.Tappable("Toggle").Select(t => t.transform.parent.name));
 		}
 
 		// J14 rules: a choice the wallet can't pay stays off and what it can't pay is greyed; turning an item off
