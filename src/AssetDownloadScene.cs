@@ -54,11 +54,11 @@ namespace app{
         /// 全てのキャッシュを削除します.
         /// </summary>
         public void CleanCache() {
-            // This deletes the path only if it is a plain file. A directory there is left alone,
-            // and Unity's own cache is cleared either way.
+            // This deletes the packs' folder with everything in it, and Unity's own cache is
+            // cleared either way.
             string assetbundle_cache_dir = Network.GetAssetBundlePlatformLocalPath();
-            if (File.Exists(assetbundle_cache_dir))
-                File.Delete(assetbundle_cache_dir);
+            if (Directory.Exists(assetbundle_cache_dir))
+                Directory.Delete(assetbundle_cache_dir, true);
             Caching.CleanCache();
         }
 
@@ -192,6 +192,8 @@ namespace app{
                         Util.Log("split_down:" + info.split_files[j]);
                         yield return StartCoroutine(DownloadCache(
                             info.split_files[j], tmp_root, add_prog));
+                        if (!File.Exists(tmp_root + "/" + info.split_files[j]))
+                            yield break;
                     }
 
                     Util.MargeFile(tmp_root, info.split_files, AssetBundleDef.TagToSha256(info.name_tag));
@@ -199,6 +201,8 @@ namespace app{
                     // A single-file pack goes to tmp_root as well, so its old file in work_dir does not
                     // count as done and the swap loop below replaces it.
                     yield return StartCoroutine(DownloadCache(AssetBundleDef.TagToSha256(info.name_tag), tmp_root, add_prog));
+                    if (!File.Exists(tmp_root + "/" + AssetBundleDef.TagToSha256(info.name_tag)))
+                        yield break;
                 }
                 
                 Util.Log("download comp:" + info.name_tag.ToString() + ", " + info.version);

@@ -166,6 +166,26 @@ namespace Game.Tests
 			Assert.Equal(Pack("B2"), File.ReadAllBytes(Path.Combine(CACHE, PACK_B)));
 		}
 
+		// A pack that fails to come down stops the download with the network error, and the cache keeps the old
+		// version file, so the next start asks for that pack again.
+		[Fact]
+		public void FailedPackDownloadKeepsTheOldVersionFile()
+		{
+			StartDownload(false, () => Publish(1, 1));
+			DownloadAfterNotice();
+			byte[] cached = File.ReadAllBytes(scene_.GetLocalVersionCachePath());
+
+			StartDownload(true, () =>
+			{
+				Publish(1, 2);
+				Rows(Network.GetAssetBundleClassName()).Single(r => r.Get<string>("applicantName") == PACK_B).DeleteAsync().Wait();
+			});
+			Assert.True(Engine.RunUntil(() => Window("network_error_window_").activeSelf, 60));
+			Engine.RunFrames(30);
+			Assert.False(WentOn());
+			Assert.Equal(cached, File.ReadAllBytes(scene_.GetLocalVersionCachePath()));
+		}
+
 		// Offline, a start with a cache goes on with it; a start without one shows the network error and stays.
 		[Theory]
 		[InlineData(true)]
