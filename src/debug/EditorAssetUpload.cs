@@ -105,21 +105,22 @@ namespace app.debug
 			delete_task_list_.Add(task);
 
 			IEnumerable<ParseObject> parse_class = null;
-			// Delete tasks are added from the continuation thread, so the wait loop below may see
-			// the list before they are added.
-			task.ContinueWith(s =>
+			// The delete tasks started in the continuation are joined into one task, which is added
+			// to the list here, so the wait loop below waits for every delete.
+			delete_task_list_.Add(task.ContinueWith(s =>
 			{
+				var delete_tasks = new List<Task>();
 				if(CheckTask(task, "ClearObject_ " + class_name))
 				{
 					parse_class = task.Result;
 					foreach(ParseObject obj in parse_class)
 					{
-						delete_task_list_.Add(obj.DeleteAsync());
+						delete_tasks.Add(obj.DeleteAsync());
 					}
 				}
 
-
-			});
+				return Task.WhenAll(delete_tasks);
+			}).Unwrap());
 
 			if (delete_task_list_.Count > 0)
 			{
@@ -152,7 +153,7 @@ namespace app.debug
 				CheckTask(t, "SaveParseFile_ " + path);
 			});
 
-			upload_task_list_.Add(task_1);
+			upload_task_list_.Add(task_2);
 
 			// Runs even when the file save failed, because task_2 always completes after
 			// CheckTask.
@@ -167,13 +168,14 @@ namespace app.debug
 				obj["applicantName"] = filename;
 				obj["applicantResumeFile"] = asset;
 				var task_4 = obj.SaveAsync();
-				upload_task_list_.Add(task_4);
-				task_4.ContinueWith(t =>
+				// The object save and its check are handed back, so task_3 ends only after them.
+				return task_4.ContinueWith(t =>
 				{
 					CheckTask(t, "SaveParseObject_ " + path);
 				});
 
-			});
+			}).Unwrap();
+			upload_task_list_.Add(task_3);
 
 			Util.Log("Start Upload: " + path);
 		}
@@ -209,6 +211,7 @@ namespace app.debug
 				(s) => { url = s; });
 
 			WWW www = new WWW(url);
+			yield return www;
 			AssetBundleVersion old_version = null;
 			// With the server unreachable old_version stays null and every bundle restarts at
 			// version 0.
@@ -257,11 +260,15 @@ namespace app.debug
 					{
 						if (old_version.params_[k].name_tag == ver.params_[i].name_tag)
 						{
-							// The version rises only when the content hash changed; a bundle that
-							// is new or unchanged has version 0.
+							// The version rises only when the content hash changed; an unchanged
+							// bundle keeps its version, and a new one has version 0.
 							if (old_version.params_[k].crc != ver.params_[i].crc)
 							{
 								ver.params_[i].version = old_version.params_[k].version + 1;
+							}
+							else
+							{
+								ver.params_[i].version = old_version.params_[k].version;
 							}
 						}
 					}

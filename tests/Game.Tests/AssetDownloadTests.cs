@@ -66,7 +66,7 @@ namespace Game.Tests
 		}
 
 		// A file on the server as the upload tool leaves it: a server file in the platform's class, by name.
-		static void Upload(string dir, string name)
+		internal static void Upload(string dir, string name)
 		{
 			var file = new ParseFile(name, File.ReadAllBytes(Path.Combine(dir, name)));
 			file.SaveAsync(null).Wait();

@@ -266,20 +266,27 @@ namespace Game.Tests
 		}
 
 		// J41 upload tool: the next upload reads the version file on the server and raises the version of a
-		// pack whose content changed; an unchanged pack keeps its version.
+		// pack whose content changed; an unchanged pack keeps its version, also one raised before (the server
+		// then holding the last version file alone).
 		[Fact]
 		public void UploadToolRaisesTheVersionOfChangedPacksOnly()
 		{
 			string dir = Platform();
+			string version = AssetBundleDef.TagToSha256(AssetBundleDef.Tags.version);
 			Pack(dir, AssetBundleDef.Tags.DLC001, 100, 'a');
 			Pack(dir, AssetBundleDef.Tags.DLC002, 100, 'b');
 			Upload();
 			Pack(dir, AssetBundleDef.Tags.DLC001, 100, 'c');
 			Upload();
 
-			var infos = Version(Path.Combine(dir, AssetBundleDef.TagToSha256(AssetBundleDef.Tags.version)));
+			var infos = Version(Path.Combine(dir, version));
 			Assert.Equal(1, infos.Single(i => i.name_tag == AssetBundleDef.Tags.DLC001).version);
 			Assert.Equal(0, infos.Single(i => i.name_tag == AssetBundleDef.Tags.DLC002).version);
+
+			ParseServer.Reset();
+			AssetDownloadTests.Upload(dir, version);
+			Upload();
+			Assert.Equal(1, Version(Path.Combine(dir, version)).Single(i => i.name_tag == AssetBundleDef.Tags.DLC001).version);
 		}
 
 		// ---- set-up ---------------------------------------------------------------------------------
